@@ -1,0 +1,44 @@
+namespace MIMICWPFLib.Model
+{
+    using MIMICShared.Model;
+    using MIMICShared.Services;
+    using MIMICWPFLib.Properties;
+
+    /// <summary>
+    /// Fixed ".Contracts" node with no description. Setters ignore values and BuildChildren adds
+    /// nothing, so it stays empty here.
+    /// </summary>
+    public class ContractTreeModel : CategoryTreeModel
+    {
+        static readonly string NAME = ".Contracts";
+        public override string Name
+        {
+            get
+            {
+                return NAME;
+            }
+            set
+            {
+            }
+        }
+
+        public override string Desc
+        {
+            get
+            {
+                return string.Empty;
+            }
+
+            set
+            {
+                ;
+            }
+        }
+        public override void BuildChildren(IRelInfoService relInfoService)
+        {
+           
+        }
+
+        public ContractTreeModel() : base() { }
+    }
+}

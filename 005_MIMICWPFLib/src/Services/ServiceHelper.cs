@@ -1,0 +1,9 @@
+namespace MIMICWPFLib.Services
+{
+    /// <summary>
+    /// Internal class that declares no members.
+    /// </summary>
+    internal class ServiceHelper
+    {
+    }
+}

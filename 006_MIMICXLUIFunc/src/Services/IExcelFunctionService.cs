@@ -1,0 +1,12 @@
+using NetOffice.ExcelApi;
+
+namespace MIMICXLUIFunc.Services
+{
+    public interface IExcelFunctionService
+    {
+        /// <summary>
+        /// Takes the spreadsheet function as a string.
+        /// </summary>
+        void ParseExcelFunction(string function);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelraVik.Class
+{
+    public enum CurveMethod
+    {
+        PlainArbitrage,
+        ArbitrageFree,
+        ArbitrageFreeBasic
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelraVik.Class
+{
+    interface IBestFitColumnService
+    {
+        void BestFitColumn();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelraVik.Class
+{
+    interface ICurrentWindowCustomService
+    {
+        void SetMouseCursor(bool isWait);
+    }
+}

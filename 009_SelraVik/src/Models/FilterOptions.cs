@@ -1,0 +1,8 @@
+namespace SelraVik.Models
+{
+    public class FilterOptions
+    {
+        public FilterOptions()
+        {}
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelraVik.Models
+{
+    public enum ResultState
+    {
+        SUCCESS,
+        SERVER_ERROR,
+        NO_RESULTS,
+        OTHERS
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelraVik.Models
+{
+    public enum TimeAverageIntraDayUnit
+    {
+        Minutely,
+        FiveMinutely,
+        FifteenMinutely,
+        ThirtyMinutely,
+        Hourly
+    }
+}

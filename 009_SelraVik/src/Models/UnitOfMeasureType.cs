@@ -1,0 +1,11 @@
+namespace SelraVik.Models
+{
+    public enum UnitOfMeasureType
+    {
+        DUMMY,
+        MASSWEIGHT,
+        VOLUME,
+        ENERGY,
+        POWER
+    }
+}

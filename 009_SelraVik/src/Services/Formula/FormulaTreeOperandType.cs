@@ -1,0 +1,11 @@
+namespace SelraVik.Services.Formula
+{
+    public enum FormulaTreeOperandType
+    {
+        Letter,
+        Number,
+        Text,
+        ParentheticalPhrase,
+        JSFormula
+    }
+}

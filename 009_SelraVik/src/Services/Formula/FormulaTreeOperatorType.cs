@@ -1,0 +1,10 @@
+namespace SelraVik.Services.Formula
+{
+    public enum FormulaTreeOperatorType
+    {
+        Plus,
+        Minus,
+        Times,
+        DivideBy
+    }
+}

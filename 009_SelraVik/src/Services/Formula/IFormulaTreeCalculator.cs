@@ -1,0 +1,7 @@
+namespace SelraVik.Services.Formula
+{
+    public interface IFormulaTreeCalculator
+    {
+        IFormulaTreeComponent CalculateFormulaTree(IFormulaLayer formulaLayer);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelraVik.Services.Formula
+{
+    public interface IFormulaTreeProcessor
+    {
+        string TranslateOperatorComponent(IFormulaEquationComponent formulaEquationComponent);
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelraVik.Services
+{
+    public interface IFormulaToken
+    {
+        FormulaTokenType TokenType { get; set; }
+
+        string FormulaTokenString { get; set; }
+
+        string FormulaSymbol { get; set; }
+    }
+}

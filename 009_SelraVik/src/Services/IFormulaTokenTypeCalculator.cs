@@ -1,0 +1,7 @@
+namespace SelraVik.Services
+{
+    public interface IFormulaTokenTypeCalculator
+    {
+        FormulaTokenType GetFormulaTokenType(string formulaChar);
+    }
+}

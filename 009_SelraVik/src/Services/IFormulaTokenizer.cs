@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SelraVik.Services
+{
+    public interface IFormulaTokenizer
+    {
+        IList<IFormulaToken> TokenizeFormula(string formulaText);
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelraVik.Services
+{
+    public enum JSFormulaParameterType
+    {
+        timeseries,
+        number,
+        text,
+        array,
+        boolean,
+        invalid
+    }
+}
