@@ -1,3 +1,4 @@
+using SelraVik.Services;
 namespace SelraVik
 {
     public class FormulaToken : IFormulaToken

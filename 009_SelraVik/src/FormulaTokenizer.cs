@@ -1,3 +1,4 @@
+using SelraVik.Services;
 using MIMICShared;
 using SelraVik.Utils;
 using System;

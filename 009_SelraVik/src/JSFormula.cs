@@ -1,3 +1,4 @@
+using SelraVik.Services;
 using System;
 using System.Collections.Generic;
 using SelraVik.Models;

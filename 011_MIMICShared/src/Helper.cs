@@ -30,7 +30,7 @@ using Utilities;
 using Utilities.Environmental;
 using Utilities.Logging;
 using Utilities.Proxy;
-using Utilities.UnityUtils;
+using static Utilities.UnityUtils;
 using Application = NetOffice.ExcelApi.Application;
 using Worksheet = NetOffice.ExcelApi.Worksheet;
 

@@ -1,8 +1,6 @@
 using DevExpress.Mvvm;
 using TORNERO.MarketPlace;
 using MIMICShared;
-using SelraVik.SymbolLists.ProfileLoader;
-using SelraVik.SymbolLists.UserProfile;
 using SelraVik.Utils;
 using SelraVik.ViewModels;
 using Newtonsoft.Json;

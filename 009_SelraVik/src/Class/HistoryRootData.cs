@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using MIMICShared;
-using Microsoft.Practices.Unity;
+using Unity;
 using SelraVik.Models;
 using SelraVik.Utils;
 using Newtonsoft.Json;

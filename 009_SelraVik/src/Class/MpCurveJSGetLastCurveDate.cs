@@ -5,8 +5,6 @@ using System.Web;
 
 using TORNERO;
 using TORNERO.MarketPlace;
-using Utilities.Persistence;
-using Utilities.Cryptography;
 
 using SelraVik.MPTimeSeries.Class;
 using EvdaNex.RTD;

@@ -6,23 +6,16 @@ using System.Web;
 
 using TORNERO;
 using TORNERO.MarketPlace;
-using Utilities.Persistence;
-using Utilities.Cryptography;
 
 using SelraVik.MPTimeSeries.Class;
-using SelraVik.Services.FileParser;
 using SelraVik.Services;
 using EvdaNex.RTD;
 using SelraVik.Services.Formula;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 using Utilities;
-using Utilities.UnitConversion;
-using Utilities.DataTypes.Validation;
-using TORNERO.Configuration;
 using System.Web.Script.Serialization;
-using Utilities.CurrenciesConversion;
 
 
 namespace SelraVik.Class

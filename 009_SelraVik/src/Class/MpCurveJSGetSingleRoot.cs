@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using EvdaNex.RTD;
 using SelraVik.Services;

@@ -9,15 +9,11 @@ using SelraVik.MPTimeSeries.Class;
 using SelraVik.Models;
 using TORNERO;
 using TORNERO.MarketPlace;
-using Utilities.Persistence;
-using Utilities.Cryptography;
 using EvdaNex.RTD;
 using MIMICShared;
 
 using Newtonsoft.Json;
 using Utilities;
-using Utilities.UnitConversion;
-using Utilities.DataTypes.Validation;
 using System.Text.RegularExpressions;
 
 namespace SelraVik.Class

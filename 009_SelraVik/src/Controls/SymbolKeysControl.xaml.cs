@@ -1,7 +1,5 @@
 using MIMICShared;
-using Pelvefen.Commodity.xL.Market.Data.mptimeseries.controls;
 using SelraVik.Class;
-using SelraVik.Interfaces;
 using SelraVik.ViewModels;
 using System;
  using System.Collections.Generic;

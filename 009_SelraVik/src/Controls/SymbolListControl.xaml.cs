@@ -1,10 +1,8 @@
 using DevExpress.Mvvm.UI;
 using MIMICShared;
-using Pelvefen.Commodity.xL.Market.Data.mptimeseries.vieiwmodels;
 using SelraVik.Class;
 using SelraVik.Models;
 using SelraVik.Utils;
-using SelraVik.Utils.Navigation;
 using SelraVik.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -13,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
-using Pelvefen.Commodity.xL.Market.Data;
 using DevExpress.Xpf.Editors;
 using System.Windows.Shapes;
 using Rectangle = System.Windows.Shapes.Rectangle;

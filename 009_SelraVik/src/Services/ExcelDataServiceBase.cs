@@ -1,6 +1,5 @@
 using SelraVik.Class;
 using SelraVik.Models;
-using SelraVik.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Text;
 using System.Web;
 using System.Collections.Specialized;
 using MIMICShared;
-using SelraVik.Services.NetworkServices;
 
 namespace SelraVik.Services
 {

@@ -16,7 +16,7 @@ namespace SelraVik.Services
     using Newtonsoft.Json;
     using SelraVik.Services.Formula;
     using ViewModels;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System.Linq;
     using System.Threading;
     using ExcelDna.Integration;

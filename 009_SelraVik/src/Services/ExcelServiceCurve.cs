@@ -13,7 +13,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Forms;
-using Microsoft.Practices.Unity;
+using Unity;
 using Utilities;
 using Utilities.Conversions;
 

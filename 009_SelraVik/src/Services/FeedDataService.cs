@@ -1,7 +1,6 @@
 using TORNERO.MarketPlace;
 using MIMICShared;
 using SelraVik.Class;
-using VelteroCommodityShared.Logging;
 using EvdaNex.RTD;
 using Newtonsoft.Json.Linq;
 using Utilities.Logging;

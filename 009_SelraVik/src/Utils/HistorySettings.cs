@@ -4,7 +4,6 @@ using Utilities;
 using SelraVik.Services;
 using System.Windows;
 using SelraVik.Models;
-using SelraVik.Mapper;
 using ExcelDna.Integration;
 
 

@@ -17,7 +17,6 @@ using Utilities.Conversions;
 using SelraVik.Services.Formula;
 using Newtonsoft.Json;
 using System.Diagnostics;
-using Utilities.UnityUtils;
 
 namespace SelraVik.ViewModels
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MIMICShared;
-using MIMICShared.Models;
+using MIMICShared.Model;
 using SelraVik.Class;
 using SelraVik.Utils;
 using SelraVik.MPCurve.Class.Favorite;

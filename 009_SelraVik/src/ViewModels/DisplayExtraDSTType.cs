@@ -1,4 +1,4 @@
-using PelvefenCommodityShared;
+using MIMICShared;
 using SelraVik.Utils;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Forms;
 using System.IO;
 using System.IO.Compression;
-using MM.RTD.Utils;
 using EvdaNex.RTD;
 using SelraVik.MPCurve.Class.Favorite;
 using SelraVik.Utils;

@@ -9,7 +9,6 @@ using MIMICShared;
 
 using EvdaNex.RTD;
 
-using Utilities.Configuration;
 using Utilities.Logging;
 
 using SelraVik.ViewModels;

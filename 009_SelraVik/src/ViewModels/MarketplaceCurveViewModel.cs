@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
 using DevExpress.Mvvm;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using MIMICShared.Images;
 using SelraVik.Class;
@@ -27,7 +27,6 @@ using EvdaNex.RTD;
 using Newtonsoft.Json;
 using Utilities;
 using Utilities.Conversions;
-using Utilities.UnityUtils;
 using HistoryRootData = SelraVik.Class.HistoryRootData;
 using MessageBox = System.Windows.Forms.MessageBox;
 

@@ -5,7 +5,6 @@ using SelraVik.Utils;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System;
-using SelraVik.Driver;
 
 namespace SelraVik.ViewModels
 {

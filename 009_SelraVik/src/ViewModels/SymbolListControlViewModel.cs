@@ -10,7 +10,7 @@ using SelraVik;
 using SelraVik.ViewModels;
 using SelraVik.Models;
 using SelraVik.Class;
-using VELTERO.Excel;
+using MIMICWPFLib.Excel;
 using MIMICShared;
 
 using static SelraVik.Class.AppConstants;

@@ -6,11 +6,10 @@ using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Editors;
 using SelraVik.Class;
 using SelraVik.Controls;
-using SelraVik.TimeSeries;
 using SelraVik.Utils;
 using SelraVik.ViewModels;
 using SelraVik.MPTimeSeries.Models;
-using Microsoft.Practices.Unity;
+using Unity;
 using Ionic.Zip;
 using System.Windows.Documents;
 using System.Collections.Generic;
@@ -19,7 +18,6 @@ using DevExpress.Xpf.Grid;
 using Utilities.Logging;
 using Pelvefen.ExcelIntegration.MXL;
 
-using TORNERO = SelraVik.MPTimeSeries.DataSource;
 
 namespace SelraVik.Views
 {

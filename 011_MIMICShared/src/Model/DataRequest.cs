@@ -5,7 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using MIMICShared.Services;
-using Microsoft.Practices.Unity;
+using Unity;
 using NetOffice.ExcelApi.Enums;
 using Utilities;
 using MIMICShared.ViewModel;

@@ -8,7 +8,7 @@ using System.Reflection.Emit;
 using NetOffice.OfficeApi;
 using NetOffice.ExcelApi.Tools;
 using Excel = NetOffice.ExcelApi;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Interop;
 using MIMICShared.ViewModel;
 using MIMICShared.Services;

@@ -1,10 +1,9 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using NetOffice.ExcelApi;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using Utilities.AddinConstants;
 
 namespace MIMICShared.Model
 {

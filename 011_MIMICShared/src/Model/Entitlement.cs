@@ -11,7 +11,7 @@ using System.Xaml;
 using System.Xml.Serialization;
 using MIMICShared.Services;
 using EvdaNex.RTD;
-using Utilities.AddinConstants;
+using Utilities;
 
 namespace MIMICShared.Model
 {

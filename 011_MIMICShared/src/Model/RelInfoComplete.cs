@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Text;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared.Images;
 using MIMICShared.Services;
 using MIMICShared.ViewModel;

@@ -6,26 +6,30 @@ namespace MIMICShared.Model
     /// <summary>
     /// Relation path object asked by functions.
     /// </summary>
-    public class RelationItem : IEquatable<RelationItem>
+    public partial class RelationItem
     {
         /// <summary>
         /// Gets or sets the ObjectDefinition
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public relInfo relObj { get; set; }
 
         /// <summary>
         /// Gets or sets the DataPack
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public relInfoPack relInfoPack { get; set; }
 
         /// <summary>
         /// Gets or sets the ObjectDefinition
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public IndDef indDef { get; set; }
 
         /// <summary>
         /// Gets or sets the DataPoints
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public IndValue indvalue { get; set; }
 
         #region object specific, not Retrieved from Direct
@@ -33,16 +37,19 @@ namespace MIMICShared.Model
         /// <summary>
         /// Gets or sets the relType.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public RelType relType { get; set; }
 
         /// <summary>
         /// Gets or sets the OutputOffRow
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public int OutputOffRow { get; set; }
 
         /// <summary>
         /// Gets or sets the OutputOffCol
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public int OutputOffCol { get; set; }
 
         #endregion
@@ -88,9 +95,10 @@ namespace MIMICShared.Model
             // this side throws.
             if (indDef != null && otherRelationItem.indDef != null)
                 return (indDef.name.Equals(otherRelationItem.indDef.name));
-            // Two items with neither indvalue nor indDef are never equal, not even an item
-            // compared with itself.
-            return false;
+            // Items with neither indvalue nor indDef (relations from search, tree or recent lists)
+            // compare on the relation name only, ordinal and case-sensitive; items with the same
+            // name under different paths count as equal.
+            return string.Equals(Relation, otherRelationItem.Relation);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
-using Veltero.Utility;
 
 namespace MIMICShared.Model
 {
@@ -12,7 +11,7 @@ namespace MIMICShared.Model
     /// given (relation Path) specific relation item.
     /// </summary>
     [XmlRoot("relation", Namespace = "", IsNullable = false)]
-    public class RelationItem : ModelBase, IEquatable<RelationItem>
+    public partial class RelationItem : ModelBase, IEquatable<RelationItem>
     {
         #region private variables
         private string description;
@@ -88,16 +87,6 @@ namespace MIMICShared.Model
         }
         #endregion
 
-        #region IEquatable<RelationItem> Members
-
-        public bool Equals(RelationItem other)
-        {
-            // Only the relation name is compared, ordinal and case-sensitive. Items with the same
-            // name under different paths count as equal.
-            return Relation.Equals(other.Relation);
-        }
-
-        #endregion
     }
 
 }

@@ -8,7 +8,6 @@ using MIMICShared.Model;
 
 namespace MIMICShared.Model {
     using System.Xml.Serialization;
-    using Veltero.Utility;
 
 
     /// <remarks/>

@@ -7,7 +7,7 @@ using System.Xml;
 using System.Web;
 using System.Web.Configuration;
 using MIMICShared.Model;
-using Microsoft.Practices.Unity;
+using Unity;
 using Utilities.Logging;
 using System.IO;
 using Utilities;

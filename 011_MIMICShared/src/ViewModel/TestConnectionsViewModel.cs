@@ -8,7 +8,7 @@ using MIMICShared.Model;
 using MIMICShared.Services;
 using Utilities.Environmental;
 using Utilities.Proxy;
-using Utilities.UnityUtils;
+using Utilities;
 
 namespace MIMICShared.ViewModel
 {

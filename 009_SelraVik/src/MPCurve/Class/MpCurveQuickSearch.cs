@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using TORNERO.Lib;
 using TORNERO.MarketPlace;
 using MIMICShared;
 using SelraVik.Class;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using SelraVik.Class;
 using SelraVik.MPTimeSeries.Class;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace SelraVik.Services.Formula
 {

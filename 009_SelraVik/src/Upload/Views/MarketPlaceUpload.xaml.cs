@@ -16,7 +16,7 @@ using SelraVik.Upload.ViewModels;
 using SelraVik.Utils;
 using EvdaNex.RTD;
 using Utilities;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using MIMICShared.View;
 using MIMICShared.ViewModel;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Utilities;
 using Utilities.Environmental;
-using Utilities.Logger;
 using SelraVik.Models;
 using MIMICShared;
 using SelraVik.Utils;
