@@ -12,12 +12,12 @@ case "${1:-build}" in
     dotnet build tests/CommodityAddIn.Tests/CommodityAddIn.Tests.csproj -c Release -nologo -v q
     runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
     mkdir -p out
-    xvfb-run -a mono "$runner" tests/CommodityAddIn.Tests/bin/Release/net48/CommodityAddIn.Tests.dll -noshadow -parallel none | tee out/test.log
+    xvfb-run -a mono "$runner" out/main/bin/CommodityAddIn.Tests/Release/net48/CommodityAddIn.Tests.dll -noshadow -parallel none | tee out/test.log
     grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' out/test.log | tail -1 |
       awk -F'[:,] ' '{ print ($2 - $4 - $6) " passed, " ($4 + $6) " failed" }' || true ;;
   start)
     shift
     dotnet build stubs/ExcelHost/ExcelHost.csproj -c Release -nologo -v q
-    mono stubs/ExcelHost/bin/Release/net48/ExcelHost.exe "$@" ;;
+    mono out/main/bin/ExcelHost/Release/net48/ExcelHost.exe "$@" ;;
   *) echo "usage: $0 [build|test|start]"; exit 2 ;;
 esac

@@ -438,7 +438,7 @@ namespace Utilities
         /// user runs.
         /// </summary>
         public static readonly IFormatProvider MIMIC_FORMATPROVIDER = CultureInfo.GetCultureInfo("en-US");
-        public static readonly DateTimeStyles CommonDatetimestyle = System.Globalization.DateTimeStyles.None;
+        public static readonly DateTimeStyles CommonDatetimestyle = global::System.Globalization.DateTimeStyles.None;
 
         /// <summary>
         /// Takes {0} as the base address and {1} as the file path segment, and always ends with a
@@ -624,7 +624,74 @@ namespace Utilities
             /// <summary>
             /// Sentinel used when a formula names none of the functions above.
             /// </summary>
-            EmptyFunction
+            EmptyFunction,
+            // Names used by the other parts of the suite (formula cells, entitlements, the
+            // builder windows); appended so the values above stay as they are.
+            NO_FUNCTION,
+            INVALIDEXCELFORMULA,
+            Undefined,
+            Undefine,
+            LIMR,
+            Market,
+            Series,
+            CurveSurface,
+            Formula,
+            LIMSRDATA,
+            LIMCSDATA,
+            LIMQRDATA,
+            LIMFXDATA,
+            BeldalorSr,
+            BeldalorCs,
+            BeldalorQr,
+            BeldalorFx,
+            BeldalorPath,
+            BeldalorDescription,
+            BeldalorDataPoint,
+            BeldalorConvPoint,
+            BeldalorLastDate,
+            BeldalorLastValue,
+            BeldalorExpDate,
+            BeldalorExpValue,
+            BeldalorContractSize,
+            BeldalorContractMonth,
+            BeldalorUnit,
+            BeldalorCurrency,
+            BeldalorFirstDate,
+            BeldalorFirstNotice,
+            BeldalorColDescription,
+            LdsGetquote,
+            LdsGettimeseries,
+            LdsGetcurve,
+            LdsLdpsValue,
+            LdsLdpsDate,
+            LdsLdpsValByDate,
+            GetMimDataPoint,
+            GetMimConvPoint,
+            Tf,
+            Cs,
+            Cds,
+            Rtd,
+            SR,
+            CS,
+            QR,
+            FX,
+            WORDPAGE,
+            FTLIST,
+            CHART,
+            FTINS,
+            EXTENDEDFILE,
+            WIFILE,
+            WIIDLIST,
+            FLDINS,
+            WIIDREF,
+            QRSUM,
+            QRINS,
+            QRIDLIST,
+            FLDLIST,
+            EVIDLIST,
+            EVLIST,
+            DCIINS,
+            PATH
         }
     }
 }

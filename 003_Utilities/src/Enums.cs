@@ -15,7 +15,20 @@ namespace Utilities
         Quarterly,
         SemiAnnually,
         Yearly,
-        None
+        None,
+        CURRENT,
+        DAILY,
+        MONTHLY,
+        QUARTERLY,
+        YEARLY,
+        NONE,
+        Auto,
+        BDay,
+        WEnd,
+        MEnd,
+        QEnd,
+        SEnd,
+        YEnd
     }
 
     public enum IXTEVIKPorY
@@ -79,7 +92,11 @@ namespace Utilities
         Minute,
         Quarter,
         Season,
-        Year
+        Year,
+        Biannual,
+        Seasonal,
+        Intraday,
+        Yearly
     }
 
     public enum MSHoldingFreq

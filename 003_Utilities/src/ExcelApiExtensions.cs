@@ -272,9 +272,9 @@ namespace Utilities
         public static object InvokeMethodOnUsCulture(this Range range, string memberName, object[] args)
         {
             return range.GetType().InvokeMember(memberName, 
-                System.Reflection.BindingFlags.Public | 
-                System.Reflection.BindingFlags.Instance | 
-                System.Reflection.BindingFlags.InvokeMethod,
+                global::System.Reflection.BindingFlags.Public | 
+                global::System.Reflection.BindingFlags.Instance | 
+                global::System.Reflection.BindingFlags.InvokeMethod,
                 null,
                 range, 
                 args, 
@@ -286,7 +286,7 @@ namespace Utilities
         /// lock. It returns the next item that is a Worksheet, skips items that are not, and
         /// returns null when the enumerator is exhausted.
         /// </summary>
-        public static Worksheet GetNextWorksheet(IEnumerator<object> worksheetEnumerator)
+        public static Worksheet GetNextWorksheet(this IEnumerator<object> worksheetEnumerator)
         {
             _retryCount = 0;
             var needToRetry = false;
@@ -1356,7 +1356,7 @@ namespace Utilities
             _interior.Dispose();
             _font = (Font)((Range)range).Font;
             _font.ColorIndex = 1;
-            _font.FontStyle = System.Drawing.FontStyle.Regular;
+            _font.FontStyle = global::System.Drawing.FontStyle.Regular;
             _font.Dispose();
             return null;
         }

@@ -5,6 +5,7 @@ using System.IO;
 
 using Utilities.Logging;
 using Utilities.Proxy;
+using Unity;
 
 namespace Utilities
 {

@@ -8,7 +8,12 @@ namespace Utilities
         XMLReader,
         Stream,
         XmlDoc,
-        XDoc
+        XDoc,
+        /// <summary>
+        /// The file is read whole as an XDocument and handed to ReadasXDoc (VelteroConfig reads
+        /// element attribute values that way).
+        /// </summary>
+        ElementAttributeValue
     }
 
     /// <summary>
@@ -38,7 +43,12 @@ namespace Utilities
         WEIGHTED_MARKET,
         WEIGHTED_TOTAL,
         CUM_FAIR_NAV,
-        NONE
+        NONE,
+        MTR,
+        RT_WEEKLY,
+        RT_WEEK_TO_DATE,
+        RT_MONTH_TO_DATE,
+        RT_MONTHLY
     }
 
     public enum DPDisplayType
@@ -59,6 +69,10 @@ namespace Utilities
         Inanition,
         Return,
         Price,
+        NONE,
+        REL01D,
+        STAT07D,
+        CUR01D,
     };
 
     public enum SecurityType
@@ -73,6 +87,9 @@ namespace Utilities
     {
         Series,
         Curve,
-        Upload
+        Upload,
+        TimeSeries,
+        CURVE,
+        Dialog
     }
 }

@@ -77,7 +77,7 @@ namespace SelraVik
             // Only multiple timeseries parameter could defined highlightidx
             if (arrays || highlightParaIdx == idx)
             {
-                if (para.Item2 == JSFormulaParameterType.TIMESERIES)
+                if (para.Item2 == JSFormulaParameterType.timeseries)
                 {
                     HighlightIdx = highlightParaIdx;
                 }

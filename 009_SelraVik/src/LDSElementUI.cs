@@ -16,7 +16,6 @@ using EvdaNex.RTD;
 
 using Utilities;
 
-using Telerik.WinControls.GridView;
 using Telerik.WinControls.Enumerations;
 using Telerik.WinControls.UI;
 
@@ -586,7 +585,7 @@ namespace SelraVik
             if (radListViewKeyValues.Columns != null)
             {
                 radListViewKeyValues.Columns.Clear();
-                var fieldList = MemoryCacheHelper.GetFeedColumnList(m_strFeedName);
+                var fieldList = (List<FeedFields>)MemoryCacheHelper.GetFeedColumnList(m_strFeedName);
                 if (fieldList == null)
                 {
                     return;
@@ -875,7 +874,7 @@ namespace SelraVik
 
         private void BtnAddColumnClick(object sender, EventArgs e)
         {
-            var fields = MemoryCacheHelper.GetFeedRegularColumnList(m_strFeedName);
+            var fields = (List<FeedFields>)MemoryCacheHelper.GetFeedRegularColumnList(m_strFeedName);
             OneColumnSelectionWin selWin = new OneColumnSelectionWin();
             selWin.SetDataListView(fields, _selectedCol);
             if (selWin.ShowDialog() == DialogResult.OK)

@@ -93,8 +93,6 @@ using System.Runtime.InteropServices.ComTypes;
 using Color = System.Drawing.Color;
 using Image = System.Drawing.Image;
 
-using HorizontalAlignment = NetOffice.ExcelApi.Enums.HorizontalAlignment;
-using VerticalAlignment = NetOffice.ExcelApi.Enums.VerticalAlignment;
 using View = MIMICShared.View;
 using NetOffice;
 using Microsoft.Practices.Composite.Events;
@@ -2908,7 +2906,7 @@ namespace CommodityAddIn
 				if (curveParam.result.previewItems != null)
 					ExcelServiceCurve.PopulateSymbolizedFormulaTokens(curveParam);
 
-				ExcelServiceBase.DispalyParameterError(curveParam.result.ParameterError, SelectedRange);
+				ExcelServiceBase.DispalyParameterError(curveParam.result.ParameterError, SelectedRange, true);
 
 				var v = new MarketplaceCurve(curveParam);
 				v.ShowDialog();
@@ -2936,7 +2934,7 @@ namespace CommodityAddIn
 				wb = ExcelApp.GetActiveWorkbook();
 				wss = ExcelApp.GetWorksheets();
 				var param = ExcelService.ParseMpParameters(SelectedRange, wb, wss);
-				ExcelServiceBase.DispalyParameterError(param.ParameterError, SelectedRange);
+				ExcelServiceBase.DispalyParameterError(param.ParameterError, SelectedRange, true);
 				timeSeriesForm = new MarketplaceTimeSeries(param);
 				timeSeriesForm.ShowDialog();
 				DisableMenubarsButtons(SelectedRange);
@@ -3005,7 +3003,7 @@ namespace CommodityAddIn
                 SetSelectedRange();
                 DisableMenubarsButtons(SelectedRange);
                 if(IsSrEntitled)
-                    ShowLaunchUi(AddinConstants.Functions.Series);
+                    ShowLaunchUi(AddinConstants.Functions.LIMSR);
             }
             catch(Exception e)
             {
@@ -3022,7 +3020,7 @@ namespace CommodityAddIn
             {
                 SetSelectedRange();
                 DisableMenubarsButtons(SelectedRange);
-                if (IsSrEntitled) ShowLaunchUi(AddinConstants.Functions.CurveSurface);
+                if (IsSrEntitled) ShowLaunchUi(AddinConstants.Functions.LIMCS);
             }
             catch(Exception e)
             {
@@ -3042,7 +3040,7 @@ namespace CommodityAddIn
                 // The Formula and Query builders are gated on IsSrEntitled here, while the ribbon
                 // enables them by IsFxEntitled and IsQrEntitled.
                 if (IsSrEntitled)
-                    ShowLaunchUi(AddinConstants.Functions.Formula);
+                    ShowLaunchUi(AddinConstants.Functions.LIMFX);
             }
             catch (Exception e)
             {
@@ -3120,7 +3118,7 @@ namespace CommodityAddIn
                 _mainWinViewModel.InitializeFromCell(selectedFunction);
             }
             WPFHelper.MainWinViewModel = _mainWinViewModel;
-            var winLocaltionProps = new SaveWindowProperties();
+            var winLocaltionProps = new MIMICWPFLib.Properties.Settings();
 
             // A saved position of exactly 300,300 is treated as having no saved position, so the
             // window is centred over Excel.

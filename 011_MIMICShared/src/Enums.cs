@@ -39,7 +39,20 @@ namespace MIMICShared
         /// <summary>
         /// Refresh the workbook associated with the specified cell.
         /// </summary>
-        RefreshOneWorkbook
+        RefreshOneWorkbook,
+
+        /// <summary>
+        /// Refresh the selected cells.
+        /// </summary>
+        OnButtonClick,
+
+        // The ribbon (010) sets the mode under the names on the left; the request cache (002)
+        // and the refresh window (006) read it under the names on the right, so each name
+        // stands for one of the four modes above.
+        RefreshOneCell = OnButtonClick, RefreshCell = OnButtonClick, NORMAL = OnButtonClick,
+        RefreshOneSheet = RefreshActiveSheet, RefreshSheet = RefreshActiveSheet,
+        RefreshByWorksheet = RefreshActiveSheet, SHEET = RefreshActiveSheet, SILENT = RefreshActiveSheet,
+        RefreshAll = RefreshOneWorkbook, RefreshWorkbook = RefreshOneWorkbook, FORCED = RefreshOneWorkbook
     }
 
     /// <summary>
@@ -71,5 +84,32 @@ namespace MIMICShared
         /// CS first, then SR
         /// </summary>
         CSSR
+    }
+
+    /// <summary>
+    /// Update frequencies of real-time quotes, in seconds (RTDHelper.UpdateFrequency).
+    /// </summary>
+    public enum UPDATE_FREQUENCY
+    {
+        /// <summary>
+        /// Every 30 minutes, the frequency with no marketplace account.
+        /// </summary>
+        TWICE_AN_HOUR = 1800
+    }
+
+    /// <summary>
+    /// The sections of the connection setup window (ServerSettingViewModel.TabIndex).
+    /// </summary>
+    public enum SETTING_TAB_INDEX
+    {
+        /// <summary>
+        /// Marketplace (real-time data) connections.
+        /// </summary>
+        MARKETPLACE = 0,
+
+        /// <summary>
+        /// Market data server (historical data) connections.
+        /// </summary>
+        MDATA = 1
     }
 }

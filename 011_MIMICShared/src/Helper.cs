@@ -26,6 +26,7 @@ using Newtonsoft.Json.Linq;
 using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Enums;
 using NetOffice.OfficeApi;
+using static Unity.UnityContainerExtensions;
 using Utilities;
 using Utilities.Environmental;
 using Utilities.Logging;
@@ -234,7 +235,7 @@ namespace MIMICShared
                 }
                 else
                 {
-                    Range firstFound = sheet.GetCells().InvokeMethodOnUsCulture("Find", new object[] { "*", sheet.GetCell(1, 1), null, null, XlSearchOrder.xlRows, XlSearchDirection.xlNext, null, null, null }) as Range;
+                    Range firstFound = sheet.GetCells().InvokeMethodOnUsCulture("Find", new object[] { "*", sheet.GetCell(1, 1), null, null, XlSearchOrder.xlByRows, XlSearchDirection.xlNext, null, null, null }) as Range;
                     if (firstFound != null)
                     {
                         firstRow = firstFound.GetRow();
@@ -244,7 +245,7 @@ namespace MIMICShared
 
                 // Searching backwards from no anchor wraps to the sheet end, giving the last
                 // non-empty cell by rows.
-                Range lastFound = sheet.GetCells().InvokeMethodOnUsCulture("Find", new object[] { "*", null, null, null, XlSearchOrder.xlRows, XlSearchDirection.xlPrevious, null, null, null }) as Range;
+                Range lastFound = sheet.GetCells().InvokeMethodOnUsCulture("Find", new object[] { "*", null, null, null, XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious, null, null, null }) as Range;
                 long lastRow = 1;
                 int lastCol = 1;
                 if (lastFound != null)
@@ -2175,7 +2176,7 @@ namespace MIMICShared
         /// <param name="password"></param>
         /// <param name="rtdSaveAuth"></param>
         /// <returns></returns>
-        public static void GetIsCreateFeedAuthenticated(string username, string password, bool rtdSaveAuth)
+        public static void GetIsCreateFeedAuthenticated(string username, string password, bool rtdSaveAuth = false)
         {
             var strUrl = RTDHelper.URL_BASE + "users/" + username + "/features";
             // Reset first, so a timeout or any failure leaves the flag false.

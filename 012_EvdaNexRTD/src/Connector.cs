@@ -8,6 +8,7 @@ using Cometd.Common;
 using System.ComponentModel;
 using System.Net;
 using Utilities;
+using TORNERO.MarketPlace;
 
 namespace EvdaNex.RTD
 {

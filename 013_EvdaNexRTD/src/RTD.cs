@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Net.Sockets;
+using TORNERO.MarketPlace;
 
 
 namespace EvdaNex.RTD

@@ -27,3 +27,66 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
         void ICommand.Execute(object parameter) => Execute(parameter == null ? default(T) : (T)parameter);
     }
 }
+
+namespace Microsoft.Practices.Composite.Presentation.Commands
+{
+    /// <summary>
+    /// A command that runs every registered command; it can run only when all of them can.
+    /// </summary>
+    public class CompositeCommand : ICommand
+    {
+        private readonly System.Collections.Generic.List<ICommand> _registeredCommands = new System.Collections.Generic.List<ICommand>();
+
+        public event EventHandler CanExecuteChanged;
+
+        /// <summary>A copy, so callers may unregister while walking it.</summary>
+        public System.Collections.Generic.IList<ICommand> RegisteredCommands
+        {
+            get { lock (_registeredCommands) return _registeredCommands.ToArray(); }
+        }
+
+        public virtual void RegisterCommand(ICommand command)
+        {
+            if (command == null) throw new ArgumentNullException(nameof(command));
+            lock (_registeredCommands)
+            {
+                if (_registeredCommands.Contains(command)) return;
+                _registeredCommands.Add(command);
+            }
+            command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
+            OnCanExecuteChanged();
+        }
+
+        public virtual void UnregisterCommand(ICommand command)
+        {
+            bool removed;
+            lock (_registeredCommands) removed = _registeredCommands.Remove(command);
+            if (!removed) return;
+            command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
+            OnCanExecuteChanged();
+        }
+
+        public virtual bool CanExecute(object parameter)
+        {
+            var commands = RegisteredCommands;
+            if (commands.Count == 0) return false;
+            foreach (var command in commands)
+            {
+                if (!command.CanExecute(parameter)) return false;
+            }
+            return true;
+        }
+
+        public virtual void Execute(object parameter)
+        {
+            foreach (var command in RegisteredCommands)
+            {
+                command.Execute(parameter);
+            }
+        }
+
+        private void OnRegisteredCommandCanExecuteChanged(object sender, EventArgs e) => OnCanExecuteChanged();
+
+        protected virtual void OnCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    }
+}

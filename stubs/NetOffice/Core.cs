@@ -1,57 +1,20 @@
 // Stand-in for NetOffice's core (NetOffice.dll): COMObject, Settings and Factory, over an in-memory Excel model.
 using System;
-using System.Collections.Generic;
 
 namespace NetOffice
 {
-    /// <summary>Base of every object-model wrapper. Here it wraps an in-memory object, not a COM proxy.</summary>
+    /// <summary>Base of every object-model wrapper. Here the wrappers stand over in-memory objects and hold no COM
+    /// proxies, so disposing one only marks it disposed and there are no child proxies to release.</summary>
     public class COMObject : IDisposable
     {
-        private readonly List<COMObject> _children = new List<COMObject>();
+        public COMObject(COMObject parentObject, object comProxy) { }
 
-        public COMObject() { }
-
-        public COMObject(COMObject parentObject, object comProxy)
-        {
-            ParentObject = parentObject;
-            UnderlyingObject = comProxy;
-            parentObject?.AddChild(this);
-        }
-
-        public COMObject ParentObject { get; private set; }
-        public object UnderlyingObject { get; protected set; }
         public bool IsDisposed { get; private set; }
-        public bool IsCurrentlyDisposing { get; private set; }
+        public bool IsCurrentlyDisposing => false;
 
-        public event Action<COMObject> OnDispose;
+        public void DisposeChildInstances() { }
 
-        internal void AddChild(COMObject child)
-        {
-            lock (_children) _children.Add(child);
-        }
-
-        public void DisposeChildInstances()
-        {
-            COMObject[] children;
-            lock (_children) { children = _children.ToArray(); _children.Clear(); }
-            foreach (var child in children) child.Dispose();
-        }
-
-        public virtual void Dispose()
-        {
-            if (IsDisposed || IsCurrentlyDisposing) return;
-            IsCurrentlyDisposing = true;
-            OnDispose?.Invoke(this);
-            DisposeChildInstances();
-            ParentObject?.RemoveChild(this);
-            IsCurrentlyDisposing = false;
-            IsDisposed = true;
-        }
-
-        private void RemoveChild(COMObject child)
-        {
-            lock (_children) _children.Remove(child);
-        }
+        public virtual void Dispose() => IsDisposed = true;
     }
 
     /// <summary>Global switches of the wrapper library.</summary>
@@ -64,7 +27,6 @@ namespace NetOffice
     /// <summary>Wrapper type registry; the in-memory model needs no registration.</summary>
     public static class Factory
     {
-        public static bool IsInitialized { get; private set; }
-        public static void Initialize() { IsInitialized = true; }
+        public static void Initialize() { }
     }
 }

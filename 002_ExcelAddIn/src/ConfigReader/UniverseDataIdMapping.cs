@@ -7,8 +7,6 @@ using ExcelAddIn.Utils;
 using System.Collections.Concurrent;
 using static ExcelAddIn.Utils.ExcelDatapoints;
 using Utilities;
-using static ExcelAddIn.DataHelper;
-using MIMICShared.Helpers;
 
 namespace ExcelAddIn.ConfigReader
 {

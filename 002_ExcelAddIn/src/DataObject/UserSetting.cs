@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Xml.Linq;
 using ExcelAddIn.Utils;
-using QUATEDORShared;
+using MIMICShared;
 using Newtonsoft.Json.Linq;
 using Utilities;
 

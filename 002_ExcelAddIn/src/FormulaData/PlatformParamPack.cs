@@ -8,9 +8,9 @@ using ExcelAddIn.DataObject;
 using Google.ProtocolBuffers;
 using MIMICShared;
 using MIMICShared.Model;
-using ParaVecTrans.Types; //NECESSARY for IXTEVIK related trans.
+using static ExcelAddIn.FormulaData.ParaVecTrans.Types; //NECESSARY for IXTEVIK related trans.
 
-using PlatformParaTrans = ParaVecTrans.Types.PlatformParaTrans;
+using PlatformParaTrans = ExcelAddIn.FormulaData.ParaVecTrans.Types.PlatformParaTrans;
 
 namespace ExcelAddIn.FormulaData
 {

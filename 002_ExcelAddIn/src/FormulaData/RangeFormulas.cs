@@ -6,7 +6,6 @@ namespace ExcelAddIn.FormulaData
     using System.Collections.Generic;
     using MIMICShared;
     using ExcelAddIn.Utils;
-    using static ExcelAddIn.Utils.ExcelUtils;
     using System.Linq;
 
     /// <summary>

@@ -1,11 +1,9 @@
 using System;
 using ExcelDna.Integration;
-using MstarCommodityShared;
 using MIMICShared;
 using System.Drawing;
 using ExcelAddIn.DataObject;
 using ExcelAddIn.Utils;
-using ExcelAddIn.Term;
 using System.Globalization;
 
 namespace ExcelAddIn.FormulaData

@@ -1,6 +1,6 @@
 using ExcelAddIn.Automation;
 using ExcelAddIn.Utils;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using Newtonsoft.Json;
 using System;

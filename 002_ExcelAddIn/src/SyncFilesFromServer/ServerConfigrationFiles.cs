@@ -136,7 +136,7 @@ namespace ExcelAddIn.SyncFilesFromServer
                 // stops the copy loop; the error is logged.
                 foreach (FileSystemInfo system in dir.GetFileSystemInfos())
                 {
-                    File.Copy(system.FullName, targetFolder + @"\" + system.Name, true);
+                    File.Copy(system.FullName, Path.Combine(targetFolder, system.Name), true);
                 }
             }
             catch (Exception e)

@@ -36,7 +36,7 @@ namespace ExcelAddIn.UI
         }
     }
 
-    public partial class UIMLogin : Form
+    public partial class UIMLogin : WebSiteForm
     {
         private System.ComponentModel.IContainer components;
         private Microsoft.Web.WebView2.WinForms.WebView2 webView;

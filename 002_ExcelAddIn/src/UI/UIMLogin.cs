@@ -20,7 +20,7 @@ using MIMICShared.Model;
 
 namespace ExcelAddIn.UI
 {
-    public partial class UIMLogin : Form
+    public partial class UIMLogin : WebSiteForm
     {
         private string url = "";
         IObservable<CoreWebView2Environment> webView2EnvironmentObservable = WebView2Until.CreateWebView2EnvironmentObservable();

@@ -1,10 +1,10 @@
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
 using System.Web;
-using ExcelAddIn.UI.Login;
 using ExcelAddIn.Utils;
 using Microsoft.Web.WebView2.Core;
 using System.Reactive;
@@ -21,6 +21,11 @@ namespace ExcelAddIn.UI
         public static bool HasErrorDialog { get; set; }
 
         /// <summary>
+        /// Milliseconds the hidden login page may take before it is closed.
+        /// </summary>
+        public const int LOGIN_TIME_OUT = 60000;
+
+        /// <summary>
         /// Only one error dialog at a time; later calls are dropped until DoNormalWork clears
         /// HasErrorDialog when its dialog closes.
         /// </summary>
@@ -35,7 +40,7 @@ namespace ExcelAddIn.UI
             StringBuilder url = new StringBuilder();
 
             // LimitationError gets its own page; every other code shares the common error page.
-            if (errorcode == (int)Pelvefen.M5.Commodity.Common.ErrorCode.LimitationError)
+            if (errorcode == (int)FormulaData.ErrorCode.LimitationError)
             {
                 url.Append(XMLSetting.getErrorPage());
             }

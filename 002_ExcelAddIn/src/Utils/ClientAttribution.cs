@@ -1,8 +1,9 @@
+using Unity;
 using System;
 using System.IO;
 using Utilities.Environmental;
 using Utilities.Proxy;
-using Utilities.UnityUtils;
+using static Utilities.UnityUtils;
 
 namespace ExcelAddIn.Utils
 {
@@ -138,7 +139,7 @@ namespace ExcelAddIn.Utils
 				SyncFilesFromServer.ServerConfigrationFiles.DownloadConfigFileFromServer();
 				ExcelDatapoints.GetInstance();
 				Financial.GetInstance();
-				ConfigReader.UniverseDataIdMapping.GetInstance();
+				ExcelAddIn.ConfigReader.UniverseDataIdMapping.GetInstance();
 				MIMICShared.Helper.LogDebug("InitConfigureFile...End");
 			});
 			InitConfigThread.Start();
@@ -166,7 +167,7 @@ namespace ExcelAddIn.Utils
 			if (!string.IsNullOrEmpty(downloadUrl))
 			{
 				MIMICShared.Helper.LogDebug("Begin getting zip file...");
-				string text = System.IO.Path.Combine(UnityContainer.Resolve<IEnvironmentUtils>().GetPathFromEnv(), XMLSetting.SETTING_FOLDER);
+				string text = System.IO.Path.Combine(Utilities.UnityUtils.UnityContainer.Resolve<IEnvironmentUtils>().GetPathFromEnv(), XMLSetting.SETTING_FOLDER);
 				if (!System.IO.Directory.Exists(text))
 				{
 					System.IO.Directory.CreateDirectory(text);
@@ -311,6 +312,23 @@ namespace ExcelAddIn.Utils
 				return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// The same for a cookie string "name=value; name=value".
+		/// </summary>
+		public static bool SetValidCookie(string cookies)
+		{
+			System.Collections.Generic.Dictionary<string, string> map = new System.Collections.Generic.Dictionary<string, string>();
+			foreach (string cookie in (cookies ?? "").Split(';'))
+			{
+				int pos = cookie.IndexOf('=');
+				if (pos > 0)
+				{
+					map[cookie.Substring(0, pos).Trim()] = cookie.Substring(pos + 1).Trim();
+				}
+			}
+			return SetValidCookie(map);
 		}
 
 		public static string GetToken()

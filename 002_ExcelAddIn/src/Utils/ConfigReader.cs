@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
-using QUATEDORShared;
+using MIMICShared;
 using Utilities;
 using System.Linq;
 

@@ -7,6 +7,7 @@ using System.Xml.Schema;
 using System.Collections.Generic;
 
 using ExcelAddIn.DataObject;
+using QuickReturn = Utilities.RetType;
 
 namespace ExcelAddIn.Utils
 {

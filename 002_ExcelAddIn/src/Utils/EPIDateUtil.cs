@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Utilities;
+using ExcelAddIn.UI.Investments.Models;
 
 namespace ExcelAddIn.Utils
 {
@@ -129,7 +130,7 @@ namespace ExcelAddIn.Utils
             return false;
         }
 
-        public static void MoveDashcodeDate(ref DateTime from, string dashcodeFreq, int sign, int count, bool skipWeekend)
+        public static void MoveDashcodeDate(ref DateTime from, string dashcodeFreq, int sign, int count, bool skipWeekend = true)
         {
             // A zero sign counts as moving backward for the weekend skip.
             bool fro = (sign <= 0);

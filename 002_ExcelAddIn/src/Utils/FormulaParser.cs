@@ -530,7 +530,7 @@ namespace ExcelAddIn.Utils
         {
             switch (purpose)
             {
-                case FormulaParserPurpose.ADDITIONAL_FORMULA_PARAMETER:
+                case FormulaParserPurpose.FORM_JSON:
                     formulaJson = formJson();
                     break;
                 case FormulaParserPurpose.CHECK_START_DATE_REFERENCE:

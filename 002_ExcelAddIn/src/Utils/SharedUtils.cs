@@ -4,8 +4,6 @@ using System;
 using System.Xml.Linq;
 
 using MIMICShared;
-using VelteroCommodityShared;
-using ExcelAddIn.Asset;
 
 #endregion
 
@@ -16,10 +14,10 @@ namespace ExcelAddIn.Utils
         public static string getModuleFileName()
         {
             var mdlName = AppDomain.CurrentDomain.BaseDirectory;
-            // Ensures a trailing backslash so callers can append a file name directly.
-            if (!mdlName.EndsWith("\\"))
+            // Ensures a trailing separator so callers can append a file name directly.
+            if (!mdlName.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
-                mdlName += "\\";
+                mdlName += System.IO.Path.DirectorySeparatorChar;
             }
             return mdlName.ToString();
         }

@@ -10,7 +10,7 @@ namespace ExcelAddIn.Utils
     /// Singleton that reads UIOptions.xml once into two maps per option: translated text to value,
     /// and value to text.
     /// </summary>
-    class UIOptions : XmlHandle
+    public class UIOptions : XmlHandle
     {
         private static UIOptions _instance = new UIOptions();
 

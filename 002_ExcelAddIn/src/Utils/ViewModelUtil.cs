@@ -1,6 +1,5 @@
 using ExcelAddIn.FormulaData;
 using ExcelAddIn.UI.Investments.Models;
-using ExcelAddIn.UI.Investments.Util;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MIMICShared;

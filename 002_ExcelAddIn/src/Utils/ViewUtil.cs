@@ -1,9 +1,7 @@
 using ExcelAddIn.FormulaData;
 using ExcelAddIn.UI.EconomicData.Views;
 using ExcelAddIn.UI.Investments;
-using ExcelAddIn.UI.Investments.Features;
 using ExcelAddIn.UI.Investments.Models;
-using ExcelAddIn.UI.Investments.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using Unity;
 using System;
 using System.IO;
 using System.Xml.Linq;
@@ -6,13 +7,10 @@ using System.Globalization;
 using MIMICShared;
 using MIMICShared.Model;
 using Utilities.Environmental;
-using Utilities.UnityUtils;
-using Utilities.Storage;
+using Utilities;
 using NetOffice.ExcelApi;
 using System.Web.UI.WebControls;
 using System.Security.Policy;
-using ExcelAddIn.Services;
-using MIMICShared.Agent;
 
 namespace ExcelAddIn.Utils {
 	/// <summary>
@@ -25,7 +23,7 @@ namespace ExcelAddIn.Utils {
 		/// The name is relative, so Path.Combine joins it under the app-data and add-in folders
 		/// rather than the working directory.
 		/// </summary>
-		private static string fileName = ".\\setting\\VelteroConfig.xml";
+		private static string fileName = Path.Combine(SETTING_FOLDER, "VelteroConfig.xml");
 	    private static int _zipIntallVer = 1;
 	    private static string _resetPasswordUrl = "";
 

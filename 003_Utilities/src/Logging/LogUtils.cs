@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.Text;
-using Utilities.Misc;
 using MethodBase = System.Reflection.MethodBase;
 
 namespace Utilities.Logging

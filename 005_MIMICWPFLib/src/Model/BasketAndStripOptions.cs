@@ -1,6 +1,6 @@
 using MIMICShared.ViewModel;
 using MIMICShared.Model;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using System;
 using System.Collections.Generic;

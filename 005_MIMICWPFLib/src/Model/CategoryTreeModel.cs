@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using MIMICShared.Images;
 using MIMICShared.Model;

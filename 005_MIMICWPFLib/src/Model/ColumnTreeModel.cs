@@ -5,7 +5,7 @@ namespace MIMICWPFLib.Model
     using MIMICShared.Images;
     using MIMICShared.Model;
     using Microsoft.Practices.Composite.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -2,7 +2,7 @@ using MIMICShared.Model;
 using MIMICShared.ViewModel;
 using MIMICWPFLib.Infrastructure;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using static Utilities.AddinConstants;
 using Utilities;

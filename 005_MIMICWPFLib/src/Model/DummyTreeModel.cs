@@ -1,5 +1,5 @@
 using MIMICShared.Model;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.ObjectModel;
 using static Utilities.AddinConstants;
 

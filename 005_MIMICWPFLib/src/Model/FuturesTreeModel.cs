@@ -3,7 +3,7 @@ using MIMICShared.Model;
 using MIMICShared.Services;
 using MIMICWPFLib.Infrastructure;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -3,7 +3,7 @@ using MIMICShared.Images;
 using MIMICShared.Model;
 using MIMICWPFLib.Infrastructure;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Diagnostics;
 using System.Text;

@@ -10,7 +10,7 @@ using System.Threading;
 using System.Windows.Threading;
 using static Utilities.AddinConstants;
 using System.Xml.Serialization;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace MIMICWPFLib.Model
 {    

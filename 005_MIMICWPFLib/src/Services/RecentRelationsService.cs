@@ -12,7 +12,7 @@ namespace MIMICWPFLib.Services
     using MIMICShared.Model;
     using MIMICShared.Services;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using Utilities;
 

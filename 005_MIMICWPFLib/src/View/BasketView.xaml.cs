@@ -79,7 +79,7 @@ namespace MIMICWPFLib.View
  			// Column widths saved from an earlier session are restored here. DGMouseUpEvent writes
  			// them back after each mouse-up on the grid, which also catches header drags that
  			// resize a column.
- 			SaveWindowProperties windowProperties = new SaveWindowProperties();
+ 			MIMICWPFLib.Properties.Settings windowProperties = new MIMICWPFLib.Properties.Settings();
 			this.symbol.Width = new DataGridLength(windowProperties.BaskSymbolWidth);
 			this.description.Width = new DataGridLength(windowProperties.BaskDescriptionWidth);
 			this.column.Width = new DataGridLength(windowProperties.BaskColumnWidth);
@@ -389,7 +389,7 @@ namespace MIMICWPFLib.View
 		private void DGMouseUpEvent(object sender, MouseButtonEventArgs e)
 		{
 			// Save the column widths of datagrid 
-			var saveWindowProperties = new SaveWindowProperties()
+			var saveWindowProperties = new MIMICWPFLib.Properties.Settings()
 			{
 				BaskSymbolWidth = symbol.ActualWidth,
 				BaskDescriptionWidth = description.ActualWidth,

@@ -1,6 +1,8 @@
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using DataGridLength = Microsoft.Windows.Controls.DataGridLength;
 using Microsoft.Windows.Controls;
 using MIMICShared.Model;
 using MIMICWPFLib.Infrastructure;
@@ -19,7 +21,7 @@ namespace MIMICWPFLib.View
             // Stored panel state and date column width are applied after InitializeComponent,
             // since the controls exist only from then on.
             InitializeComponent();
-            var swp = new SaveWindowProperties();
+            var swp = new MIMICWPFLib.Properties.Settings();
             ColumnExpander.IsExpanded = swp.ShowColumnData;
             dateColumn.Width = new DataGridLength(swp.DateColumnWidth);
         }
@@ -66,7 +68,7 @@ namespace MIMICWPFLib.View
 
         private void ExpandedEvent(object sender, RoutedEventArgs e)
         {
-            var swp= new SaveWindowProperties {ShowColumnData = true};
+            var swp= new MIMICWPFLib.Properties.Settings {ShowColumnData = true};
             swp.Save();
             // Subscribers learn the expander state at once; the saved value is what a newly built
             // view reads.
@@ -75,7 +77,7 @@ namespace MIMICWPFLib.View
 
         private void CollapsedEvent(object sender, RoutedEventArgs e)
         {
-            var swp = new SaveWindowProperties {ShowColumnData = false};
+            var swp = new MIMICWPFLib.Properties.Settings {ShowColumnData = false};
             swp.Save();
             ColumnDataPreview.EventAggregator.GetEvent<ExpanderStatusEvent>().Publish(false);
         }
@@ -84,7 +86,7 @@ namespace MIMICWPFLib.View
         {
             // The width is saved on every mouse-up in the grid, so a column resize is kept even
             // without a separate resize event.
-            var swp = new SaveWindowProperties {DateColumnWidth = dateColumn.ActualWidth};
+            var swp = new MIMICWPFLib.Properties.Settings {DateColumnWidth = dateColumn.ActualWidth};
             swp.Save();
         }
     }

@@ -24,7 +24,7 @@ namespace MIMICWPFLib.View
         public RecentRelations()
         {
             InitializeComponent();
-            SaveWindowProperties relColWidths = new SaveWindowProperties();
+            MIMICWPFLib.Properties.Settings relColWidths = new MIMICWPFLib.Properties.Settings();
             
             // descColumn is the last column on the grid
             descColumn.Width = new Microsoft.Windows.Controls.DataGridLength(relColWidths.RelDescColWidth);                                             
@@ -163,7 +163,7 @@ namespace MIMICWPFLib.View
         /// <param name="e"></param>
         private void DgMouseUpEvent(object sender, MouseButtonEventArgs e)
         {        
-                SaveWindowProperties rcw = new SaveWindowProperties();
+                MIMICWPFLib.Properties.Settings rcw = new MIMICWPFLib.Properties.Settings();
                 rcw.RelDescColWidth = descColumn.ActualWidth;
                 rcw.Save(); 
         }

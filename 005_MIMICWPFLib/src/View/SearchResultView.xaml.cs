@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using MIMICShared;
 using MIMICShared.Model;
-using MIMICWPFLib.Controls;
 using MIMICWPFLib.ViewModel;
 
 namespace MIMICWPFLib.View

@@ -1,6 +1,5 @@
 using MIMICWPFLib.Model;
 using MIMICShared;
-using MIMICWPFLib.Shared.Util;
 using MIMICShared.Images;
 
 namespace MIMICWPFLib.ViewModel

@@ -2,7 +2,7 @@ using MIMICShared;
 using MIMICShared.Model;
 using MIMICShared.Services;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,7 @@ using MIMICShared.Model;
 using MIMICShared.Services;
 
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using MIMICWPFLib.Infrastructure;
 using MIMICWPFLib.Services;

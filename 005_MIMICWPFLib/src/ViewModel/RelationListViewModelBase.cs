@@ -5,10 +5,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Threading;
 
-using Microsoft.Practices.Composite.Commands;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using MIMICShared;
 using MIMICShared.Model;

@@ -5,7 +5,7 @@ using MIMICWPFLib.Infrastructure;
 using MIMICWPFLib.Model;
 using MIMICWPFLib.Services;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

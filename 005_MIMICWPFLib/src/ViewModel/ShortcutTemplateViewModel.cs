@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using MIMICShared.Model;
 using MIMICShared.Services;
@@ -294,7 +294,7 @@ namespace MIMICWPFLib.ViewModel
                 return;
             }
 
-            var item = ShortcutRelationItem.BuildItem(new ShortcutItemParams { rel = relation, xmimtype = relation.type });
+            var item = ShortcutRelationItem.BuildItem(new ShortcutItemParams { rel = relation, xmimtype = (ShortcutItemType)relation.type });
             item.InitTreeModel(Dispatcher);
             AddCommon(item);
         }

@@ -13,7 +13,7 @@ namespace MIMICWPFLib.ViewModel
     using MIMICShared.Services;
 
     using Microsoft.Practices.Composite.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using Model;
 
@@ -366,6 +366,25 @@ namespace MIMICWPFLib.ViewModel
             }; 
             // Make sure we only bring back required properties
             this.RelService.GetRelInfo(TOP_RELATION, reqData, this.BuildRootComplete);
+        }
+
+        /// <summary>
+        /// Synchronous form of BuildRoot, used by the tree refresh: the root nodes are rebuilt
+        /// before the caller re-opens the selected path.
+        /// </summary>
+        public void BuildRootSync()
+        {
+            var reqData = new RelInfoRequestData
+            {
+                ShowDescription = true,
+                ShowPath = true,
+                ShowChildren = true
+            };
+            relInfoPack pack = this.RelService.GetRelInfoSync(TOP_RELATION, reqData);
+            if (pack != null && pack.RelInfo != null && pack.RelInfo.Count > 0)
+            {
+                this.BuildRootCompleteSync(pack.RelInfo[0]);
+            }
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace MIMICWPFLib.ViewModel
     using System.ComponentModel;
     using System.Diagnostics;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using Utilities;
 

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using MIMICShared;
 using MIMICShared.Model;
-using Pelvefen.Commodity.xL.Market.Data;
 using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Enums;
 using Utilities;

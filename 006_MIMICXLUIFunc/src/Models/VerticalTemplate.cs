@@ -9,7 +9,7 @@ using MIMICShared.Model;
 using NetOffice.ExcelApi;
 using NetOffice.ExcelApi.Enums;
 using System.Runtime.InteropServices;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Threading;
 using MIMICXLUIFunc.ViewModel;
 using ExcelDna.Integration;

@@ -1,4 +1,4 @@
-namespace MelnoRa.UI
+namespace MelnoRa.Model
 {
     /// <summary>
     /// States of the upload progress bar

@@ -1,4 +1,4 @@
-using MIMUploadAddIn.UI;
+using MelnoRa.UI;
 
 namespace MelnoRa.UI
 {
@@ -32,7 +32,7 @@ namespace MelnoRa.UI
         {
             this.progressBar1 = new System.Windows.Forms.ProgressBar();
             this.progressbarstatus = new System.Windows.Forms.Label();
-            this.customProgressBar1 = new MIMUploadAddIn.UI.CustomProgressBar();
+            this.customProgressBar1 = new MelnoRa.UI.CustomProgressBar();
             this.SuspendLayout();
             // 
             // progressBar1

@@ -1,5 +1,5 @@
 using MelnoRa.Model;
-using MIMUploadAddIn.UI;
+using MelnoRa.UI;
 using System.Drawing;
 using System.Windows.Forms;
 

@@ -1,3 +1,4 @@
+using Unity;
 using SelraVik.Models;
 using SelraVik.MPTimeSeries.Class;
 using SelraVik.Utils;

@@ -1,3 +1,4 @@
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -9,6 +9,7 @@ using SelraVik.Models;
 using SelraVik.Properties;
 using SelraVik.Utils;
 using SelraVik.MPTimeSeries.Class;
+using SelraVik.Services;
 using Utilities;
 
 namespace SelraVik.Class
@@ -732,7 +733,7 @@ namespace SelraVik.Class
             String[] formulaLetters = new String[previewItem.BasketRowSymbolizedFormulaTokens.Count];
             for (int i = 0; i < previewItem.BasketRowSymbolizedFormulaTokens.Count; i++)
             {
-                if (previewItem.BasketRowSymbolizedFormulaTokens[i].FormulaToken.TokenType == TokenType.Column)
+                if (previewItem.BasketRowSymbolizedFormulaTokens[i].FormulaToken.TokenType == FormulaTokenType.Letter)
                 {
                     formulaLetters[i] = previewItem.BasketRowSymbolizedFormulaTokens[i].FormulaToken.FormulaTokenString;
                 }

@@ -106,7 +106,7 @@ namespace SelraVik.Controls
             }
 
             DataProfileDetailDownloader downloader =
-                new DataProfileDetailDownloader(this.ViewModel.ParentViewModel.Model.Email, this.ViewModel.ParentViewModel.Model.Password, row.GroupName, row.Owner);
+                new DataProfileDetailDownloader(this.ViewModel.ParentViewModel.Model.Email, this.ViewModel.ParentViewModel.Model.Password, row.GroupName, row.Owner, null);
             // The query is synchronous, so the UI thread waits until the download has finished.
             downloader.QuerySynchronously();
             string profileApi = downloader.GetProfileAPI();

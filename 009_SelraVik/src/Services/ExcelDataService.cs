@@ -1354,7 +1354,7 @@ namespace SelraVik.Services
             // Each part is always written, with "|Default" for unset ones, and trailing defaults
             // are cut afterwards. E.g. TimeAvg, USD, none gives "|Default|USD|Default", trimmed to
             // "|Default|USD"; a middle default stays.
-            if (timeAverageUnit != TimeAverageUnit.TimeAvg)
+            if (timeAverageUnit != TimeAverageUnit.Default)
             {
                 columnName.Append('|').Append(timeAverageUnit);
             }
@@ -1487,7 +1487,7 @@ namespace SelraVik.Services
             try
             {
                 var timeAverageUnit = row.TimeAverageUnit;
-                if (timeAverageUnit != TimeAverageUnit.TimeAvg)
+                if (timeAverageUnit != TimeAverageUnit.Default)
                 {
                     buf.Append('|').Append(timeAverageUnit);
                 }

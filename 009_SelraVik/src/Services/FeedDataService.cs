@@ -52,7 +52,7 @@ namespace SelraVik.Services
         {
 
             // for keys not set. sign the feeds as all keys.
-            List<FeedFields> keyList = MemoryCacheHelper.GetFeedColumnList(feedName);
+            List<FeedFields> keyList = (List<FeedFields>)MemoryCacheHelper.GetFeedColumnList(feedName);
             // With no key columns the feed has one unkeyed series, so the total is set to 1 and no
             // key request is made.
             if (keyList == null || keyList.Count == 0)
@@ -61,7 +61,7 @@ namespace SelraVik.Services
                 return;
             }
 
-            var feedColumnValuesList = MemoryCacheHelper.GetFeedKeyValuesFromCacheForPage(feedName, page, filter);
+            var feedColumnValuesList = (List<FeedKeyValueOneSet>)MemoryCacheHelper.GetFeedKeyValuesFromCacheForPage(feedName, page, filter);
             if (feedColumnValuesList == null)
             {
                 feedColumnValuesList = new List<FeedKeyValueOneSet>();
@@ -175,7 +175,7 @@ namespace SelraVik.Services
             {
                 if (feedName == null)
                     return;
-                List<FeedFields> keyList = MemoryCacheHelper.GetFeedColumnList(feedName);
+                List<FeedFields> keyList = (List<FeedFields>)MemoryCacheHelper.GetFeedColumnList(feedName);
                 if (keyList == null || keyList.Count == 0)
                 {
                     // Runs only when no key columns are cached, so the time unit is fetched only

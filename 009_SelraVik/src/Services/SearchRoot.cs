@@ -83,7 +83,7 @@ namespace SelraVik.Services
             }
 
             // A parsed response with no usable entries gives NO_RESULTS rather than an error.
-            _state = _results.Count == 0 ? ResultState.NO_RESULTS : ResultState.OK_WITH_RESULTS;
+            _state = _results.Count == 0 ? ResultState.NO_RESULTS : ResultState.SUCCESS;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using SelraVik.Utils;
 using SelraVik.ViewModels;
 using TORNERO.MarketPlace;
 using MIMICShared;
-using MstarCommodityWPFLib.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EvdaNex.RTD;

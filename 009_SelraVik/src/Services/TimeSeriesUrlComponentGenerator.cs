@@ -1,3 +1,4 @@
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -696,7 +697,7 @@ namespace SelraVik.Services
                 {
                     continue;
                 }
-                string asCsvStr = FormulaRequestGenerator.GenerateAsCsvParameters(item, ",", isFirstSymbolized);
+                string asCsvStr = FormulaRequestGenerator.GenerateAsCsvParameters(item, ",", isFirstSymbolized, false);
                 // A symbol that gives no CSV text does not clear the first flag, so the next
                 // symbol still starts without a separator.
                 if (StringUtil.IsNotNullOrEmpty(asCsvStr))

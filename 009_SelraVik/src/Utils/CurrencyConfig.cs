@@ -5,7 +5,7 @@ using System.Xml;
 using SelraVik.Models;
 namespace SelraVik.Utils
 {
-    public class CurrencyConfig : XmlHandler
+    public class CurrencyConfig : ExcelAddIn.Utils.XmlHandle
     {
         private static CurrencyConfig _instance = null;
         private Dictionary<string, CurrencyObj> opts = new Dictionary<string, CurrencyObj>();
@@ -13,7 +13,7 @@ namespace SelraVik.Utils
         private CurrencyConfig()
         {
             FileName = "Currency.xml";
-            LoadConfigFile();
+            LoadConfiguionFile();
         }
 
         public static CurrencyConfig GetInstance()

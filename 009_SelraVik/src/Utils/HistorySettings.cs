@@ -309,13 +309,13 @@ namespace SelraVik.Utils
             mpCurve.StepType = StepType;
             mpCurve.Caller.MethodIndex = MethodIndex;
             mpCurve.Caller.IsBasicArbitrageFree = Basic;
-            // Index 0 means Fixed. Any other index means rolling, with the Basic flag choosing
-            // between basic and arbitrage-free.
+            // Index 0 means the plain method. Any other index means arbitrage-free, with the Basic flag
+            // choosing between basic and full.
             mpCurve.CurveMethod = (MethodIndex == 0)
-                ? (CurveMethod.Fixed)
+                ? (CurveMethod.PlainArbitrage)
                 : (Basic)
-                    ? (CurveMethod.RollingBasic)
-                    : (CurveMethod.RollingArbitrage);
+                    ? (CurveMethod.ArbitrageFreeBasic)
+                    : (CurveMethod.ArbitrageFree);
 
             // A curve from date at the initial value means no curve dates were saved. The date and
             // report options then keep their current values.
@@ -451,10 +451,10 @@ namespace SelraVik.Utils
             MethodIndex = mpCurve.Caller.MethodIndex;
             Basic = mpCurve.Caller.IsBasicArbitrageFree;
             CurveMethod = (mpCurve.Caller.MethodIndex == 0)
-                ? (CurveMethod.Fixed)
+                ? (CurveMethod.PlainArbitrage)
                 : (Basic)
-                    ? (CurveMethod.RollingBasic)
-                    : (CurveMethod.RollingArbitrage);
+                    ? (CurveMethod.ArbitrageFreeBasic)
+                    : (CurveMethod.ArbitrageFree);
 
             FromDateCurve = mpCurve.dateOpt.FromDateTime;
             ToDateCurve = mpCurve.dateOpt.ToDateTime;

@@ -12,7 +12,7 @@ namespace SelraVik.Utils
     /// formula names; all names are stored trimmed and upper-cased, so callers' text is upper-cased
     /// before comparison.
     /// </summary>
-    public class JSFormulaConfig : XmlHandler
+    public class JSFormulaConfig : ExcelAddIn.Utils.XmlHandle
     {
         private static JSFormulaConfig _instance = null;
         private JSFormula currentJSFormula = null;
@@ -30,7 +30,7 @@ namespace SelraVik.Utils
         private JSFormulaConfig() : base()
         {
             this.FileName = "JSFormulaConfig.xml";
-            this.LoadConfigFile();
+            this.LoadConfiguionFile();
 
             // Display names are only correct once every parameter has been read, so this runs
             // after the whole file is loaded; -1 means no parameter highlighted.

@@ -7,7 +7,7 @@ namespace SelraVik.Utils
     /// <summary>
     /// Singleton that reads the release version and, per product, the list of new feature lines.
     /// </summary>
-    public class NewFeatures : XmlHandler
+    public class NewFeatures : ExcelAddIn.Utils.XmlHandle
     {
         private static NewFeatures _instance = null;
 
@@ -19,7 +19,7 @@ namespace SelraVik.Utils
         private NewFeatures() : base()
         {
             this.FileName = "NewFeatures.xml";
-            this.LoadConfigFile();
+            this.LoadConfiguionFile();
 
         }
 

@@ -10,7 +10,7 @@ namespace SelraVik.Utils
     /// Singleton holding units grouped by type, plus alias-to-name and name-to-type lookups; names
     /// and aliases are upper-cased.
     /// </summary>
-    public class UnitOfMeasureConfig : XmlHandler
+    public class UnitOfMeasureConfig : ExcelAddIn.Utils.XmlHandle
     {
         private static readonly string MASSWEIGHT_TYPE_NAME = "Mass/Weight";
         private static readonly string VOLUME_TYPE_NAME = "Volume";
@@ -41,7 +41,7 @@ namespace SelraVik.Utils
         private UnitOfMeasureConfig() : base()
         {
             this.FileName = "UnitOfMeasure.xml";
-            this.LoadConfigFile();
+            this.LoadConfiguionFile();
         }
 
         public static UnitOfMeasureConfig GetInstance()

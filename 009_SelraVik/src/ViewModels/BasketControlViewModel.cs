@@ -1,3 +1,4 @@
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -431,9 +432,9 @@ namespace SelraVik.ViewModels
             ParentViewModel = parentViewModel;
             // These services must be resolved before Initialize, because SetBasketData uses
             // ConversionUtils for letters and FormulaManager for formulas.
-            ConversionUtils = UnityContainer.Resolve<IConversionUtils>();
+            ConversionUtils = UnityUtils.UnityContainer.Resolve<IConversionUtils>();
 
-            FormulaManager = UnityContainer.Resolve<IFormulaManager>();
+            FormulaManager = UnityUtils.UnityContainer.Resolve<IFormulaManager>();
 
             Initialize(mpTimeSeries, true);
             OptionalFormulas = new ObservableCollection<JSFormula>();

@@ -68,7 +68,7 @@ namespace SelraVik.ViewModels
         {
             FavoriteCurveFeed.GetInstance().LoadFeeds();
             FavoriteRootData.GetInstance().LoadSymbols();
-            Dictionary<string, List<Instrument>> temp = FavoriteCurveFeed.GetInstance().GetAllFavoriteFeed();
+            List<Feed> temp = FavoriteCurveFeed.GetInstance().GetAllFavoriteFeed(false);
 
             return (temp.Count > 0);
         }

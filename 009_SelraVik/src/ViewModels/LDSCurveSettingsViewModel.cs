@@ -361,7 +361,7 @@ namespace SelraVik.ViewModels
                 if (feedList == null)
                     return feedNames;
 
-                Dictionary<string, List<Feed>> sourceFeedsMap = ExcelDataServiceBase.PopulateSourcesFeeds(feedList);
+                SortedList<string, List<Feed>> sourceFeedsMap = ExcelDataServiceBase.PopulateSourcesFeeds(feedList);
                 // The indexer throws for an unknown source; the catch below logs it, shows the
                 // message and returns the empty list.
                 List<Feed> feeds = sourceFeedsMap[source];

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Mvvm;
 using SelraVik.Utils;
+using ExcelAddIn.Utils;
 
 namespace SelraVik.ViewModels
 {

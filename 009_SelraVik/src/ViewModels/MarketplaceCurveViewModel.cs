@@ -1331,7 +1331,7 @@ namespace SelraVik.ViewModels
                 
                 foreach (IFormulaTokenSymbolized formulaToken in row.BasketRowSymbolizedFormulaTokens)
                 {
-                    if (formulaToken.FormulaToken.TokenType == FormulaTokenType.SymbolizedFormula)
+                    if (formulaToken.FormulaToken.TokenType == FormulaTokenType.Letter)
                     {
                         // The token text is refreshed from the letter of the row it was linked to,
                         // and the link is then re-resolved from that letter in the current list. A

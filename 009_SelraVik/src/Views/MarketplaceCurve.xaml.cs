@@ -1,3 +1,4 @@
+using Unity;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
@@ -51,7 +52,7 @@ namespace SelraVik.Views
             }
             catch (Exception e)
             {
-                Logging.LogUtils.LogError(e);
+                Utilities.Logging.LogUtils.LogError(e);
                 throw;
             }
         }

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using DevExpress.Xpf.Grid;
 using Utilities.Logging;
-using Pelvefen.ExcelIntegration.MXL;
 
 
 namespace SelraVik.Views
@@ -121,7 +120,7 @@ namespace SelraVik.Views
             }
             catch (Exception ex)
             {
-                ex.LogError();
+                LogUtils.LogError(ex);
                 // SetMouseCursor(false) posts through the Dispatcher, so the cursor override is
                 // cleared only after the rethrow has unwound the constructor.
                 SetMouseCursor(false);

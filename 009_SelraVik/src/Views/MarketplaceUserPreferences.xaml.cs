@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Ionic.Zip;
 using SelraVik.Utils;
 using System.Xml.Serialization;
-using Pelvefen.ExcelIntegration.MXL;
 
 namespace SelraVik.Views
 {

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using System.Windows;
 using System.Reflection.Emit;
 using NetOffice.OfficeApi;
-using NetOffice.ExcelApi.Tools;
 using Excel = NetOffice.ExcelApi;
 using Unity;
 using System.Windows.Interop;

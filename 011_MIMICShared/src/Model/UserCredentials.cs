@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using Unity;
 using Utilities;
 using EvdaNex.RTD;
 using System.Linq;

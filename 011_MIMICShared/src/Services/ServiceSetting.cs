@@ -36,12 +36,12 @@ namespace MIMICShared.Services
         {
             get
             {
-                string uri = Utilities.Helper.Url4Uploader;
+                string uri = Helper.Url4Uploader;
                 // if the Url4Uploader has not set, use current connectionstring
                 if(String.IsNullOrEmpty(uri))
                 {
-                    Utilities.Helper.Url4Uploader = ConnectionString;
-                    uri = Utilities.Helper.Url4Uploader;
+                    Helper.Url4Uploader = ConnectionString;
+                    uri = Helper.Url4Uploader;
                 }
                 return uri;
             }

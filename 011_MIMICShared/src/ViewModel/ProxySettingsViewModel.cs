@@ -1,5 +1,6 @@
 using MIMICShared.Model;
 using System;
+using Unity;
 using Utilities;
 using Utilities.Proxy;
 
@@ -89,9 +90,9 @@ namespace MIMICShared.ViewModel
     {
       var settings = GlobalSettingsUtils.GlobalSettings;
       settings.ProxySetting = SelectedProxySetting;
-      settings.ScriptUrl = ProxyScriptUrl;
-      settings.Host = ProxyServerHost;
-      // A null port is stored as an empty string.
+      // Null values (nothing ever set) are stored as empty strings, as a null port is.
+      settings.ScriptUrl = ProxyScriptUrl ?? string.Empty;
+      settings.Host = ProxyServerHost ?? string.Empty;
       settings.Port = ProxyServerPort.ToString();
 
       GlobalSettingsUtils.SaveGlobalSettings(settings);
@@ -108,8 +109,8 @@ namespace MIMICShared.ViewModel
     {
       var setting = GlobalSettingsUtils.GlobalSettings;
       setting.ProxySetting = SelectedProxySetting;
-      setting.ScriptUrl = ProxyScriptUrl;
-      setting.Host = ProxyServerHost;
+      setting.ScriptUrl = ProxyScriptUrl ?? string.Empty;
+      setting.Host = ProxyServerHost ?? string.Empty;
       setting.Port = ProxyServerPort.ToString();
       var proxyUtils = Utilities.UnityUtils.UnityContainer.Resolve<Utilities.Proxy.IProxyUtils>();
       proxyUtils.GetProxy(setting, EvdaNex.RTD.RTDHelper.LDS_HOST, "Proxy Settings");

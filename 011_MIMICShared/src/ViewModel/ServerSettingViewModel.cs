@@ -569,8 +569,8 @@ namespace MIMICShared.ViewModel
     /// </summary>
     private void InitMarketPlace()
     {
-      // Get past connections
-      var marketplaceConnections = UserCredentials.ReadMarketPlaceCredentials(VELTERO_APP_NAME);
+      // Get past connections (MarketPlace.bin in the data folder, else the RTD login)
+      var marketplaceConnections = UserCredentials.ReadMarketPlaceCredentials();
 
       // Fetch connections
       MarketPlaceConnections.Clear();

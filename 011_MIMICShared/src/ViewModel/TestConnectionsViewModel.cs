@@ -8,6 +8,7 @@ using MIMICShared.Model;
 using MIMICShared.Services;
 using Utilities.Environmental;
 using Utilities.Proxy;
+using Unity;
 using Utilities;
 
 namespace MIMICShared.ViewModel

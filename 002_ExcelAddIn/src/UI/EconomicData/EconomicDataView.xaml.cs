@@ -23,8 +23,8 @@ namespace ExcelAddIn.UI.EconomicData
         protected internal NavBarControl navBarControl { get; set; }
 
         private ViewType ViewType = ViewType.EconomicData;
-        private Utils.ViewUtil ViewUtil = new ExcelAddIn.Utils.ViewUtil();
-        private Utils.ViewModelUtil ViewModelUtil = new Utils.ViewModelUtil();
+        private ExcelAddIn.Utils.ViewUtil ViewUtil = new ExcelAddIn.Utils.ViewUtil();
+        private ExcelAddIn.Utils.ViewModelUtil ViewModelUtil = new ExcelAddIn.Utils.ViewModelUtil();
 
         public EconomicDataView(List<Position> positions, Position posUDF)
         {

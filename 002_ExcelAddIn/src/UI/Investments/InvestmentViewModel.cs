@@ -5,7 +5,6 @@ using System.Windows.Input;
 using ExcelAddIn.FormulaData;
 using ExcelAddIn.UI.Investments.Models;
 using ExcelAddIn.Utils;
-using ExcelAddIn.Utils.CustomisedDataContainer;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using MIMICWPFLib.ViewModel;
 

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared.Services;
 using System.Collections.ObjectModel;
 namespace MIMICWPFLib.Model.Shortcuts

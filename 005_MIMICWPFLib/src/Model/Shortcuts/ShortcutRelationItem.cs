@@ -4,7 +4,7 @@ using System.Windows.Threading;
 using MIMICShared.Model;
 using MIMICShared.Images;
 using MIMICWPFLib.Services;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared.Services;
 using System.Xml.Serialization;
 using System.Collections.Generic;

@@ -11,8 +11,7 @@ using MIMICShared;
 using MIMICWPFLib.Model;
 using MIMICWPFLib.Model.Shortcuts;
 using MIMICWPFLib.ViewModel;
-using MIMICWPFLib.CustomAttributes;
-using MIMICWPFLib.Utility;
+using MIMICWPFLib.Infrastructure;
 using System.ComponentModel.Design;
 
 using System.Windows.Input;

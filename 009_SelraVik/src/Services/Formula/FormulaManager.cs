@@ -32,7 +32,7 @@ namespace SelraVik.Services.Formula
 		}
 
 		/// <summary>
-		/// Alpha tokens are linked to the basket row with the same function letter, compared
+		/// Letter tokens are linked to the basket row with the same function letter, compared
 		/// case-sensitively. The link is null when no row matches. SingleOrDefault throws if two
 		/// rows share a letter.
 		/// </summary>
@@ -42,7 +42,7 @@ namespace SelraVik.Services.Formula
 			foreach (IFormulaToken formulaToken in FormulaTokenizer.TokenizeFormula(formulaText))
 			{
 				FormulaTokenSymbolized symbol = new FormulaTokenSymbolized { FormulaToken = formulaToken };
-				if (formulaToken.TokenType == FormulaTokenType.Alpha)
+				if (formulaToken.TokenType == FormulaTokenType.Letter)
 				{
 					PreviewItem basketControlRow = basketControlRows.SingleOrDefault(bcr => bcr.BasketRowFunctionLetter == formulaToken.FormulaTokenString);
 					symbol.BasketControlRow = basketControlRow;
@@ -90,13 +90,13 @@ namespace SelraVik.Services.Formula
 
 				// This existence check is case-insensitive, while the self-reference check below
 				// uses an ordinal, case-sensitive Equals.
-				if (currentType == FormulaTokenType.Alpha && !usedLetters.Any(s => s.Equals(tokenString, StringComparison.OrdinalIgnoreCase)))
+				if (currentType == FormulaTokenType.Letter && !usedLetters.Any(s => s.Equals(tokenString, StringComparison.OrdinalIgnoreCase)))
 				{
 					result = "The formula references a letter that does not exist in the basket.";
 					break;
 				}
 
-				if (currentType == FormulaTokenType.Alpha && tokenString.Equals(currentFormulaLetter))
+				if (currentType == FormulaTokenType.Letter && tokenString.Equals(currentFormulaLetter))
 				{
 					result = "The formula cannot reference itself.";
 					break;
@@ -179,7 +179,7 @@ namespace SelraVik.Services.Formula
 
 			foreach (IFormulaTokenSymbolized symbol in symbolizedFormulaTokens)
 			{
-				if (symbol.FormulaToken.TokenType == FormulaTokenType.Alpha)
+				if (symbol.FormulaToken.TokenType == FormulaTokenType.Letter)
 				{
 					PreviewItem basketControlRow = symbol.BasketControlRow;
 					if (basketControlRow != null)
@@ -209,7 +209,7 @@ namespace SelraVik.Services.Formula
 			StringBuilder rowSymbolFunctionData = new StringBuilder();
 			foreach (IFormulaTokenSymbolized symbol in symbolizedFormulaTokens)
 			{
-				if (symbol.FormulaToken.TokenType == FormulaTokenType.Alpha)
+				if (symbol.FormulaToken.TokenType == FormulaTokenType.Letter)
 				{
 					PreviewItem basketControlRow = symbol.BasketControlRow;
 					rowSymbolFunctionData.Append(basketControlRow.BasketRowFunctionLetter);
@@ -239,7 +239,7 @@ namespace SelraVik.Services.Formula
             
             foreach (IFormulaTokenSymbolized symbol in symbolizedFormulaTokens)
             {
-                if (symbol.FormulaToken.TokenType == FormulaTokenType.Alpha)
+                if (symbol.FormulaToken.TokenType == FormulaTokenType.Letter)
                 {
                     PreviewItem basketControlRow = symbol.BasketControlRow;
                     if (basketControlRow.BasketRowIsFunction)

@@ -198,7 +198,7 @@ namespace SelraVik.Services.Formula
                     // When averaging is on, time_series_tz is wrapped as group_by_average(series,
                     // keyFunction). The closing ")" at the end closes either this wrapper or
                     // time_series_tz.
-                    if (timeAverageUnit != TimeAverageUnit.None)
+                    if (timeAverageUnit != TimeAverageUnit.Default)
                     {
                         builder.Append("group_by_average").Append('(');
                     }
@@ -213,7 +213,7 @@ namespace SelraVik.Services.Formula
                         builder.Append(",").Append(" ").Append("$TO_DATE");
                     }
                     // None adds no key function, so the line ends as time_series_tz(...).
-                    if (timeAverageUnit != TimeAverageUnit.None)
+                    if (timeAverageUnit != TimeAverageUnit.Default)
                     {
                         builder.Append(')').Append(",").Append(" ");
                     }

@@ -46,6 +46,10 @@ namespace TORNERO.MarketPlace
         public string BaseUrl;
         public string LoginError;
         public bool IsLoggedOn;
+        /// <summary>
+        /// True while a real-time login runs (EvdaNex.RTD.RTDHelper.RTDLoginOnly clears it when it ends).
+        /// </summary>
+        public volatile bool LogProcessStart;
         public CookieCollection CookieCollection;
 
         public static string EncodePassword(string password)
@@ -64,17 +68,17 @@ namespace TORNERO.MarketPlace
         /// </summary>
         public static void SetCredentials(ref string email, ref string password, ref bool success, bool forUnitTest = false)
         {
-            email = RTD.RTDHelper.RTDUserName;
-            password = RTD.RTDHelper.RTDPassword;
+            email = EvdaNex.RTD.RTDHelper.RTDUserName;
+            password = EvdaNex.RTD.RTDHelper.RTDPassword;
 
             success = !string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password);
             if (!success)
             {
-                int encoding;
-                string salt;
+                int frequency = 0;
+                string serverUrl = null;
 
                 // now retrieve the user credentials
-                MIMICShared.Model.UserCredentials.ReadRTDCredentials(ref email, ref password, out salt, out encoding);
+                MIMICShared.Model.UserCredentials.ReadRTDCredentials(ref email, ref password, ref serverUrl, ref frequency);
                 success = !string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password);
             }
         }

@@ -38,6 +38,14 @@ namespace MIMICXLUIFunc.Models
         /// The value could not be returned.
         /// </summary>
         [XmlEnum("300")]
-        FAILED = 300
+        FAILED = 300,
+
+        /// <summary>
+        /// The names the report builder (006) reads the same two statuses under.
+        /// </summary>
+        [XmlIgnore]
+        OK = COMPLETE,
+        [XmlIgnore]
+        NOT_ENTITLED = NOTENTITLED
     }
 }

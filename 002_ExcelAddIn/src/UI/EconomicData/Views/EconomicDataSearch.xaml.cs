@@ -11,7 +11,6 @@ using ExcelAddIn.FormulaData;
 using ExcelAddIn.UI.Investments.Models;
 using ExcelAddIn.Utils;
 using DevExpress.Xpf.Editors;
-using static ExcelAddIn.Utils.API;
 
 
 namespace ExcelAddIn.UI.EconomicData.Views
@@ -28,7 +27,7 @@ namespace ExcelAddIn.UI.EconomicData.Views
         {
             InitializeComponent();
 
-            DataContext = ModelFactory.CreateViewModel(viewType);
+            DataContext = Models.ModelFactory.CreateViewModel(viewType);
         }
         public EconomicSearchViewModel EconomicOPtions
         {

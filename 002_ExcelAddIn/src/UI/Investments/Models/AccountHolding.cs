@@ -1,6 +1,6 @@
 using ExcelAddIn.UI.Investments.ViewModels;
 using ExcelAddIn.Utils;
-using VelteroCommodityShared;
+using MIMICShared;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

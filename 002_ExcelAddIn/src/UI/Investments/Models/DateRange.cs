@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Utilities;
 using MIMICShared;
-using MIMICExcel;
 
 namespace ExcelAddIn.UI.Investments.Models
 {
@@ -52,7 +51,7 @@ namespace ExcelAddIn.UI.Investments.Models
         public Dictionary<string, string> startDateItems = new Dictionary<string, string>();
         public Dictionary<string, string> endDateItems = new Dictionary<string, string>();
 
-        public DateRange(string startDate, string endDate, CommonOptions parentPanel, bool isEcon, string asOfDate = "")
+        public DateRange(string startDate, string endDate, CommonOptions parentPanel, bool isEcon = false, string asOfDate = "")
         {
             this.parentPanel = parentPanel;
             IsEcon = isEcon;

@@ -513,7 +513,7 @@ namespace ExcelAddIn.UI.Investments.Models
         /// <summary>
         /// If Type matches none of the branches, Formula keeps its previous value.
         /// </summary>
-        public string generateFormula(bool showReference) {
+        public string generateFormula(bool showReference = false) {
             if (Type == ViewType.Account_DPTS || Type == ViewType.Security_DPTS)
             {
                 generateFormula(FormulaUtils.GetFunctionName(FormulaType.IXTEVIK), FormulaUtils.GetFunctionName(FormulaType.MSDP), showReference);

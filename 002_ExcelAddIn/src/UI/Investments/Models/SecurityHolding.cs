@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using MIMICShared;
 using static MIMICShared.Helper;
 
 namespace ExcelAddIn.UI.Investments.Models

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using ExcelAddIn.Utils;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using Utilities;
 using Utilities.Environmental;
@@ -35,7 +35,7 @@ namespace ExcelAddIn.UI.Investments.Utils
         /// <summary>
         /// Relative path; the environment directory is tried first, then the add-in directory.
         /// </summary>
-        private static readonly string fileName = ".\\setting\\ReturnType.xml";
+        private static readonly string fileName = Path.Combine(XMLSetting.SETTING_FOLDER, "ReturnType.xml");
 
         readonly Dictionary<string, ReturnTypeObj> returnTypes = new Dictionary<string, ReturnTypeObj>();
 

@@ -1,3 +1,4 @@
+using Unity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,15 @@
+// Compile-only stand-in for DevExpress data and utility namespaces (DevExpress.Data.*, DevExpress.Utils): only the members this project uses.
+namespace DevExpress.Data.Filtering
+{
+    public enum FilterCondition { Default, Contains }
+}
+
+namespace DevExpress.Data.TreeList
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace DevExpress.Utils
+{
+    internal static class NamespaceAnchor { }
+}

@@ -1,0 +1,50 @@
+// Compile-only stand-in for DevExpress WPF (DevExpress.Xpf.Core): only the members this project uses.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DevExpress.Xpf.Core
+{
+    public class SimpleButton : Button { }
+
+    public static class ApplicationThemeHelper
+    {
+        public static string ApplicationThemeName { get; set; }
+    }
+
+    public static class ThemeManager
+    {
+        public static readonly DependencyProperty ThemeNameProperty =
+            DependencyProperty.RegisterAttached("ThemeName", typeof(string), typeof(ThemeManager), null);
+
+        public static void SetThemeName(DependencyObject d, string value) => d.SetValue(ThemeNameProperty, value);
+    }
+
+    /// <summary>A window that a splash window may implement to show the progress it is sent.</summary>
+    public interface ISplashScreen
+    {
+        void Progress(double value, double maxValue);
+        void SetState(object state);
+    }
+
+    /// <summary>One splash window at a time, shown on the calling (UI) thread.</summary>
+    public static class DXSplashScreen
+    {
+        static Window splash;
+
+        public static bool IsActive => splash != null;
+
+        public static void Show<T>(WindowStartupLocation startupLocation) where T : Window, new()
+        {
+            if (IsActive) return;
+            splash = new T { WindowStartupLocation = startupLocation };
+            splash.Closed += (s, e) => splash = null;
+            splash.Show();
+        }
+
+        public static void Progress(double value, double maxValue) => (splash as ISplashScreen)?.Progress(value, maxValue);
+
+        public static void SetState(object state) => (splash as ISplashScreen)?.SetState(state);
+
+        public static void Close() => splash?.Close();
+    }
+}

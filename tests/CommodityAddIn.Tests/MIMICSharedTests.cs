@@ -1,0 +1,434 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Reflection;
+using WinForms = System.Windows.Forms;
+using Microsoft.Practices.Composite.Events;
+using MIMICShared;
+using MIMICShared.Model;
+using MIMICShared.Services;
+using MIMICShared.View;
+using MIMICShared.ViewModel;
+using NetOffice.ExcelApi;
+using Application = NetOffice.ExcelApi.Application;
+using Unity;
+using Utilities;
+using Xunit;
+
+namespace CommodityAddIn.Tests
+{
+    public class MIMICSharedTests
+    {
+        private static Range NewFormulaCell(Application app, string formula)
+        {
+            var book = app.Workbooks.Add();
+            var sheet = (Worksheet)book.ActiveSheet;
+            var cell = sheet.Range("B2");
+            cell.Formula = formula;
+            return cell;
+        }
+
+        [Fact]
+        public void LimsrFormulaCellParsesIntoSeriesRequest()
+        {
+            var app = new Application();
+            var cell = NewFormulaCell(app, "=LIMSR(\"CL,NG\",\"Close,Settle (USD/BBL)\",\"Days\",-10,\"2020-01-31\")");
+
+            var formulaCell = new ExcelFormulaCell(cell);
+            Assert.Equal(AddinConstants.Functions.BeldalorSr, formulaCell.WhatFunction);
+
+            var request = new DataRequest(new UnityContainer(), app, formulaCell)
+            {
+                Workbook = app.ActiveWorkbook,
+                Worksheets = app.ActiveWorkbook.Worksheets
+            };
+            request.ParseFunction();
+
+            Assert.Equal(new[] { "CL", "NG" }, request.RelationList.Select(r => r.Name).ToArray());
+            Assert.Equal("Close", request.RelationList[0].RelParams.ColumnName);
+            Assert.Equal("Settle", request.RelationList[1].RelParams.ColumnName);
+            Assert.Equal("USD", request.RelationList[1].RelParams.Currency);
+            Assert.Equal("BBL", request.RelationList[1].RelParams.BaseUnit);
+            Assert.Equal("Days", request.ExecUnit);
+            Assert.Equal(new DateTime(2020, 1, 31), request.EndDate);
+            Assert.Equal(new DateTime(2020, 1, 21), request.StartDate);
+        }
+
+        [Fact]
+        public void BeldalorCallInsideAFormulaIsCutOutAsItsRequest()
+        {
+            var app = new Application();
+            var cell = NewFormulaCell(app, "=IF(A1>0,BELDALORDataPoint(\"CL\",\"Close\",\"2020-01-02\")*2,0)");
+
+            var formulaCell = new ExcelFormulaCell(cell);
+
+            Assert.Equal("BELDALORDataPoint(\"CL\",\"Close\",\"2020-01-02\")", formulaCell.EffectiveFormula);
+            Assert.Equal(AddinConstants.Functions.BeldalorDataPoint, formulaCell.WhatFunction);
+            Assert.True(formulaCell.IsOrHasDataPointFunc);
+            Assert.True(formulaCell.HasValidFormulaCell);
+        }
+
+        private static EntInfo Expiring(int daysFromToday)
+        {
+            return new EntInfo { Expires = DateTime.Now.Date.AddDays(daysFromToday).ToString(CultureInfo.CurrentCulture) };
+        }
+
+        [Fact]
+        public void EntitlementsFollowTheExpiryDates()
+        {
+            var ent = new FeaturesEntWithoutUserName
+            {
+                Features = new FeaturesEnt { Basic = Expiring(30), Advanced = Expiring(-1), Upload = Expiring(0) }
+            };
+
+            Assert.False(ent.FailToRetrieveFeatures);
+            Assert.True(ent.IsSREntitled);
+            Assert.True(ent.IsCSEntitled);
+            Assert.True(ent.IsUploadEntitled);
+            Assert.False(ent.IsQREntitled);
+            Assert.False(ent.IsFXEntitled);
+            Assert.False(ent.IsPathEntitled);
+            Assert.Equal(string.Empty, ent.GetNotEntitledReason(AddinConstants.Functions.SR));
+            Assert.StartsWith("Your entitlement to the function expires on", ent.GetNotEntitledReason(AddinConstants.Functions.QR));
+        }
+
+        [Fact]
+        public void MissingFeatureIsNotEntitledButNoFeaturesAtAllFailsOpen()
+        {
+            var withoutUpload = new FeaturesEntWithoutUserName { Features = new FeaturesEnt { Basic = Expiring(5) } };
+            Assert.False(withoutUpload.IsUploadEntitled);
+            Assert.False(withoutUpload.IsQREntitled);
+
+            var nothingRetrieved = new FeaturesEntWithoutUserName();
+            Assert.True(nothingRetrieved.FailToRetrieveFeatures);
+            Assert.True(nothingRetrieved.IsSREntitled && nothingRetrieved.IsQREntitled && nothingRetrieved.IsUploadEntitled);
+            Assert.Equal(string.Empty, nothingRetrieved.GetNotEntitledReason(AddinConstants.Functions.QR));
+        }
+
+        [Fact]
+        public void EntitlementsComeFromTheServerAndTheUsersCachedCopy()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-ent-" + Guid.NewGuid().ToString("N"));
+            string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            Directory.CreateDirectory(Helper.GetPathFromEnv());
+            UnityUtils.Initialize();
+            string features = "{\"features\":{\"Basic\":{\"expires\":\"" + DateTime.Today.AddDays(30).ToString("yyyy-MM-dd") +
+                              "\"},\"Advanced\":{\"expires\":\"" + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd") + "\"}}}";
+            var listener = StartServer(url => url == "/ent_server/ws/entitlements?appid=YOUR_APP_ID&uuid=ann" ? features : null, out string host);
+            string oldHost = EvdaNex.RTD.RTDHelper.LDS_HOST;
+            EvdaNex.RTD.RTDHelper.LDS_HOST = host;
+            try
+            {
+                var fromServer = Entitlements.RetrieveEntitlementForUser("ann", "pw");
+                Assert.True(fromServer.IsSREntitled);
+                Assert.False(fromServer.IsQREntitled);
+
+                listener.Stop();
+                var fromCache = Entitlements.RetrieveEntitlementForUser("ann", "pw");
+                Assert.False(fromCache.FailToRetrieveFeatures);
+                Assert.False(fromCache.IsQREntitled);
+
+                var unknownUser = Entitlements.RetrieveEntitlementForUser("bob", "pw");
+                Assert.True(unknownUser.FailToRetrieveFeatures);
+            }
+            finally
+            {
+                listener.Close();
+                EvdaNex.RTD.RTDHelper.LDS_HOST = oldHost;
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void CredentialsAreSavedAndReadBack()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-cred-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string oldPath = UserCredentials.FakeBinPath;
+            UserCredentials.FakeBinPath = folder;
+            try
+            {
+                var servers = new mim_connections();
+                servers.Items.Add(new mim_connectionsConnection { host = "http://localhost:8080", username = "ann", Password = "pw1", pool = true, @default = true, desc = "local" });
+                Assert.True(UserCredentials.SaveCommodityCredentials(servers));
+                var readServers = UserCredentials.ReadCommodityCredentials();
+                var server = Assert.Single(readServers.Items);
+                Assert.Equal(new object[] { "http://localhost:8080", "ann", "pw1", true, true, "local" },
+                    new object[] { server.host, server.username, server.Password, server.pool, server.@default, server.desc });
+
+                UserCredentials.SaveMarketPlaceCredentials(new List<MarketPlaceConnection>
+                {
+                    new MarketPlaceConnection { UserName = "bob@example.com", Password = "pw2", LDSServerUrl = "http://localhost:8081", RtdServerUrl = "http://localhost:8082", Frequency = 60, IsDefault = true }
+                });
+                var marketplace = Assert.Single(UserCredentials.ReadMarketPlaceCredentials());
+                Assert.Equal(new object[] { "bob@example.com", "pw2", "http://localhost:8081", "http://localhost:8082", 60, true },
+                    new object[] { marketplace.UserName, marketplace.Password, marketplace.LDSServerUrl, marketplace.RtdServerUrl, marketplace.Frequency, marketplace.IsDefault });
+
+                UserCredentials.SaveRTDCredentials("carl", "pw3", "http://localhost:8083");
+                string user = "", password = "", url = "";
+                int frequency = 0;
+                UserCredentials.ReadRTDCredentials(ref user, ref password, ref url, ref frequency);
+                Assert.Equal(new[] { "carl", "pw3", "http://localhost:8083" }, new[] { user, password, url });
+            }
+            finally
+            {
+                UserCredentials.FakeBinPath = oldPath;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ConnectionSettingsLoadTheSavedMarketplaceConnections()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-mp-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string oldPath = UserCredentials.FakeBinPath;
+            string oldHome = Environment.GetEnvironmentVariable("LEA_HOME");
+            UserCredentials.FakeBinPath = folder;
+            Environment.SetEnvironmentVariable("LEA_HOME", folder);
+            UnityUtils.Initialize();
+            try
+            {
+                UserCredentials.SaveMarketPlaceCredentials(new List<MarketPlaceConnection>
+                {
+                    new MarketPlaceConnection { UserName = "dora@example.com", Password = "pw", LDSServerUrl = "http://localhost:8081", RtdServerUrl = "", Frequency = 30, IsDefault = true }
+                });
+
+                var settings = new ServerSettingViewModel();
+
+                Assert.Equal("dora@example.com", Assert.Single(settings.MarketPlaceConnections).UserName);
+                Assert.Equal("dora@example.com", settings.RTDUserName);
+            }
+            finally
+            {
+                UserCredentials.FakeBinPath = oldPath;
+                Environment.SetEnvironmentVariable("LEA_HOME", oldHome);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// A web server on this machine answering every request with reply(raw URL), status 500
+        /// when reply gives null.
+        /// </summary>
+        private static HttpListener StartServer(Func<string, string> reply, out string host)
+        {
+            var listener = new HttpListener();
+            host = null;
+            for (int port = 18751; port < 18851 && host == null; port++)
+            {
+                try
+                {
+                    listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                    listener.Start();
+                    host = "http://127.0.0.1:" + port;
+                }
+                catch (HttpListenerException)
+                {
+                    listener = new HttpListener();
+                }
+            }
+            var serving = new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    string text = reply(context.Request.RawUrl);
+                    context.Response.StatusCode = text == null ? 500 : 200;
+                    byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
+                    context.Response.ContentType = "text/xml";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true };
+            serving.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void ConnectionTesterChecksTheDirectServer()
+        {
+            bool healthy = true;
+            var listener = StartServer(url => url == "/rs/api/marketplacetest/reltest" && healthy ? "<res>ok</res>" : null, out string host);
+            UnityUtils.Initialize();
+            var settings = ServerSettingViewModel.Instance;
+            var previous = settings.SelectedItem;
+            try
+            {
+                settings.Add(host, "test", false);
+                settings.UserName = "ann";
+                settings.Password = "pw";
+                var tester = new ConnectionTester();
+
+                Assert.Equal(host + "/rs/api/marketplacetest/reltest", tester.GetDirectTestUrl());
+                Assert.Equal(string.Empty, tester.RetrieveDataFromDirect(tester.GetDirectTestUrl()));
+                healthy = false;
+                Assert.StartsWith("500", tester.RetrieveDataFromDirect(tester.GetDirectTestUrl()));
+            }
+            finally
+            {
+                settings.SettingList.Remove(settings.SelectedItem);
+                settings.SelectedItem = previous;
+                listener.Stop();
+            }
+        }
+
+        private const string RelationsReply =
+            "<RelInfos>" +
+            "<RelInfo name=\"CL\" path=\"NYMEX\" description=\"Crude oil\"><ContractUnits>1000</ContractUnits><Columns>" +
+            "<Column cName=\"Close\" cDesc=\"Closing price\" baseCurrency=\"USD\" baseUnit=\"BBL\"><DailyDataFrom>1983-03-30T00:00:00+00:00</DailyDataFrom></Column>" +
+            "<Column cName=\"Low\" baseCurrency=\"USD\" baseUnit=\"BBL\" /><Column cName=\"High\" baseCurrency=\"USD\" baseUnit=\"BBL\" />" +
+            "</Columns><UnitConversions><Conversion from=\"BBL\"><Factor to=\"BBL\" value=\"1\" /><Factor to=\"GAL\" value=\"42\" /></Conversion></UnitConversions></RelInfo>" +
+            "<RelInfo name=\"XX\"><ErrorMsg>Relation does not exist: XX</ErrorMsg></RelInfo>" +
+            "</RelInfos>";
+
+        [Fact]
+        public void RelationInfoAndValuesComeFromTheRsApiServer()
+        {
+            var requests = new List<string>();
+            var listener = StartServer(url =>
+            {
+                lock (requests) requests.Add(url);
+                return url.EndsWith("rels=XX")
+                        ? "<RelInfos><RelInfo name=\"XX\"><ErrorMsg>Relation does not exist: XX</ErrorMsg></RelInfo></RelInfos>"
+                        : url.Contains("rels=CL_2021H")
+                        ? "<RelInfos><RelInfo name=\"CL_2021H\"><ExpirationDate>2021-02-22T00:00:00</ExpirationDate></RelInfo></RelInfos>"
+                        : url.Contains("preview=Close")
+                            ? "<RelInfos><RelInfo name=\"CL\"><DataPreview column=\"Close\"><Values><Value>41.5</Value><Value>42.25</Value></Values>" +
+                              "<Dates><Date>2021-01-04T00:00:00</Date><Date>2021-01-05T00:00:00</Date></Dates></DataPreview></RelInfo></RelInfos>"
+                            : RelationsReply;
+            }, out string host);
+            UnityUtils.Initialize();
+            try
+            {
+                var settings = new ServerSettingViewModel();
+                settings.Add(host, "test", false);
+                settings.UserName = "ann";
+                settings.Password = "pw";
+                var service = new RelInfoService(new ServiceSetting(settings));
+
+                var pack = service.GetRelPackSync2(new HashSet<string> { "CL", "XX" }, new RelInfoRequestData { ShowColumns = true, ShowUOM = true });
+                var cl = pack.RelInfo.Single(r => r.name == "CL");
+                Assert.Contains(cl.Columns, c => c.cName == "Mid*");
+                Assert.Equal("42", cl.unitConversions[0].FactorDict["gal"]);
+                Assert.Equal("Relation does not exist: XX", pack.RelInfo.Single(r => r.name == "XX").ErrorMsg);
+                Assert.Contains(requests, r => r.StartsWith("/rs/api/schema/relations?") && r.Contains("columns=true") && r.EndsWith("rels=CL,XX"));
+
+                Assert.Equal("Close", RelInfoService.GetCaseProperColumnName("CLOSE"));
+                Assert.Equal("USD", service.GetRelCurrencySync("CL", "close"));
+                Assert.Equal("Closing price", service.GetRelColumnDescSync("CL", "Close"));
+                Assert.Equal(1000d, service.GetRelContractSizeSync("CL"));
+                Assert.Equal(new DateTime(1983, 3, 30), service.GetRelFirstDateSync("CL", "Close"));
+                Assert.Equal(42.25, service.GetRelLastValueSync("CL", "Close", 0, "Days"));
+                Assert.Equal(new DateTime(2021, 1, 4), service.GetRelLastDateSync("CL", "Close", 1, "Days"));
+                Assert.Equal(AddinConstants.NaN, service.GetRelLastValueSync("CL", "Close", 5, "Days"));
+                Assert.Equal(new DateTime(2021, 2, 22), service.GetRelExpDateSync("CL", new DateTime(2021, 3, 1)));
+                Assert.Equal("Relation does not exist: XX", service.GetRelUnitSync("XX", "Close"));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ProxySettingsAreSavedToGlobalSettingsAndReadBack()
+        {
+            UnityUtils.Initialize();
+            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-proxy-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string oldFile = GlobalSettingsUtils.GetFileNameOfGlobalSettings;
+            GlobalSettingsUtils.GetFileNameOfGlobalSettings = Path.Combine(folder, "GlobalSettings.txt");
+            try
+            {
+                var edited = new ProxySettingsViewModel();
+                edited.Initialize();
+                edited.SelectedProxySetting = Utilities.Proxy.ProxySetting.ManualProxy;
+                edited.ProxyServerHost = "proxy.localhost";
+                edited.ProxyServerPort = 3128;
+                edited.Save();
+
+                Assert.True(GlobalSettingsUtils.ReadGlobalSettings());
+                var reread = new ProxySettingsViewModel();
+                reread.Initialize();
+                Assert.Equal(Utilities.Proxy.ProxySetting.ManualProxy, reread.SelectedProxySetting);
+                Assert.Equal("proxy.localhost", reread.ProxyServerHost);
+                Assert.Equal(3128, reread.ProxyServerPort);
+            }
+            finally
+            {
+                GlobalSettingsUtils.GetFileNameOfGlobalSettings = oldFile;
+                GlobalSettingsUtils.ReadGlobalSettings();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static T Field<T>(WinForms.Form form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        /// <summary>
+        /// Presses OK with the interval set, closing the message box the form may show.
+        /// </summary>
+        private static RefreshIntervalOrTime PressOk(RefreshSettingsFrm form, IEventAggregator aggregator, int interval, out bool messageShown)
+        {
+            RefreshIntervalOrTime published = null;
+            var token = aggregator.GetEvent<ScheduleRefresh>().Subscribe(r => published = r, true);
+            Field<WinForms.NumericUpDown>(form, "refreshInterval").Value = interval;
+            Field<WinForms.ComboBox>(form, "refreshIntervalUnit").SelectedIndex = 0;
+
+            bool shown = false;
+            var closer = new WinForms.Timer { Interval = 200 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (WinForms.Form open in WinForms.Application.OpenForms.Cast<WinForms.Form>().ToList())
+                {
+                    if (!(open is RefreshSettingsFrm))
+                    {
+                        shown = true;
+                        open.Close();
+                    }
+                }
+            };
+            closer.Start();
+            Field<WinForms.Button>(form, "btnOK").PerformClick();
+            closer.Stop();
+            aggregator.GetEvent<ScheduleRefresh>().Unsubscribe(token);
+            messageShown = shown;
+            return published;
+        }
+
+        [Fact]
+        public void RefreshSettingsFormKeepsTheFifteenMinuteMinimum()
+        {
+            Helper.CurrentWbName = "Book1.xlsx";
+            var aggregator = new EventAggregator();
+            using (var form = new RefreshSettingsFrm(aggregator))
+            {
+                form.Show();
+                Assert.Equal("Minutes", RefreshIntervalOrTime.IntervalUnits[0]);
+
+                bool messageShown;
+                Assert.Null(PressOk(form, aggregator, 14, out messageShown));
+                Assert.True(messageShown);
+                Assert.False(form.IsDisposed);
+
+                var published = PressOk(form, aggregator, 15, out messageShown);
+                Assert.NotNull(published);
+                Assert.False(messageShown);
+                Assert.Equal(15, published.IntervalInt);
+                Assert.Equal("Minutes", published.IntervalUnit);
+                Assert.Equal("Book1.xlsx", published.WorkbookNameToRefresh);
+            }
+        }
+    }
+}
