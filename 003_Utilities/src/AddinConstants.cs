@@ -636,14 +636,6 @@ namespace Utilities
             Series,
             CurveSurface,
             Formula,
-            LIMSRDATA,
-            LIMCSDATA,
-            LIMQRDATA,
-            LIMFXDATA,
-            BeldalorSr,
-            BeldalorCs,
-            BeldalorQr,
-            BeldalorFx,
             BeldalorPath,
             BeldalorDescription,
             BeldalorDataPoint,
@@ -671,10 +663,6 @@ namespace Utilities
             Cs,
             Cds,
             Rtd,
-            SR,
-            CS,
-            QR,
-            FX,
             WORDPAGE,
             FTLIST,
             CHART,
@@ -691,7 +679,12 @@ namespace Utilities
             EVIDLIST,
             EVLIST,
             DCIINS,
-            PATH
+            PATH,
+            // The four data functions under the names their readers use: the formula cell
+            // (Beldalor*), the entitlements (SR..FX) and the vertical report template (LIM*DATA).
+            BeldalorSr = LIMSR, BeldalorCs = LIMCS, BeldalorQr = LIMQR, BeldalorFx = LIMFX,
+            SR = LIMSR, CS = LIMCS, QR = LIMQR, FX = LIMFX,
+            LIMSRDATA = LIMSR, LIMCSDATA = LIMCS, LIMQRDATA = LIMQR, LIMFXDATA = LIMFX
         }
     }
 }

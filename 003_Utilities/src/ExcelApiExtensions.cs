@@ -269,7 +269,7 @@ namespace Utilities
         /// This invokes the member through reflection with culture 1033. Argument conversion in the
         /// binder therefore uses en-US rules whatever the thread culture is.
         /// </summary>
-        public static object InvokeMethodOnUsCulture(this Range range, string memberName, object[] args)
+        public static object InvokeMethodOnUsCulture(this Range range, string memberName, params object[] args)
         {
             return range.GetType().InvokeMember(memberName, 
                 global::System.Reflection.BindingFlags.Public | 

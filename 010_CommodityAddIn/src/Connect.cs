@@ -47,7 +47,8 @@ using MIMICShared.Interfaces;
 using MIMICXLUIFunc;
 using MIMICXLUIFunc.ViewModel;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 using Utilities;
 using Microsoft.Win32;
@@ -2706,7 +2707,7 @@ namespace CommodityAddIn
 					WorkBook = wbName.ToUpper()
 				};
 
-				var formula = ConfigReader.KeyIndicators.GetFormula(control.Id);
+				var formula = ExcelAddIn.ConfigReader.KeyIndicators.GetFormula(control.Id);
 				if(formula == null)
 					return;
 
@@ -3548,7 +3549,7 @@ namespace CommodityAddIn
 				{
 					// A new popup is inserted at the index of the last top-level control, placing
 					// it before that control.
-					mimicpopup = last != null ? actBar.AddPopup(last.Index) : actBar.AddPopup();
+					mimicpopup = last != null ? actBar.AddPopup(last.Index) : actBar.AddPopup(null);
 					mimicpopup.SetCaption("&Pelvefen Commodity");
 					mimicpopup.SetTag("Pelvefen");
 				}

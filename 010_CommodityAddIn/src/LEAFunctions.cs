@@ -1,7 +1,7 @@
 using ExcelDna.Integration;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using MIMICShared;
 using MIMICShared.Services;
 using MIMICWPFLib.Infrastructure;

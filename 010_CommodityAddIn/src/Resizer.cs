@@ -1,4 +1,3 @@
-using CommodityAddIn.Events.EventArgs;
 using ExcelDna.Integration;
 using MIMICShared;
 using MIMICShared.Model;

@@ -34,6 +34,8 @@ namespace DevExpress.Xpf.Grid
         public double ActualDataWidth => Width;
         public int VisibleIndex { get; set; }
         public bool FixedWidth { get; set; }
+        public static readonly DependencyProperty UnboundTypeProperty = DependencyProperty.Register("UnboundType", typeof(DevExpress.Data.UnboundColumnType), typeof(ColumnBase), null);
+        public DevExpress.Data.UnboundColumnType UnboundType { get => (DevExpress.Data.UnboundColumnType)GetValue(UnboundTypeProperty); set => SetValue(UnboundTypeProperty, value); }
     }
 
     public class GridColumn : ColumnBase { }
@@ -82,6 +84,12 @@ namespace DevExpress.Xpf.Grid
         public MultiSelectMode SelectionMode { get => (MultiSelectMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public AutoGenerateColumnsMode AutoGenerateColumns { get => (AutoGenerateColumnsMode)GetValue(AutoGenerateColumnsProperty); set => SetValue(AutoGenerateColumnsProperty, value); }
         public ObservableCollection<GridColumn> Columns { get; } = new ObservableCollection<GridColumn>();
+        public static readonly DependencyProperty ColumnsSourceProperty = DependencyProperty.Register("ColumnsSource", typeof(IEnumerable), typeof(DataControlBase), null);
+        public static readonly DependencyProperty ColumnGeneratorTemplateSelectorProperty = DependencyProperty.Register("ColumnGeneratorTemplateSelector", typeof(DataTemplateSelector), typeof(DataControlBase), null);
+        public IEnumerable ColumnsSource { get => (IEnumerable)GetValue(ColumnsSourceProperty); set => SetValue(ColumnsSourceProperty, value); }
+        public DataTemplateSelector ColumnGeneratorTemplateSelector { get => (DataTemplateSelector)GetValue(ColumnGeneratorTemplateSelectorProperty); set => SetValue(ColumnGeneratorTemplateSelectorProperty, value); }
+        public static readonly DependencyProperty ColumnGeneratorTemplateProperty = DependencyProperty.Register("ColumnGeneratorTemplate", typeof(DataTemplate), typeof(DataControlBase), null);
+        public DataTemplate ColumnGeneratorTemplate { get => (DataTemplate)GetValue(ColumnGeneratorTemplateProperty); set => SetValue(ColumnGeneratorTemplateProperty, value); }
 
         public event ItemsSourceChangedEventHandler ItemsSourceChanged;
         public event SelectedItemChangedEventHandler SelectedItemChanged;
@@ -104,7 +112,9 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(GridViewBase), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => { if (e.NewValue is DataViewBase v) v.DataControl = (DataControlBase)d; }));
         public GridViewBase View { get => (GridViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
-        public bool IsGrouped => false;
+        public string GroupedFieldName { get; private set; }
+        public bool IsGrouped => GroupedFieldName != null;
+        public void GroupBy(string fieldName) => GroupedFieldName = fieldName;
 
         public event GridColumnDataEventHandler CustomUnboundColumnData;
     }
@@ -226,6 +236,14 @@ namespace DevExpress.Xpf.Grid
     public class TreeListNodeCollection : Collection<TreeListNode> { }
 
     public class RowControl : ContentControl { }
+
+    /// <summary>The element that shows (and edits) one cell.</summary>
+    public class CellEditor : ContentControl
+    {
+        public ColumnBase Column { get; set; }
+    }
+
+    public class LightweightCellEditor : CellEditor { }
 
     public class GroupGridRow : ContentControl { }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("ExcelHost")]
+[assembly: InternalsVisibleTo("CommodityAddIn.Tests")]
 
 namespace ExcelDna.Integration
 {

@@ -39,6 +39,17 @@ namespace ExcelHost
         // ---------------- load and close ----------------
 
         /// <summary>Starts Excel with one workbook, loads the add-in, registers its functions, opens it and loads its ribbon.</summary>
+        // A type whose base or fields cannot load here (WPF under Mono) is no add-in class that this host can create.
+        static bool IsAddIn(Type t)
+        {
+            try { return typeof(IExcelAddIn).IsAssignableFrom(t) || typeof(ExcelRibbon).IsAssignableFrom(t); }
+            catch (TypeLoadException)
+            {
+                try { return t.GetInterfaces().Contains(typeof(IExcelAddIn)); }
+                catch (TypeLoadException) { return false; }
+            }
+        }
+
         public void Open(string addInPath)
         {
             _app = new Application();
@@ -56,8 +67,7 @@ namespace ExcelHost
             _functions.RegisterAssembly(addIn, Print);
             Print("registered " + _functions.All.Count() + " functions and commands from " + Path.GetFileName(_addInPath));
 
-            foreach (var type in FunctionTable.PublicTypes(addIn).Where(t => t.IsClass && !t.IsAbstract &&
-                         (typeof(IExcelAddIn).IsAssignableFrom(t) || typeof(ExcelRibbon).IsAssignableFrom(t))))
+            foreach (var type in FunctionTable.PublicTypes(addIn).Where(t => t.IsClass && !t.IsAbstract && IsAddIn(t)))
             {
                 object instance;
                 try { instance = Activator.CreateInstance(type); }

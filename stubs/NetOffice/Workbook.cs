@@ -411,10 +411,13 @@ namespace NetOffice.ExcelApi
         }
     }
 
-    public class CustomProperties : COMObject
+    public class CustomProperties : COMObject, IEnumerable<CustomProperty>
     {
         private readonly Worksheet _sheet;
         internal CustomProperties(Worksheet sheet) : base(null, null) { _sheet = sheet; }
+
+        public IEnumerator<CustomProperty> GetEnumerator() => _sheet.Properties.ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public CustomProperty Add(string Name, object Value)
         {

@@ -19,6 +19,12 @@ namespace ExcelAddIn.RequestManagement
             timer.Start();
         }
 
+        /// <summary>Stops the ticks at shutdown (Connect.OnBeginShutdown, AutoClose).</summary>
+        public void Stop()
+        {
+            timer.Stop();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)

@@ -222,13 +222,12 @@ namespace ExcelAddIn.Utils
         /// </summary>
         private bool CheckMultipleSecDPFormula()
         {
-            // As the code stands, only a non-nested formula whose split failed goes on to the
-            // comma checks.
+            // Only a non-nested formula whose split succeeded goes on to the comma checks.
             if (this.IsNestedFormula)
             {
                 return false;
             }
-            if (this.SuccessfullyParsed)
+            if (!this.SuccessfullyParsed)
             {
                 return false;
             }

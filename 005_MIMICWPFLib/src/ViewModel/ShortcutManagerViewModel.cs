@@ -204,6 +204,14 @@ namespace MIMICWPFLib.ViewModel
         /// </summary>
         public void CreateShowShortcutTabs()
         {
+            // The preferences may arrive on a worker thread; the tabs are bound to the view.
+            var dispatcher = Helper.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(CreateShowShortcutTabs));
+                return;
+            }
+
             ShortcutTabs.Clear();
             var shown = UserSettings.DisplayProfileList;
             if (shown != null)

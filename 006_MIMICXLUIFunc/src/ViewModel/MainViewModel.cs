@@ -392,14 +392,14 @@ namespace MIMICXLUIFunc.ViewModel
         _reportObjs[0].ParseParameters();
 
         // hCube With parsed parameters
-        Usage u = new Usage(
+        Usage usage = new Usage(
                                 excelformula.WhatFunction.ToString(),
                                 Settings.UserName,
                                 Settings.Password,
                                 Settings.Host);
-        SetKPVsOnUsage(u, request);
+        SetKPVsOnUsage(usage, request);
 
-        RTDHelper.PostUsage(u);
+        RTDHelper.PostUsage(usage);
 
         _reportObjs[0].BuildMetaData();
 

@@ -493,8 +493,26 @@ namespace SelraVik.ViewModels
             get { return !string.IsNullOrWhiteSpace(SearchKeyword); }
         }
 
+        /// <summary>
+        /// Searches the futures roots for the key with the selected feed, market and region
+        /// filters; the hits replace the root list. Outside key search, switching to it runs the
+        /// search through HandleSearchByChange.
+        /// </summary>
         public void ProcessSearch(string key)
         {
+            if (string.IsNullOrWhiteSpace(key))
+            {
+                return;
+            }
+            prevSearchkey = key;
+            if (!IsSearchByKey)
+            {
+                IsSearchByKey = true;
+                return;
+            }
+            SearchKeyword = key;
+            IsLoadingRoots = true;
+            QueryQueue.getInstance().AddSearch(QueryQueue.MP_CURVE_SEARCH, new SearchRoot(key, this));
         }
 
         public void ResetQuickSearch()

@@ -258,7 +258,10 @@ namespace SelraVik.ViewModels
             SearchBoxViewModel = new SearchBoxViewModel(Model.Email, Model.Password, this);
             SymbolColumnDataViewModel = new SymbolColumnDataViewModel(this);
             BasketControlViewModel = new BasketControlViewModel(MpTimeSeries, this);
-            RaisePropertiesChanged("BasketControlViewModel");
+            RaisePropertiesChanged("BasketControlViewModel", "DatasourceControlViewModel", "FeedControlViewModel",
+                "SymbolKeysControlViewModel", "SymbolListControlViewModel", "FavoriteSymbolListControlViewModel",
+                "HistorySymbolListControlViewModel", "ProfileSymbolListControlViewModel", "FavoriteTreeListControlViewModel",
+                "ProfileTreeListControlViewModel", "ActionButtonsControlViewModel", "SearchBoxViewModel", "SymbolColumnDataViewModel");
 
             HistorySettings.ApplyHistorySettings(timeSeries);
             // The tab's flags are applied here because the constructor set TabIndex straight on
@@ -506,9 +509,27 @@ namespace SelraVik.ViewModels
             _isInitialLoad = false;
         }
 
+        /// <summary>
+        /// Searches the symbols for the key in the selected feeds (all feeds when none is
+        /// selected), with the search box filters; the hits replace the symbol list. Outside key
+        /// search, switching to it runs the search through HandleSearchByChange.
+        /// </summary>
         public void ProcessSearch(string key, List<string> selectedFeed)
         {
-            
+            if (string.IsNullOrWhiteSpace(key))
+            {
+                return;
+            }
+            _prevSearchkey = key;
+            SearchBoxViewModel.SelectedFeeds = selectedFeed ?? new List<string>();
+            if (!IsSearchByKey)
+            {
+                IsSearchByKey = true;
+                return;
+            }
+            SymbolListControlViewModel.SymbolListHasFeedColumn = true;
+            SymbolListControlViewModel.IsLoadingSymbols = true;
+            QueryQueue.getInstance().AddSearch(QueryQueue.MP_TIMESERIES_SEARCH_SYMBOLS, new SearchSymbol(key, SearchBoxViewModel.SelectedFeeds, this));
         }
 
         private bool PrepareBeforeCreatingRequests()

@@ -175,12 +175,19 @@ namespace SelraVik.Views
         {
             try
             {
-                TORNERO.MarketPlace.SecurityRequest.GetSourceFiles(selectedFeedName, this.Email, this.Password, 0);
+                var sourceFiles = TORNERO.MarketPlace.SecurityRequest.GetSourceFiles(selectedFeedName, this.Email, this.Password, 0);
 
                 // The completion is posted back to the UI thread with BeginInvoke, since the
-                // stop-request display belongs to the Dispatcher thread.
+                // stop-request display belongs to the Dispatcher thread; the feed's source files
+                // are then listed.
                 this.Dispatcher.BeginInvoke(
-                          new Action(() => { this.CloseStopRequest(); }));
+                          new Action(() =>
+                          {
+                              this.CloseStopRequest();
+                              var sourceForm = new frmSource(selectedFeedName, this.Email, this.Password);
+                              sourceForm.SetSource(sourceFiles ?? new List<SelraVik.Class.FeedSource>());
+                              sourceForm.ShowDialog();
+                          }));
             }
             catch (Exception ex)
             {
@@ -192,12 +199,16 @@ namespace SelraVik.Views
             }
         }
 
+        private readonly StopRequestHelper stopRequestHelper = new StopRequestHelper();
+
         protected void ShowStopRequest()
         {
+            stopRequestHelper.Show();
         }
 
         protected void CloseStopRequest(string errorMessage = "", bool displayError = true)
         {
+            stopRequestHelper.Close(errorMessage, displayError);
         }
 
         private void Search_KeyUp(object sender, KeyEventArgs e)

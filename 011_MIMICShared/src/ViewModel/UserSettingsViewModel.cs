@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using MIMICShared.Model;
 using MIMICShared.Services;
@@ -91,7 +92,7 @@ namespace MIMICShared.ViewModel
             return item == null ? null : item.value;
         }
 
-        private void SetValue(string name, string value)
+        private void SetValue(string name, string value, [CallerMemberName] string property = null)
         {
             var item = userPreferences.Items.FirstOrDefault(p => p != null && p.name == name);
             if (item == null)
@@ -102,7 +103,7 @@ namespace MIMICShared.ViewModel
             {
                 item.value = value;
             }
-            OnPropertyChanged(name);
+            OnPropertyChanged(property);
         }
 
         private bool GetBool(string name, bool defaultValue)
@@ -123,14 +124,14 @@ namespace MIMICShared.ViewModel
             return string.IsNullOrEmpty(value) ? defaultValue : value;
         }
 
-        private void SetBool(string name, bool value)
+        private void SetBool(string name, bool value, [CallerMemberName] string property = null)
         {
-            SetValue(name, value.ToString(CultureInfo.InvariantCulture));
+            SetValue(name, value.ToString(CultureInfo.InvariantCulture), property);
         }
 
-        private void SetInt(string name, int value)
+        private void SetInt(string name, int value, [CallerMemberName] string property = null)
         {
-            SetValue(name, value.ToString(CultureInfo.InvariantCulture));
+            SetValue(name, value.ToString(CultureInfo.InvariantCulture), property);
         }
 
         #endregion
@@ -339,7 +340,7 @@ namespace MIMICShared.ViewModel
                 using (var writer = new StringWriter())
                 {
                     ShownProfilesSerializer.Serialize(writer, shownProfiles);
-                    SetValue(ShownProfilesName, writer.ToString());
+                    SetValue(ShownProfilesName, writer.ToString(), "ShownProfilesList");
                 }
 
                 container.Resolve<IUserSettingsService>().Save(userPreferences, result =>

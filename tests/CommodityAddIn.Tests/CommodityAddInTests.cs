@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+using ExcelDna.Integration.CustomUI;
+using MIMICShared;
+using MIMICShared.Services;
+using MIMICShared.ViewModel;
+using Unity;
+using Unity.Lifetime;
+using Utilities;
+using Xunit;
+
+namespace CommodityAddIn.Tests
+{
+    /// <summary>
+    /// 010's own jobs that run without an instance of Connect: Mono cannot load Connect (its fields are WPF windows), so
+    /// its methods are only looked at by name, and the worksheet functions (LEAFunctions) are called directly.
+    /// </summary>
+    public class CommodityAddInTests
+    {
+        private static Type ConnectType => typeof(LEAFunctions).Assembly.GetType("CommodityAddIn.Connect", true);
+
+        [Fact]
+        public void EveryRibbonControlNamesACallbackThatConnectHas()
+        {
+            // The XML that Connect.GetCustomUI hands to Excel.
+            var xml = (string)typeof(LEAFunctions).Assembly.GetType("CommodityAddIn.Properties.Resources", true)
+                .GetProperty("Ribbons", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var root = XElement.Parse(xml);
+            var argumentOf = new Dictionary<string, Type>
+            {
+                { "onLoad", typeof(IRibbonUI) }, { "loadImage", typeof(string) },
+                { "onAction", typeof(IRibbonControl) }, { "getEnabled", typeof(IRibbonControl) }, { "getVisible", typeof(IRibbonControl) },
+            };
+
+            var callbacks = root.DescendantsAndSelf().SelectMany(e => e.Attributes()).Where(a => argumentOf.ContainsKey(a.Name.LocalName)).ToList();
+            Assert.NotEmpty(callbacks);
+            foreach (var callback in callbacks)
+            {
+                var method = ConnectType.GetMethod(callback.Value, BindingFlags.Public | BindingFlags.Instance);
+                Assert.True(method != null, callback.Name + "=\"" + callback.Value + "\" has no public method in Connect");
+                Assert.Equal(new[] { argumentOf[callback.Name.LocalName] }, method.GetParameters().Select(p => p.ParameterType));
+            }
+            // VelteroCallMacro reads control.Tag without a null check, so each of its controls carries one.
+            Assert.All(root.Descendants().Where(e => (string)e.Attribute("onAction") == "VelteroCallMacro"),
+                e => Assert.False(string.IsNullOrEmpty((string)e.Attribute("tag")), (string)e.Attribute("id")));
+        }
+
+        /// <summary>A web server on this machine answering every request with reply(raw URL).</summary>
+        private static HttpListener StartServer(Func<string, string> reply, out string host)
+        {
+            var listener = new HttpListener();
+            host = null;
+            for (int port = 19151; port < 19251 && host == null; port++)
+            {
+                try
+                {
+                    listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                    listener.Start();
+                    host = "http://127.0.0.1:" + port;
+                }
+                catch (HttpListenerException)
+                {
+                    listener = new HttpListener();
+                }
+            }
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    byte[] body = Encoding.UTF8.GetBytes(reply(context.Request.RawUrl));
+                    context.Response.ContentType = "text/xml";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void BeldalorPathComesFromTheRsApiReplyAndIsThenTakenFromTheCache()
+        {
+            var asked = new List<string>();
+            var listener = StartServer(url =>
+            {
+                if (!url.StartsWith("/rs/api/schema/relations?")) return "";   // the usage posts
+                lock (asked) asked.Add(url);
+                return url.EndsWith("rels=ZZCL")
+                    ? "<RelInfos><RelInfo name=\"ZZCL\" path=\"NYMEX:Energy\" /></RelInfos>"
+                    : "<RelInfos><RelInfo name=\"ZZXX\"><ErrorMsg>Relation does not exist: ZZXX</ErrorMsg></RelInfo></RelInfos>";
+            }, out string host);
+            // What Connect.InitializeCommonTypes registers for the worksheet functions.
+            UnityUtils.Initialize();
+            var container = UnityUtils.UnityContainer;
+            var settings = ServerSettingViewModel.Instance;
+            container.RegisterInstance(typeof(ServerSettingViewModel), settings);
+            container.RegisterType<ServiceSetting>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IRelInfoService, RelInfoService>(new ContainerControlledLifetimeManager());
+            var previous = settings.SelectedItem;
+            try
+            {
+                settings.Add(host, "test", false);
+                settings.UserName = "ann";
+                settings.Password = "pw";
+                Helper.IsAdvancedEntitled = false;
+                Assert.Equal("You are not entitled to the function", LEAFunctions.BELDALORPath("ZZCL"));
+                Helper.IsAdvancedEntitled = true;
+
+                Assert.Equal("NYMEX:Energy", LEAFunctions.BELDALORPath("Energy:zzcl"));
+                Assert.Equal("NYMEX:Energy", LEAFunctions.BELDALORPath("ZZCL"));
+                Assert.Equal("#ERROR", LEAFunctions.BELDALORPath("ZZXX"));
+
+                Assert.Equal(2, asked.Count);
+                Assert.Contains("path=true", asked[0]);
+                Assert.EndsWith("rels=ZZCL", asked[0]);
+            }
+            finally
+            {
+                Helper.IsAdvancedEntitled = false;
+                SymbolHelper.ListOfActiveElements.Remove("ZZCL_path");
+                SymbolHelper.ListOfActiveElements.Remove("ZZXX_path");
+                settings.SettingList.Remove(settings.SelectedItem);
+                settings.SelectedItem = previous;
+                listener.Stop();
+            }
+        }
+    }
+}

@@ -1,0 +1,366 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using ExcelAddIn.Automation;
+using ExcelAddIn.FormulaData;
+using ExcelAddIn.RequestManagement;
+using ExcelAddIn.UI;
+using ExcelAddIn.UDFs;
+using ExcelAddIn.Utils;
+using ExcelDna.Integration;
+using MIMICShared;
+using MIMICShared.Model;
+using NetOffice.ExcelApi;
+using Utilities;
+using Xunit;
+using Detail = ExcelAddIn.FormulaData.vecResult.Types.ResultTrans.Types.CppResultXloper.Types.ResultXloper.Types.ResultArray.Types.XloperDetail;
+using ResultArray = ExcelAddIn.FormulaData.vecResult.Types.ResultTrans.Types.CppResultXloper.Types.ResultXloper.Types.ResultArray;
+using ResultTrans = ExcelAddIn.FormulaData.vecResult.Types.ResultTrans;
+using ResultXloper = ExcelAddIn.FormulaData.vecResult.Types.ResultTrans.Types.CppResultXloper.Types.ResultXloper;
+using Xloper = ExcelAddIn.FormulaData.vecResult.Types.ResultTrans.Types.CppResultXloper;
+
+namespace CommodityAddIn.Tests
+{
+    /// <summary>
+    /// Jobs of 002 ExcelAddIn: the worksheet functions in an in-memory workbook, with Excel's part (the calling cell,
+    /// the queued macros) played by a small host and the market-data servers by a handler given to HttpUtils.
+    /// </summary>
+    public class ExcelAddInTests : IDisposable
+    {
+        private readonly Application app;
+        private readonly Worksheet sheet;
+        private readonly Host host;
+
+        public ExcelAddInTests()
+        {
+            UnityUtils.Initialize(); log4net.Config.BasicConfigurator.Configure(); //DEBUG
+            app = new Application();
+            app.Workbooks.Add();
+            sheet = (Worksheet)app.ActiveSheet;
+            Helper.ExcelApp = app;
+            AutomationController.GetInstance().XLApp = app;
+            host = new Host(app);
+            ExcelHostBridge.Host = host;
+            Application.FormulaEvaluator = host.Evaluate;
+            HttpUtils.UnRegist();
+            HttpUtils.RegisGetHttpclient(() => new Servers());
+        }
+
+        public void Dispose()
+        {
+            Application.FormulaEvaluator = null;
+            ExcelHostBridge.Host = null;
+            HttpUtils.UnRegist();
+        }
+
+        /// <summary>Excel's part: the cell being calculated (xlfCaller), its "[book]sheet" name, and the macros queued meanwhile.</summary>
+        private class Host : IExcelHost
+        {
+            private readonly Application app;
+            private Range caller;
+
+            public Host(Application app)
+            {
+                this.app = app;
+            }
+
+            public XlCall.XlReturn Call(int xlFunction, object[] parameters, out object result)
+            {
+                result = null;
+                if (xlFunction == XlCall.xlfCaller && caller != null)
+                    result = new ExcelReference(caller.Row - 1, caller.Row - 1, caller.Column - 1, caller.Column - 1, new IntPtr(1));
+                else if (xlFunction == XlCall.xlSheetNm)
+                    result = "[" + app.ActiveWorkbook.Name + "]" + ((Worksheet)app.ActiveSheet).Name;
+                return result == null ? XlCall.XlReturn.XlReturnFailed : XlCall.XlReturn.XlReturnSuccess;
+            }
+
+            /// <summary>A formula =NAME("text", …) calls the worksheet function of DataFunctions with its literal arguments.</summary>
+            public object Evaluate(Range cell, string formula)
+            {
+                var call = Regex.Match(formula, @"^=(\w+)\((.*)\)$");
+                var method = typeof(DataFunctions).GetMethod(call.Groups[1].Value);
+                var literals = Regex.Matches(call.Groups[2].Value, "\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+                var args = method.GetParameters().Select((p, i) => i < literals.Count ? literals[i]
+                    : p.ParameterType == typeof(string) ? (object)"" : ExcelMissing.Value).ToArray();
+                var outer = caller;
+                caller = cell;
+                try
+                {
+                    var value = method.Invoke(null, args);
+                    return value is DateTime ? ((DateTime)value).ToOADate() : value;
+                }
+                finally
+                {
+                    caller = outer;
+                    ExcelHostBridge.RunQueuedMacros(e => throw e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The servers: the user settings, member lists and notices the add-in reads, and the data server, which answers
+        /// each formula of a posted batch with its security's rows (a title and a column of numbers).
+        /// </summary>
+        private class Servers : HttpClientHandler
+        {
+            public static readonly List<(HttpRequestMessage Request, byte[] Body)> Posted = new List<(HttpRequestMessage, byte[])>();
+            public static readonly Dictionary<string, (string Title, double[] Values)> Data = new Dictionary<string, (string, double[])>();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                var path = request.RequestUri.AbsolutePath;
+                HttpContent content;
+                if (path.EndsWith("/UserSetting"))
+                    content = new StringContent("<root><NullValue>NA</NullValue><EnableLocalCache>0</EnableLocalCache><AutoCalculate>1</AutoCalculate></root>");
+                else if (path.EndsWith("/GetMember"))
+                    content = new StringContent("{\"s\":[],\"l\":[],\"bm\":[],\"ua\":[],\"md\":[]}");
+                else if (path.EndsWith("/ReloadUserSetting"))
+                    content = new StringContent("T0KEN");
+                else if (path.EndsWith("/HomeData"))
+                    content = new StringContent("<root />");
+                else if (path.EndsWith("/Query"))
+                {
+                    var body = await request.Content.ReadAsByteArrayAsync();
+                    lock (Posted) Posted.Add((request, body));
+                    content = new ByteArrayContent(Reply(ParaVecTrans.ParseFrom(body)).ToByteArray());
+                }
+                else
+                    return new HttpResponseMessage(HttpStatusCode.NotFound) { RequestMessage = request };
+                return new HttpResponseMessage(HttpStatusCode.OK) { Content = content, RequestMessage = request };
+            }
+
+            private static vecResult Reply(ParaVecTrans batch)
+            {
+                var reply = new vecResult.Builder();
+                foreach (var para in batch.VecParaList)
+                {
+                    var data = Data[para.ChKey];
+                    reply.AddVecResults(new ResultTrans.Builder().SetStrFomula(para.StrFomula)
+                        .SetBResultFirst(1).SetResultFirst(Block(0, new Detail.Builder().SetStr(data.Title).SetNum("t").Build()))
+                        .SetBResult(1).SetResult(Block(1, data.Values.Select(v => new Detail.Builder().SetStr(v.ToString(System.Globalization.CultureInfo.InvariantCulture)).SetNum("n").Build()).ToArray()))
+                        .Build());
+                }
+                return reply.Build();
+            }
+
+            /// <summary>A column of cells placed at the given row of the result.</summary>
+            private static Xloper Block(int row, params Detail[] cells)
+            {
+                var array = new ResultArray.Builder().SetRows(cells.Length).SetColumns(1);
+                foreach (var cell in cells) array.AddLparray(cell);
+                return new Xloper.Builder().SetMWPosRow(row).SetMWPosCol(0)
+                    .SetMOp(new ResultXloper.Builder().SetLparray(array.Build()).Build()).Build();
+            }
+        }
+
+        private static void LogIn()
+        {
+            ClientAttribution.SetValidCookie(new Dictionary<string, string> { { XMLSetting.getVariableInfo("EPI_COOKIE_NAME"), "session" } });
+            ClientAttribution.Token = "T0KEN";
+            UserCredentials.ExcelAPI_User = "analyst@example.com";
+        }
+
+        private static (HttpRequestMessage Request, byte[] Body) WaitForPost(string security)
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                lock (Servers.Posted)
+                {
+                    var post = Servers.Posted.FirstOrDefault(p => ParaVecTrans.ParseFrom(p.Body).VecParaList.Any(f => f.ChKey == security));
+                    if (post.Body != null) return post;
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException("nothing posted for " + security);
+        }
+
+        [Fact]
+        public void MsdateGivesTheDateOfItsAlias()
+        {
+            sheet.Range("A1").Formula = "=MSDATE(\"2020q3\")";
+            sheet.Range("A2").Formula = "=MSDATE(\"lastdayend+1d\")";
+            sheet.Range("A3").Formula = "=MSDATE(\"2020x\")";
+
+            Assert.Equal(new DateTime(2020, 7, 1), DateTime.FromOADate((double)sheet.Range("A1").Value2));
+            Assert.Equal(DateTime.Today, DateTime.FromOADate((double)sheet.Range("A2").Value2).Date);
+            Assert.Equal(XMLSetting.getTextInfo("LPT_N_A"), sheet.Range("A3").Value2);
+        }
+
+        [Fact]
+        public void DataFunctionWithoutLoginGivesValueError()
+        {
+            ClientAttribution.Token = "";
+
+            Assert.Equal(ExcelError.ExcelErrorValue, DataFunctions.MSDP("F0000AAAAA", "OS01W", ExcelMissing.Value, "", ""));
+        }
+
+        [Fact]
+        public void DataFunctionQueuesItsRequestAndThePostedBatchCarriesIt()
+        {
+            LogIn();
+            Servers.Data["F0000BBBBB"] = ("Fund B", new[] { 1.0 });
+
+            sheet.Range("C3").Formula = "=MSDP(\"F0000BBBBB\",\"OS01W\",\"Curr=USD\")";
+            Assert.Equal(XMLSetting.getTextInfo("LPT_PROCCESSING"), sheet.Range("C3").Value2);
+
+            RequestTask.start();
+            var post = WaitForPost("F0000BBBBB");
+            var para = ParaVecTrans.ParseFrom(post.Body).VecParaList.Single(f => f.ChKey == "F0000BBBBB");
+
+            Assert.Equal("application/octet-stream", post.Request.Content.Headers.ContentType.MediaType);
+            Assert.Equal(new Uri(XMLSetting.getServer()), post.Request.RequestUri);
+            Assert.Equal("OS01W", para.ChDataPoint);
+            Assert.Equal(ParaVecTrans.Types.PlatformParaTrans.Types.DataTypeInfo.Data_Point, para.EnumDataTypeInfo);
+            Assert.Equal("CURR", para.PMSTSParamList.Single().StrParaName);
+            Assert.Equal("USD", para.PMSTSParamList.Single().StrParaContent);
+            Assert.Equal("analyst@example.com", para.StrUser);
+            Assert.Equal(ClientAttribution.Token, para.StrPSW);
+            Assert.Equal("ENU", ParaVecTrans.ParseFrom(post.Body).StrLocale);
+        }
+
+        [Fact]
+        public void ReplyIsWrittenBackIntoTheFormulaCellAndTheCellsBelow()
+        {
+            LogIn();
+            Servers.Data["F0000CCCCC"] = ("Monthly Return", new[] { 1.5, -2.25, 3.0 });
+
+            sheet.Range("E2").Formula = "=MSDP(\"F0000CCCCC\",\"HP010\")";
+            RequestTask.start();
+            WaitForPost("F0000CCCCC");
+            for (var i = 0; i < 100 && sheet.Range("E5").Value2 == null; i++)
+            {
+                ShowResultTask.TimerTask();
+                ExcelHostBridge.RunQueuedMacros(e => throw e);
+                Thread.Sleep(100);
+            }
+
+            Assert.Equal("Monthly Return", sheet.Range("E2").Value2);
+            Assert.Equal(new object[] { 1.5, -2.25, 3.0 }, new[] { "E3", "E4", "E5" }.Select(a => sheet.Range(a).Value2));
+            Assert.Equal("=MSDP(\"F0000CCCCC\",\"HP010\")", sheet.Range("E2").Formula);
+        }
+
+        [Fact]
+        public void ReplyWithAnErrorMessageGivesNoResults()
+        {
+            var reply = new vecResult.Builder().SetStrErrorMsg("limit").SetIErrorCode((int)ErrorCode.LimitationError);
+            HtmlDialogUtils.HasErrorDialog = true;    // an error page is already open: no second one
+
+            Assert.Empty(FunctionResultPack.trans2result(reply.Build().ToByteArray()));
+            Assert.False(FunctionResultPack.parseAndSave(new byte[] { 0, 0, 0, 4 }));
+        }
+
+        [Fact]
+        public void FormulaIsSplitIntoItsArguments()
+        {
+            var spliter = new FormulaSpliter("=IXTEVIK(\"F0000AAAAA\";\"HP010\";\"2020-01-31\";\"Freq=M;Curr=USD\")");
+            spliter.parseFormula();
+
+            Assert.Equal(";", spliter.Separator);
+            Assert.Equal(FormulaType.IXTEVIK, spliter.Type);
+            Assert.Equal("F0000AAAAA", spliter.Security.ResultValue);
+            Assert.Equal("2020-01-31", spliter.StartDate.ResultValue);
+            Assert.Equal("", spliter.EndDate.ResultValue);
+            Assert.Equal("USD", spliter.getFormulaParameter("CURR"));
+        }
+
+        [Fact]
+        public void FormulaWithSeveralSecuritiesIsToldApart()
+        {
+            var several = new FormulaSpliter("=MSDP(\"F0000AAAAA,F0000BBBBB\",\"OS01W\")");
+            several.parseFormula();
+            var one = new FormulaSpliter("=MSDP(\"F0000AAAAA\",\"OS01W\")");
+            one.parseFormula();
+            var parser = new FormulaParser("=MSDP(\"F0000AAAAA,F0000BBBBB\",\"OS01W\")");
+            parser.parseFormula(FormulaParserPurpose.FORM_JSON);
+
+            Assert.True(several.IsMultipleSecDPFormula);
+            Assert.False(one.IsMultipleSecDPFormula);
+            Assert.True(parser.getIsMultipleSecDPFormula());
+        }
+
+        [Fact]
+        public void FormulaParserReadsTheArgumentsByFunctionAndResolvesReferences()
+        {
+            sheet.Range("A1").Value2 = "F0000AAAAA";
+            var msdp = new FormulaParser("=MSDP(A1,\"OS01W\",\"Curr=USD\")");
+            msdp.parseFormula(FormulaParserPurpose.FORM_JSON);
+            var series = new FormulaParser("=IXTEVIK(\"F0000AAAAA\",\"HP010\",\"2019-12-31\",\"2020-12-31\",\"Freq=M\")");
+            series.parseFormula(FormulaParserPurpose.FORM_JSON);
+
+            Assert.Equal("F0000AAAAA", msdp.Security);
+            Assert.Equal("CURR=USD", msdp.Parameters);
+            Assert.Equal("", msdp.Startdate);
+            Assert.Equal("=MSDP(\"F0000AAAAA\",\"OS01W\",\"CURR=USD\")", msdp.getFormula());
+            Assert.Contains("\"A1\"", msdp.getformulaJson());
+            Assert.Equal("2019-12-31", series.Startdate);
+            Assert.Equal("2020-12-31", series.Enddate);
+            Assert.Equal("FREQ=M", series.Parameters);
+            Assert.Equal("", series.getformulaJson());
+        }
+
+        [Fact]
+        public void DateRangeOfAFormulaIsResolved()
+        {
+            var quarter = new DateTimeHandler("2020q2", "", "");
+            var offsets = new DateTimeHandler("-1m", "2020-06-30", "");
+            var reversed = new DateTimeHandler("2020-06-30", "2020-01-31", "");
+            var future = new DateTimeHandler("2020-01-31", DateTime.Today.AddYears(1).ToString("yyyy-MM-dd"), "");
+
+            Assert.True(quarter.parseDate(false));
+            Assert.Equal("2020-04-01", quarter.getStartDate());
+            Assert.Equal("2020-06-30", quarter.getEndDate());
+            Assert.True(offsets.parseDate(false));
+            Assert.Equal("2020-06-01", offsets.getStartDate());
+            Assert.False(reversed.parseDate(false));
+            Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_END_AFTER_START"), reversed.ErrorMessage);
+            Assert.False(future.parseDate(false));
+            Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_FUTURE_START_END"), future.ErrorMessage);
+        }
+
+        [Fact]
+        public void DashCodesMoveTheDate()
+        {
+            var date = DateTime.Now;
+
+            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-15-1q", ref date, false, ""));
+            Assert.Equal(new DateTime(2019, 12, 31), date.Date);
+            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-31+1m", ref date, false, ""));
+            Assert.Equal(new DateTime(2020, 4, 30), date.Date);
+            Assert.False(DateTimeHandler.parseSingleDateString("someday", ref date, false, ""));
+        }
+
+        [Fact]
+        public void CacheIsUsedUnlessTheRibbonRefreshesTheCell()
+        {
+            LogIn();
+            ExcelAddIn.DataObject.UserSetting.SetEnableLocalCache(true);
+            ExcelAddIn.DataObject.UserSetting.SetUseCacheOnRefreshCell(false);
+            ExcelAddIn.DataObject.UserSetting.SetUseCacheOnRefreshSheet(true);
+            sheet.Range("B2").Select();
+            var book = app.ActiveWorkbook.Name.ToUpper();
+            var selected = new Position { WorkBook = book, Sheet = sheet.Name, Row = 1, Column = 1 };
+            var other = new Position { WorkBook = book, Sheet = sheet.Name, Row = 5, Column = 1 };
+            try
+            {
+                Assert.True(RequestCacheController.needToGetFromCache(selected));
+                RequestCacheController.BeforeRibbonCall(RefreshMode.RefreshCell);
+                Assert.False(RequestCacheController.needToGetFromCache(selected));
+                Assert.True(RequestCacheController.needToGetFromCache(other));
+                RequestCacheController.BeforeRibbonCall(RefreshMode.RefreshSheet);
+                Assert.True(RequestCacheController.needToGetFromCache(other));
+                ExcelAddIn.DataObject.UserSetting.SetEnableLocalCache(false);
+                Assert.False(RequestCacheController.needToGetFromCache(other));
+            }
+            finally
+            {
+                RequestCacheController.AfterRibbonCall();
+            }
+        }
+    }
+}
