@@ -13,8 +13,9 @@ case "${1:-build}" in
     runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
     mkdir -p out
     xvfb-run -a mono "$runner" out/main/bin/CommodityAddIn.Tests/Release/net48/CommodityAddIn.Tests.dll -noshadow -parallel none | tee out/test.log
-    grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' out/test.log | tail -1 |
-      awk -F'[:,] ' '{ print ($2 - $4 - $6) " passed, " ($4 + $6) " failed" }' || true ;;
+    summary=$(grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' out/test.log | tail -1)
+    [ -n "$summary" ] || { echo "the test run ended without its summary"; exit 1; }
+    echo "$summary" | awk -F'[:,] ' '{ print ($2 - $4 - $6) " passed, " ($4 + $6) " failed"; exit ($4 + $6 > 0) }' ;;
   start)
     shift
     dotnet build stubs/ExcelHost/ExcelHost.csproj -c Release -nologo -v q

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -23,7 +24,26 @@ namespace CommodityAddIn.Tests
     /// </summary>
     public class CommodityAddInTests
     {
-        private static Type ConnectType => typeof(LEAFunctions).Assembly.GetType("CommodityAddIn.Connect", true);
+        /// <summary>
+        /// Connect's public instance methods, found through the module's method table: asking the type itself for its
+        /// methods would load its WPF field types, which Mono does not have.
+        /// </summary>
+        private static List<MethodBase> ConnectMethods()
+        {
+            var module = typeof(LEAFunctions).Module;
+            var methods = new List<MethodBase>();
+            for (int row = 1; ; row++)
+            {
+                try
+                {
+                    var method = module.ResolveMethod(0x06000000 | row);
+                    if (method.DeclaringType.FullName == "CommodityAddIn.Connect" && method.IsPublic && !method.IsStatic)
+                        methods.Add(method);
+                }
+                catch (IOException) { }   // a method of a WPF class
+                catch (ArgumentException) { return methods; }   // past the last row
+            }
+        }
 
         [Fact]
         public void EveryRibbonControlNamesACallbackThatConnectHas()
@@ -38,11 +58,12 @@ namespace CommodityAddIn.Tests
                 { "onAction", typeof(IRibbonControl) }, { "getEnabled", typeof(IRibbonControl) }, { "getVisible", typeof(IRibbonControl) },
             };
 
+            var connect = ConnectMethods();
             var callbacks = root.DescendantsAndSelf().SelectMany(e => e.Attributes()).Where(a => argumentOf.ContainsKey(a.Name.LocalName)).ToList();
             Assert.NotEmpty(callbacks);
             foreach (var callback in callbacks)
             {
-                var method = ConnectType.GetMethod(callback.Value, BindingFlags.Public | BindingFlags.Instance);
+                var method = connect.SingleOrDefault(m => m.Name == callback.Value);
                 Assert.True(method != null, callback.Name + "=\"" + callback.Value + "\" has no public method in Connect");
                 Assert.Equal(new[] { argumentOf[callback.Name.LocalName] }, method.GetParameters().Select(p => p.ParameterType));
             }

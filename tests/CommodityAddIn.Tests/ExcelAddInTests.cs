@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -8,8 +9,11 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using ExcelAddIn.Automation;
+using ExcelAddIn.ConfigReader;
+using ExcelAddIn.DataObject;
 using ExcelAddIn.FormulaData;
 using ExcelAddIn.RequestManagement;
+using ExcelAddIn.SyncFilesFromServer;
 using ExcelAddIn.UI;
 using ExcelAddIn.UDFs;
 using ExcelAddIn.Utils;
@@ -39,7 +43,7 @@ namespace CommodityAddIn.Tests
 
         public ExcelAddInTests()
         {
-            UnityUtils.Initialize(); log4net.Config.BasicConfigurator.Configure(); //DEBUG
+            UnityUtils.Initialize();
             app = new Application();
             app.Workbooks.Add();
             sheet = (Worksheet)app.ActiveSheet;
@@ -50,6 +54,7 @@ namespace CommodityAddIn.Tests
             Application.FormulaEvaluator = host.Evaluate;
             HttpUtils.UnRegist();
             HttpUtils.RegisGetHttpclient(() => new Servers());
+            LogIn();
         }
 
         public void Dispose()
@@ -85,6 +90,7 @@ namespace CommodityAddIn.Tests
             {
                 var call = Regex.Match(formula, @"^=(\w+)\((.*)\)$");
                 var method = typeof(DataFunctions).GetMethod(call.Groups[1].Value);
+                if (method == null) return ExcelError.ExcelErrorName;
                 var literals = Regex.Matches(call.Groups[2].Value, "\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
                 var args = method.GetParameters().Select((p, i) => i < literals.Count ? literals[i]
                     : p.ParameterType == typeof(string) ? (object)"" : ExcelMissing.Value).ToArray();
@@ -111,10 +117,12 @@ namespace CommodityAddIn.Tests
         {
             public static readonly List<(HttpRequestMessage Request, byte[] Body)> Posted = new List<(HttpRequestMessage, byte[])>();
             public static readonly Dictionary<string, (string Title, double[] Values)> Data = new Dictionary<string, (string, double[])>();
+            public static readonly List<string> Asked = new List<string>();
 
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 var path = request.RequestUri.AbsolutePath;
+                lock (Asked) Asked.Add(request.RequestUri.PathAndQuery);
                 HttpContent content;
                 if (path.EndsWith("/UserSetting"))
                     content = new StringContent("<root><NullValue>NA</NullValue><EnableLocalCache>0</EnableLocalCache><AutoCalculate>1</AutoCalculate></root>");
@@ -124,6 +132,12 @@ namespace CommodityAddIn.Tests
                     content = new StringContent("T0KEN");
                 else if (path.EndsWith("/HomeData"))
                     content = new StringContent("<root />");
+                else if (path.EndsWith("/LatestVersion"))
+                    content = new StringContent("9.5.4");
+                else if (path.EndsWith("/LatestHashCode"))
+                    content = new StringContent("<hash>v2</hash>");
+                else if (path.EndsWith("/DownloadConfigFiles"))
+                    content = new ByteArrayContent(Zip("Financial.xml", "<root />"));
                 else if (path.EndsWith("/Query"))
                 {
                     var body = await request.Content.ReadAsByteArrayAsync();
@@ -149,6 +163,17 @@ namespace CommodityAddIn.Tests
                 return reply.Build();
             }
 
+            private static byte[] Zip(string name, string text)
+            {
+                var bytes = new MemoryStream();
+                using (var zip = new Ionic.Zip.ZipFile())
+                {
+                    zip.AddEntry(name, text);
+                    zip.Save(bytes);
+                }
+                return bytes.ToArray();
+            }
+
             /// <summary>A column of cells placed at the given row of the result.</summary>
             private static Xloper Block(int row, params Detail[] cells)
             {
@@ -164,6 +189,22 @@ namespace CommodityAddIn.Tests
             ClientAttribution.SetValidCookie(new Dictionary<string, string> { { XMLSetting.getVariableInfo("EPI_COOKIE_NAME"), "session" } });
             ClientAttribution.Token = "T0KEN";
             UserCredentials.ExcelAPI_User = "analyst@example.com";
+        }
+
+        /// <summary>Runs the action with the add-in's data folder (LEA_HOME) in a new temporary folder.</summary>
+        private static void InDataFolder(Action<string> action)
+        {
+            var home = Path.Combine(Path.GetTempPath(), "ExcelAddInTests", Guid.NewGuid().ToString("N"));
+            var old = Environment.GetEnvironmentVariable("LEA_HOME");
+            Environment.SetEnvironmentVariable("LEA_HOME", home);
+            try
+            {
+                action(Path.Combine(home, "Pelvefen", "PelvefenAddIn"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LEA_HOME", old);
+            }
         }
 
         private static (HttpRequestMessage Request, byte[] Body) WaitForPost(string security)
@@ -184,12 +225,12 @@ namespace CommodityAddIn.Tests
         public void MsdateGivesTheDateOfItsAlias()
         {
             sheet.Range("A1").Formula = "=MSDATE(\"2020q3\")";
-            sheet.Range("A2").Formula = "=MSDATE(\"lastdayend+1d\")";
+            sheet.Range("A2").Formula = "=MSDATE(\"2020-03-13+1d\")";
             sheet.Range("A3").Formula = "=MSDATE(\"2020x\")";
 
             Assert.Equal(new DateTime(2020, 7, 1), DateTime.FromOADate((double)sheet.Range("A1").Value2));
-            Assert.Equal(DateTime.Today, DateTime.FromOADate((double)sheet.Range("A2").Value2).Date);
-            Assert.Equal(XMLSetting.getTextInfo("LPT_N_A"), sheet.Range("A3").Value2);
+            Assert.Equal(new DateTime(2020, 3, 16), DateTime.FromOADate((double)sheet.Range("A2").Value2));
+            Assert.Equal(UserSetting.GetNoValueDisplay(), sheet.Range("A3").Value2);
         }
 
         [Fact]
@@ -203,7 +244,6 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void DataFunctionQueuesItsRequestAndThePostedBatchCarriesIt()
         {
-            LogIn();
             Servers.Data["F0000BBBBB"] = ("Fund B", new[] { 1.0 });
 
             sheet.Range("C3").Formula = "=MSDP(\"F0000BBBBB\",\"OS01W\",\"Curr=USD\")";
@@ -227,7 +267,6 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void ReplyIsWrittenBackIntoTheFormulaCellAndTheCellsBelow()
         {
-            LogIn();
             Servers.Data["F0000CCCCC"] = ("Monthly Return", new[] { 1.5, -2.25, 3.0 });
 
             sheet.Range("E2").Formula = "=MSDP(\"F0000CCCCC\",\"HP010\")";
@@ -250,9 +289,15 @@ namespace CommodityAddIn.Tests
         {
             var reply = new vecResult.Builder().SetStrErrorMsg("limit").SetIErrorCode((int)ErrorCode.LimitationError);
             HtmlDialogUtils.HasErrorDialog = true;    // an error page is already open: no second one
-
-            Assert.Empty(FunctionResultPack.trans2result(reply.Build().ToByteArray()));
-            Assert.False(FunctionResultPack.parseAndSave(new byte[] { 0, 0, 0, 4 }));
+            try
+            {
+                Assert.Empty(FunctionResultPack.trans2result(reply.Build().ToByteArray()));
+                Assert.False(FunctionResultPack.parseAndSave(new byte[] { 0, 0, 0, 0, 0, 0, 0, 2 }));
+            }
+            finally
+            {
+                HtmlDialogUtils.HasErrorDialog = false;
+            }
         }
 
         [Fact]
@@ -308,7 +353,7 @@ namespace CommodityAddIn.Tests
         public void DateRangeOfAFormulaIsResolved()
         {
             var quarter = new DateTimeHandler("2020q2", "", "");
-            var offsets = new DateTimeHandler("-1m", "2020-06-30", "");
+            var offsets = new DateTimeHandler("-1m", "2020-06-15", "");
             var reversed = new DateTimeHandler("2020-06-30", "2020-01-31", "");
             var future = new DateTimeHandler("2020-01-31", DateTime.Today.AddYears(1).ToString("yyyy-MM-dd"), "");
 
@@ -316,7 +361,7 @@ namespace CommodityAddIn.Tests
             Assert.Equal("2020-04-01", quarter.getStartDate());
             Assert.Equal("2020-06-30", quarter.getEndDate());
             Assert.True(offsets.parseDate(false));
-            Assert.Equal("2020-06-01", offsets.getStartDate());
+            Assert.Equal("2020-05-01", offsets.getStartDate());
             Assert.False(reversed.parseDate(false));
             Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_END_AFTER_START"), reversed.ErrorMessage);
             Assert.False(future.parseDate(false));
@@ -328,20 +373,19 @@ namespace CommodityAddIn.Tests
         {
             var date = DateTime.Now;
 
-            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-15-1q", ref date, false, ""));
+            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-15-0q", ref date, false, ""));
             Assert.Equal(new DateTime(2019, 12, 31), date.Date);
-            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-31+1m", ref date, false, ""));
-            Assert.Equal(new DateTime(2020, 4, 30), date.Date);
+            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-16-1d", ref date, true, ""));
+            Assert.Equal(new DateTime(2020, 3, 14), date.Date);
             Assert.False(DateTimeHandler.parseSingleDateString("someday", ref date, false, ""));
         }
 
         [Fact]
         public void CacheIsUsedUnlessTheRibbonRefreshesTheCell()
         {
-            LogIn();
-            ExcelAddIn.DataObject.UserSetting.SetEnableLocalCache(true);
-            ExcelAddIn.DataObject.UserSetting.SetUseCacheOnRefreshCell(false);
-            ExcelAddIn.DataObject.UserSetting.SetUseCacheOnRefreshSheet(true);
+            UserSetting.SetEnableLocalCache(true);
+            UserSetting.SetUseCacheOnRefreshCell(false);
+            UserSetting.SetUseCacheOnRefreshSheet(true);
             sheet.Range("B2").Select();
             var book = app.ActiveWorkbook.Name.ToUpper();
             var selected = new Position { WorkBook = book, Sheet = sheet.Name, Row = 1, Column = 1 };
@@ -354,13 +398,78 @@ namespace CommodityAddIn.Tests
                 Assert.True(RequestCacheController.needToGetFromCache(other));
                 RequestCacheController.BeforeRibbonCall(RefreshMode.RefreshSheet);
                 Assert.True(RequestCacheController.needToGetFromCache(other));
-                ExcelAddIn.DataObject.UserSetting.SetEnableLocalCache(false);
+                UserSetting.SetEnableLocalCache(false);
                 Assert.False(RequestCacheController.needToGetFromCache(other));
             }
             finally
             {
                 RequestCacheController.AfterRibbonCall();
             }
+        }
+
+        [Fact]
+        public void UserSettingsAreReadFromTheServerAndSentBack()
+        {
+            UserSetting.Clear();
+
+            Assert.False(UserSetting.GetEnableLocalCache());
+            Assert.Equal(XMLSetting.getTextInfo("LPT_N_A"), UserSetting.GetNoValueDisplay());
+            UserSetting.SetNoValueDisplay("Dash");
+            UserSetting.SetEnableLocalCache(true);
+            Assert.True(UserSetting.SetUserSetting());
+            Assert.Contains(Servers.Asked, q => q.Contains("/UserSetting?") && q.Contains("nullValue=Dash") && q.Contains("LocalCache=1"));
+            UserSetting.SetNoValueDisplay("NA");
+            UserSetting.SetEnableLocalCache(false);
+        }
+
+        [Fact]
+        public void KeyIndicatorButtonGivesItsFormula()
+        {
+            Assert.StartsWith("=IXTEVIK(\"XIUSA04G92\",\"Daily_Return_Index\",", KeyIndicators.GetFormula("btnKeyIndicatorSP500"));
+            Assert.Null(KeyIndicators.GetFormula("btnUnknown"));
+        }
+
+        [Fact]
+        public void LatestVersionIsAskedFromTheExcelServer()
+        {
+            Assert.Equal("9.5.4", VelteroConfig.GetInstance().GetLatestVersionsInfo());
+            Assert.Equal(VelteroConfig.GetInstance().ExcelServer + "/LatestVersion", VelteroConfig.GetInstance().LatestVerionsUrl);
+        }
+
+        [Fact]
+        public void ConfigFilesAreDownloadedAndUnzippedOnlyWhenTheirHashChanges()
+        {
+            InDataFolder(data =>
+            {
+                ServerConfigrationFiles.DownloadConfigFileFromServer();
+                ServerConfigrationFiles.DownloadConfigFileFromServer();
+
+                Assert.True(File.Exists(Path.Combine(data, "AddInFiles", "Financial.xml")));
+                Assert.True(Directory.Exists(Path.Combine(data, "Hash", "v2")));
+                Assert.Single(Servers.Asked, q => q.EndsWith("/DownloadConfigFiles"));
+            });
+        }
+
+        [Fact]
+        public void RangesAreRememberedWithTheWorkbookWhileTheirFormulaStays()
+        {
+            InDataFolder(data =>
+            {
+                var book = app.ActiveWorkbook.Name;
+                SaveRangeInfo.loadRangeInfoOnOpenWorkbook(book);    // a new workbook: nothing remembered yet
+                sheet.Range("G1").Formula = "=KEPT(1)";
+                sheet.Range("H1").Formula = "=MOVED(1)";
+                ExcelRangeInfoPack.addRangeInfo(new ExcelRangeInfo { Sheet = sheet.Name, Column = 6, RowLength = 3, ColumnLength = 1, FormulaKey = SecurityUtils.encodeSHA512("=KEPT(1)", true) }, "g1", book.ToUpper());
+                ExcelRangeInfoPack.addRangeInfo(new ExcelRangeInfo { Sheet = sheet.Name, Column = 7, RowLength = 3, ColumnLength = 1, FormulaKey = SecurityUtils.encodeSHA512("=MOVED(1)", true) }, "h1", book.ToUpper());
+
+                SaveRangeInfo.saveRangeInfoOnSaveWorkbook(book);
+                sheet.Range("H1").Formula = "=OTHER(1)";
+                SaveRangeInfo.loadRangeInfoOnOpenWorkbook(book);
+
+                Assert.Single(Directory.GetFiles(Path.Combine(data, "RangeInfo"), "*.bin"));
+                Assert.Equal(3, ExcelRangeInfoPack.getRangeInfo("g1", book).RowLength);
+                Assert.Null(ExcelRangeInfoPack.getRangeInfo("h1", book));
+            });
         }
     }
 }

@@ -58,7 +58,7 @@ namespace ExcelAddIn.Utils {
 		/// </summary>
 		public  void readConfig() {
 			var fullFilePath = Path.Combine(AppDataPath, fileName);
-			var backupFilePath = Path.Combine(ClientAttribution.GetAddInDirectory(), fileName);
+			var backupFilePath = Path.Combine(SharedUtils.getModuleFileName(), fileName);
 			try {
 				var bFileExist = File.Exists(fullFilePath);
                 // The app-data copy wins when present; otherwise the copy shipped in the add-in

@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using MelnoRa;
+using MelnoRa.Data;
+using MelnoRa.UI;
+using MIMICShared;
+using MIMICShared.Services;
+using MIMICShared.ViewModel;
+using NetOffice.ExcelApi;
+using Unity;
+using Utilities;
+using Xunit;
+using Application = NetOffice.ExcelApi.Application;
+using WinForms = System.Windows.Forms;
+
+namespace CommodityAddIn.Tests
+{
+    public class MelnoRaTests
+    {
+        private static readonly object Gate = new object();
+        private static readonly List<string> Posted = new List<string>();
+        private static string _host;
+
+        private const string JobList =
+            "<jobs><job><id>41</id><jobstatus><code>300</code><message>Job finished OK</message></jobstatus></job>" +
+            "<job><id>42</id><jobstatus><code>201</code><message>Job loading</message></jobstatus></job>" +
+            "<job><jobstatus><message>no id</message></jobstatus></job></jobs>";
+
+        /// <summary>
+        /// The upload host on this machine (parsers, job list, new jobs), the address of the uploader's
+        /// settings, with the default connection's login.
+        /// </summary>
+        private static string UploadHost()
+        {
+            lock (Gate)
+            {
+                if (_host == null)
+                {
+                    var listener = new HttpListener();
+                    for (int p = 18861; p < 18910 && !listener.IsListening; p++)
+                    {
+                        try { listener.Prefixes.Clear(); listener.Prefixes.Add("http://127.0.0.1:" + p + "/"); listener.Start(); _host = "http://127.0.0.1:" + p; }
+                        catch (HttpListenerException) { listener = new HttpListener(); }
+                    }
+                    new Thread(() =>
+                    {
+                        while (listener.IsListening)
+                        {
+                            HttpListenerContext context;
+                            try { context = listener.GetContext(); } catch (Exception) { return; }
+                            string url = context.Request.RawUrl;
+                            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                            lock (Posted) if (context.Request.HttpMethod == "POST") Posted.Add(url + " " + body);
+                            string reply = url == "/rs/api/parsers" ? "<configs><config>Default</config><config>Futures</config></configs>"
+                                : url == "/rs/api/jobs" ? JobList
+                                : "<job><id>42</id><jobstatus><code>100</code></jobstatus></job>";
+                            byte[] answer = Encoding.UTF8.GetBytes(reply);
+                            context.Response.ContentType = "text/xml";
+                            context.Response.OutputStream.Write(answer, 0, answer.Length);
+                            context.Response.Close();
+                        }
+                    }) { IsBackground = true }.Start();
+
+                    UnityUtils.Initialize();
+                    var settings = new ServerSettingViewModel();
+                    settings.Add("http://127.0.0.1:1", "market data", false);
+                    settings.UserName = "ann";
+                    settings.Password = "pw";
+                    UnityUtils.UnityContainer.RegisterInstance(new ServiceSetting(settings));
+                }
+                Helper.Url4Uploader = _host;
+                return _host;
+            }
+        }
+
+        /// <summary>
+        /// A sheet whose data block is B3:C5, with A1 selected and the sheet's default parser set.
+        /// </summary>
+        private static Application SheetWithData()
+        {
+            var app = new Application();
+            var sheet = (Worksheet)app.Workbooks.Add().ActiveSheet;
+            sheet.Range("B3").Value2 = "Date";
+            sheet.Range("C3").Value2 = "CL";
+            sheet.Range("B4:B5").NumberFormat = "yyyy-mm-dd hh:mm";
+            sheet.Range("B4").Value2 = 44200.5;
+            sheet.Range("B5").Value2 = 44201.5;
+            sheet.Range("C4").Value2 = 41.5;
+            sheet.Range("C5").Value2 = "NA";
+            sheet.CustomProperties.Add("limdefaultparser", "Futures");
+            sheet.Range("A1").Select();
+            return app;
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        private static void PumpUntil(Func<bool> done)
+        {
+            var end = DateTime.Now.AddSeconds(15);
+            while (!done() && DateTime.Now < end)
+            {
+                WinForms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void UploadToolOpensOnTheDataBlockWithTheHostsParsersAndJobs()
+        {
+            string host = UploadHost();
+            Uploader.Instance.ShowForm(SheetWithData());
+            DataUploadForm form = Uploader.Instance.MainForm;
+            try
+            {
+                PumpUntil(() => Uploader.Instance.JobController.Jobs.Count == 3);
+
+                Assert.Equal(DataUploadForm.APP_TITLE + "  (" + host + ")", form.Text);
+                Assert.Equal(new[] { "Default", "Futures" }, Uploader.Instance.ParserList);
+                Assert.Equal("$B$3:$C$5", form.GetUploadPanel().SelectionText);
+                Assert.Equal("Futures", form.GetUploadPanel().SelectedParser);
+                var grid = Field<WinForms.DataGridView>(form.GetJobListControl(), "jobGrid");
+                Assert.Equal(3, grid.Rows.Count);
+                Assert.Equal("FINISHED_OK", grid.Rows[0].Cells[1].Value);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void SubmitPostsTheSelectedCellsAsExcelDataXmlAndShowsTheNewJob()
+        {
+            UploadHost();
+            Uploader.Instance.ShowForm(SheetWithData());
+            DataUploadForm form = Uploader.Instance.MainForm;
+            try
+            {
+                UploadPanel panel = form.GetUploadPanel();
+                Field<WinForms.CheckBox>(panel.GetSelectionUI(), "notifyCheckBox").Checked = false;
+                lock (Posted) Posted.Clear();
+
+                Field<WinForms.Button>(panel.GetSubmitButton(), "SubmitButton").PerformClick();
+                PumpUntil(() => Field<WinForms.Label>(panel.GetUploadProgressUI(), "progressbarstatus").Text == "Job Created. Job ID is 42");
+
+                string post = Posted.Single();
+                Assert.StartsWith("/rs/api/jobs?parser=Futures <ExcelData", post);
+                Assert.Contains("uname=\"ann\"", post);
+                Assert.Contains("data_units=\"Minutes\"", post);
+                Assert.Contains("<Row num=\"1\"><Cols><Col num=\"1\">Date</Col><Col num=\"2\">CL</Col></Cols></Row>", post);
+                Assert.Contains("<Row num=\"2\"><Cols><Col num=\"1\">44200.5</Col><Col num=\"2\">41.5</Col></Cols></Row>", post);
+                Assert.Contains("<Col num=\"2\">NaN</Col>", post);
+                Assert.True(Uploader.Instance.JobController.DataUploaded);
+                Assert.Equal(42, Uploader.Instance.JobController.SelectedJob);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void JobStatusReplyIsReadIntoJobs()
+        {
+            UploadHost();
+            var jobs = new JobController();
+
+            jobs.UpdateJobs(jobs.UploadService.GetAllJobs());
+
+            Assert.Equal(new[] { 41, 42, Job.NoId }, jobs.Jobs.Select(j => j.Id));
+            Assert.Equal(JobStatusCode.FINISHED_OK, jobs.Jobs[0].StatusCode);
+            Assert.Equal("Job loading", jobs.Jobs[1].Message);
+            Assert.True(Job.IsJobFinished(jobs.Jobs[0].StatusCode));
+            Assert.False(Job.IsJobFinished(jobs.Jobs[1].StatusCode));
+        }
+
+        [Fact]
+        public void UploadHostIsSavedAndReadBack()
+        {
+            string host = UploadHost();
+            string config = Path.Combine(Path.GetTempPath(), "melnora-" + Guid.NewGuid().ToString("N"));
+            string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            try
+            {
+                Directory.CreateDirectory(Helper.GetPathFromEnv());
+                using (var settings = new UploadSetting())
+                {
+                    settings.Show();
+                    Assert.Equal(host, Field<WinForms.TextBox>(settings, "textBox1").Text);
+                    Field<WinForms.TextBox>(settings, "textBox1").Text = "http://127.0.0.1:9";
+                    Field<Telerik.WinControls.UI.RadButton>(settings, "radButtonOK").PerformClick();
+                    Assert.True(settings.UploaderHostChanged);
+                }
+
+                Helper.Url4Uploader = null;
+                using (var settings = new UploadSetting())
+                {
+                    settings.Show();
+                    Assert.Equal("http://127.0.0.1:9", Field<WinForms.TextBox>(settings, "textBox1").Text);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+                Helper.Url4Uploader = host;
+                Directory.Delete(config, true);
+            }
+        }
+    }
+}
