@@ -1273,6 +1273,12 @@ namespace CommodityAddIn
                 RetrieveEntitlmentEnableMenuButtons();
             }
 
+            if (e.PropertyName == "NeedRefetchRTDEntitlement")
+            {
+                IsMPEntitled = RetrieveEntForLds();
+                InvalidateLdsRibbonMenuToolbar();
+            }
+
             if (e.PropertyName == "NeedRefetchTreeView")
             {
                 if (_mainWinViewModel != null)

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using EvdaNex.RTD;
 using ExcelDna.Integration.Rtd;
 using MIMICShared;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Utilities;
 using Xunit;
@@ -151,9 +150,11 @@ namespace CommodityAddIn.Tests
     {
         private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "rtdtests-" + Guid.NewGuid().ToString("N"));
         private readonly FakeQuoteServer _server = new FakeQuoteServer();
+        private readonly string _oldLeaHome = Environment.GetEnvironmentVariable("LEA_HOME");
 
         public RTDTests()
         {
+            // The add-in's data folder follows LEA_HOME (003 EnvironmentUtils).
             Directory.CreateDirectory(_dataFolder);
             Environment.SetEnvironmentVariable("LEA_HOME", _dataFolder);
             UnityUtils.Initialize();
@@ -169,6 +170,8 @@ namespace CommodityAddIn.Tests
         public void Dispose()
         {
             _server.Dispose();
+            Environment.SetEnvironmentVariable("LEA_HOME", _oldLeaHome);
+            Directory.Delete(_dataFolder, true);
         }
 
         private static object[] Topic(params string[] strings)

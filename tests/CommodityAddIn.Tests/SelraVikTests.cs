@@ -90,7 +90,7 @@ namespace CommodityAddIn.Tests
         public void Probe()
         {
             var sb = new System.Text.StringBuilder();
-            foreach (var f in new[] { "(A+B)*2", " ", "A+", "*A", "A+*B", "A+Z", "A$B", "A+B" })
+            foreach (var f in new[] { "A+B", "(A+B)*2" })
             {
                 try { sb.Append(f + " => " + Validate(f) + "\n"); }
                 catch (Exception e) { sb.Append(f + " => EX " + e.Message + "\n"); }

@@ -237,19 +237,6 @@ namespace MIMICWPFLib.ViewModel
         }
 
         /// <summary>
-        /// The model of the configure dialog for the selected profile; null when none is selected.
-        /// </summary>
-        public ShortcutConfigureViewModel CreateConfigureViewModel()
-        {
-            var profile = SelectedItem;
-            if (profile == null)
-                return null;
-
-            var template = new ShortcutTemplateViewModel(unityContainer, profile.Id, profile.Name, !IsOwnProfile(profile), profile.UserName);
-            return new ShortcutConfigureViewModel(template, TreeModel);
-        }
-
-        /// <summary>
         /// Shows the profile as a tab, or hides its tab, and saves the choice in the preferences.
         /// </summary>
         public void ShowHideExecute(Profile profile)
