@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -272,11 +271,14 @@ namespace CommodityAddIn.Tests
             sheet.Range("E2").Formula = "=MSDP(\"F0000CCCCC\",\"HP010\")";
             RequestTask.start();
             WaitForPost("F0000CCCCC");
-            for (var i = 0; i < 100 && sheet.Range("E5").Value2 == null; i++)
+            using (new ShowResultFrm())     // its timer lets ShowResultTask write the results back
             {
-                ShowResultTask.TimerTask();
-                ExcelHostBridge.RunQueuedMacros(e => throw e);
-                Thread.Sleep(100);
+                for (var i = 0; i < 100 && sheet.Range("E5").Value2 == null; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    ExcelHostBridge.RunQueuedMacros(e => throw e);
+                    Thread.Sleep(100);
+                }
             }
 
             Assert.Equal("Monthly Return", sheet.Range("E2").Value2);
@@ -425,7 +427,7 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void KeyIndicatorButtonGivesItsFormula()
         {
-            Assert.StartsWith("=IXTEVIK(\"XIUSA04G92\",\"Daily_Return_Index\",", KeyIndicators.GetFormula("btnKeyIndicatorSP500"));
+            Assert.StartsWith("=IXTEVIK(\"Japan\",\"Daily_Return_Index\",", KeyIndicators.GetFormula("ki_Japan"));
             Assert.Null(KeyIndicators.GetFormula("btnUnknown"));
         }
 

@@ -170,12 +170,15 @@ namespace CommodityAddIn.Tests
                 }
 
                 Assert.All(posted, p => Assert.StartsWith("/rs/api/query <DataRequest><Query><Text>", p));
+                double day1 = new DateTime(2021, 1, 4).ToOADate();
                 Assert.Equal("Close of CL", sheet.Range("C3").Value2);
+                Assert.Equal(day1, sheet.Range("B4").Value2);
                 Assert.Equal(41.5, sheet.Range("C4").Value2);
                 Assert.Equal(42.25, sheet.Range("C5").Value2);
-                Assert.Equal("Close of CL", sheet.Range("B21").Value2);
-                Assert.Equal(41.5, sheet.Range("C21").Value2);
-                Assert.Equal(42.25, sheet.Range("D21").Value2);
+                Assert.Equal("Close of CL", sheet.Range("C21").Value2);
+                Assert.Equal(day1, sheet.Range("D20").Value2);
+                Assert.Equal(41.5, sheet.Range("D21").Value2);
+                Assert.Equal(42.25, sheet.Range("E21").Value2);
             }
             finally
             {

@@ -126,7 +126,7 @@ namespace CommodityAddIn.Tests
 
                 Assert.Equal(DataUploadForm.APP_TITLE + "  (" + host + ")", form.Text);
                 Assert.Equal(new[] { "Default", "Futures" }, Uploader.Instance.ParserList);
-                Assert.Equal("$B$3:$C$5", form.GetUploadPanel().SelectionText);
+                Assert.Equal("B3:C5", form.GetUploadPanel().SelectionText);
                 Assert.Equal("Futures", form.GetUploadPanel().SelectedParser);
                 var grid = Field<WinForms.DataGridView>(form.GetJobListControl(), "jobGrid");
                 Assert.Equal(3, grid.Rows.Count);
