@@ -2358,6 +2358,9 @@ namespace CommodityAddIn
                     case "btnMarketPlaceUploader":
                         MarketPlaceUploaderClick(null, ref cancel);
                         break;
+                    case "btnUpload":
+                        MelnoRa.Uploader.Instance.ShowForm(ExcelApp);
+                        break;
                     case "btnMarketPlaceDataSeries":
 					    MarketPlaceFormClick(null, ref cancel);
 						break;

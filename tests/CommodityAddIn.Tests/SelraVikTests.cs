@@ -90,7 +90,7 @@ namespace CommodityAddIn.Tests
         public void Probe()
         {
             var sb = new System.Text.StringBuilder();
-            foreach (var f in new[] { "A+B", "(A+B)*2" })
+            foreach (var f in new[] { "A(B)" })
             {
                 try { sb.Append(f + " => " + Validate(f) + "\n"); }
                 catch (Exception e) { sb.Append(f + " => EX " + e.Message + "\n"); }

@@ -136,20 +136,6 @@ namespace SelraVik.Services.Formula
 					break;
 				}
 
-				// These two checks look at the whole token list but run on every token. Any
-				// failure breaks out at the first token reached.
-				if (!FormulaValidationHelper.HasNoMetadata(symbolizedFormulaTokens))
-				{
-					result = "The formula cannot reference a metadata column.";
-					break;
-				}
-
-				if (!FormulaValidationHelper.IsValidAdvancedFormula(symbolizedFormulaTokens))
-				{
-					result = "The formula contains incorrect parameters or misses some required parameters.";
-					break;
-				}
-
 				previousType = currentType;
 			}
 
@@ -158,6 +144,19 @@ namespace SelraVik.Services.Formula
 			{
 				if (!FormulaValidationHelper.CheckForBalancedParentheses(formulaText))
 					result = "The formula has imbalanced parentheses.";
+			}
+
+			// These two checks look at the whole token list. They run last, on a formula whose
+			// tokens and parentheses are already known to be well formed, because the layer and
+			// tree building of the advanced check cannot handle broken formulas.
+			if (string.IsNullOrEmpty(result) && !FormulaValidationHelper.HasNoMetadata(symbolizedFormulaTokens))
+			{
+				result = "The formula cannot reference a metadata column.";
+			}
+
+			if (string.IsNullOrEmpty(result) && !FormulaValidationHelper.IsValidAdvancedFormula(symbolizedFormulaTokens))
+			{
+				result = "The formula contains incorrect parameters or misses some required parameters.";
 			}
 
 			return result;

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using MIMICShared.ViewModel;
+
+namespace CommodityAddIn.Tests
+{
+    /// <summary>Set-up shared by the test classes: a local web server, temporary folders, environment variables.</summary>
+    internal static class TestSupport
+    {
+        /// <summary>
+        /// A web server on this machine answering every request with reply(raw URL), status 500 when reply gives
+        /// null; it keeps the raw URLs asked and stops when disposed.
+        /// </summary>
+        internal sealed class Server : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            public readonly string Host;
+            public readonly List<string> Requests = new List<string>();
+
+            public Server(Func<string, string> reply)
+            {
+                for (int port = 18951; port < 19251 && Host == null; port++)
+                {
+                    try
+                    {
+                        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                        listener.Start();
+                        Host = "http://127.0.0.1:" + port;
+                    }
+                    catch (HttpListenerException)
+                    {
+                        listener = new HttpListener();
+                    }
+                }
+                new Thread(() =>
+                {
+                    while (listener.IsListening)
+                    {
+                        HttpListenerContext context;
+                        try { context = listener.GetContext(); } catch (Exception) { return; }
+                        lock (Requests) Requests.Add(context.Request.RawUrl);
+                        string text = reply(context.Request.RawUrl);
+                        context.Response.StatusCode = text == null ? 500 : 200;
+                        byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
+                        context.Response.ContentType = "text/xml";
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        internal static Server StartServer(Func<string, string> reply) => new Server(reply);
+
+        /// <summary>Adds the host as the selected server, logged in as ann.</summary>
+        internal static ServerSettingViewModel AddServer(ServerSettingViewModel settings, string host)
+        {
+            settings.Add(host, "test", false);
+            settings.UserName = "ann";
+            settings.Password = "pw";
+            return settings;
+        }
+
+        /// <summary>A new empty folder in the temporary folder, its name starting with the given one.</summary>
+        internal static string NewTempFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>Sets the environment variable until the result is disposed, which puts the old value back.</summary>
+        internal static IDisposable SetEnvironment(string name, string value)
+        {
+            string old = Environment.GetEnvironmentVariable(name);
+            Environment.SetEnvironmentVariable(name, value);
+            return new Undo(() => Environment.SetEnvironmentVariable(name, old));
+        }
+
+        private sealed class Undo : IDisposable
+        {
+            private readonly Action undo;
+            public Undo(Action undo) { this.undo = undo; }
+            public void Dispose() => undo();
+        }
+    }
+}
