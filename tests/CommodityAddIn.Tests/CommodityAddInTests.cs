@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using ExcelDna.Integration.CustomUI;
 using MIMICShared;
@@ -72,51 +69,18 @@ namespace CommodityAddIn.Tests
                 e => Assert.False(string.IsNullOrEmpty((string)e.Attribute("tag")), (string)e.Attribute("id")));
         }
 
-        /// <summary>A web server on this machine answering every request with reply(raw URL).</summary>
-        private static HttpListener StartServer(Func<string, string> reply, out string host)
-        {
-            var listener = new HttpListener();
-            host = null;
-            for (int port = 19151; port < 19251 && host == null; port++)
-            {
-                try
-                {
-                    listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                    listener.Start();
-                    host = "http://127.0.0.1:" + port;
-                }
-                catch (HttpListenerException)
-                {
-                    listener = new HttpListener();
-                }
-            }
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    byte[] body = Encoding.UTF8.GetBytes(reply(context.Request.RawUrl));
-                    context.Response.ContentType = "text/xml";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            return listener;
-        }
-
         [Fact]
         public void BeldalorPathComesFromTheRsApiReplyAndIsThenTakenFromTheCache()
         {
             var asked = new List<string>();
-            var listener = StartServer(url =>
+            var server = TestSupport.StartServer(url =>
             {
                 if (!url.StartsWith("/rs/api/schema/relations?")) return "";   // the usage posts
                 lock (asked) asked.Add(url);
                 return url.EndsWith("rels=ZZCL")
                     ? "<RelInfos><RelInfo name=\"ZZCL\" path=\"NYMEX:Energy\" /></RelInfos>"
                     : "<RelInfos><RelInfo name=\"ZZXX\"><ErrorMsg>Relation does not exist: ZZXX</ErrorMsg></RelInfo></RelInfos>";
-            }, out string host);
+            });
             // What Connect.InitializeCommonTypes registers for the worksheet functions.
             UnityUtils.Initialize();
             var container = UnityUtils.UnityContainer;
@@ -127,9 +91,7 @@ namespace CommodityAddIn.Tests
             var previous = settings.SelectedItem;
             try
             {
-                settings.Add(host, "test", false);
-                settings.UserName = "ann";
-                settings.Password = "pw";
+                TestSupport.AddServer(settings, server.Host);
                 Helper.IsAdvancedEntitled = false;
                 Assert.Equal("You are not entitled to the function", LEAFunctions.BELDALORPath("ZZCL"));
                 Helper.IsAdvancedEntitled = true;
@@ -149,7 +111,7 @@ namespace CommodityAddIn.Tests
                 SymbolHelper.ListOfActiveElements.Remove("ZZXX_path");
                 settings.SettingList.Remove(settings.SelectedItem);
                 settings.SelectedItem = previous;
-                listener.Stop();
+                server.Dispose();
             }
         }
     }

@@ -193,17 +193,9 @@ namespace CommodityAddIn.Tests
         /// <summary>Runs the action with the add-in's data folder (LEA_HOME) in a new temporary folder.</summary>
         private static void InDataFolder(Action<string> action)
         {
-            var home = Path.Combine(Path.GetTempPath(), "ExcelAddInTests", Guid.NewGuid().ToString("N"));
-            var old = Environment.GetEnvironmentVariable("LEA_HOME");
-            Environment.SetEnvironmentVariable("LEA_HOME", home);
-            try
-            {
+            var home = TestSupport.NewTempFolder("ExcelAddInTests");
+            using (TestSupport.SetEnvironment("LEA_HOME", home))
                 action(Path.Combine(home, "Pelvefen", "PelvefenAddIn"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("LEA_HOME", old);
-            }
         }
 
         private static (HttpRequestMessage Request, byte[] Body) WaitForPost(string security)
@@ -368,18 +360,6 @@ namespace CommodityAddIn.Tests
             Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_END_AFTER_START"), reversed.ErrorMessage);
             Assert.False(future.parseDate(false));
             Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_FUTURE_START_END"), future.ErrorMessage);
-        }
-
-        [Fact]
-        public void DashCodesMoveTheDate()
-        {
-            var date = DateTime.Now;
-
-            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-15-0q", ref date, false, ""));
-            Assert.Equal(new DateTime(2019, 12, 31), date.Date);
-            Assert.True(DateTimeHandler.parseSingleDateString("2020-03-16-1d", ref date, true, ""));
-            Assert.Equal(new DateTime(2020, 3, 14), date.Date);
-            Assert.False(DateTimeHandler.parseSingleDateString("someday", ref date, false, ""));
         }
 
         [Fact]

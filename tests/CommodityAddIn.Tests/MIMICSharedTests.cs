@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
-using System.Threading;
 using System.Reflection;
 using WinForms = System.Windows.Forms;
 using Microsoft.Practices.Composite.Events;
@@ -113,23 +110,22 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void EntitlementsComeFromTheServerAndTheUsersCachedCopy()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-ent-" + Guid.NewGuid().ToString("N"));
-            string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            string folder = TestSupport.NewTempFolder("mimicshared-ent");
+            var config = TestSupport.SetEnvironment("XDG_CONFIG_HOME", folder);
             Directory.CreateDirectory(Helper.GetPathFromEnv());
             UnityUtils.Initialize();
             string features = "{\"features\":{\"Basic\":{\"expires\":\"" + DateTime.Today.AddDays(30).ToString("yyyy-MM-dd") +
                               "\"},\"Advanced\":{\"expires\":\"" + DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd") + "\"}}}";
-            var listener = StartServer(url => url == "/ent_server/ws/entitlements?appid=YOUR_APP_ID&uuid=ann" ? features : null, out string host);
+            var server = TestSupport.StartServer(url => url == "/ent_server/ws/entitlements?appid=YOUR_APP_ID&uuid=ann" ? features : null);
             string oldHost = EvdaNex.RTD.RTDHelper.LDS_HOST;
-            EvdaNex.RTD.RTDHelper.LDS_HOST = host;
+            EvdaNex.RTD.RTDHelper.LDS_HOST = server.Host;
             try
             {
                 var fromServer = Entitlements.RetrieveEntitlementForUser("ann", "pw");
                 Assert.True(fromServer.IsSREntitled);
                 Assert.False(fromServer.IsQREntitled);
 
-                listener.Stop();
+                server.Dispose();
                 var fromCache = Entitlements.RetrieveEntitlementForUser("ann", "pw");
                 Assert.False(fromCache.FailToRetrieveFeatures);
                 Assert.False(fromCache.IsQREntitled);
@@ -139,9 +135,26 @@ namespace CommodityAddIn.Tests
             }
             finally
             {
-                listener.Close();
+                server.Dispose();
                 EvdaNex.RTD.RTDHelper.LDS_HOST = oldHost;
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+                config.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>Runs the test with the user's credential files in a new temporary folder.</summary>
+        private static void InCredentialsFolder(string name, Action<string> test)
+        {
+            string folder = TestSupport.NewTempFolder(name);
+            string oldPath = UserCredentials.FakeBinPath;
+            UserCredentials.FakeBinPath = folder;
+            try
+            {
+                test(folder);
+            }
+            finally
+            {
+                UserCredentials.FakeBinPath = oldPath;
                 Directory.Delete(folder, true);
             }
         }
@@ -149,11 +162,7 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void CredentialsAreSavedAndReadBack()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-cred-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string oldPath = UserCredentials.FakeBinPath;
-            UserCredentials.FakeBinPath = folder;
-            try
+            InCredentialsFolder("mimicshared-cred", folder =>
             {
                 var servers = new mim_connections();
                 servers.Items.Add(new mim_connectionsConnection { host = "http://localhost:8080", username = "ann", Password = "pw1", pool = true, @default = true, desc = "local" });
@@ -176,99 +185,44 @@ namespace CommodityAddIn.Tests
                 int frequency = 0;
                 UserCredentials.ReadRTDCredentials(ref user, ref password, ref url, ref frequency);
                 Assert.Equal(new[] { "carl", "pw3", "http://localhost:8083" }, new[] { user, password, url });
-            }
-            finally
-            {
-                UserCredentials.FakeBinPath = oldPath;
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]
         public void ConnectionSettingsLoadTheSavedMarketplaceConnections()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-mp-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string oldPath = UserCredentials.FakeBinPath;
-            string oldHome = Environment.GetEnvironmentVariable("LEA_HOME");
-            UserCredentials.FakeBinPath = folder;
-            Environment.SetEnvironmentVariable("LEA_HOME", folder);
-            UnityUtils.Initialize();
-            try
+            InCredentialsFolder("mimicshared-mp", folder =>
             {
-                UserCredentials.SaveMarketPlaceCredentials(new List<MarketPlaceConnection>
+                using (TestSupport.SetEnvironment("LEA_HOME", folder))
                 {
-                    new MarketPlaceConnection { UserName = "dora@example.com", Password = "pw", LDSServerUrl = "http://localhost:8081", RtdServerUrl = "", Frequency = 30, IsDefault = true }
-                });
+                    UnityUtils.Initialize();
+                    UserCredentials.SaveMarketPlaceCredentials(new List<MarketPlaceConnection>
+                    {
+                        new MarketPlaceConnection { UserName = "dora@example.com", Password = "pw", LDSServerUrl = "http://localhost:8081", RtdServerUrl = "", Frequency = 30, IsDefault = true }
+                    });
 
-                var settings = new ServerSettingViewModel();
+                    var settings = new ServerSettingViewModel();
 
-                Assert.Equal("dora@example.com", Assert.Single(settings.MarketPlaceConnections).UserName);
-                Assert.Equal("dora@example.com", settings.RTDUserName);
-            }
-            finally
-            {
-                UserCredentials.FakeBinPath = oldPath;
-                Environment.SetEnvironmentVariable("LEA_HOME", oldHome);
-                Directory.Delete(folder, true);
-            }
-        }
-
-        /// <summary>
-        /// A web server on this machine answering every request with reply(raw URL), status 500
-        /// when reply gives null.
-        /// </summary>
-        private static HttpListener StartServer(Func<string, string> reply, out string host)
-        {
-            var listener = new HttpListener();
-            host = null;
-            for (int port = 18751; port < 18851 && host == null; port++)
-            {
-                try
-                {
-                    listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                    listener.Start();
-                    host = "http://127.0.0.1:" + port;
+                    Assert.Equal("dora@example.com", Assert.Single(settings.MarketPlaceConnections).UserName);
+                    Assert.Equal("dora@example.com", settings.RTDUserName);
                 }
-                catch (HttpListenerException)
-                {
-                    listener = new HttpListener();
-                }
-            }
-            var serving = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    string text = reply(context.Request.RawUrl);
-                    context.Response.StatusCode = text == null ? 500 : 200;
-                    byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
-                    context.Response.ContentType = "text/xml";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true };
-            serving.Start();
-            return listener;
+            });
         }
 
         [Fact]
         public void ConnectionTesterChecksTheDirectServer()
         {
             bool healthy = true;
-            var listener = StartServer(url => url == "/rs/api/marketplacetest/reltest" && healthy ? "<res>ok</res>" : null, out string host);
+            var server = TestSupport.StartServer(url => url == "/rs/api/marketplacetest/reltest" && healthy ? "<res>ok</res>" : null);
             UnityUtils.Initialize();
             var settings = ServerSettingViewModel.Instance;
             var previous = settings.SelectedItem;
             try
             {
-                settings.Add(host, "test", false);
-                settings.UserName = "ann";
-                settings.Password = "pw";
+                TestSupport.AddServer(settings, server.Host);
                 var tester = new ConnectionTester();
 
-                Assert.Equal(host + "/rs/api/marketplacetest/reltest", tester.GetDirectTestUrl());
+                Assert.Equal(server.Host + "/rs/api/marketplacetest/reltest", tester.GetDirectTestUrl());
                 Assert.Equal(string.Empty, tester.RetrieveDataFromDirect(tester.GetDirectTestUrl()));
                 healthy = false;
                 Assert.StartsWith("500", tester.RetrieveDataFromDirect(tester.GetDirectTestUrl()));
@@ -277,7 +231,7 @@ namespace CommodityAddIn.Tests
             {
                 settings.SettingList.Remove(settings.SelectedItem);
                 settings.SelectedItem = previous;
-                listener.Stop();
+                server.Dispose();
             }
         }
 
@@ -293,34 +247,25 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void RelationInfoAndValuesComeFromTheRsApiServer()
         {
-            var requests = new List<string>();
-            var listener = StartServer(url =>
+            using (var server = TestSupport.StartServer(url =>
+                url.EndsWith("rels=XX")
+                    ? "<RelInfos><RelInfo name=\"XX\"><ErrorMsg>Relation does not exist: XX</ErrorMsg></RelInfo></RelInfos>"
+                    : url.Contains("rels=CL_2021H")
+                    ? "<RelInfos><RelInfo name=\"CL_2021H\"><ExpirationDate>2021-02-22T00:00:00</ExpirationDate></RelInfo></RelInfos>"
+                    : url.Contains("preview=Close")
+                        ? "<RelInfos><RelInfo name=\"CL\"><DataPreview column=\"Close\"><Values><Value>41.5</Value><Value>42.25</Value></Values>" +
+                          "<Dates><Date>2021-01-04T00:00:00</Date><Date>2021-01-05T00:00:00</Date></Dates></DataPreview></RelInfo></RelInfos>"
+                        : RelationsReply))
             {
-                lock (requests) requests.Add(url);
-                return url.EndsWith("rels=XX")
-                        ? "<RelInfos><RelInfo name=\"XX\"><ErrorMsg>Relation does not exist: XX</ErrorMsg></RelInfo></RelInfos>"
-                        : url.Contains("rels=CL_2021H")
-                        ? "<RelInfos><RelInfo name=\"CL_2021H\"><ExpirationDate>2021-02-22T00:00:00</ExpirationDate></RelInfo></RelInfos>"
-                        : url.Contains("preview=Close")
-                            ? "<RelInfos><RelInfo name=\"CL\"><DataPreview column=\"Close\"><Values><Value>41.5</Value><Value>42.25</Value></Values>" +
-                              "<Dates><Date>2021-01-04T00:00:00</Date><Date>2021-01-05T00:00:00</Date></Dates></DataPreview></RelInfo></RelInfos>"
-                            : RelationsReply;
-            }, out string host);
-            UnityUtils.Initialize();
-            try
-            {
-                var settings = new ServerSettingViewModel();
-                settings.Add(host, "test", false);
-                settings.UserName = "ann";
-                settings.Password = "pw";
-                var service = new RelInfoService(new ServiceSetting(settings));
+                UnityUtils.Initialize();
+                var service = new RelInfoService(new ServiceSetting(TestSupport.AddServer(new ServerSettingViewModel(), server.Host)));
 
                 var pack = service.GetRelPackSync2(new HashSet<string> { "CL", "XX" }, new RelInfoRequestData { ShowColumns = true, ShowUOM = true });
                 var cl = pack.RelInfo.Single(r => r.name == "CL");
                 Assert.Contains(cl.Columns, c => c.cName == "Mid*");
                 Assert.Equal("42", cl.unitConversions[0].FactorDict["gal"]);
                 Assert.Equal("Relation does not exist: XX", pack.RelInfo.Single(r => r.name == "XX").ErrorMsg);
-                Assert.Contains(requests, r => r.StartsWith("/rs/api/schema/relations?") && r.Contains("columns=true") && r.EndsWith("rels=CL,XX"));
+                Assert.Contains(server.Requests, r => r.StartsWith("/rs/api/schema/relations?") && r.Contains("columns=true") && r.EndsWith("rels=CL,XX"));
 
                 Assert.Equal("Close", RelInfoService.GetCaseProperColumnName("CLOSE"));
                 Assert.Equal("USD", service.GetRelCurrencySync("CL", "close"));
@@ -333,18 +278,13 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(new DateTime(2021, 2, 22), service.GetRelExpDateSync("CL", new DateTime(2021, 3, 1)));
                 Assert.Equal("Relation does not exist: XX", service.GetRelUnitSync("XX", "Close"));
             }
-            finally
-            {
-                listener.Stop();
-            }
         }
 
         [Fact]
         public void ProxySettingsAreSavedToGlobalSettingsAndReadBack()
         {
             UnityUtils.Initialize();
-            string folder = Path.Combine(Path.GetTempPath(), "mimicshared-proxy-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = TestSupport.NewTempFolder("mimicshared-proxy");
             string oldFile = GlobalSettingsUtils.GetFileNameOfGlobalSettings;
             GlobalSettingsUtils.GetFileNameOfGlobalSettings = Path.Combine(folder, "GlobalSettings.txt");
             try

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
 using Microsoft.Practices.Composite.Events;
 using MIMICShared;
@@ -50,26 +48,33 @@ namespace CommodityAddIn.Tests
             return container;
         }
 
-        /// <summary>
-        /// Runs the export with B2 selected in a new workbook, the add-in's UI standing by.
-        /// </summary>
-        private static Worksheet Export(Action<ExcelDataService, UserSettingsViewModel> export, AddInUi ui)
+        /// <summary>Runs the action with the add-in's UI standing by.</summary>
+        private static void WithAddInUi(AddInUi ui, Action action)
         {
-            var container = Container();
-            var app = new Application();
-            app.Workbooks.Add();
-            var sheet = (Worksheet)app.ActiveSheet;
-            sheet.Range("B2").Select();
             var oldUi = Helper.ThisAddInUi;
             Helper.ThisAddInUi = ui;
             try
             {
-                export(new ExcelDataService(app), container.Resolve<UserSettingsViewModel>());
+                action();
             }
             finally
             {
                 Helper.ThisAddInUi = oldUi;
             }
+        }
+
+        /// <summary>
+        /// Runs the export with B2 selected in a new workbook, the add-in's UI standing by.
+        /// </summary>
+        private static Worksheet Export(Action<ExcelDataService, UserSettingsViewModel> export, AddInUi ui, out Application app)
+        {
+            var container = Container();
+            var excel = new Application();
+            excel.Workbooks.Add();
+            var sheet = (Worksheet)excel.ActiveSheet;
+            sheet.Range("B2").Select();
+            WithAddInUi(ui, () => export(new ExcelDataService(excel), container.Resolve<UserSettingsViewModel>()));
+            app = excel;
             return sheet;
         }
 
@@ -85,7 +90,7 @@ namespace CommodityAddIn.Tests
                 var settings = new BasketSettings();
                 settings.ReportOptions.ShowHorizontalPlot = true;
                 service.ExportToTable(settings, new List<string> { "CL" }, new List<string> { "DailyBar" }, user);
-            }, new AddInUi());
+            }, new AddInUi(), out _);
 
             Assert.Equal(new object[] { "CL", "CL", "CL", "CL" }, new[] { "B3", "B4", "B5", "B6" }.Select(a => Value(sheet, a)));
             Assert.Equal(new object[] { "DailyOpen", "DailyHigh", "DailyLow", "DailyClose" }, new[] { "C3", "C4", "C5", "C6" }.Select(a => Value(sheet, a)));
@@ -118,7 +123,7 @@ namespace CommodityAddIn.Tests
                 Assert.True(settings.DateOptions.StartDateEndDateAreSame);
                 var items = new ObservableCollection<RelInfoComplete> { Item(container, "CL_2021H"), Item(container, "NG_2021H") };
                 service.ExportToTable(settings, items, user);
-            }, ui);
+            }, ui, out _);
 
             Assert.Equal(new object[] { "CL_2021H", "NG_2021H" }, new[] { "C2", "D2" }.Select(a => Value(sheet, a)));
             Assert.Equal(new object[] { "Settle", "Settle" }, new[] { "C3", "D3" }.Select(a => Value(sheet, a)));
@@ -141,18 +146,12 @@ namespace CommodityAddIn.Tests
             basket.AddSingleItemUI(cl);
             basket.AddSingleItemUI(Item(container, "NG"));
             var ui = new AddInUi();
-            var oldUi = Helper.ThisAddInUi;
-            Helper.ThisAddInUi = ui;
             Helper.DialogResultForUi = null;
-            try
+            WithAddInUi(ui, () =>
             {
                 Assert.True(basket.SendToTableCommand.CanExecute(null));
                 basket.SendToTableCommand.Execute(null);
-            }
-            finally
-            {
-                Helper.ThisAddInUi = oldUi;
-            }
+            });
 
             Assert.Equal(new object[] { "CL", "NG" }, new[] { "C2", "D2" }.Select(a => Value(sheet, a)));
             Assert.EndsWith("Settle (USD/BBL)", (string)Value(sheet, "C3"));
@@ -187,19 +186,8 @@ namespace CommodityAddIn.Tests
         public void TableFormulaSentToTheSheetFillsTheFormulaBasketAgainWhenEdited()
         {
             var container = Container();
-            var app = new Application();
-            var sheet = (Worksheet)app.Workbooks.Add().ActiveSheet;
-            sheet.Range("B2").Select();
-            var oldUi = Helper.ThisAddInUi;
-            Helper.ThisAddInUi = new AddInUi();
-            try
-            {
-                new ExcelDataService(app).ExportToTable(new BasketSettings(), new[] { "Close of front CL", "Settle of front NG" }, container.Resolve<UserSettingsViewModel>());
-            }
-            finally
-            {
-                Helper.ThisAddInUi = oldUi;
-            }
+            var sheet = Export((service, user) => service.ExportToTable(new BasketSettings(), new[] { "Close of front CL", "Settle of front NG" }, user), new AddInUi(), out Application app);
+
             Assert.Equal("Close of front CL", Value(sheet, "C2"));
             Assert.Equal("Settle of front NG", Value(sheet, "D2"));
             Assert.StartsWith("=LIMFX(C2:D2,\"1 Day\"", Formula(sheet, "B2"));
@@ -214,53 +202,24 @@ namespace CommodityAddIn.Tests
 
         #region rs/api server
 
-        /// <summary>
-        /// A web server on this machine answering every request with reply(raw URL), status 500
-        /// when reply gives null.
-        /// </summary>
-        private static HttpListener StartServer(Func<string, string> reply, out string host)
-        {
-            var listener = new HttpListener();
-            host = null;
-            for (int port = 18951; port < 19051 && host == null; port++)
-            {
-                try
-                {
-                    listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                    listener.Start();
-                    host = "http://127.0.0.1:" + port;
-                }
-                catch (HttpListenerException)
-                {
-                    listener = new HttpListener();
-                }
-            }
-            var serving = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    string text = reply(context.Request.RawUrl);
-                    context.Response.StatusCode = text == null ? 500 : 200;
-                    byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
-                    context.Response.ContentType = "text/xml";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true };
-            serving.Start();
-            return listener;
-        }
-
         private static ServiceSetting Settings(string host)
         {
             UnityUtils.Initialize();
-            var settings = new ServerSettingViewModel();
-            settings.Add(host, "test", false);
-            settings.UserName = "ann";
-            settings.Password = "pw";
-            return new ServiceSetting(settings);
+            return new ServiceSetting(TestSupport.AddServer(new ServerSettingViewModel(), host));
+        }
+
+        /// <summary>Reads the user's recent relations; gives them (null when the read failed) and the result.</summary>
+        private static RelationItemCollection<RelationItem> ReadRecentRelations(string host, out WebServiceResult result)
+        {
+            var service = new RecentRelationsService(Container(), Settings(host));
+            RelationItemCollection<RelationItem> read = null;
+            WebServiceResult readResult = null;
+            var done = new ManualResetEvent(false);
+            service.Read((relations, r) => { read = relations; readResult = r; done.Set(); });
+
+            Assert.True(done.WaitOne(10000));
+            result = readResult;
+            return read;
         }
 
         private static List<RelationItem> Search(ISearchService service, string text)
@@ -275,102 +234,62 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void SearchAsksTheIndexAndTurnsTheReplyIntoRelations()
         {
-            var requests = new List<string>();
-            var listener = StartServer(url =>
+            using (var server = TestSupport.StartServer(url =>
+                "<searchList>" +
+                "<relation><name>CL</name><description>Crude oil</description><parent>NYMEX</parent></relation>" +
+                "<relation><name>CL_2021H</name><description>Crude oil March 2021</description></relation>" +
+                "</searchList>"))
             {
-                lock (requests) requests.Add(url);
-                return "<searchList>" +
-                       "<relation><name>CL</name><description>Crude oil</description><parent>NYMEX</parent></relation>" +
-                       "<relation><name>CL_2021H</name><description>Crude oil March 2021</description></relation>" +
-                       "</searchList>";
-            }, out string host);
-            try
-            {
-                var found = Search(new SearchService(Settings(host)), "CL");
+                var found = Search(new SearchService(Settings(server.Host)), "CL");
 
                 Assert.Equal(new[] { "CL", "CL_2021H" }, found.Select(r => r.Relation));
                 Assert.Equal(new[] { "Crude oil", "Crude oil March 2021" }, found.Select(r => r.Description));
                 Assert.Equal(new[] { "NYMEX", "" }, found.Select(r => r.Path));
-                Assert.Equal("/rs/api/search/indices/search?search=CL&max_results=25&rel_p=true&desc_p=true&parent_p=true&type=NOT_CATEGORY", Assert.Single(requests));
-            }
-            finally
-            {
-                listener.Stop();
+                Assert.Equal("/rs/api/search/indices/search?search=CL&max_results=25&rel_p=true&desc_p=true&parent_p=true&type=NOT_CATEGORY", Assert.Single(server.Requests));
             }
         }
 
         [Fact]
         public void FailedSearchGivesNoRelations()
         {
-            var listener = StartServer(url => null, out string host);
-            try
+            using (var server = TestSupport.StartServer(url => null))
             {
-                Assert.Empty(Search(new SearchService(Settings(host)), "CL"));
-            }
-            finally
-            {
-                listener.Stop();
+                Assert.Empty(Search(new SearchService(Settings(server.Host)), "CL"));
             }
         }
 
         [Fact]
         public void RecentRelationsAreReadFromTheUsersFile()
         {
-            var requests = new List<string>();
-            var listener = StartServer(url =>
+            using (var server = TestSupport.StartServer(url =>
+                "<RelInfos><RelInfo name=\"CL\" path=\"NYMEX\" desc=\"Crude oil\" /><RelInfo name=\"NG\" path=\"NYMEX\" desc=\"Natural gas\" /></RelInfos>"))
             {
-                lock (requests) requests.Add(url);
-                return "<RelInfos><RelInfo name=\"CL\" path=\"NYMEX\" desc=\"Crude oil\" /><RelInfo name=\"NG\" path=\"NYMEX\" desc=\"Natural gas\" /></RelInfos>";
-            }, out string host);
-            try
-            {
-                var service = new RecentRelationsService(Container(), Settings(host));
-                RelationItemCollection<RelationItem> read = null;
-                WebServiceResult result = null;
-                var done = new ManualResetEvent(false);
-                service.Read((relations, r) => { read = relations; result = r; done.Set(); });
+                var read = ReadRecentRelations(server.Host, out WebServiceResult result);
 
-                Assert.True(done.WaitOne(10000));
                 Assert.True(string.IsNullOrEmpty(result.errormsg));
                 Assert.Equal(new[] { "NYMEX:CL", "NYMEX:NG" }, read.RelationList.Select(r => r.FullPath));
                 Assert.Equal(new[] { "Crude oil", "Natural gas" }, read.RelationList.Select(r => r.Description));
-                Assert.Equal("/rs/api/fs/ann/RecentRelations", Assert.Single(requests));
-            }
-            finally
-            {
-                listener.Stop();
+                Assert.Equal("/rs/api/fs/ann/RecentRelations", Assert.Single(server.Requests));
             }
         }
 
         [Fact]
         public void RecentRelationsReadFailureGivesNoRelationsButTheError()
         {
-            var listener = StartServer(url => null, out string host);
-            try
+            using (var server = TestSupport.StartServer(url => null))
             {
-                var service = new RecentRelationsService(Container(), Settings(host));
-                RelationItemCollection<RelationItem> read = null;
-                WebServiceResult result = null;
-                var done = new ManualResetEvent(false);
-                service.Read((relations, r) => { read = relations; result = r; done.Set(); });
+                var read = ReadRecentRelations(server.Host, out WebServiceResult result);
 
-                Assert.True(done.WaitOne(10000));
                 Assert.Null(read);
                 Assert.False(string.IsNullOrEmpty(result.errormsg));
-            }
-            finally
-            {
-                listener.Stop();
             }
         }
 
         [Fact]
         public void ShortcutProfileIsReadWithItsFoldersAndRelations()
         {
-            var requests = new List<string>();
-            var listener = StartServer(url =>
+            using (var server = TestSupport.StartServer(url =>
             {
-                lock (requests) requests.Add(url);
                 if (url == "/rs/api/shortcuts/users/bob/profiles/7/aliases")
                     return "<Profile name=\"Energy\" id=\"7\" isPublic=\"true\">" +
                            "<Alias name=\"Crude\" xmimtype=\"2\" xmimpath=\"NYMEX:CL\" description=\"Crude oil\" />" +
@@ -379,10 +298,9 @@ namespace CommodityAddIn.Tests
                 if (url.StartsWith("/rs/api/schema/relations?"))
                     return "<RelInfos><RelInfo name=\"CL\" path=\"NYMEX\" description=\"Crude oil\" /></RelInfos>";
                 return null;
-            }, out string host);
-            try
+            }))
             {
-                var settings = Settings(host);
+                var settings = Settings(server.Host);
                 var container = Container().CreateChildContainer();
                 container.RegisterInstance<IRelInfoService>(new RelInfoService(settings));
                 container.RegisterInstance(System.Windows.Threading.Dispatcher.CurrentDispatcher);
@@ -399,11 +317,7 @@ namespace CommodityAddIn.Tests
                 Assert.True(read.Items[1].IsFolder);
                 Assert.Equal("CL", read.Items[0].Relation.name);
                 Assert.NotNull(read.Items[0].TreeModel);
-                Assert.Contains(requests, r => r.StartsWith("/rs/api/schema/relations?") && r.EndsWith("rels=NYMEX%3ACL"));
-            }
-            finally
-            {
-                listener.Stop();
+                Assert.Contains(server.Requests, r => r.StartsWith("/rs/api/schema/relations?") && r.EndsWith("rels=NYMEX%3ACL"));
             }
         }
 

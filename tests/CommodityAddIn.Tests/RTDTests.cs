@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -34,11 +33,7 @@ namespace CommodityAddIn.Tests
 
         public FakeQuoteServer()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/rtd";
+            Url = "http://127.0.0.1:" + TestSupport.FreePort() + "/rtd";
             _listener.Prefixes.Add(Url + "/");
             _listener.Start();
             new Thread(() =>
@@ -148,15 +143,14 @@ namespace CommodityAddIn.Tests
 
     public class RTDTests : IDisposable
     {
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "rtdtests-" + Guid.NewGuid().ToString("N"));
+        private readonly string _dataFolder = TestSupport.NewTempFolder("rtdtests");
         private readonly FakeQuoteServer _server = new FakeQuoteServer();
-        private readonly string _oldLeaHome = Environment.GetEnvironmentVariable("LEA_HOME");
+        private readonly IDisposable _leaHome;
 
         public RTDTests()
         {
             // The add-in's data folder follows LEA_HOME (003 EnvironmentUtils).
-            Directory.CreateDirectory(_dataFolder);
-            Environment.SetEnvironmentVariable("LEA_HOME", _dataFolder);
+            _leaHome = TestSupport.SetEnvironment("LEA_HOME", _dataFolder);
             UnityUtils.Initialize();
             _server.Quotes["CL"] = 71.5m;
             RTDHelper.RTDServerURL = _server.Url;
@@ -170,7 +164,7 @@ namespace CommodityAddIn.Tests
         public void Dispose()
         {
             _server.Dispose();
-            Environment.SetEnvironmentVariable("LEA_HOME", _oldLeaHome);
+            _leaHome.Dispose();
             Directory.Delete(_dataFolder, true);
         }
 

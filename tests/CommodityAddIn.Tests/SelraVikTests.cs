@@ -86,16 +86,62 @@ namespace CommodityAddIn.Tests
             Assert.Equal("The formula has imbalanced parentheses.", Validate("(A+B"));
         }
 
-        [Fact]
-        public void Probe()
+        private static Range FormulaCell(Application app, string formula)
         {
-            var sb = new System.Text.StringBuilder();
-            foreach (var f in new[] { "A(B)" })
-            {
-                try { sb.Append(f + " => " + Validate(f) + "\n"); }
-                catch (Exception e) { sb.Append(f + " => EX " + e.Message + "\n"); }
-            }
-            Assert.Equal("", sb.ToString());
+            var book = app.Workbooks.Add();
+            var sheet = (Worksheet)book.ActiveSheet;
+            var cell = sheet.Range("B2");
+            cell.Formula = formula;
+            cell.Select();
+            return cell;
+        }
+
+        private static MpTimeSeries ParseTimeSeries(Application app, string formula)
+        {
+            var cell = FormulaCell(app, formula);
+            var ts = ExcelService.ParseMpParameters(cell, app.ActiveWorkbook, app.ActiveWorkbook.Worksheets);
+            ExcelDataService.SetQueryString(ts);
+            return ts;
+        }
+
+        [Fact]
+        public void TimeSeriesUrlGeneratorBuildsTheFeedRequestAndTheFormulaScript()
+        {
+            var app = new Application();
+            var ts = ParseTimeSeries(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-31\",\"Close\")");
+            var generator = UnityUtils.UnityContainer.Resolve<ITimeSeriesUrlGenerator>();
+            generator.MpTimeSeries = ts;
+
+            var plain = generator.GenerateUrl(false, false).Single();
+
+            Assert.StartsWith(RTDHelper.URL_BASE + "feeds/FEED1/ts?", plain.Url);
+            Assert.Contains("&fromDateTime=2024-01-01", plain.Url);
+            Assert.Contains("&toDateTime=2024-01-31T23:59:59", plain.Url);
+            Assert.Contains("&cols=Close", plain.Url);
+            Assert.Equal("Root=CL", plain.RequestBody);
+
+            // The same series as a server-side script.
+            var script = UnityUtils.UnityContainer.Resolve<ITimeSeriesUrlComponentGenerator>().GenerateFormulaRequestBody(ts, false, false);
+            Assert.Contains("time_series_tz", script);
+            Assert.Contains("as.csv", script);
+        }
+
+        [Fact]
+        public void TimeSeriesResultIsWrittenBesideItsFormula()
+        {
+            var app = new Application();
+            ExcelServiceBase.ExcelApp = app;
+            var ts = ParseTimeSeries(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-03\",\"Close\",\"DecimalPrecision=2\")");
+            // One reply slot per request, as the window's query fills them.
+            ts.ResponsesDataOfChunks[0] = "Date,Close\n2024-01-02,10.5\n2024-01-03,11.25\n";
+
+            ExcelService.ShowTimeSeriesData(ts);
+
+            var sheet = (Worksheet)app.ActiveWorkbook.ActiveSheet;
+            var values = Enumerable.Range(1, 12).SelectMany(r => Enumerable.Range(1, 4).Select(c => sheet.Cells[r, c].Value2)).ToList();
+            Assert.Contains((object)10.5, values);
+            Assert.Contains((object)11.25, values);
+            Assert.StartsWith("=MORNGETTIMESERIES(", (string)sheet.Range("B2").Formula);
         }
 
         [Fact]

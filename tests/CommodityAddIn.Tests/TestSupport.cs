@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using MIMICShared.ViewModel;
@@ -18,24 +19,13 @@ namespace CommodityAddIn.Tests
         internal sealed class Server : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
-            public readonly string Host;
+            public readonly string Host = "http://127.0.0.1:" + FreePort();
             public readonly List<string> Requests = new List<string>();
 
             public Server(Func<string, string> reply)
             {
-                for (int port = 18951; port < 19251 && Host == null; port++)
-                {
-                    try
-                    {
-                        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-                        listener.Start();
-                        Host = "http://127.0.0.1:" + port;
-                    }
-                    catch (HttpListenerException)
-                    {
-                        listener = new HttpListener();
-                    }
-                }
+                listener.Prefixes.Add(Host + "/");
+                listener.Start();
                 new Thread(() =>
                 {
                     while (listener.IsListening)
@@ -57,6 +47,16 @@ namespace CommodityAddIn.Tests
         }
 
         internal static Server StartServer(Func<string, string> reply) => new Server(reply);
+
+        /// <summary>A port of this machine that nothing listens on.</summary>
+        internal static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         /// <summary>Adds the host as the selected server, logged in as ann.</summary>
         internal static ServerSettingViewModel AddServer(ServerSettingViewModel settings, string host)

@@ -29,12 +29,7 @@ namespace CommodityAddIn.Tests
             UnityUtils.Initialize();
         }
 
-        private static string NewTempFolder()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "UtilitiesTests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
+        private static string NewTempFolder() => TestSupport.NewTempFolder("UtilitiesTests");
 
         private static GlobalSettings Settings(ProxySetting mode, string host = "", string port = "", string script = "")
         {
@@ -98,18 +93,12 @@ namespace CommodityAddIn.Tests
         public void DataFolderComesFromTheEnvironmentAndIsCreated()
         {
             var home = NewTempFolder();
-            var before = Environment.GetEnvironmentVariable("LEA_HOME");
-            try
+            using (TestSupport.SetEnvironment("LEA_HOME", home))
             {
-                Environment.SetEnvironmentVariable("LEA_HOME", home);
                 var path = UnityUtils.UnityContainer.Resolve<IEnvironmentUtils>().GetPathFromEnv();
 
                 Assert.Equal(Path.Combine(home, "Pelvefen", "PelvefenAddIn"), path);
                 Assert.True(Directory.Exists(path));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("LEA_HOME", before);
             }
         }
 
@@ -132,10 +121,8 @@ namespace CommodityAddIn.Tests
         public void InstallerLogIsWrittenToTheEventLogInChunksOf20000Characters()
         {
             var store = NewTempFolder();
-            var before = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
-            try
+            using (TestSupport.SetEnvironment("MONO_EVENTLOG_TYPE", "local:" + store))
             {
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + store);
                 EventLogService.InitiateLogging();
                 EventLogService.LogNotification("Install", new string('x', 45000));
                 EventLogService.FinalizeLogging();
@@ -144,10 +131,6 @@ namespace CommodityAddIn.Tests
                     .Where(e => e.Source == "Fabrikam Add-In Installer").Select(e => e.Message.Length).ToList();
                 var logged = "Install: ".Length + 45000 + Environment.NewLine.Length;
                 Assert.Equal(new List<int> { 20000, 20000, logged - 40000 }, lengths);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", before);
             }
         }
 
@@ -186,10 +169,8 @@ namespace CommodityAddIn.Tests
         public void XmlHandleReadsAConfigFromTheDataFolderSettingFolder()
         {
             var home = NewTempFolder();
-            var before = Environment.GetEnvironmentVariable("LEA_HOME");
-            try
+            using (TestSupport.SetEnvironment("LEA_HOME", home))
             {
-                Environment.SetEnvironmentVariable("LEA_HOME", home);
                 var settingFolder = Path.Combine(home, "Pelvefen", "PelvefenAddIn", "Setting");
                 Directory.CreateDirectory(settingFolder);
                 File.WriteAllText(Path.Combine(settingFolder, "Sample.xml"),
@@ -197,10 +178,6 @@ namespace CommodityAddIn.Tests
 
                 Assert.Equal(new[] { "<root ", "<config ", "<opt a", "<l b", "/opt", "/config", "/root" }, new SampleConfig(ReadType.XMLReader).Read);
                 Assert.Equal(new[] { "PROD" }, new SampleConfig(ReadType.ElementAttributeValue).Read);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("LEA_HOME", before);
             }
         }
 
