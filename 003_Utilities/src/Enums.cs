@@ -16,19 +16,19 @@ namespace Utilities
         SemiAnnually,
         Yearly,
         None,
-        CURRENT,
-        DAILY,
-        MONTHLY,
-        QUARTERLY,
-        YEARLY,
-        NONE,
         Auto,
         BDay,
         WEnd,
         MEnd,
         QEnd,
         SEnd,
-        YEnd
+        YEnd,
+        CURRENT = None,
+        DAILY = Daily,
+        MONTHLY = Monthly,
+        QUARTERLY = Quarterly,
+        YEARLY = Yearly,
+        NONE = None
     }
 
     public enum IXTEVIKPorY
@@ -94,9 +94,9 @@ namespace Utilities
         Season,
         Year,
         Biannual,
-        Seasonal,
         Intraday,
-        Yearly
+        Seasonal = Season,
+        Yearly = Year
     }
 
     public enum MSHoldingFreq

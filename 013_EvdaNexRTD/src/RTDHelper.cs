@@ -13,12 +13,6 @@ using Unity;
 
 namespace EvdaNex.RTD
 {
-    /// <summary>Update frequencies of the real-time quotes, in seconds.</summary>
-    public enum UPDATE_FREQUENCY
-    {
-        TWICE_AN_HOUR = 1800
-    }
-
     /// <summary>
     /// The market-data (LDS) and real-time (RTD) settings shared by the parts: server addresses,
     /// the RTD login, the user's market-data preferences, and the RTD session objects. The

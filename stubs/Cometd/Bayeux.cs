@@ -41,11 +41,6 @@ namespace Cometd.Bayeux
             get { return Id.StartsWith("/meta/"); }
         }
 
-        public bool IsService
-        {
-            get { return Id.StartsWith("/service/"); }
-        }
-
         public override string ToString()
         {
             return Id;

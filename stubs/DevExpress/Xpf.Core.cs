@@ -29,22 +29,24 @@ namespace DevExpress.Xpf.Core
     /// <summary>One splash window at a time, shown on the calling (UI) thread.</summary>
     public static class DXSplashScreen
     {
-        static Window splash;
+        // Kept as object so that asking IsActive does not load the WPF assemblies.
+        static object splash;
 
         public static bool IsActive => splash != null;
 
         public static void Show<T>(WindowStartupLocation startupLocation) where T : Window, new()
         {
             if (IsActive) return;
-            splash = new T { WindowStartupLocation = startupLocation };
-            splash.Closed += (s, e) => splash = null;
-            splash.Show();
+            var window = new T { WindowStartupLocation = startupLocation };
+            window.Closed += (s, e) => splash = null;
+            splash = window;
+            window.Show();
         }
 
         public static void Progress(double value, double maxValue) => (splash as ISplashScreen)?.Progress(value, maxValue);
 
         public static void SetState(object state) => (splash as ISplashScreen)?.SetState(state);
 
-        public static void Close() => splash?.Close();
+        public static void Close() => (splash as Window)?.Close();
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Google.ProtocolBuffers (protobuf-csharp-port): CodedInputStream, the protobuf wire-format reader.
 using System;
-using System.IO;
 using System.Text;
 
 namespace Google.ProtocolBuffers
@@ -15,16 +14,8 @@ namespace Google.ProtocolBuffers
         private CodedInputStream(byte[] buffer, int offset, int length) { _buffer = buffer; _pos = offset; _limit = offset + length; }
 
         public static CodedInputStream CreateInstance(byte[] buffer) => new CodedInputStream(buffer, 0, buffer.Length);
-        public static CodedInputStream CreateInstance(byte[] buffer, int offset, int length) => new CodedInputStream(buffer, offset, length);
-        public static CodedInputStream CreateInstance(Stream input)
-        {
-            var ms = new MemoryStream();
-            input.CopyTo(ms);
-            return CreateInstance(ms.ToArray());
-        }
 
         public bool IsAtEnd => _pos >= _limit;
-        public uint LastTag => _lastTag;
 
         /// <summary>The next field's tag, or 0 at the end of the input (or of the current nested message).</summary>
         public uint ReadTag()
@@ -64,21 +55,7 @@ namespace Google.ProtocolBuffers
         public ulong ReadRawLittleEndian64() { ulong v = 0; for (int i = 0; i < 8; i++) v |= (ulong)ReadRawByte() << (8 * i); return v; }
 
         public int ReadInt32() => (int)ReadRawVarint64();
-        public long ReadInt64() => (long)ReadRawVarint64();
-        public uint ReadUInt32() => ReadRawVarint32();
-        public ulong ReadUInt64() => ReadRawVarint64();
-        public int ReadSInt32() { uint n = ReadRawVarint32(); return (int)(n >> 1) ^ -(int)(n & 1); }
-        public long ReadSInt64() { ulong n = ReadRawVarint64(); return (long)(n >> 1) ^ -(long)(n & 1); }
-        public bool ReadBool() => ReadRawVarint64() != 0;
-        public int ReadEnum() => ReadInt32();
-        public uint ReadFixed32() => ReadRawLittleEndian32();
-        public ulong ReadFixed64() => ReadRawLittleEndian64();
-        public int ReadSFixed32() => (int)ReadRawLittleEndian32();
-        public long ReadSFixed64() => (long)ReadRawLittleEndian64();
-        public float ReadFloat() => BitConverter.ToSingle(BitConverter.GetBytes(ReadRawLittleEndian32()), 0);
-        public double ReadDouble() => BitConverter.Int64BitsToDouble((long)ReadRawLittleEndian64());
         public string ReadString() => Encoding.UTF8.GetString(ReadRawBytes((int)ReadRawVarint32()));
-        public ByteString ReadBytes() => ByteString.AttachBytes(ReadRawBytes((int)ReadRawVarint32()));
 
         /// <summary>Reads a length-delimited nested message into the given builder.</summary>
         public void ReadMessage(IBuilder builder)

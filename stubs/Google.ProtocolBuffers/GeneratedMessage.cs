@@ -5,7 +5,6 @@ namespace Google.ProtocolBuffers
 {
     public interface IMessage
     {
-        int SerializedSize { get; }
         void WriteTo(CodedOutputStream output);
         byte[] ToByteArray();
     }
@@ -17,7 +16,7 @@ namespace Google.ProtocolBuffers
     }
 
     /// <summary>
-    /// A message writes its set fields in <see cref="WriteTo(CodedOutputStream)"/>; the rest (bytes, size, parsing
+    /// A message writes its set fields in <see cref="WriteTo(CodedOutputStream)"/>; the rest (bytes, parsing
     /// through its builder) comes from here.
     /// </summary>
     public abstract class GeneratedMessage<TMessage, TBuilder> : IMessage
@@ -26,16 +25,12 @@ namespace Google.ProtocolBuffers
     {
         public abstract void WriteTo(CodedOutputStream output);
 
-        public virtual int SerializedSize => ToByteArray().Length;
-
         public byte[] ToByteArray()
         {
             var ms = new MemoryStream();
             WriteTo(ms);
             return ms.ToArray();
         }
-
-        public ByteString ToByteString() => ByteString.AttachBytes(ToByteArray());
 
         public void WriteTo(Stream output)
         {
@@ -44,12 +39,7 @@ namespace Google.ProtocolBuffers
             coded.Flush();
         }
 
-        public static TBuilder CreateBuilder() => new TBuilder();
         public static TMessage ParseFrom(byte[] data) => new TBuilder().MergeFrom(data).Build();
-        public static TMessage ParseFrom(byte[] data, ExtensionRegistry extensionRegistry) => ParseFrom(data);
-        public static TMessage ParseFrom(ByteString data) => new TBuilder().MergeFrom(data).Build();
-        public static TMessage ParseFrom(Stream input) => new TBuilder().MergeFrom(CodedInputStream.CreateInstance(input)).Build();
-        public static TMessage ParseFrom(CodedInputStream input) => new TBuilder().MergeFrom(input).Build();
     }
 
     /// <summary>A builder reads fields in <see cref="MergeFrom(CodedInputStream)"/> and makes its message in Build.</summary>
@@ -61,7 +51,6 @@ namespace Google.ProtocolBuffers
         public abstract TBuilder MergeFrom(CodedInputStream input);
 
         public TBuilder MergeFrom(byte[] data) => MergeFrom(CodedInputStream.CreateInstance(data));
-        public TBuilder MergeFrom(ByteString data) => MergeFrom(CodedInputStream.CreateInstance(data.RawBytes));
         void IBuilder.MergeFrom(CodedInputStream input) => MergeFrom(input);
     }
 }

@@ -14,8 +14,6 @@ namespace Google.ProtocolBuffers
     public sealed class ExtensionRegistry
     {
         private ExtensionRegistry() { }
-        public static ExtensionRegistry Empty { get; } = new ExtensionRegistry();
-        public static ExtensionRegistry CreateInstance() => new ExtensionRegistry();
     }
 
     public class InvalidProtocolBufferException : System.IO.IOException

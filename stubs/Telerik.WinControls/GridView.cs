@@ -113,8 +113,6 @@ namespace Telerik.WinControls.UI
         public bool AllowEditRow { get; set; } = true;
         public bool ShowColumnHeaders { get; set; } = true;
         public GridViewAutoSizeColumnsMode AutoSizeColumnsMode { get; set; }
-        /// <summary>For a child template: the list property of the parent's items that holds its rows.</summary>
-        public string ChildPropertyName { get; internal set; }
     }
 
     public class SortDescriptor
@@ -320,7 +318,7 @@ namespace Telerik.WinControls.UI
             foreach (PropertyDescriptor p in ItemProperties(_dataSource))
             {
                 if (p.PropertyType == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(p.PropertyType)) continue;
-                var child = new GridViewTemplate { ChildPropertyName = p.Name };
+                var child = new GridViewTemplate();
                 var elementType = p.PropertyType.IsArray ? p.PropertyType.GetElementType() : p.PropertyType.GetGenericArguments().FirstOrDefault();
                 if (elementType != null)
                     foreach (PropertyDescriptor cp in TypeDescriptor.GetProperties(elementType))

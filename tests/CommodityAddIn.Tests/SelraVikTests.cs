@@ -12,6 +12,9 @@ using SelraVik.Models;
 using SelraVik.MPTimeSeries.Class;
 using SelraVik.Services;
 using SelraVik.Services.Formula;
+using SelraVik.Upload;
+using SelraVik.Upload.Models;
+using SelraVik.Upload.ViewModels;
 using Unity;
 using Utilities;
 using Xunit;
@@ -127,21 +130,211 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
-        public void TimeSeriesResultIsWrittenBesideItsFormula()
+        public void TimeSeriesCellRefreshQueriesTheFeedAndWritesTheSeriesBesideIt()
         {
-            var app = new Application();
-            ExcelServiceBase.ExcelApp = app;
-            var ts = ParseTimeSeries(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-03\",\"Close\",\"DecimalPrecision=2\")");
-            // One reply slot per request, as the window's query fills them.
-            ts.ResponsesDataOfChunks[0] = "Date,Close\n2024-01-02,10.5\n2024-01-03,11.25\n";
+            var csv = "Date,Close\n2024-01-02,10.5\n2024-01-03,11.25\n";
+            using (var server = new FakeMarketData(new Dictionary<string, string> { { "/ts?", csv }, { "/md?", "[]" } }))
+            using (server.AsMarketDataService())
+            {
+                var app = new Application();
+                ExcelServiceBase.ExcelApp = app;
+                var cell = FormulaCell(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-03\",\"Close\",\"DecimalPrecision=2\")");
 
-            ExcelService.ShowTimeSeriesData(ts);
+                var ts = RunRefresh(() => ExcelService.Refresh(cell, app.ActiveWorkbook, app.ActiveWorkbook.Worksheets));
 
-            var sheet = (Worksheet)app.ActiveWorkbook.ActiveSheet;
-            var values = Enumerable.Range(1, 12).SelectMany(r => Enumerable.Range(1, 4).Select(c => sheet.Cells[r, c].Value2)).ToList();
-            Assert.Contains((object)10.5, values);
-            Assert.Contains((object)11.25, values);
-            Assert.StartsWith("=MORNGETTIMESERIES(", (string)sheet.Range("B2").Formula);
+                Assert.Equal("", ts.ErrorMsg ?? "");
+                string request = server.Requests.Single(r => r.Contains("/feeds/FEED1/ts?"));
+                Assert.StartsWith("POST ", request);
+                Assert.Contains("&fromDateTime=2024-01-01&toDateTime=2024-01-03T23:59:59&cols=Close", request);
+                Assert.EndsWith(" Root=CL", request);
+                var sheet = (Worksheet)app.ActiveWorkbook.ActiveSheet;
+                var values = Enumerable.Range(1, 12).SelectMany(r => Enumerable.Range(1, 4).Select(c => sheet.Cells[r, c].Value2)).ToList();
+                Assert.Contains((object)10.5, values);
+                Assert.Contains((object)11.25, values);
+                Assert.StartsWith("=MORNGETTIMESERIES(", (string)sheet.Range("B2").Formula);
+            }
+        }
+
+        [Fact]
+        public void UploadSendsTheZippedRangeAndFollowsTheJobUntilItFinishes()
+        {
+            var log = "[{\"type\":\"WARNING\",\"message\":\"row 3 skipped\",\"timestamp\":\"2024-02-01T10:00:00Z\"},"
+                + "{\"type\":\"INFO\",\"message\":\"FINISHED STATUS with warnings\",\"timestamp\":\"2024-02-01T10:00:05Z\"}]";
+            var replies = new Dictionary<string, string>
+            {
+                { "/upload?", "{\"jobId\":\"JOB-7\",\"feedList\":[\"FEED1\"]}" },
+                { "/logs?jobid=JOB-7", log }
+            };
+            using (var server = new FakeMarketData(replies))
+            using (server.AsMarketDataService())
+            {
+                var values = new object[,] { { "Date", "Root", "Close" }, { new DateTime(2024, 1, 2), "CL", 10.5 } };
+                string zip = MarketPlaceUploadViewModel.WriteZip("FEED1", MarketPlaceUploadViewModel.BuildCsv(values));
+                using (var archive = Ionic.Zip.ZipFile.Read(zip))
+                using (var csv = new MemoryStream())
+                {
+                    archive.Entries.Single().Extract(csv);
+                    Assert.Equal("Date,Root,Close\n2024-01-02,CL,10.5\n", Encoding.UTF8.GetString(csv.ToArray()));
+                }
+
+                string uri = MarketPlaceUploadViewModel.GetUploadUri("Exchange", "FEED1", true, false);
+                new UploadFeedData("FEED1", uri, zip, Path.GetFileName(zip), "user@example.com", "secret").QuerySynchronously();
+
+                Assert.Contains(server.Requests, r => r.StartsWith("POST /feeds/FEED1/upload?dataSource=Exchange&goldenCopy=true&partialUpload=false "));
+                var job = UploadStatusViewModel.GetInstance().UploadResult.Single(r => r.JobID == "JOB-7");
+                Assert.Equal(UploadResultInfo.JOB_STATUS_PROCESSING, job.JobStatus);
+
+                new UploadStatusChecker(job, "user@example.com", "secret").QuerySynchronously();
+
+                job = UploadStatusViewModel.GetInstance().UploadResult.Single(r => r.JobID == "JOB-7");
+                Assert.Equal(UploadResultInfo.JOB_STATUS_WARNING, job.JobStatus);
+                Assert.Equal("row 3 skipped", job.ErrorDetails.Single().ErrorMessage);
+                Assert.Equal(0, UploadStatusViewModel.GetInstance().GetProcessingResultCount());
+            }
+        }
+
+        [Fact]
+        public void FavouriteSymbolsAreSavedEncryptedAndReadBack()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "SelraVikTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            string before = Environment.GetEnvironmentVariable("LEA_HOME");
+            Environment.SetEnvironmentVariable("LEA_HOME", home);
+            try
+            {
+                var favourites = FavoriteSymbolData.GetInstance();
+                var symbol = new FavoriteSymbol(new SymbolListControlRow("FEED1", "Root=CL,Month=F", "Crude"));
+                favourites.AddSymbol(symbol);
+
+                string path = favourites.SaveSymbols();
+                Assert.StartsWith(home, path);
+                Assert.DoesNotContain("Crude", File.ReadAllText(path));
+
+                favourites.DeleteSymbol(symbol);
+                Assert.False(favourites.ContainsSymbol(symbol));
+                favourites.LoadSymbols();
+                Assert.True(favourites.ContainsSymbol(symbol));
+                Assert.Equal("Crude", favourites.SearchKey("crude").Single().SymbolListRowDescription);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LEA_HOME", before);
+            }
+        }
+
+        /// <summary>
+        /// The market-data service on this machine for one test: every request is recorded and
+        /// answered by the first handler whose path fragment the URL contains ("{}" otherwise).
+        /// </summary>
+        private sealed class FakeMarketData : IDisposable
+        {
+            private readonly HttpListener listener = new HttpListener();
+            private readonly Dictionary<string, string> replies;
+            public readonly List<string> Requests = new List<string>();
+            public string BaseUrl { get; }
+
+            public FakeMarketData(Dictionary<string, string> replies)
+            {
+                this.replies = replies;
+                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                BaseUrl = "http://localhost:" + port + "/";
+                listener.Prefixes.Add(BaseUrl);
+                listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private void Serve()
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    string url = context.Request.Url.PathAndQuery;
+                    lock (Requests) Requests.Add(context.Request.HttpMethod + " " + url + " " + body);
+                    string reply = replies.Where(r => url.Contains(r.Key)).Select(r => r.Value).FirstOrDefault() ?? "{}";
+                    byte[] bytes = Encoding.UTF8.GetBytes(reply);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }
+
+            /// <summary>Points the add-in at this service and logs in until disposed.</summary>
+            public IDisposable AsMarketDataService()
+            {
+                string host = RTDHelper.LDS_HOST, user = RTDHelper.RTDUserName, password = RTDHelper.RTDPassword;
+                RTDHelper.LDS_HOST = BaseUrl;
+                RTDHelper.RTDUserName = "user@example.com";
+                RTDHelper.RTDPassword = "secret";
+                return new Restore(() =>
+                {
+                    RTDHelper.LDS_HOST = host;
+                    RTDHelper.RTDUserName = user;
+                    RTDHelper.RTDPassword = password;
+                });
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+            }
+        }
+
+        private sealed class Restore : IDisposable
+        {
+            private readonly Action action;
+            public Restore(Action action) { this.action = action; }
+            public void Dispose() { action(); }
+        }
+
+        /// <summary>
+        /// Runs a cell refresh as Excel would: off the macro context, with the host running the
+        /// queued sheet writes meanwhile.
+        /// </summary>
+        private static T RunRefresh<T>(Func<T> refresh)
+        {
+            var task = System.Threading.Tasks.Task.Run(refresh);
+            var deadline = DateTime.Now.AddMinutes(1);
+            while (!task.Wait(20))
+            {
+                ExcelDna.Integration.ExcelHostBridge.RunQueuedMacros(e => { throw e; });
+                Assert.True(DateTime.Now < deadline, "the refresh did not finish");
+            }
+            return task.Result;
+        }
+
+        [Fact]
+        public void CurveCellRefreshRunsTheCurveScriptAndWritesTheCurveBesideIt()
+        {
+            // The script's CSV: per contract, the value and insert time of the single curve date.
+            var csv = "2024-03-01,70.5,2024-02-01T18:00:00\n2024-04-01,71.25,2024-02-01T18:00:00\n";
+            using (var server = new FakeMarketData(new Dictionary<string, string> { { "formulas/run/js", csv } }))
+            using (server.AsMarketDataService())
+            {
+                var app = new Application();
+                ExcelServiceBase.ExcelApp = app;
+                var cell = FormulaCell(app, "=MORNGETCURVE(\"FEED1\",\"CL\",\"2024-02-01\",\"2024-02-01\",\"Settle\",\"DecimalPrecision=2\")");
+
+                var curve = RunRefresh(() => ExcelServiceCurve.RefreshCurve(cell, app.ActiveWorkbook, app.ActiveWorkbook.Worksheets));
+
+                var sheet = (Worksheet)app.ActiveWorkbook.ActiveSheet;
+                Assert.Equal("", curve.result.ErrorMsg ?? "");
+                // Below the feed/root/column block: the curve date heads the value column, one row
+                // per contract.
+                Assert.Equal("Contract", sheet.Cells[5, 2].Value2);
+                Assert.Equal(new DateTime(2024, 2, 1).ToOADate(), Convert.ToDouble(sheet.Cells[5, 3].Value2));
+                Assert.Equal(new DateTime(2024, 3, 1).ToOADate(), Convert.ToDouble(sheet.Cells[6, 2].Value2));
+                Assert.Equal(70.5, sheet.Cells[6, 3].Value2);
+                Assert.Equal(new DateTime(2024, 4, 1).ToOADate(), Convert.ToDouble(sheet.Cells[7, 2].Value2));
+                Assert.Equal(71.25, sheet.Cells[7, 3].Value2);
+                string script = server.Requests.Single(r => r.StartsWith("POST /formulas/run/js"));
+                Assert.Contains("forward_curve(feedA,rootA,columnA,dateOfCurveA,StepType)", script);
+                Assert.Contains("var rootA = [\"CL\"];", script);
+            }
         }
 
         [Fact]

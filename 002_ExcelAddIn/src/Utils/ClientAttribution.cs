@@ -1,4 +1,4 @@
-using Unity;
+using static Unity.UnityContainerExtensions;
 using System;
 using System.IO;
 using Utilities.Environmental;
@@ -167,7 +167,7 @@ namespace ExcelAddIn.Utils
 			if (!string.IsNullOrEmpty(downloadUrl))
 			{
 				MIMICShared.Helper.LogDebug("Begin getting zip file...");
-				string text = System.IO.Path.Combine(Utilities.UnityUtils.UnityContainer.Resolve<IEnvironmentUtils>().GetPathFromEnv(), XMLSetting.SETTING_FOLDER);
+				string text = System.IO.Path.Combine(UnityContainer.Resolve<IEnvironmentUtils>().GetPathFromEnv(), XMLSetting.SETTING_FOLDER);
 				if (!System.IO.Directory.Exists(text))
 				{
 					System.IO.Directory.CreateDirectory(text);

@@ -3,32 +3,28 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 namespace MIMICWPFLib.ViewModel
 {
     /// <summary>
-    /// The add-in's global commands. They are static, so registrations survive from one dialog to
-    /// the next (MainWindowViewModel unregisters the leftovers); the proxy hands them to the view
-    /// models.
+    /// Hands the add-in's global commands to the view models. They are static, so registrations
+    /// survive from one dialog to the next (MainWindowViewModel unregisters the leftovers).
     /// </summary>
-    public static class AddInCommands
-    {
-        public static readonly CompositeCommand SearchCommand = new CompositeCommand();
-        public static readonly CompositeCommand AddToBasketCommand = new CompositeCommand();
-        public static readonly CompositeCommand GoClickedCommand = new CompositeCommand();
-    }
-
     public class AddInCommandProxy
     {
+        private static readonly CompositeCommand searchCommand = new CompositeCommand();
+        private static readonly CompositeCommand addToBasketCommand = new CompositeCommand();
+        private static readonly CompositeCommand goClickedCommand = new CompositeCommand();
+
         public virtual CompositeCommand SearchCommand
         {
-            get { return AddInCommands.SearchCommand; }
+            get { return searchCommand; }
         }
 
         public virtual CompositeCommand AddToBasketCommand
         {
-            get { return AddInCommands.AddToBasketCommand; }
+            get { return addToBasketCommand; }
         }
 
         public virtual CompositeCommand GoClickedCommand
         {
-            get { return AddInCommands.GoClickedCommand; }
+            get { return goClickedCommand; }
         }
     }
 }

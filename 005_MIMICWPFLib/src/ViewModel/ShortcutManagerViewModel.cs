@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
 using MIMICShared;
 using MIMICShared.Model;
@@ -34,7 +33,6 @@ namespace MIMICWPFLib.ViewModel
             TreeModel = treeModel;
             _selectedFunction = selectedFunction;
             DisplayName = AddinConstants.SHORTCUT_TAB_HEADER;
-            ShowHideCommand = new DelegateCommand<Profile>(ShowHideExecute);
             LoadProfiles();
         }
 
@@ -120,8 +118,6 @@ namespace MIMICWPFLib.ViewModel
         {
             get { return _selectedFunction != AddinConstants.Functions.LIMFX && _selectedFunction != AddinConstants.Functions.LIMCS; }
         }
-
-        public DelegateCommand<Profile> ShowHideCommand { get; private set; }
 
         private IShortcutService ShortcutService
         {
@@ -234,24 +230,6 @@ namespace MIMICWPFLib.ViewModel
             int lastIndex = Helper.ThisAddInUi != null ? Helper.ThisAddInUi.LastShortcutSelectedTabIndex : 0;
             _selectedIndex = -1;
             SelectedIndex = ShortcutTabs.Count == 0 ? -1 : Math.Max(0, Math.Min(lastIndex, ShortcutTabs.Count - 1));
-        }
-
-        /// <summary>
-        /// Shows the profile as a tab, or hides its tab, and saves the choice in the preferences.
-        /// </summary>
-        public void ShowHideExecute(Profile profile)
-        {
-            if (profile == null || UserSettings.DisplayProfileList == null)
-                return;
-
-            var shownProfile = ToShownProfile(profile);
-            if (profile.ShowInUI)
-                UserSettings.DisplayProfileList.Remove(shownProfile);
-            else
-                UserSettings.DisplayProfileList.Add(shownProfile);
-
-            UserSettings.SaveExecute(null);
-            CreateShowShortcutTabs();
         }
 
         /// <summary>

@@ -333,15 +333,14 @@ namespace SelraVik.Class
         }
 
         /// <summary>
-        /// The description is read under "mcd_description", but GetMetaDataDictionary stores
-        /// "mcd_rootdescription", so this lookup finds no value in a map built from a parsed
-        /// response.
+        /// The root's description comes under "mcd_rootdescription", as GetMetaDataDictionary
+        /// stores it.
         /// </summary>
         private static void SaveAllRequiredMetaDataToCache(Dictionary<string, string> meta, string feed, string rootName)
         {
             MIMICShared.MemoryCacheHelper.SaveRootMetaDataCache(GetMetaDataValue(meta,"mcd_currency"), feed, rootName, "_ROOT_CURRENCY");
             MIMICShared.MemoryCacheHelper.SaveRootMetaDataCache(GetMetaDataValue(meta, "mcd_unitsofmeasure"), feed, rootName, "_ROOT_UOM");
-            MIMICShared.MemoryCacheHelper.SaveRootMetaDataCache(GetMetaDataValue(meta, "mcd_description"), feed, rootName, "_ROOT_DESC");
+            MIMICShared.MemoryCacheHelper.SaveRootMetaDataCache(GetMetaDataValue(meta, "mcd_rootdescription"), feed, rootName, "_ROOT_DESC");
         }
 
         /// <summary>
