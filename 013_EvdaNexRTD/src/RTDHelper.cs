@@ -667,7 +667,7 @@ namespace EvdaNex.RTD
         public bool ShowStatsChecked { get; set; }
         public string SelectedFillOption { get; set; } = AddinConstants.FillOptionSetting[0];
         public int HandleMissingSelectedIndex { get; set; }
-        public int DecimalPrecision { get; set; }
+        public int DecimalPrecision { get; set; } = 2; // as in the example option "DecimalPrecision=2" of MpCurveFormulaBuilder
         public string DefaultTimeZone { get; set; } = "America/Chicago";
         public int SelectedIndex { get; set; }
 

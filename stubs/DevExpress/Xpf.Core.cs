@@ -34,19 +34,44 @@ namespace DevExpress.Xpf.Core
 
         public static bool IsActive => splash != null;
 
+        /// <summary>
+        /// Shows the splash window on a UI thread of its own, so it may be called from any thread
+        /// and stays responsive while the caller works.
+        /// </summary>
         public static void Show<T>(WindowStartupLocation startupLocation) where T : Window, new()
         {
             if (IsActive) return;
-            var window = new T { WindowStartupLocation = startupLocation };
-            window.Closed += (s, e) => splash = null;
-            splash = window;
-            window.Show();
+            var shown = new System.Threading.ManualResetEventSlim();
+            var thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    var window = new T { WindowStartupLocation = startupLocation };
+                    window.Closed += (s, e) => { splash = null; window.Dispatcher.InvokeShutdown(); };
+                    splash = window;
+                    window.Show();
+                }
+                finally
+                {
+                    shown.Set();
+                }
+                System.Windows.Threading.Dispatcher.Run();
+            });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            shown.Wait();
         }
 
+        /// <summary>The splash window updates itself on its own thread.</summary>
         public static void Progress(double value, double maxValue) => (splash as ISplashScreen)?.Progress(value, maxValue);
 
         public static void SetState(object state) => (splash as ISplashScreen)?.SetState(state);
 
-        public static void Close() => (splash as Window)?.Close();
+        public static void Close()
+        {
+            var window = splash as Window;
+            window?.Dispatcher.BeginInvoke(new System.Action(window.Close));
+        }
     }
 }

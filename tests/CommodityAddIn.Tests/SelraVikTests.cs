@@ -196,11 +196,8 @@ namespace CommodityAddIn.Tests
         [Fact]
         public void FavouriteSymbolsAreSavedEncryptedAndReadBack()
         {
-            string home = Path.Combine(Path.GetTempPath(), "SelraVikTests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
-            string before = Environment.GetEnvironmentVariable("LEA_HOME");
-            Environment.SetEnvironmentVariable("LEA_HOME", home);
-            try
+            string home = TestSupport.NewTempFolder("SelraVikTests");
+            using (TestSupport.SetEnvironment("LEA_HOME", home))
             {
                 var favourites = FavoriteSymbolData.GetInstance();
                 var symbol = new FavoriteSymbol(new SymbolListControlRow("FEED1", "Root=CL,Month=F", "Crude"));
@@ -216,15 +213,12 @@ namespace CommodityAddIn.Tests
                 Assert.True(favourites.ContainsSymbol(symbol));
                 Assert.Equal("Crude", favourites.SearchKey("crude").Single().SymbolListRowDescription);
             }
-            finally
-            {
-                Environment.SetEnvironmentVariable("LEA_HOME", before);
-            }
         }
 
         /// <summary>
-        /// The market-data service on this machine for one test: every request is recorded and
-        /// answered by the first handler whose path fragment the URL contains ("{}" otherwise).
+        /// The market-data service on this machine for one test: every request is recorded with its
+        /// method and body (which these tests check, unlike TestSupport.Server) and answered by the
+        /// first reply whose path fragment the URL contains ("{}" otherwise).
         /// </summary>
         private sealed class FakeMarketData : IDisposable
         {

@@ -251,6 +251,8 @@ namespace SelraVik.Upload.ViewModels
             try
             {
                 ForRefEditHelper.hideWindow(window.Owner, window);
+                // The window keeps Excel locked while it is open; the selection needs it unlocked.
+                Helper.ExcelApp.Interactive = true;
                 string address = ForRefEditHelper.PromptForRangeAddress("Select Range", "Select the range to upload, including the header row", Selection);
                 if (!string.IsNullOrEmpty(address))
                 {
@@ -385,6 +387,37 @@ namespace SelraVik.Upload.ViewModels
         }
 
         /// <summary>
+        /// Worksheet functions get dates as serial numbers; in the date columns of the upload
+        /// template (Date, DeliveryStart, DeliveryEnd) they are turned back into dates.
+        /// </summary>
+        public static object[,] DatesByHeader(object[,] values)
+        {
+            if (values == null || values.GetLength(0) < 2)
+            {
+                return values;
+            }
+            int firstRow = values.GetLowerBound(0), firstCol = values.GetLowerBound(1);
+            for (int c = firstCol; c <= values.GetUpperBound(1); c++)
+            {
+                string header = (Convert.ToString(values[firstRow, c]) ?? "").Trim().TrimEnd('*');
+                if (!header.Equals(LDSConstants.DATATYPE_DATE, StringComparison.OrdinalIgnoreCase)
+                    && !header.Equals(LDSConstants.DELIVER_START_NAME, StringComparison.OrdinalIgnoreCase)
+                    && !header.Equals(LDSConstants.DELIVER_END_NAME, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                for (int r = firstRow + 1; r <= values.GetUpperBound(0); r++)
+                {
+                    if (values[r, c] is double)
+                    {
+                        values[r, c] = DateTime.FromOADate((double)values[r, c]);
+                    }
+                }
+            }
+            return values;
+        }
+
+        /// <summary>
         /// The address of an upload: POST feeds/{feed}/upload with the data source and the golden
         /// copy and partial upload switches.
         /// </summary>
@@ -504,9 +537,11 @@ namespace SelraVik.Upload.ViewModels
         /// </summary>
         public static string BatchUpload(string provider, string feed, object[,] cellsRange, bool goldenCopy, bool partialUpload, bool showUploadStatus)
         {
-            var model = new MarketPlaceUploadModel();
-            model.SetCredentials();
-            if (string.IsNullOrWhiteSpace(model.Email) || string.IsNullOrWhiteSpace(model.Password))
+            // A worksheet function shows no dialog: without a login the cell tells so.
+            string email = string.Empty, password = string.Empty;
+            bool loggedIn = false;
+            TORNERO.MarketPlace.Credentials.SetCredentials(ref email, ref password, ref loggedIn, false);
+            if (!loggedIn)
             {
                 return LDSConstants.MSG_LOGIN_ERROR;
             }
@@ -517,10 +552,10 @@ namespace SelraVik.Upload.ViewModels
                 return error;
             }
 
-            string result = Upload(provider, feed, cellsRange, goldenCopy, partialUpload, model.Email, model.Password);
+            string result = Upload(provider, feed, DatesByHeader(cellsRange), goldenCopy, partialUpload, email, password);
             if (showUploadStatus)
             {
-                var statusWindow = new BatchUploadStatus(model.Email, model.Password);
+                var statusWindow = new BatchUploadStatus(email, password);
                 statusWindow.Show();
             }
             return result;
