@@ -747,7 +747,7 @@ namespace MIMICShared
         /// Tries the text as an address on currSheet first, then as a workbook name. Any exception
         /// from the address lookup falls back to the name lookup.
         /// </summary>
-        public static Range GetRange(string input, Sheets sheets, Worksheet currSheet, Names names)
+        public static Range GetRange(this string input, Sheets sheets, Worksheet currSheet, Names names)
         {
             if (string.IsNullOrEmpty(input) || input.Contains(",")) return null;
 
@@ -1000,7 +1000,7 @@ namespace MIMICShared
             return null;
         }
 
-        public static string GetFormattedDateTimeFromExcel(string refer, Range range, Workbook wrk, Sheets wrksheets)
+        public static string GetFormattedDateTimeFromExcel(this string refer, Range range, Workbook wrk, Sheets wrksheets)
         {
             var dateTime = GetFormattedDateTimeFromDateString(refer);
             // Literal dates and TODAY() forms win; only otherwise is the text resolved as a cell
@@ -1008,7 +1008,7 @@ namespace MIMICShared
             return dateTime != null ? dateTime : GetFormattedDateTimeFromExcelReference(refer, range, wrk, wrksheets);
         }
 
-        public static string[] GetArrayFromExcel(string refer, Range range, Workbook wrk, Sheets wrksheets)
+        public static string[] GetArrayFromExcel(this string refer, Range range, Workbook wrk, Sheets wrksheets)
         {
             if (string.IsNullOrEmpty(refer)) return null;
             if (StartsWithDoubleQuotes(refer)) return GetArrayFromString(refer);
@@ -1111,7 +1111,7 @@ namespace MIMICShared
         /// <param name="wrk"></param>
         /// <param name="wrksheets"></param>
         /// <returns></returns>
-        public static string GetValueFromStringOrExcel(string refer, Range range, Workbook wrk, Sheets wrksheets, bool isCommodityFormula = true, bool isGetFeed = false)
+        public static string GetValueFromStringOrExcel(this string refer, Range range, Workbook wrk, Sheets wrksheets, bool isCommodityFormula = true, bool isGetFeed = false)
         {
             // Quoted text is returned literally, without the quotes and with no workbook lookup.
             if (StartsWithDoubleQuotes(refer))
@@ -1271,7 +1271,7 @@ namespace MIMICShared
             return jaggedResult;
         }
 
-        public static string[,] RotateStringArray(IEnumerable<string> dataArray)
+        public static string[,] RotateStringArray(this IEnumerable<string> dataArray)
         {
             var list = dataArray as IList<string> ?? dataArray?.ToList();
             if (dataArray == null || !list.Any())

@@ -649,7 +649,7 @@ namespace EvdaNex.RTD
         public int SelectedTimePeriodIndex { get; set; }
         public bool NumOfTimePeriodsEnabled { get; set; }
         public int SelectedNumOfTimePeriods { get; set; }
-        public int NumOfTimePeriodsMaxValue { get; set; }
+        public int NumOfTimePeriodsMaxValue { get; set; } = 73000; // 200 years of days, as DateOptionsControlModel bounds it
 
         // Search
         public bool ExcludeFuturesChecked { get; set; }

@@ -1,4 +1,4 @@
-// Compile-only stand-in for DevExpress WPF (DevExpress.Xpf.Core): only the members this project uses.
+// Stand-in for DevExpress WPF (DevExpress.Xpf.Core): only the members this project uses.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -26,7 +26,7 @@ namespace DevExpress.Xpf.Core
         void SetState(object state);
     }
 
-    /// <summary>One splash window at a time, shown on the calling (UI) thread.</summary>
+    /// <summary>One splash window at a time, shown on a UI thread of its own.</summary>
     public static class DXSplashScreen
     {
         // Kept as object so that asking IsActive does not load the WPF assemblies.

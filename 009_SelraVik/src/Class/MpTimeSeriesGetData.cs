@@ -112,7 +112,7 @@ namespace SelraVik.Class
         /// Turns a CSV reply (a header line, then one line per date) into the preview table: row 0
         /// holds "field}]caption" headers, then at most MAX_SAMPLE_ROWS value rows.
         /// </summary>
-        public static string[,] ParseSampleData(string csv)
+        private static string[,] ParseSampleData(string csv)
         {
             if (string.IsNullOrWhiteSpace(csv))
             {

@@ -127,7 +127,7 @@ namespace SelraVik.Class
         /// Matches every requested symbol with the reply entry holding the same key values
         /// (ignoring case) and caches that entry's values; a symbol with no entry gets empty values.
         /// </summary>
-        public static void SaveMetaData(string feedName, List<IDictionary<string, string>> rows, string response)
+        private static void SaveMetaData(string feedName, List<IDictionary<string, string>> rows, string response)
         {
             List<Dictionary<string, string>> replies = null;
             if (!string.IsNullOrWhiteSpace(response))

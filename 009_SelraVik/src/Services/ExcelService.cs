@@ -376,10 +376,10 @@ namespace SelraVik.Services
                     throw new ApplicationException("The function is missing parameters: " + formula);
                 }
 
-                ts.GrossSymbols = Helper.GetArrayFromExcel(paraArray[1], range, wrk, sheets);
+                ts.GrossSymbols = paraArray[1].GetArrayFromExcel(range, wrk, sheets);
 
                 ts.OriginalQueryRef = paraArray[1];
-                string feedStr = Helper.GetValueFromStringOrExcel(paraArray[0], range, wrk, sheets, true, true);
+                string feedStr = paraArray[0].GetValueFromStringOrExcel(range, wrk, sheets, true, true);
                 ts.OriginalFeedRef = paraArray[0];
                 // A comma-separated feed value gives one feed per symbol. A single feed is
                 // repeated for every symbol so the lists stay aligned by index.
@@ -407,7 +407,7 @@ namespace SelraVik.Services
 
                 ParseKvp(ts, paraArray, wrk, sheets);
 
-                ts.GrossColsMetaCols = Helper.GetArrayFromExcel(paraArray[4], range, wrk, sheets);
+                ts.GrossColsMetaCols = paraArray[4].GetArrayFromExcel(range, wrk, sheets);
 
                 // In seasonal mode, symbols and feeds whose column is empty are dropped, and the
                 // columns are filtered to match, so all three lists stay aligned.
@@ -428,8 +428,8 @@ namespace SelraVik.Services
                     throw new ApplicationException("Invalid empty symbol reference.");
                 }
 
-                ts.FromDate = Helper.GetFormattedDateTimeFromExcel(paraArray[2], range, wrk, sheets);
-                ts.ToDate = Helper.GetFormattedDateTimeFromExcel(paraArray[3], range, wrk, sheets);
+                ts.FromDate = paraArray[2].GetFormattedDateTimeFromExcel(range, wrk, sheets);
+                ts.ToDate = paraArray[3].GetFormattedDateTimeFromExcel(range, wrk, sheets);
 
                 // chunk model and merge model and change model need check data valid
                 if (ts.FromDate.IsNotNullOrEmpty() && ts.ToDate.IsNotNullOrEmpty())
@@ -681,7 +681,7 @@ namespace SelraVik.Services
                 object formulaObj = rng.GetFormula();
                 String formula = formulaObj as String;
                 Worksheet sheet = rng.GetWorksheet();
-                Range clearRng = Helper.GetRange(clearCellRange, null, sheet, null);
+                Range clearRng = clearCellRange.GetRange(null, sheet, null);
                 if (clearRng != null)
                 {
                     clearRng.ClearContentsFromRange();
@@ -786,18 +786,18 @@ namespace SelraVik.Services
                     queryCell = queryCell.ResizeRange(seasonalColsList.Count, 1);
                     colsCell = colsCell.ResizeRange(seasonalColsList.Count, 1);
                     feedsCell = feedsCell.ResizeRange(seasonalColsList.Count, 1);
-                    queryCell.SetValue2(Helper.RotateStringArray(seasonalGrossList.ToArray()));
-                    colsCell.SetValue2(Helper.RotateStringArray(seasonalColsList.ToArray()));
-                    feedsCell.SetValue2(Helper.RotateStringArray(seasonalFeedsList.ToArray()));
+                    queryCell.SetValue2(seasonalGrossList.ToArray().RotateStringArray());
+                    colsCell.SetValue2(seasonalColsList.ToArray().RotateStringArray());
+                    feedsCell.SetValue2(seasonalFeedsList.ToArray().RotateStringArray());
                 }
                 else
                 {
                     queryCell = queryCell.ResizeRange(timeSeries.GrossSymbols.Count(), 1);
                     colsCell = colsCell.ResizeRange(timeSeries.GrossColsMetaCols.Count(), 1);
                     feedsCell = feedsCell.ResizeRange(timeSeries.SymbolFeeds.Count(), 1);
-                    queryCell.SetValue2(Helper.RotateStringArray(timeSeries.GrossSymbols.ToArray()));
-                    colsCell.SetValue2(Helper.RotateStringArray(timeSeries.GrossColsMetaCols.ToArray()));
-                    feedsCell.SetValue2(Helper.RotateStringArray(timeSeries.SymbolFeeds.ToArray()));
+                    queryCell.SetValue2(timeSeries.GrossSymbols.ToArray().RotateStringArray());
+                    colsCell.SetValue2(timeSeries.GrossColsMetaCols.ToArray().RotateStringArray());
+                    feedsCell.SetValue2(timeSeries.SymbolFeeds.ToArray().RotateStringArray());
                 }
             }
             else
@@ -1486,7 +1486,7 @@ namespace SelraVik.Services
             string kvp = string.Empty;
             if (paraArray.Length >= 6)
             {
-                kvp = Helper.GetValueFromStringOrExcel(paraArray[5], null, wrk, sheets, true, false);
+                kvp = paraArray[5].GetValueFromStringOrExcel(null, wrk, sheets, true, false);
             }
 
             ParseKvp(timeSeries, endDateStr, kvp);

@@ -9,16 +9,12 @@ namespace SelraVik.Upload
     /// </summary>
     public class JobStatusSegment
     {
-        public string jobId { get; set; }
-        public string worker { get; set; }
         public string type { get; set; }
         public string message { get; set; }
         /// <summary>
         /// ISO 8601 time of the entry; without a zone it counts as UTC.
         /// </summary>
         public string timestamp { get; set; }
-
-        public JobStatusSegment() { }
 
         /// <summary>
         /// The entry time in UTC, or the current UTC time when the service sent none or an

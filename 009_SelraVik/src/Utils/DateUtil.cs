@@ -8,8 +8,6 @@ namespace SelraVik.Utils
     /// </summary>
     public static class DateUtil
     {
-        private const int DaysPerYear = 365;
-
         /// <summary>
         /// The from date must not come after the to date (one day is allowed).
         /// </summary>
@@ -27,29 +25,30 @@ namespace SelraVik.Utils
         }
 
         /// <summary>
-        /// A relative curve period ("3 Months") must be less than one year, counted the way the
-        /// curve dates count it: a week is 7 days, a month 30, a year 365, anything else days.
+        /// A relative curve period ("3 Months") must be less than one year, counted back from
+        /// today the way the curve dates count it (AddDays, AddMonths, AddYears).
         /// </summary>
         public static bool VerifyDatePeriodForYears(int numOfTimePeriods, string period)
         {
-            int days;
+            DateTime to = DateTime.Today;
+            DateTime from;
             if (string.Compare(CurveDateRange.CURVE_TIMEPERIOD_WEEKS, period, true) == 0)
             {
-                days = numOfTimePeriods * 7;
+                from = to.AddDays(numOfTimePeriods * -7);
             }
             else if (string.Compare(CurveDateRange.CURVE_TIMEPERIOD_MONTHS, period, true) == 0)
             {
-                days = numOfTimePeriods * 30;
+                from = to.AddMonths(numOfTimePeriods * -1);
             }
             else if (string.Compare(CurveDateRange.CURVE_TIMEPERIOD_YEARS, period, true) == 0)
             {
-                days = numOfTimePeriods * DaysPerYear;
+                from = to.AddYears(numOfTimePeriods * -1);
             }
             else
             {
-                days = numOfTimePeriods;
+                from = to.AddDays(numOfTimePeriods * -1);
             }
-            return days < DaysPerYear;
+            return VerifyDateTimeLessThan1Year(from, to);
         }
     }
 }

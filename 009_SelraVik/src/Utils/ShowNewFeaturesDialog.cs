@@ -14,14 +14,14 @@ namespace SelraVik.Utils
     /// </summary>
     public static class ShowNewFeaturesDialog
     {
-        public static readonly string PRODUCT_SERIES = "Series";
-        public static readonly string PRODUCT_CURVE = "Curve";
-        public static readonly string PRODUCT_UPLOAD = "Upload";
+        private static readonly string PRODUCT_SERIES = "Series";
+        private static readonly string PRODUCT_CURVE = "Curve";
+        private static readonly string PRODUCT_UPLOAD = "Upload";
 
         /// <summary>
         /// The NewFeatures.xml product that a dialog type stands for.
         /// </summary>
-        public static string GetProductName(MPDialogType dialogType)
+        private static string GetProductName(MPDialogType dialogType)
         {
             switch (dialogType)
             {

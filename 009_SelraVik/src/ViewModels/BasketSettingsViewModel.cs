@@ -35,7 +35,7 @@ namespace SelraVik.ViewModels
             Model.DecimalPrecision = timeSeries.DecimalPrecision;
 
             // The date options view model receives this instance as well as the time series.
-            DateOptionsControlViewModel = new DateOptionsControlViewModel(timeSeries, this);
+            DateOptionsControlViewModel = new DateOptionsControlViewModel(timeSeries);
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MIMICShared;
 using MIMICWPFLib.ViewModel;
 using SelraVik.Class;
 using SelraVik.Models;
@@ -16,18 +17,15 @@ namespace SelraVik.ViewModels
     /// </summary>
     public class DateOptionsControlViewModel : ViewModelBase
     {
-        public static readonly string MSG_FROM_AFTER_TO = "FromDate should be set earlier than ToDate!";
         private static readonly string TIME_FORMAT = "yyyy-MM-ddTHH:mm:ss";
 
         public DateOptionsControlModel Model { get; set; }
-        public BasketSettingsViewModel ParentViewModel { get; private set; }
 
         public List<string> TimePeriods { get; private set; }
         public List<string> TimePeriodsForward { get; private set; }
 
-        public DateOptionsControlViewModel(MpTimeSeries timeSeries, BasketSettingsViewModel parentViewModel)
+        public DateOptionsControlViewModel(MpTimeSeries timeSeries)
         {
-            ParentViewModel = parentViewModel;
             Model = new DateOptionsControlModel();
             TimePeriods = Enum.GetNames(typeof(TimePeriod)).ToList();
             TimePeriodsForward = Enum.GetNames(typeof(TimePeriodForward)).ToList();
@@ -94,7 +92,7 @@ namespace SelraVik.ViewModels
             Model.IntradayFromTimeEnabled = Model.FromDateEnabled && !Model.AllDayChecked;
             Model.IntradayToTimeEnabled = Model.ToDateEnabled && !Model.AllDayChecked;
             Model.AsOfTimeEnabled = Model.AsOfDateTimeEnabled && Model.AsOfDateTimeSelected;
-            foreach (var name in new[] { "RelativeEnabled", "TodayEnabled", "AllDataSelected", "FromDateEnabled", "ToDateEnabled",
+            foreach (var name in new[] { "RelativeEnabled", "TodayEnabled", "FromDateEnabled", "ToDateEnabled",
                 "TimePeriodsEnabled", "NumOfTimePeriodsEnabled", "ForwardEnabled", "IntradayFromTimeEnabled",
                 "IntradayToTimeEnabled", "AsOfTimeEnabled" })
             {
@@ -117,7 +115,6 @@ namespace SelraVik.ViewModels
         public bool AllDayEnabled { get { return Model.AllDayEnabled; } }
         public bool AsOfDateTimeEnabled { get { return Model.AsOfDateTimeEnabled; } }
         public bool AsOfTimeEnabled { get { return Model.AsOfTimeEnabled; } }
-        public bool AllDataSelected { get { return Model.AllDataSelected; } }
         public bool ForwardEnabled { get { return Model.RelativeSelected && Model.TodaySelected; } }
         public List<string> TimeZoneList { get { return Model.TimeZoneList; } }
         public int NumOfTimePeriodsMaxValue { get { return Model.NumOfTimePeriodsMaxValue; } }
@@ -236,9 +233,9 @@ namespace SelraVik.ViewModels
             bool relative = Model.RelativeSelected && Model.RelativeEnabled;
             bool today = Model.TodaySelected && Model.TodayEnabled;
             DateTime toDate = today ? DateTime.Today : Model.ToDateTime.Date;
-            if (!relative && Model.FromDateTime.Date > toDate)
+            if (!relative && !DateUtil.VerifyDateTimeSettings(Model.FromDateTime.Date, toDate))
             {
-                System.Windows.MessageBox.Show(MSG_FROM_AFTER_TO, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                System.Windows.MessageBox.Show(LDSConstants.ERROR_DATETIME_CURVE_MESSAGE, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return false;
             }
 

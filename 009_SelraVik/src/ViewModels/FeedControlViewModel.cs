@@ -5,6 +5,7 @@ using SelraVik.Models;
 using SelraVik.MPTimeSeries.Class.Favorite;
 using SelraVik.MPTimeSeries.Models;
 using MIMICWPFLib.ViewModel;
+using MIMICShared;
 
 namespace SelraVik.ViewModels
 {
@@ -14,8 +15,6 @@ namespace SelraVik.ViewModels
     /// </summary>
     public class FeedControlViewModel : ViewModelBase
     {
-        public static readonly string SELECT_A_FEED = "** Select a Feed **";
-
         public FeedControlModel Model { get; set; }
 
         /// <summary>
@@ -33,10 +32,10 @@ namespace SelraVik.ViewModels
             this.isCurveFeed = isCurveFeed;
             parVM = parentViewModel;
             Model = new FeedControlModel();
-            Feeds = new List<string> { SELECT_A_FEED };
+            Feeds = new List<string> { LDSConstants.DummyFeedName };
             FeedListRows = new ObservableCollection<FeedListControlRow>
             {
-                new FeedListControlRow { IsFavorite = false, IsFeed = false, FeedListRowFeed = SELECT_A_FEED }
+                new FeedListControlRow { IsFavorite = false, IsFeed = false, FeedListRowFeed = LDSConstants.DummyFeedName }
             };
             FeedControlEnabled = false;
         }
@@ -113,17 +112,17 @@ namespace SelraVik.ViewModels
         /// </summary>
         public void LoadFeeds(List<string> feeds, bool isDataSourceSelected)
         {
-            var feedNames = new List<string> { SELECT_A_FEED };
+            var feedNames = new List<string> { LDSConstants.DummyFeedName };
             if (feeds != null)
             {
-                feedNames.AddRange(feeds.Where(f => !string.IsNullOrEmpty(f) && f != SELECT_A_FEED));
+                feedNames.AddRange(feeds.Where(f => !string.IsNullOrEmpty(f) && f != LDSConstants.DummyFeedName));
             }
             Feeds = feedNames;
 
             var rows = feedNames.Select(f => new FeedListControlRow
             {
                 FeedListRowFeed = f,
-                IsFeed = f != SELECT_A_FEED,
+                IsFeed = f != LDSConstants.DummyFeedName,
                 IsFavorite = false
             }).ToList();
             UpdateFavoriteFlag(rows);

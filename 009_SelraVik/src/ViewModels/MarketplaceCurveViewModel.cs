@@ -40,7 +40,7 @@ namespace SelraVik.ViewModels
         private static readonly object searchlocker = new object();
         private int currentPage = INITIAL_PAGE;
 
-        private static int searchTimerInterval = 1000;
+        internal static int searchTimerInterval = 1000;
         private readonly System.Timers.Timer searchTimer = new System.Timers.Timer(searchTimerInterval);
         private string searchKey = "";
         public static readonly string SOURCE_NAME = "CurveDataSources";
@@ -500,10 +500,6 @@ namespace SelraVik.ViewModels
         /// </summary>
         public void ProcessSearch(string key)
         {
-            if (string.IsNullOrWhiteSpace(key))
-            {
-                return;
-            }
             prevSearchkey = key;
             if (!IsSearchByKey)
             {

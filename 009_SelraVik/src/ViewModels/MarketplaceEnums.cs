@@ -16,13 +16,7 @@ namespace SelraVik.ViewModels
     /// </summary>
     public enum IntervalType
     {
-        Hourlies = 0,
-        Dailies = 1,
-        Monthlies = 2,
-        HalfHourlies = 3,
-        Quarters = 4,
-        Seasons = 5,
-        Years = 6
+        Dailies = 1
     }
 
     /// <summary>

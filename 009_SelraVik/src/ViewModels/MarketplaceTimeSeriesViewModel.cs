@@ -247,7 +247,7 @@ namespace SelraVik.ViewModels
             MpTimeSeries.Caller = this;
             DatasourceControlViewModel = new DatasourceControlViewModel();
             FeedControlViewModel = new FeedControlViewModel(false, this);
-            SymbolKeysControlViewModel = new SymbolKeysControlViewModel(MpTimeSeries);
+            SymbolKeysControlViewModel = new SymbolKeysControlViewModel();
             SymbolListControlViewModel = new SymbolListControlViewModel(MpTimeSeries, this);
             FavoriteSymbolListControlViewModel = new FavoriteSymbolListControlViewModel(Model.Email, Model.Password, this);
             HistorySymbolListControlViewModel = new HistorySymbolListControlViewModel(Model.Email, Model.Password, this);
@@ -516,10 +516,6 @@ namespace SelraVik.ViewModels
         /// </summary>
         public void ProcessSearch(string key, List<string> selectedFeed)
         {
-            if (string.IsNullOrWhiteSpace(key))
-            {
-                return;
-            }
             _prevSearchkey = key;
             SearchBoxViewModel.SelectedFeeds = selectedFeed ?? new List<string>();
             if (!IsSearchByKey)

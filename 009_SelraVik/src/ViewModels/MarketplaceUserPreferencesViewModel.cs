@@ -50,7 +50,7 @@ namespace SelraVik.ViewModels
             ToDateTime = settings.ToDateTime;
             SelectedNumOfTimePeriods = settings.SelectedNumOfTimePeriods;
             SelectedTimePeriodIndex = settings.SelectedTimePeriodIndex;
-            NumOfTimePeriodsMaxValue = settings.NumOfTimePeriodsMaxValue > 0 ? settings.NumOfTimePeriodsMaxValue : 73000;
+            NumOfTimePeriodsMaxValue = settings.NumOfTimePeriodsMaxValue;
             RelativeEnabled = settings.RelativeEnabled;
             TodayEnabled = settings.TodayEnabled;
             TodaySelected = settings.TodaySelected;
@@ -67,8 +67,7 @@ namespace SelraVik.ViewModels
             HourlyTableChecked = settings.HourlyTableChecked;
             ShowStatsChecked = settings.ShowStatsChecked;
             TimezoneSource = Utility4LDS.BuildTimeZones4UI();
-            int tzIndex = TimezoneSource.FindIndex(tz => string.Equals(tz.TZName, settings.DefaultTimeZone, StringComparison.OrdinalIgnoreCase));
-            SelectedIndex = tzIndex >= 0 ? tzIndex : Math.Max(0, Math.Min(settings.SelectedIndex, TimezoneSource.Count - 1));
+            SelectedIndex = settings.SelectedIndex;
             TabIndex = settings.TabIndex;
             Browse = settings.Browse;
             History = settings.History;

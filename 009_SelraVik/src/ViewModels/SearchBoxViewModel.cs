@@ -18,12 +18,6 @@ namespace SelraVik.ViewModels
     /// </summary>
     public class SearchBoxViewModel : ViewModelBase
     {
-        public static readonly int QUICK_SEARCH_PAGE_SIZE = 200;
-        /// <summary>
-        /// At most this many pages are fetched for one key (pages 0 to MAX_QUICK_SEARCH_PAGE).
-        /// </summary>
-        public static readonly int MAX_QUICK_SEARCH_PAGE = 4;
-        private static readonly TimeSpan QUICK_SEARCH_INTERVAL = TimeSpan.FromMilliseconds(800);
 
         public SearchBoxModel Model { get; set; }
 
@@ -59,7 +53,7 @@ namespace SelraVik.ViewModels
             HideExpiredFuturesEnabled = FuturesOnlyChecked;
             HideExpiredFuturesChecked = false;
 
-            quickSearchTimer = new DispatcherTimer { Interval = QUICK_SEARCH_INTERVAL };
+            quickSearchTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(MarketplaceCurveViewModel.searchTimerInterval) };
             quickSearchTimer.Tick += QuickSearchTimer_Tick;
         }
 
@@ -240,11 +234,6 @@ namespace SelraVik.ViewModels
             {
                 return;
             }
-            if (quickSearchPage >= MAX_QUICK_SEARCH_PAGE)
-            {
-                StopTimer();
-                return;
-            }
             quickSearchPage++;
             QueueQuickSearch();
         }
@@ -252,7 +241,7 @@ namespace SelraVik.ViewModels
         private void QueueQuickSearch()
         {
             IsLoadingSearchData = true;
-            var search = new QuickSearch(quickSearchKey, quickSearchPage, QUICK_SEARCH_PAGE_SIZE, Model.Email, Model.Password, this);
+            var search = new QuickSearch(quickSearchKey, quickSearchPage, MarketplaceCurveViewModel.PAGE_SIZE, Model.Email, Model.Password, this);
             QueryQueue.getInstance().AddSearch(QueryQueue.MP_TIMESERIES_QUICK_SEARCH, search);
         }
 

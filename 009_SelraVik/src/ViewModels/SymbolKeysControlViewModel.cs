@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MIMICWPFLib.ViewModel;
-using SelraVik.Class;
 using SelraVik.Models;
 using Utilities;
 
@@ -15,16 +14,13 @@ namespace SelraVik.ViewModels
     {
         public SymbolKeysControlModel Model { get; set; }
 
-        public MpTimeSeries TimeSeries { get; private set; }
-
         /// <summary>
         /// Raised to have the control remove all its symbol key filters.
         /// </summary>
         public event EventHandler ResetSymbolKeys;
 
-        public SymbolKeysControlViewModel(MpTimeSeries timeSeries)
+        public SymbolKeysControlViewModel()
         {
-            TimeSeries = timeSeries;
             Model = new SymbolKeysControlModel
             {
                 SymbolKeyControlModels = new List<SymbolKeyControlModel>(),

@@ -185,7 +185,7 @@ namespace SelraVik.Views
                           {
                               this.CloseStopRequest();
                               var sourceForm = new frmSource(selectedFeedName, this.Email, this.Password);
-                              sourceForm.SetSource(sourceFiles ?? new List<SelraVik.Class.FeedSource>());
+                              sourceForm.SetSource(sourceFiles);
                               sourceForm.ShowDialog();
                           }));
             }

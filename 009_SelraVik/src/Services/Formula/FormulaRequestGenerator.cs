@@ -212,7 +212,7 @@ namespace SelraVik.Services.Formula
                     {
                         builder.Append(",").Append(" ").Append("$TO_DATE");
                     }
-                    // None adds no key function, so the line ends as time_series_tz(...).
+                    // Default adds no key function, so the line ends as time_series_tz(...).
                     if (timeAverageUnit != TimeAverageUnit.Default)
                     {
                         builder.Append(')').Append(",").Append(" ");

@@ -74,11 +74,11 @@ namespace TORNERO.MarketPlace
             success = !string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password);
             if (!success)
             {
-                int frequency = 0;
-                string serverUrl = null;
+                int encoding = 0;
+                string salt = null;
 
                 // now retrieve the user credentials
-                MIMICShared.Model.UserCredentials.ReadRTDCredentials(ref email, ref password, ref serverUrl, ref frequency);
+                MIMICShared.Model.UserCredentials.ReadRTDCredentials(ref email, ref password, ref salt, ref encoding);
                 success = !string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password);
             }
         }

@@ -141,10 +141,6 @@ namespace SelraVik.Upload.ViewModels
         /// </summary>
         public void RefreshFeedSourceForUpload()
         {
-            if (string.IsNullOrWhiteSpace(Model.Email) || string.IsNullOrWhiteSpace(Model.Password))
-            {
-                return;
-            }
             LDSConstants.FeedListCache[LDSConstants.FEED_LIST_KEY] = null;
             var service = new UploadGetSourceFeed(LDSConstants.DummyFeedName, this);
             QueryQueue.getInstance().AddSearch(QueryQueue.MP_QUERY_SOURCEFEED_UPLOAD, service);
