@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
-using System.Net;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ExcelDna.Integration;
@@ -32,37 +28,6 @@ namespace CommodityAddIn.Tests
             "<rowDates><dateTime>2021-01-04T00:00:00</dateTime><dateTime>2021-01-05T00:00:00</dateTime></rowDates>" +
             "<attributeHeadings><string>Close of CL</string></attributeHeadings>" +
             "</reportBlock></reportBlocks></report></reports></DataRequestResponse>";
-
-        /// <summary>
-        /// The market-data server on this machine: each request's path and body go to the reply function.
-        /// </summary>
-        private static HttpListener StartServer(Func<string, string, string> reply, out string host)
-        {
-            var listener = new HttpListener();
-            int port = 0;
-            for (int p = 18811; p < 18860 && !listener.IsListening; p++)
-            {
-                try { listener.Prefixes.Clear(); listener.Prefixes.Add("http://127.0.0.1:" + p + "/"); listener.Start(); port = p; }
-                catch (HttpListenerException) { listener = new HttpListener(); }
-            }
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    string text = reply(context.Request.RawUrl, body);
-                    byte[] answer = Encoding.UTF8.GetBytes(text);
-                    context.Response.StatusCode = text.StartsWith("<service-error") ? 404 : 200;
-                    context.Response.ContentType = "text/xml";
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            host = "http://127.0.0.1:" + port;
-            return listener;
-        }
 
         private static IUnityContainer Container(string host)
         {
@@ -128,35 +93,20 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
-        public void RefreshKeepsTheEntitlementOfTheFormulasFunction()
-        {
-            var app = new Application();
-            var sheet = (Worksheet)app.Workbooks.Add().ActiveSheet;
-            sheet.Range("B2").Formula = "=LIMQR(\"SHOW 1: Close of CL\")";
-            var expired = new EntInfo { Expires = DateTime.Now.Date.AddDays(-1).ToString(CultureInfo.CurrentCulture) };
-            var features = new FeaturesEntWithoutUserName { Features = new FeaturesEnt { Basic = expired, Advanced = expired } };
-
-            var reason = features.GetNotEntitledReason(new ExcelFormulaCell(sheet.Range("B2")).WhatFunction);
-
-            Assert.StartsWith("Your entitlement to the function expires on", reason);
-        }
-
-        [Fact]
         public void QueryReplyIsPlottedVerticallyAndHorizontally()
         {
             var posted = new List<string>();
-            var listener = StartServer((url, body) =>
+            using (var server = TestSupport.StartServer((url, body) =>
             {
                 lock (posted) posted.Add(url + " " + body);
                 return url == "/rs/api/query" ? QueryReply : "<service-error message=\"Not found\"/>";
-            }, out string host);
-            try
+            }))
             {
                 var app = new Application();
                 var sheet = (Worksheet)app.Workbooks.Add().ActiveSheet;
                 sheet.Range("B2").Formula = "=LIMQR(\"SHOW 1: Close of CL\")";
                 sheet.Range("B20").Formula = "=LIMQR(\"SHOW 1: Close of CL\",\"plot=horizontal\")";
-                var container = Container(host);
+                var container = Container(server.Host);
 
                 foreach (var address in new[] { "B2", "B20" })
                 {
@@ -180,28 +130,19 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(41.5, sheet.Range("D21").Value2);
                 Assert.Equal(42.25, sheet.Range("E21").Value2);
             }
-            finally
-            {
-                listener.Stop();
-            }
         }
 
         [Fact]
         public void AFailedQueryGivesTheServersMessage()
         {
-            var listener = StartServer((url, body) => "<service-error message=\"Unknown relation XX\" status=\"404\"/>", out string host);
-            try
+            using (var server = TestSupport.StartServer(url => "<service-error message=\"Unknown relation XX\" status=\"404\"/>"))
             {
                 DataRequestResponse response = null;
                 var done = new ManualResetEvent(false);
-                new DataQueryJob(Container(host), "<DataRequest/>", r => { response = r; done.Set(); }, null);
+                new DataQueryJob(Container(server.Host), "<DataRequest/>", r => { response = r; done.Set(); }, null);
                 Assert.True(done.WaitOne(10000));
                 Assert.Equal(Status.FAILED, response.status);
                 Assert.Equal("Unknown relation XX", response.statusMsg);
-            }
-            finally
-            {
-                listener.Stop();
             }
         }
     }

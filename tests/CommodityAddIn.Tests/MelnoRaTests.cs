@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using MelnoRa;
 using MelnoRa.Data;
@@ -24,8 +22,7 @@ namespace CommodityAddIn.Tests
     public class MelnoRaTests
     {
         private static readonly object Gate = new object();
-        private static readonly List<string> Posted = new List<string>();
-        private static string _host;
+        private static TestSupport.Server _server;
 
         private const string JobList =
             "<jobs><job><id>41</id><jobstatus><code>300</code><message>Job finished OK</message></jobstatus></job>" +
@@ -40,32 +37,12 @@ namespace CommodityAddIn.Tests
         {
             lock (Gate)
             {
-                if (_host == null)
+                if (_server == null)
                 {
-                    var listener = new HttpListener();
-                    for (int p = 18861; p < 18910 && !listener.IsListening; p++)
-                    {
-                        try { listener.Prefixes.Clear(); listener.Prefixes.Add("http://127.0.0.1:" + p + "/"); listener.Start(); _host = "http://127.0.0.1:" + p; }
-                        catch (HttpListenerException) { listener = new HttpListener(); }
-                    }
-                    new Thread(() =>
-                    {
-                        while (listener.IsListening)
-                        {
-                            HttpListenerContext context;
-                            try { context = listener.GetContext(); } catch (Exception) { return; }
-                            string url = context.Request.RawUrl;
-                            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                            lock (Posted) if (context.Request.HttpMethod == "POST") Posted.Add(url + " " + body);
-                            string reply = url == "/rs/api/parsers" ? "<configs><config>Default</config><config>Futures</config></configs>"
-                                : url == "/rs/api/jobs" ? JobList
-                                : "<job><id>42</id><jobstatus><code>100</code></jobstatus></job>";
-                            byte[] answer = Encoding.UTF8.GetBytes(reply);
-                            context.Response.ContentType = "text/xml";
-                            context.Response.OutputStream.Write(answer, 0, answer.Length);
-                            context.Response.Close();
-                        }
-                    }) { IsBackground = true }.Start();
+                    _server = TestSupport.StartServer(url =>
+                        url == "/rs/api/parsers" ? "<configs><config>Default</config><config>Futures</config></configs>"
+                        : url == "/rs/api/jobs" ? JobList
+                        : "<job><id>42</id><jobstatus><code>100</code></jobstatus></job>");
 
                     UnityUtils.Initialize();
                     var settings = new ServerSettingViewModel();
@@ -74,8 +51,8 @@ namespace CommodityAddIn.Tests
                     settings.Password = "pw";
                     UnityUtils.UnityContainer.RegisterInstance(new ServiceSetting(settings));
                 }
-                Helper.Url4Uploader = _host;
-                return _host;
+                Helper.Url4Uploader = _server.Host;
+                return _server.Host;
             }
         }
 
@@ -148,12 +125,13 @@ namespace CommodityAddIn.Tests
             {
                 UploadPanel panel = form.GetUploadPanel();
                 Field<WinForms.CheckBox>(panel.GetSelectionUI(), "notifyCheckBox").Checked = false;
-                lock (Posted) Posted.Clear();
+                lock (_server.Calls) _server.Calls.Clear();
 
                 Field<WinForms.Button>(panel.GetSubmitButton(), "SubmitButton").PerformClick();
                 PumpUntil(() => Field<WinForms.Label>(panel.GetUploadProgressUI(), "progressbarstatus").Text == "Job Created. Job ID is 42");
 
-                string post = Posted.Single();
+                string post;
+                lock (_server.Calls) post = _server.Calls.Single(c => c.StartsWith("POST ")).Substring("POST ".Length);
                 Assert.StartsWith("/rs/api/jobs?parser=Futures <ExcelData", post);
                 Assert.Contains("uname=\"ann\"", post);
                 Assert.Contains("data_units=\"Minutes\"", post);

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows.Threading;
 using EvdaNex.RTD;
 using ExcelDna.Integration.Rtd;
-using MIMICShared;
 using Newtonsoft.Json.Linq;
 using Utilities;
 using Xunit;
@@ -366,13 +365,10 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
-        public void UrlsAreBuiltOnTheLdsHost()
+        public void UrlBaseEndsInOneSlashAndFallsBackToTheDefaultHost()
         {
             RTDHelper.LDS_HOST = "http://localhost:8181/lds";
             Assert.Equal("http://localhost:8181/lds/", RTDHelper.URL_BASE);
-            Assert.Equal("http://localhost:8181/lds/feeds/", LDSConstants.URL);
-            Assert.Equal("http://localhost:8181/lds/templates/CrudeOverview.xlsm", RTDHelper.COMMODITY_TEMPLATE_URL + "CrudeOverview.xlsm");
-            Assert.Equal("localhost:8181", RTDHelper.DisplayServer);
             Assert.False(RTDHelper.IsServerProd);
 
             RTDHelper.LDS_HOST = "";

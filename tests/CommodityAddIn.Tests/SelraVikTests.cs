@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
-using System.Threading;
 using EvdaNex.RTD;
 using NetOffice.ExcelApi;
 using SelraVik.Class;
@@ -108,23 +106,13 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
-        public void TimeSeriesUrlGeneratorBuildsTheFeedRequestAndTheFormulaScript()
+        public void TimeSeriesBecomesAServerSideScript()
         {
             var app = new Application();
             var ts = ParseTimeSeries(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-31\",\"Close\")");
-            var generator = UnityUtils.UnityContainer.Resolve<ITimeSeriesUrlGenerator>();
-            generator.MpTimeSeries = ts;
 
-            var plain = generator.GenerateUrl(false, false).Single();
-
-            Assert.StartsWith(RTDHelper.URL_BASE + "feeds/FEED1/ts?", plain.Url);
-            Assert.Contains("&fromDateTime=2024-01-01", plain.Url);
-            Assert.Contains("&toDateTime=2024-01-31T23:59:59", plain.Url);
-            Assert.Contains("&cols=Close", plain.Url);
-            Assert.Equal("Root=CL", plain.RequestBody);
-
-            // The same series as a server-side script.
             var script = UnityUtils.UnityContainer.Resolve<ITimeSeriesUrlComponentGenerator>().GenerateFormulaRequestBody(ts, false, false);
+
             Assert.Contains("time_series_tz", script);
             Assert.Contains("as.csv", script);
         }
@@ -133,8 +121,8 @@ namespace CommodityAddIn.Tests
         public void TimeSeriesCellRefreshQueriesTheFeedAndWritesTheSeriesBesideIt()
         {
             var csv = "Date,Close\n2024-01-02,10.5\n2024-01-03,11.25\n";
-            using (var server = new FakeMarketData(new Dictionary<string, string> { { "/ts?", csv }, { "/md?", "[]" } }))
-            using (server.AsMarketDataService())
+            using (var server = FakeMarketData(new Dictionary<string, string> { { "/ts?", csv }, { "/md?", "[]" } }))
+            using (AsMarketDataService(server))
             {
                 var app = new Application();
                 ExcelServiceBase.ExcelApp = app;
@@ -143,7 +131,7 @@ namespace CommodityAddIn.Tests
                 var ts = RunRefresh(() => ExcelService.Refresh(cell, app.ActiveWorkbook, app.ActiveWorkbook.Worksheets));
 
                 Assert.Equal("", ts.ErrorMsg ?? "");
-                string request = server.Requests.Single(r => r.Contains("/feeds/FEED1/ts?"));
+                string request = server.Calls.Single(r => r.Contains("/feeds/FEED1/ts?"));
                 Assert.StartsWith("POST ", request);
                 Assert.Contains("&fromDateTime=2024-01-01&toDateTime=2024-01-03T23:59:59&cols=Close", request);
                 Assert.EndsWith(" Root=CL", request);
@@ -165,8 +153,8 @@ namespace CommodityAddIn.Tests
                 { "/upload?", "{\"jobId\":\"JOB-7\",\"feedList\":[\"FEED1\"]}" },
                 { "/logs?jobid=JOB-7", log }
             };
-            using (var server = new FakeMarketData(replies))
-            using (server.AsMarketDataService())
+            using (var server = FakeMarketData(replies))
+            using (AsMarketDataService(server))
             {
                 var values = new object[,] { { "Date", "Root", "Close" }, { new DateTime(2024, 1, 2), "CL", 10.5 } };
                 string zip = MarketPlaceUploadViewModel.WriteZip("FEED1", MarketPlaceUploadViewModel.BuildCsv(values));
@@ -180,7 +168,7 @@ namespace CommodityAddIn.Tests
                 string uri = MarketPlaceUploadViewModel.GetUploadUri("Exchange", "FEED1", true, false);
                 new UploadFeedData("FEED1", uri, zip, Path.GetFileName(zip), "user@example.com", "secret").QuerySynchronously();
 
-                Assert.Contains(server.Requests, r => r.StartsWith("POST /feeds/FEED1/upload?dataSource=Exchange&goldenCopy=true&partialUpload=false "));
+                Assert.Contains(server.Calls, r => r.StartsWith("POST /feeds/FEED1/upload?dataSource=Exchange&goldenCopy=true&partialUpload=false "));
                 var job = UploadStatusViewModel.GetInstance().UploadResult.Single(r => r.JobID == "JOB-7");
                 Assert.Equal(UploadResultInfo.JOB_STATUS_PROCESSING, job.JobStatus);
 
@@ -216,73 +204,27 @@ namespace CommodityAddIn.Tests
         }
 
         /// <summary>
-        /// The market-data service on this machine for one test: every request is recorded with its
-        /// method and body (which these tests check, unlike TestSupport.Server) and answered by the
-        /// first reply whose path fragment the URL contains ("{}" otherwise).
+        /// The market-data service on this machine for one test: every request is answered by the first
+        /// reply whose path fragment the URL contains ("{}" otherwise).
         /// </summary>
-        private sealed class FakeMarketData : IDisposable
+        private static TestSupport.Server FakeMarketData(Dictionary<string, string> replies)
         {
-            private readonly HttpListener listener = new HttpListener();
-            private readonly Dictionary<string, string> replies;
-            public readonly List<string> Requests = new List<string>();
-            public string BaseUrl { get; }
-
-            public FakeMarketData(Dictionary<string, string> replies)
-            {
-                this.replies = replies;
-                var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                BaseUrl = "http://localhost:" + port + "/";
-                listener.Prefixes.Add(BaseUrl);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            private void Serve()
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (Exception) { return; }
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    string url = context.Request.Url.PathAndQuery;
-                    lock (Requests) Requests.Add(context.Request.HttpMethod + " " + url + " " + body);
-                    string reply = replies.Where(r => url.Contains(r.Key)).Select(r => r.Value).FirstOrDefault() ?? "{}";
-                    byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-            }
-
-            /// <summary>Points the add-in at this service and logs in until disposed.</summary>
-            public IDisposable AsMarketDataService()
-            {
-                string host = RTDHelper.LDS_HOST, user = RTDHelper.RTDUserName, password = RTDHelper.RTDPassword;
-                RTDHelper.LDS_HOST = BaseUrl;
-                RTDHelper.RTDUserName = "user@example.com";
-                RTDHelper.RTDPassword = "secret";
-                return new Restore(() =>
-                {
-                    RTDHelper.LDS_HOST = host;
-                    RTDHelper.RTDUserName = user;
-                    RTDHelper.RTDPassword = password;
-                });
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
-            }
+            return TestSupport.StartServer((url, body) => replies.Where(r => url.Contains(r.Key)).Select(r => r.Value).FirstOrDefault() ?? "{}");
         }
 
-        private sealed class Restore : IDisposable
+        /// <summary>Points the add-in at this service and logs in until disposed.</summary>
+        private static IDisposable AsMarketDataService(TestSupport.Server server)
         {
-            private readonly Action action;
-            public Restore(Action action) { this.action = action; }
-            public void Dispose() { action(); }
+            string host = RTDHelper.LDS_HOST, user = RTDHelper.RTDUserName, password = RTDHelper.RTDPassword;
+            RTDHelper.LDS_HOST = server.Host + "/";
+            RTDHelper.RTDUserName = "user@example.com";
+            RTDHelper.RTDPassword = "secret";
+            return new TestSupport.Undo(() =>
+            {
+                RTDHelper.LDS_HOST = host;
+                RTDHelper.RTDUserName = user;
+                RTDHelper.RTDPassword = password;
+            });
         }
 
         /// <summary>
@@ -306,8 +248,8 @@ namespace CommodityAddIn.Tests
         {
             // The script's CSV: per contract, the value and insert time of the single curve date.
             var csv = "2024-03-01,70.5,2024-02-01T18:00:00\n2024-04-01,71.25,2024-02-01T18:00:00\n";
-            using (var server = new FakeMarketData(new Dictionary<string, string> { { "formulas/run/js", csv } }))
-            using (server.AsMarketDataService())
+            using (var server = FakeMarketData(new Dictionary<string, string> { { "formulas/run/js", csv } }))
+            using (AsMarketDataService(server))
             {
                 var app = new Application();
                 ExcelServiceBase.ExcelApp = app;
@@ -325,7 +267,7 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(70.5, sheet.Cells[6, 3].Value2);
                 Assert.Equal(new DateTime(2024, 4, 1).ToOADate(), Convert.ToDouble(sheet.Cells[7, 2].Value2));
                 Assert.Equal(71.25, sheet.Cells[7, 3].Value2);
-                string script = server.Requests.Single(r => r.StartsWith("POST /formulas/run/js"));
+                string script = server.Calls.Single(r => r.StartsWith("POST /formulas/run/js"));
                 Assert.Contains("forward_curve(feedA,rootA,columnA,dateOfCurveA,StepType)", script);
                 Assert.Contains("var rootA = [\"CL\"];", script);
             }

@@ -13,16 +13,18 @@ namespace CommodityAddIn.Tests
     internal static class TestSupport
     {
         /// <summary>
-        /// A web server on this machine answering every request with reply(raw URL), status 500 when reply gives
-        /// null; it keeps the raw URLs asked and stops when disposed.
+        /// A web server on this machine answering every request with reply(raw URL, body), status 500 when reply
+        /// gives null or a service-error; it keeps the raw URLs asked, each request also as "METHOD URL body" in
+        /// Calls, and stops when disposed.
         /// </summary>
         internal sealed class Server : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
             public readonly string Host = "http://127.0.0.1:" + FreePort();
             public readonly List<string> Requests = new List<string>();
+            public readonly List<string> Calls = new List<string>();
 
-            public Server(Func<string, string> reply)
+            public Server(Func<string, string, string> reply)
             {
                 listener.Prefixes.Add(Host + "/");
                 listener.Start();
@@ -32,9 +34,11 @@ namespace CommodityAddIn.Tests
                     {
                         HttpListenerContext context;
                         try { context = listener.GetContext(); } catch (Exception) { return; }
-                        lock (Requests) Requests.Add(context.Request.RawUrl);
-                        string text = reply(context.Request.RawUrl);
-                        context.Response.StatusCode = text == null ? 500 : 200;
+                        string url = context.Request.RawUrl, sent = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        lock (Requests) Requests.Add(url);
+                        lock (Calls) Calls.Add(context.Request.HttpMethod + " " + url + " " + sent);
+                        string text = reply(url, sent);
+                        context.Response.StatusCode = text == null || text.StartsWith("<service-error") ? 500 : 200;
                         byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
                         context.Response.ContentType = "text/xml";
                         context.Response.OutputStream.Write(body, 0, body.Length);
@@ -46,7 +50,9 @@ namespace CommodityAddIn.Tests
             public void Dispose() => listener.Close();
         }
 
-        internal static Server StartServer(Func<string, string> reply) => new Server(reply);
+        internal static Server StartServer(Func<string, string> reply) => new Server((url, body) => reply(url));
+
+        internal static Server StartServer(Func<string, string, string> reply) => new Server(reply);
 
         /// <summary>A port of this machine that nothing listens on.</summary>
         internal static int FreePort()
@@ -83,7 +89,7 @@ namespace CommodityAddIn.Tests
             return new Undo(() => Environment.SetEnvironmentVariable(name, old));
         }
 
-        private sealed class Undo : IDisposable
+        internal sealed class Undo : IDisposable
         {
             private readonly Action undo;
             public Undo(Action undo) { this.undo = undo; }

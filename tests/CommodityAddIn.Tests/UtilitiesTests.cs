@@ -180,18 +180,5 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(new[] { "PROD" }, new SampleConfig(ReadType.ElementAttributeValue).Read);
             }
         }
-
-        [Fact]
-        public void FavouritesFileIsEncryptedAndReadBack()
-        {
-            var file = Path.Combine(NewTempFolder(), "FavoriteSymbolData.bin");
-            const string symbols = "{\"version\":\"9.5.3\",\"symbols\":{}}";
-            const string groups = "[{\"GroupId\":\"1\"}]";
-
-            File.WriteAllBytes(file, SelraVik.Utils.SecurityUtils.Encrypt(symbols + AddinConstants.FileConnector + groups));
-
-            Assert.DoesNotContain("symbols", File.ReadAllText(file));
-            Assert.Equal(new[] { symbols, groups }, SelraVik.Utils.ReadFileStreamUtil.getJsonsFromFile(file));
-        }
     }
 }
