@@ -24,7 +24,7 @@ namespace Utilities
         public string Host
         {
             get { return this._host; }
-            set { this._host = value.Trim(); }
+            set { this._host = (value ?? string.Empty).Trim(); }
         }
         private string _port;
         public string Port
@@ -36,7 +36,7 @@ namespace Utilities
         public string ScriptUrl
         {
             get { return this._scriptUrl; }
-            set { this._scriptUrl = value.Trim(); }
+            set { this._scriptUrl = (value ?? string.Empty).Trim(); }
         }
         public bool UseDefaultCr { get; set; }
         public bool SendUserAgent { get; set; }

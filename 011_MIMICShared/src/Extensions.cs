@@ -1,5 +1,5 @@
 using System;
-using System.Collections.ObjectModel;
+using System.Collections.Generic;
 
 namespace MIMICShared
 {
@@ -11,7 +11,7 @@ namespace MIMICShared
         /// <summary>
         /// Index of the first item that matches, or -1 (as List.FindIndex).
         /// </summary>
-        public static int FindIndex<T>(this System.Collections.Generic.IList<T> collection, Predicate<T> match)
+        public static int FindIndex<T>(this IList<T> collection, Predicate<T> match)
         {
             for (int i = 0; i < collection.Count; i++)
             {

@@ -62,8 +62,6 @@ namespace DevExpress.Mvvm
 
         public IServiceContainer ServiceContainer => serviceContainer ?? (serviceContainer = new ServiceContainer());
 
-        IServiceContainer ISupportServices.ServiceContainer => ServiceContainer;
-
         protected T GetService<T>() where T : class => ServiceContainer.GetService<T>();
     }
 

@@ -190,7 +190,6 @@ namespace DevExpress.Xpf.Grid
         public ColumnBase GetColumnByMouseEventArgs(MouseEventArgs e) => null;
         public void MoveNextRow() => FocusedRowHandle = Math.Min(FocusedRowHandle + 1, (DataControl?.VisibleRowCount ?? 0) - 1);
         public void MovePrevRow() => FocusedRowHandle = Math.Max(FocusedRowHandle - 1, 0);
-        public void ScrollIntoView(int rowHandle) { }
     }
 
     public abstract class GridViewBase : DataViewBase

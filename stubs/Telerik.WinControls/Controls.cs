@@ -182,19 +182,13 @@ namespace Telerik.WinControls.UI
         void ISupportInitialize.EndInit() { }
     }
 
-    public enum RadCloseReason { CloseCalled, Keyboard, Mouse }
-
-    public class RadPopupClosedEventArgs : EventArgs
-    {
-        public RadPopupClosedEventArgs(RadCloseReason closeReason) { CloseReason = closeReason; }
-        public RadCloseReason CloseReason { get; }
-    }
+    public class RadPopupClosedEventArgs : EventArgs { }
 
     /// <summary>A combo box whose drop-down opening and closing reach OnDropDownOpened and OnDropDownClosed.</summary>
     public class RadMultiColumnComboBox : ComboBox, ISupportInitialize
     {
         protected override void OnDropDown(EventArgs e) { base.OnDropDown(e); OnDropDownOpened(e); }
-        protected override void OnDropDownClosed(EventArgs e) => OnDropDownClosed(new RadPopupClosedEventArgs(RadCloseReason.CloseCalled));
+        protected override void OnDropDownClosed(EventArgs e) => OnDropDownClosed(new RadPopupClosedEventArgs());
         protected virtual void OnDropDownOpened(EventArgs e) { }
         protected virtual void OnDropDownClosed(RadPopupClosedEventArgs e) => base.OnDropDownClosed(e);
         void ISupportInitialize.BeginInit() { }

@@ -11,12 +11,10 @@ namespace Telerik.WinControls
     {
         public RadElement()
         {
-            Children = new RadElementCollection(this);
             CreateChildElements();
         }
 
-        public RadElementCollection Children { get; }
-        public RadElement Parent { get; internal set; }
+        public RadElementCollection Children { get; } = new RadElementCollection();
         public Size Size { get; set; }
         public Size MinSize { get; set; }
         public Padding Margin { get; set; }
@@ -25,18 +23,11 @@ namespace Telerik.WinControls
         public event EventHandler Click;
 
         protected virtual void CreateChildElements() { }
-        protected virtual void OnClick(EventArgs e) => Click?.Invoke(this, e);
     }
 
     public class RootRadElement : RadElement { }
 
-    public class RadElementCollection : Collection<RadElement>
-    {
-        private readonly RadElement _owner;
-        internal RadElementCollection(RadElement owner) { _owner = owner; }
-        protected override void InsertItem(int index, RadElement item) { item.Parent = _owner; base.InsertItem(index, item); }
-        protected override void RemoveItem(int index) { this[index].Parent = null; base.RemoveItem(index); }
-    }
+    public class RadElementCollection : Collection<RadElement> { }
 
     public enum RadDropDownStyle { DropDown, DropDownList }
 }

@@ -100,12 +100,6 @@ namespace Telerik.WinControls.UI
             base.ClearItems();
             _owner.InnerList.Items.Clear();
         }
-
-        protected override void SetItem(int index, ListViewDataItem item)
-        {
-            RemoveItem(index);
-            InsertItem(index, item);
-        }
     }
 
     public class ListViewColumnCollection : Collection<ListViewDetailColumn>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using WinForms = System.Windows.Forms;
 using Microsoft.Practices.Composite.Events;
 using MIMICShared;
@@ -21,20 +20,11 @@ namespace CommodityAddIn.Tests
 {
     public class MIMICSharedTests
     {
-        private static Range NewFormulaCell(Application app, string formula)
-        {
-            var book = app.Workbooks.Add();
-            var sheet = (Worksheet)book.ActiveSheet;
-            var cell = sheet.Range("B2");
-            cell.Formula = formula;
-            return cell;
-        }
-
         [Fact]
         public void LimsrFormulaCellParsesIntoSeriesRequest()
         {
             var app = new Application();
-            var cell = NewFormulaCell(app, "=LIMSR(\"CL,NG\",\"Close,Settle (USD/BBL)\",\"Days\",-10,\"2020-01-31\")");
+            var cell = TestSupport.FormulaCell(app, "=LIMSR(\"CL,NG\",\"Close,Settle (USD/BBL)\",\"Days\",-10,\"2020-01-31\")");
 
             var formulaCell = new ExcelFormulaCell(cell);
             Assert.Equal(AddinConstants.Functions.BeldalorSr, formulaCell.WhatFunction);
@@ -60,7 +50,7 @@ namespace CommodityAddIn.Tests
         public void BeldalorCallInsideAFormulaIsCutOutAsItsRequest()
         {
             var app = new Application();
-            var cell = NewFormulaCell(app, "=IF(A1>0,BELDALORDataPoint(\"CL\",\"Close\",\"2020-01-02\")*2,0)");
+            var cell = TestSupport.FormulaCell(app, "=IF(A1>0,BELDALORDataPoint(\"CL\",\"Close\",\"2020-01-02\")*2,0)");
 
             var formulaCell = new ExcelFormulaCell(cell);
 
@@ -311,11 +301,6 @@ namespace CommodityAddIn.Tests
             }
         }
 
-        private static T Field<T>(WinForms.Form form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
         /// <summary>
         /// Presses OK with the interval set, closing the message box the form may show.
         /// </summary>
@@ -323,8 +308,8 @@ namespace CommodityAddIn.Tests
         {
             RefreshIntervalOrTime published = null;
             var token = aggregator.GetEvent<ScheduleRefresh>().Subscribe(r => published = r, true);
-            Field<WinForms.NumericUpDown>(form, "refreshInterval").Value = interval;
-            Field<WinForms.ComboBox>(form, "refreshIntervalUnit").SelectedIndex = 0;
+            TestSupport.Field<WinForms.NumericUpDown>(form, "refreshInterval").Value = interval;
+            TestSupport.Field<WinForms.ComboBox>(form, "refreshIntervalUnit").SelectedIndex = 0;
 
             bool shown = false;
             var closer = new WinForms.Timer { Interval = 200 };
@@ -340,7 +325,7 @@ namespace CommodityAddIn.Tests
                 }
             };
             closer.Start();
-            Field<WinForms.Button>(form, "btnOK").PerformClick();
+            TestSupport.Field<WinForms.Button>(form, "btnOK").PerformClick();
             closer.Stop();
             aggregator.GetEvent<ScheduleRefresh>().Unsubscribe(token);
             messageShown = shown;

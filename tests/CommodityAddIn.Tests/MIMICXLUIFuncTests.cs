@@ -32,12 +32,8 @@ namespace CommodityAddIn.Tests
         private static IUnityContainer Container(string host)
         {
             UnityUtils.Initialize();
-            var settings = new ServerSettingViewModel();
-            settings.Add(host, "test", false);
-            settings.UserName = "ann";
-            settings.Password = "pw";
             var container = new UnityContainer();
-            container.RegisterInstance(new ServiceSetting(settings));
+            container.RegisterInstance(new ServiceSetting(TestSupport.AddServer(new ServerSettingViewModel(), host)));
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
             return container;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using MelnoRa;
 using MelnoRa.Data;
@@ -45,11 +44,7 @@ namespace CommodityAddIn.Tests
                         : "<job><id>42</id><jobstatus><code>100</code></jobstatus></job>");
 
                     UnityUtils.Initialize();
-                    var settings = new ServerSettingViewModel();
-                    settings.Add("http://127.0.0.1:1", "market data", false);
-                    settings.UserName = "ann";
-                    settings.Password = "pw";
-                    UnityUtils.UnityContainer.RegisterInstance(new ServiceSetting(settings));
+                    UnityUtils.UnityContainer.RegisterInstance(new ServiceSetting(TestSupport.AddServer(new ServerSettingViewModel(), "http://127.0.0.1:1")));
                 }
                 Helper.Url4Uploader = _server.Host;
                 return _server.Host;
@@ -73,11 +68,6 @@ namespace CommodityAddIn.Tests
             sheet.CustomProperties.Add("limdefaultparser", "Futures");
             sheet.Range("A1").Select();
             return app;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         private static void PumpUntil(Func<bool> done)
@@ -105,7 +95,7 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(new[] { "Default", "Futures" }, Uploader.Instance.ParserList);
                 Assert.Equal("B3:C5", form.GetUploadPanel().SelectionText);
                 Assert.Equal("Futures", form.GetUploadPanel().SelectedParser);
-                var grid = Field<WinForms.DataGridView>(form.GetJobListControl(), "jobGrid");
+                var grid = TestSupport.Field<WinForms.DataGridView>(form.GetJobListControl(), "jobGrid");
                 Assert.Equal(3, grid.Rows.Count);
                 Assert.Equal("FINISHED_OK", grid.Rows[0].Cells[1].Value);
             }
@@ -124,11 +114,11 @@ namespace CommodityAddIn.Tests
             try
             {
                 UploadPanel panel = form.GetUploadPanel();
-                Field<WinForms.CheckBox>(panel.GetSelectionUI(), "notifyCheckBox").Checked = false;
+                TestSupport.Field<WinForms.CheckBox>(panel.GetSelectionUI(), "notifyCheckBox").Checked = false;
                 lock (_server.Calls) _server.Calls.Clear();
 
-                Field<WinForms.Button>(panel.GetSubmitButton(), "SubmitButton").PerformClick();
-                PumpUntil(() => Field<WinForms.Label>(panel.GetUploadProgressUI(), "progressbarstatus").Text == "Job Created. Job ID is 42");
+                TestSupport.Field<WinForms.Button>(panel.GetSubmitButton(), "SubmitButton").PerformClick();
+                PumpUntil(() => TestSupport.Field<WinForms.Label>(panel.GetUploadProgressUI(), "progressbarstatus").Text == "Job Created. Job ID is 42");
 
                 string post;
                 lock (_server.Calls) post = _server.Calls.Single(c => c.StartsWith("POST ")).Substring("POST ".Length);
@@ -166,18 +156,17 @@ namespace CommodityAddIn.Tests
         public void UploadHostIsSavedAndReadBack()
         {
             string host = UploadHost();
-            string config = Path.Combine(Path.GetTempPath(), "melnora-" + Guid.NewGuid().ToString("N"));
-            string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            string config = TestSupport.NewTempFolder("melnora");
+            var configHome = TestSupport.SetEnvironment("XDG_CONFIG_HOME", config);
             try
             {
                 Directory.CreateDirectory(Helper.GetPathFromEnv());
                 using (var settings = new UploadSetting())
                 {
                     settings.Show();
-                    Assert.Equal(host, Field<WinForms.TextBox>(settings, "textBox1").Text);
-                    Field<WinForms.TextBox>(settings, "textBox1").Text = "http://127.0.0.1:9";
-                    Field<Telerik.WinControls.UI.RadButton>(settings, "radButtonOK").PerformClick();
+                    Assert.Equal(host, TestSupport.Field<WinForms.TextBox>(settings, "textBox1").Text);
+                    TestSupport.Field<WinForms.TextBox>(settings, "textBox1").Text = "http://127.0.0.1:9";
+                    TestSupport.Field<Telerik.WinControls.UI.RadButton>(settings, "radButtonOK").PerformClick();
                     Assert.True(settings.UploaderHostChanged);
                 }
 
@@ -185,12 +174,12 @@ namespace CommodityAddIn.Tests
                 using (var settings = new UploadSetting())
                 {
                     settings.Show();
-                    Assert.Equal("http://127.0.0.1:9", Field<WinForms.TextBox>(settings, "textBox1").Text);
+                    Assert.Equal("http://127.0.0.1:9", TestSupport.Field<WinForms.TextBox>(settings, "textBox1").Text);
                 }
             }
             finally
             {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+                configHome.Dispose();
                 Helper.Url4Uploader = host;
                 Directory.Delete(config, true);
             }

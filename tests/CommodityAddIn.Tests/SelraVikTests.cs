@@ -89,10 +89,7 @@ namespace CommodityAddIn.Tests
 
         private static Range FormulaCell(Application app, string formula)
         {
-            var book = app.Workbooks.Add();
-            var sheet = (Worksheet)book.ActiveSheet;
-            var cell = sheet.Range("B2");
-            cell.Formula = formula;
+            var cell = TestSupport.FormulaCell(app, formula);
             cell.Select();
             return cell;
         }

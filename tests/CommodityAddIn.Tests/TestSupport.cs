@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using MIMICShared.ViewModel;
+using NetOffice.ExcelApi;
 
 namespace CommodityAddIn.Tests
 {
@@ -72,6 +74,18 @@ namespace CommodityAddIn.Tests
             settings.Password = "pw";
             return settings;
         }
+
+        /// <summary>A new workbook whose B2 holds the formula; gives B2.</summary>
+        internal static Range FormulaCell(Application app, string formula)
+        {
+            var cell = ((Worksheet)app.Workbooks.Add().ActiveSheet).Range("B2");
+            cell.Formula = formula;
+            return cell;
+        }
+
+        /// <summary>The value of the owner's private instance field.</summary>
+        internal static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
         /// <summary>A new empty folder in the temporary folder, its name starting with the given one.</summary>
         internal static string NewTempFolder(string name)

@@ -84,7 +84,7 @@ namespace ObroVik.RTD {
 			}
 			ADXRTDTopic topic = (ADXRTDTopic)template.Clone();
 			for (int i = 0; i < 28; i++) {
-				topic[i] = Strings != null && i < Strings.Length ? Convert.ToString(Strings.GetValue(Strings.GetLowerBound(0) + i)) : string.Empty;
+				topic[i] = StringAt(Strings, i);
 			}
 			topic.InternalTopicID = TopicID;
 			lock (ADXTopicCollection.TopicsID) {
@@ -231,12 +231,17 @@ namespace ObroVik.RTD {
 			return false;
 		}
 
+		/// <summary>Excel's i-th string; empty past the end.</summary>
+		private static string StringAt(Array strings, int i) {
+			return strings != null && i < strings.Length ? Convert.ToString(strings.GetValue(strings.GetLowerBound(0) + i)) : string.Empty;
+		}
+
 		/// <summary>Each of the 28 strings must equal Excel's, ignoring case, or be "*".</summary>
 		private ADXRTDTopic FindTemplate(Array strings) {
 			foreach (ADXRTDTopic template in this.Templates()) {
 				bool match = true;
 				for (int i = 0; i < 28 && match; i++) {
-					string s = strings != null && i < strings.Length ? Convert.ToString(strings.GetValue(strings.GetLowerBound(0) + i)) : string.Empty;
+					string s = StringAt(strings, i);
 					match = template[i] == "*" || string.Equals(template[i], s, StringComparison.OrdinalIgnoreCase);
 				}
 				if (match) {

@@ -91,7 +91,7 @@ namespace ExcelAddIn.UI
 
         private async Task GetCookie(string url)
         {
-            string cookies = await WebView2Until.GetCookieStringAsync(webView.CoreWebView2.CookieManager, url);
+            var cookies = await WebView2Until.GetCookieMapAsync(webView.CoreWebView2.CookieManager, url);
             ClientAttribution.SetValidCookie(cookies);
         }
 

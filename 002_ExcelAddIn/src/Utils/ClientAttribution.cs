@@ -314,23 +314,6 @@ namespace ExcelAddIn.Utils
 			return false;
 		}
 
-		/// <summary>
-		/// The same for a cookie string "name=value; name=value".
-		/// </summary>
-		public static bool SetValidCookie(string cookies)
-		{
-			System.Collections.Generic.Dictionary<string, string> map = new System.Collections.Generic.Dictionary<string, string>();
-			foreach (string cookie in (cookies ?? "").Split(';'))
-			{
-				int pos = cookie.IndexOf('=');
-				if (pos > 0)
-				{
-					map[cookie.Substring(0, pos).Trim()] = cookie.Substring(pos + 1).Trim();
-				}
-			}
-			return SetValidCookie(map);
-		}
-
 		public static string GetToken()
 		{
 			if (string.IsNullOrEmpty(Token))

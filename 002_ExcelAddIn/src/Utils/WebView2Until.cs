@@ -81,15 +81,6 @@ namespace ExcelAddIn.Utils
             return result;
         }
 
-        /// <summary>
-        /// The cookies of the url as one "name=value; name=value" string.
-        /// </summary>
-        public static async Task<string> GetCookieStringAsync(CoreWebView2CookieManager cookieManager, string url)
-        {
-            var cookieCollection = await cookieManager.GetCookiesAsync(url);
-            return string.Join("; ", cookieCollection.Select(c => c.Name + "=" + c.Value));
-        }
-
         private static bool IsCookieValid(CoreWebView2Cookie cookie)
         {
             if (cookie == null)

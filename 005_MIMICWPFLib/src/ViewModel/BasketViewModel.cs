@@ -282,7 +282,7 @@ namespace MIMICWPFLib.ViewModel
             switch (SelectedFunction)
             {
                 case AddinConstants.Functions.LIMCS:
-                    Export(() => ExportService.ExportToTable(CurveSurfaceSettings, BasketItems, UserSettings));
+                    SendToTableCS();
                     break;
                 case AddinConstants.Functions.LIMFX:
                     Export(() => ExportService.ExportToTable(BasketSettings, GetQueries().ToList(), UserSettings));
@@ -379,18 +379,5 @@ namespace MIMICWPFLib.ViewModel
         }
 
         #endregion
-
-        protected static void RunOnUIThread(Action action)
-        {
-            var dispatcher = Helper.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
-            {
-                action();
-            }
-            else
-            {
-                dispatcher.BeginInvoke(action);
-            }
-        }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Windows.Input;
+using Microsoft.Practices.Composite.Presentation.Commands;
+using MIMICShared;
 
 namespace MIMICWPFLib.ViewModel
 {
@@ -10,7 +12,7 @@ namespace MIMICWPFLib.ViewModel
     /// </summary>
     public abstract class MIMICViewModel : ViewModelBase
     {
-        private RelayCommand _closeCommand;
+        private DelegateCommand<object> _closeCommand;
 
         /// <summary>
         /// Subscribes to a static shutdown event, which keeps every view model reachable for the
@@ -27,7 +29,7 @@ namespace MIMICWPFLib.ViewModel
             {
                 if (_closeCommand == null)
                 {
-                    _closeCommand = new RelayCommand((param) => this.OnRequestClose());
+                    _closeCommand = new DelegateCommand<object>((param) => this.OnRequestClose());
                 }
                 return _closeCommand;
             }
@@ -47,6 +49,23 @@ namespace MIMICWPFLib.ViewModel
         private void Shutdown(object sender, EventArgs eventArgs)
         {
             this.RequestClose = null;
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread: at once when already there (or with no dispatcher),
+        /// else queued to the dispatcher.
+        /// </summary>
+        protected static void RunOnUIThread(Action action)
+        {
+            var dispatcher = Helper.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                dispatcher.BeginInvoke(action);
+            }
         }
     }
 }

@@ -150,7 +150,7 @@ namespace MIMICWPFLib.ViewModel
                 return;
             }
 
-            Action add = () =>
+            RunOnUIThread(() =>
             {
                 foreach (var profile in profiles.Profiles)
                 {
@@ -160,13 +160,7 @@ namespace MIMICWPFLib.ViewModel
                     profile.ShowInUI = IsShown(profile);
                     Profiles.Add(profile);
                 }
-            };
-
-            var dispatcher = Helper.Dispatcher;
-            if (dispatcher == null || dispatcher.CheckAccess())
-                add();
-            else
-                dispatcher.BeginInvoke(add);
+            });
         }
 
         private static bool SameProfile(Profile first, Profile second)

@@ -95,8 +95,7 @@ namespace SelraVik.Class
                     + "&" + LDSConstants.TO_DATE + "=" + end.ToString(LDSConstants.DATE_FORMAT) + LDSConstants.ATTACH_TIME_TO_END_DATE
                     + LDSConstants.FIELD_COLUMNS + HttpUtility.UrlEncode(ExcelDataServiceBase.EscapeCharsInValue4Api(row.SelectedColumnText ?? ""))
                     + LDSConstants.IncludeDesc;
-                string body = string.Join("&", row.BasketRowSymbols.Select(kv =>
-                    kv.Key + "=" + HttpUtility.UrlEncode(ExcelDataServiceBase.EscapeCharsInValue4Api(kv.Value ?? ""))));
+                string body = MpTimeSeriesGetDateRange.BuildKeysBody(row.BasketRowSymbols);
                 var request = new SecurityRequest(email, password);
                 string csv = request.GetData(url, body, LDSConstants.CONTENT_TYPE_TEXT_CSV, LDSConstants.CONTENT_TYPE_WWW_FORM_URL_ENCODED);
                 return ParseSampleData(csv);

@@ -64,8 +64,7 @@ namespace SelraVik.Class
 
             try
             {
-                string body = string.Join("&", keyValues.Select(kv =>
-                    kv.Key + "=" + HttpUtility.UrlEncode(ExcelDataServiceBase.EscapeCharsInValue4Api(kv.Value ?? ""))));
+                string body = BuildKeysBody(keyValues);
                 string url = LDSConstants.URL + feedName + LDSConstants.URL_RANGE;
                 var request = new SecurityRequest(email, password);
                 string response = request.GetData(url, body, LDSConstants.CONTENT_TYPE_JSON, LDSConstants.CONTENT_TYPE_WWW_FORM_URL_ENCODED);
@@ -82,6 +81,16 @@ namespace SelraVik.Class
             {
                 Helper.LogError(string.Format("Failed to get the date range of feed {0}, e={1}", feedName, ex.Message));
             }
+        }
+
+        /// <summary>
+        /// The form body naming one symbol by its keys: key=value pairs joined by '&amp;', each value
+        /// escaped for the API and URL-encoded.
+        /// </summary>
+        public static string BuildKeysBody(Dictionary<string, string> keyValues)
+        {
+            return string.Join("&", keyValues.Select(kv =>
+                kv.Key + "=" + HttpUtility.UrlEncode(ExcelDataServiceBase.EscapeCharsInValue4Api(kv.Value ?? ""))));
         }
 
         protected override void UpdateResults()

@@ -90,9 +90,9 @@ namespace MIMICShared.ViewModel
     {
       var settings = GlobalSettingsUtils.GlobalSettings;
       settings.ProxySetting = SelectedProxySetting;
-      // Null values (nothing ever set) are stored as empty strings, as a null port is.
-      settings.ScriptUrl = ProxyScriptUrl ?? string.Empty;
-      settings.Host = ProxyServerHost ?? string.Empty;
+      settings.ScriptUrl = ProxyScriptUrl;
+      settings.Host = ProxyServerHost;
+      // A null port is stored as an empty string.
       settings.Port = ProxyServerPort.ToString();
 
       GlobalSettingsUtils.SaveGlobalSettings(settings);
@@ -109,8 +109,8 @@ namespace MIMICShared.ViewModel
     {
       var setting = GlobalSettingsUtils.GlobalSettings;
       setting.ProxySetting = SelectedProxySetting;
-      setting.ScriptUrl = ProxyScriptUrl ?? string.Empty;
-      setting.Host = ProxyServerHost ?? string.Empty;
+      setting.ScriptUrl = ProxyScriptUrl;
+      setting.Host = ProxyServerHost;
       setting.Port = ProxyServerPort.ToString();
       var proxyUtils = Utilities.UnityUtils.UnityContainer.Resolve<Utilities.Proxy.IProxyUtils>();
       proxyUtils.GetProxy(setting, EvdaNex.RTD.RTDHelper.LDS_HOST, "Proxy Settings");
