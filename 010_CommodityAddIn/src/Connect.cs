@@ -399,6 +399,13 @@ namespace CommodityAddIn
 				Helper.LogInfo("Retrieving Entitlement...");
 				
 				RetrieveExcelApi();
+				RetrieveEntForMs();
+				var ldsOp = new AsyncGetRtdEnt(RetrieveEntForLds);
+				ldsOp.BeginInvoke(ar =>
+				{
+					IsMPEntitled = ldsOp.EndInvoke(ar);
+					Helper.Dispatcher.Invoke(new InvalidateRtdRibbonDelegate(InvalidateLdsRibbonMenuToolbar));
+				}, null);
 				
 				// GetMIMDataPoint and GetMIMConvPoint stay registered only when the global setting
 				// ForwardMimDataPoint is on, so the settings must be loaded first.
@@ -656,6 +663,8 @@ namespace CommodityAddIn
 							refreshOpt.Observable4CertainTime = refreshCertainTime;
 						}
 					}
+					else
+						refreshOpt.Observable4CertainTime = tempOption.Observable4CertainTime;
 
 					// The interval schedule is rebuilt when either side turns it off or when the
 					// start, end, interval value or interval unit differs.
@@ -693,6 +702,8 @@ namespace CommodityAddIn
 							}
 						}
 					}
+					else
+						refreshOpt.Observable4Interval = tempOption.Observable4Interval;
 					RefreshIntervalOrTime.WbRefreshList[Helper.CurrentWbName] = refreshOpt;
 				}
 			}

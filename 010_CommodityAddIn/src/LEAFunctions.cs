@@ -6,15 +6,20 @@ using MIMICShared;
 using MIMICShared.Services;
 using MIMICWPFLib.Infrastructure;
 using MIMICXLUIFunc.ViewModel;
+using SelraVik.Class;
+using SelraVik.Services;
 using SelraVik.Upload.ViewModels;
 using EvdaNex.RTD;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using System.Windows.Forms;
+using TORNERO.MarketPlace;
 using Utilities;
 using CultureInfo = System.Globalization.CultureInfo;
 
@@ -114,8 +119,8 @@ namespace CommodityAddIn
                 return "Missing feed or keys";
             try
             {
-                // The try block only returns a fixed text, so the catch cannot run.
-                return "Login Error";
+                string[] point = GetLastDataPoint(feed, keys, column, null, null);
+                return point == null ? (object)"Login Error" : ToCellValue(point[1]);
             }
             catch (Exception ex)
             {
@@ -138,7 +143,8 @@ namespace CommodityAddIn
                 return "Missing feed or keys";
             try
             {
-                return "Login Error";
+                string[] point = GetLastDataPoint(feed, keys, column, null, null);
+                return point == null ? (object)"Login Error" : ToCellValue(point[0]);
             }
             catch (Exception ex)
             {
@@ -161,13 +167,67 @@ namespace CommodityAddIn
                 return "Missing feed or keys";
             try
             {
-                return "Login Error";
+                string[] point = GetLastDataPoint(feed, keys, column, date, timezone);
+                return point == null ? (object)"Login Error" : ToCellValue(point[1]);
             }
             catch (Exception ex)
             {
                 Helper.LogError(ex);
                 return ex.Message;
             }
+        }
+
+        /// <summary>
+        /// The date and the value of the column's last data point for the symbol named by its keys, on the given day
+        /// (in the given time zone) or, with no day, on the symbol's last date; null when no marketplace login is saved.
+        /// </summary>
+        private static string[] GetLastDataPoint(string feed, string keys, string column, DateTime? date, string timezone)
+        {
+            string email = string.Empty, password = string.Empty;
+            bool loggedIn = false;
+            Credentials.SetCredentials(ref email, ref password, ref loggedIn, false);
+            if (!loggedIn)
+                return null;
+
+            var keyValues = ExcelDataServiceBase.GetKeyValuesForGrossSymbols(keys);
+            DateTime day;
+            if (date.HasValue)
+                day = date.Value;
+            else
+            {
+                var range = new MpTimeSeriesGetDateRange(feed, keyValues, email, password);
+                range.QuerySynchronously();
+                if (string.IsNullOrWhiteSpace(range.EndDate) || !DateTime.TryParse(range.EndDate, out day))
+                    day = DateTime.Today;
+            }
+            string url = LDSConstants.URL + feed + LDSConstants.URL_TS
+                + "&" + LDSConstants.FROM_DATE + "=" + day.ToString(LDSConstants.DATE_FORMAT)
+                + "&" + LDSConstants.TO_DATE + "=" + day.ToString(LDSConstants.DATE_FORMAT) + LDSConstants.ATTACH_TIME_TO_END_DATE
+                + LDSConstants.FIELD_COLUMNS + HttpUtility.UrlEncode(ExcelDataServiceBase.EscapeCharsInValue4Api(column ?? ""));
+            if (date.HasValue)
+                url += LDSConstants.TIME_ZONE_PARA + HttpUtility.UrlEncode(ExcelDataServiceBase.EscapeCharsInValue4Api(
+                    (string.IsNullOrWhiteSpace(timezone) ? RTDHelper.LDSSettings.DefaultTimeZone : timezone).Trim()));
+            string csv = new SecurityRequest(email, password).GetData(url, MpTimeSeriesGetDateRange.BuildKeysBody(keyValues),
+                LDSConstants.CONTENT_TYPE_TEXT_CSV, LDSConstants.CONTENT_TYPE_WWW_FORM_URL_ENCODED);
+
+            // A header line, then one line per date: the last line holds the date and, last, the column's value.
+            var lines = (csv ?? "").Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
+            if (lines.Count <= 1)
+                return new[] { LDSConstants.NoDataReturn, LDSConstants.NoDataReturn };
+            string[] cells = lines[lines.Count - 1].Split(',').Select(c => c.Trim().Trim('"')).ToArray();
+            return new[] { cells[0], cells[cells.Length - 1] };
+        }
+
+        /// <summary>A number or a date as such; any other text as it is.</summary>
+        private static object ToCellValue(string text)
+        {
+            double number;
+            DateTime day;
+            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                return number;
+            if (DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out day))
+                return day;
+            return text;
         }
         #endregion UDS
 

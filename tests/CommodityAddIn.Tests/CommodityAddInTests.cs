@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using EvdaNex.RTD;
 using ExcelDna.Integration.CustomUI;
 using MIMICShared;
 using MIMICShared.Services;
@@ -67,6 +68,47 @@ namespace CommodityAddIn.Tests
             // VelteroCallMacro reads control.Tag without a null check, so each of its controls carries one.
             Assert.All(root.Descendants().Where(e => (string)e.Attribute("onAction") == "VelteroCallMacro"),
                 e => Assert.False(string.IsNullOrEmpty((string)e.Attribute("tag")), (string)e.Attribute("id")));
+        }
+
+        [Fact]
+        public void MarketplaceLastDataPointFunctionsAskTheFeedForTheKeysColumn()
+        {
+            // Per symbol (the keys are the request body): its last date, and its Close on the day asked.
+            var lastDate = new Dictionary<string, string> { { "Root=CL", "2024-01-03" }, { "Root=NG", "2024-01-04" } };
+            var close = new Dictionary<string, string> { { "Root=CL", "11.25" }, { "Root=NG", "2.5" } };
+            using (var server = TestSupport.StartServer((url, body) => url.StartsWith("/feeds/FEEDLDP/ts/range?")
+                ? "{\"fromDateTime\":\"2023-01-02\",\"toDateTime\":\"" + lastDate[body] + "\"}"
+                : "Date,Close\n" + lastDate[body] + "," + close[body] + "\n"))
+            {
+                UnityUtils.Initialize();
+                string host = RTDHelper.LDS_HOST, user = RTDHelper.RTDUserName, password = RTDHelper.RTDPassword, binPath = MIMICShared.Model.UserCredentials.FakeBinPath;
+                RTDHelper.LDS_HOST = server.Host + "/";
+                RTDHelper.RTDUserName = "user@example.com";
+                RTDHelper.RTDPassword = "secret";
+                try
+                {
+                    Assert.Equal(11.25, LEAFunctions.MORNLDPVALUE("FEEDLDP", "Root=CL", "Close"));
+                    Assert.Equal(new DateTime(2024, 1, 4), LEAFunctions.MORNLDPDATE("FEEDLDP", "Root=NG", "Close"));
+                    Assert.Equal(2.5, LEAFunctions.MORNLDPVALBYDATE("FEEDLDP", "Root=NG", "Close", new DateTime(2024, 1, 2), "America/Chicago"));
+                    Assert.Equal("Missing feed or keys", LEAFunctions.MORNLDPVALUE("", "Root=CL", "Close"));
+                    Assert.Contains("POST /feeds/FEEDLDP/ts?&fromDateTime=2024-01-03&toDateTime=2024-01-03T23:59:59&cols=Close Root=CL", server.Calls);
+                    Assert.Contains("POST /feeds/FEEDLDP/ts?&fromDateTime=2024-01-02&toDateTime=2024-01-02T23:59:59&cols=Close&timezone=America%2fChicago Root=NG", server.Calls);
+
+                    // No marketplace login saved: nothing is asked.
+                    int asked = server.Calls.Count;
+                    RTDHelper.RTDUserName = null;
+                    MIMICShared.Model.UserCredentials.FakeBinPath = TestSupport.NewTempFolder("ldp-nologin");
+                    Assert.Equal("Login Error", LEAFunctions.MORNLDPDATE("FEEDLDP", "Root=CL", "Close"));
+                    Assert.Equal(asked, server.Calls.Count);
+                }
+                finally
+                {
+                    MIMICShared.Model.UserCredentials.FakeBinPath = binPath;
+                    RTDHelper.LDS_HOST = host;
+                    RTDHelper.RTDUserName = user;
+                    RTDHelper.RTDPassword = password;
+                }
+            }
         }
 
         [Fact]

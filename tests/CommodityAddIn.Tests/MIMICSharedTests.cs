@@ -242,6 +242,8 @@ namespace CommodityAddIn.Tests
                     ? "<RelInfos><RelInfo name=\"XX\"><ErrorMsg>Relation does not exist: XX</ErrorMsg></RelInfo></RelInfos>"
                     : url.Contains("rels=CL_2021H")
                     ? "<RelInfos><RelInfo name=\"CL_2021H\"><ExpirationDate>2021-02-22T00:00:00</ExpirationDate></RelInfo></RelInfos>"
+                    : url.Contains("preview=Close") && url.Contains("&unit=GAL")
+                    ? "<RelInfos><RelInfo name=\"CL\"><DataPreview column=\"Close\"><Values><Value>1743</Value></Values></DataPreview></RelInfo></RelInfos>"
                     : url.Contains("preview=Close")
                         ? "<RelInfos><RelInfo name=\"CL\"><DataPreview column=\"Close\"><Values><Value>41.5</Value><Value>42.25</Value></Values>" +
                           "<Dates><Date>2021-01-04T00:00:00</Date><Date>2021-01-05T00:00:00</Date></Dates></DataPreview></RelInfo></RelInfos>"
@@ -265,6 +267,8 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(42.25, service.GetRelLastValueSync("CL", "Close", 0, "Days"));
                 Assert.Equal(new DateTime(2021, 1, 4), service.GetRelLastDateSync("CL", "Close", 1, "Days"));
                 Assert.Equal(AddinConstants.NaN, service.GetRelLastValueSync("CL", "Close", 5, "Days"));
+                Assert.Equal(1743d, service.GetRelConvPointSync("CL", "Close", new DateTime(2021, 1, 5), "no_fill", "Days", "USD", "GAL"));
+                Assert.Contains(server.Requests, r => r.Contains("&uom=false&") && r.Contains("&currency=USD&unit=GAL"));
                 Assert.Equal(new DateTime(2021, 2, 22), service.GetRelExpDateSync("CL", new DateTime(2021, 3, 1)));
                 Assert.Equal("Relation does not exist: XX", service.GetRelUnitSync("XX", "Close"));
             }

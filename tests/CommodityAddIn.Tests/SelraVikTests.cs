@@ -118,16 +118,21 @@ namespace CommodityAddIn.Tests
         public void TimeSeriesCellRefreshQueriesTheFeedAndWritesTheSeriesBesideIt()
         {
             var csv = "Date,Close\n2024-01-02,10.5\n2024-01-03,11.25\n";
+            // Four symbols' requests with the default two connections per host, as before the RTD server raises it.
+            int connectionLimit = System.Net.ServicePointManager.DefaultConnectionLimit;
+            System.Net.ServicePointManager.DefaultConnectionLimit = 2;
+            using (new TestSupport.Undo(() => System.Net.ServicePointManager.DefaultConnectionLimit = connectionLimit))
             using (var server = FakeMarketData(new Dictionary<string, string> { { "/ts?", csv }, { "/md?", "[]" } }))
             using (AsMarketDataService(server))
             {
                 var app = new Application();
                 ExcelServiceBase.ExcelApp = app;
-                var cell = FormulaCell(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-03\",\"Close\",\"DecimalPrecision=2\")");
+                var cell = FormulaCell(app, "=MORNGETTIMESERIES(\"FEED1,FEED2,FEED3,FEED4\",\"Root=CL,Root=NG,Root=HO,Root=RB\",\"2024-01-01\",\"2024-01-03\",\"Close,Close,Close,Close\",\"DecimalPrecision=2\")");
 
                 var ts = RunRefresh(() => ExcelService.Refresh(cell, app.ActiveWorkbook, app.ActiveWorkbook.Worksheets));
 
                 Assert.Equal("", ts.ErrorMsg ?? "");
+                Assert.Equal(4, server.Calls.Count(r => r.Contains("/ts?")));
                 string request = server.Calls.Single(r => r.Contains("/feeds/FEED1/ts?"));
                 Assert.StartsWith("POST ", request);
                 Assert.Contains("&fromDateTime=2024-01-01&toDateTime=2024-01-03T23:59:59&cols=Close", request);
@@ -147,6 +152,7 @@ namespace CommodityAddIn.Tests
                 + "{\"type\":\"INFO\",\"message\":\"FINISHED STATUS with warnings\",\"timestamp\":\"2024-02-01T10:00:05Z\"}]";
             var replies = new Dictionary<string, string>
             {
+                { "/FEED2/upload?", "{}" },
                 { "/upload?", "{\"jobId\":\"JOB-7\",\"feedList\":[\"FEED1\"]}" },
                 { "/logs?jobid=JOB-7", log }
             };
@@ -162,10 +168,12 @@ namespace CommodityAddIn.Tests
                     Assert.Equal("Date,Root,Close\n2024-01-02,CL,10.5\n", Encoding.UTF8.GetString(csv.ToArray()));
                 }
 
-                string uri = MarketPlaceUploadViewModel.GetUploadUri("Exchange", "FEED1", true, false);
-                new UploadFeedData("FEED1", uri, zip, Path.GetFileName(zip), "user@example.com", "secret").QuerySynchronously();
+                // Two BatchUpload cells calculated together: each posts its upload at once.
+                MarketPlaceUploadViewModel.Upload("Exchange", "FEED1", values, true, false, "user@example.com", "secret", true);
+                MarketPlaceUploadViewModel.Upload("Exchange", "FEED2", values, true, false, "user@example.com", "secret", true);
 
                 Assert.Contains(server.Calls, r => r.StartsWith("POST /feeds/FEED1/upload?dataSource=Exchange&goldenCopy=true&partialUpload=false "));
+                Assert.Contains(server.Calls, r => r.StartsWith("POST /feeds/FEED2/upload?"));
                 var job = UploadStatusViewModel.GetInstance().UploadResult.Single(r => r.JobID == "JOB-7");
                 Assert.Equal(UploadResultInfo.JOB_STATUS_PROCESSING, job.JobStatus);
 

@@ -9,7 +9,7 @@ namespace SelraVik.Upload
     /// <summary>
     /// Shared poller of the upload jobs still processing: every few seconds it queues one status
     /// check for the first processing job in the status list. Started and stopped by the windows
-    /// that show the upload status.
+    /// that show the upload status; BatchUpload starts it too.
     /// </summary>
     public class CheckUploadStatusTask
     {

@@ -537,7 +537,7 @@ namespace MIMICShared.Services
             }
             if (!string.IsNullOrEmpty(uom))
             {
-                query.Append("&uom=").Append(Uri.EscapeDataString(uom));
+                query.Append("&unit=").Append(Uri.EscapeDataString(uom));
             }
 
             string error;

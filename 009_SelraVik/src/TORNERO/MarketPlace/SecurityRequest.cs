@@ -41,13 +41,24 @@ namespace TORNERO.MarketPlace
             dataStream.Write(byteArray, 0, byteArray.Length);
             dataStream.Flush();
             dataStream.Close();
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
-            Stream receiveStream = response.GetResponseStream();
-            if (receiveStream != null)
+            try
             {
-                StreamReader reader = new StreamReader(receiveStream);
-                return reader.ReadToEnd();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
+                    Stream receiveStream = response.GetResponseStream();
+                    if (receiveStream != null)
+                    {
+                        StreamReader reader = new StreamReader(receiveStream);
+                        return reader.ReadToEnd();
+                    }
+                }
+            }
+            catch (WebException ex)
+            {
+                // An error reply is closed as well, so that its connection is free for the next request.
+                ex.Response?.Close();
+                throw;
             }
             return string.Empty;
         }
@@ -69,19 +80,22 @@ namespace TORNERO.MarketPlace
                 dataStream.Write(byteArray, 0, byteArray.Length);
                 dataStream.Flush();
                 dataStream.Close();
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
-                Stream receiveStream = response.GetResponseStream();
-                if (receiveStream != null)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    StreamReader reader = new StreamReader(receiveStream);
-                    return reader.ReadToEnd();
+                    Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
+                    Stream receiveStream = response.GetResponseStream();
+                    if (receiveStream != null)
+                    {
+                        StreamReader reader = new StreamReader(receiveStream);
+                        return reader.ReadToEnd();
+                    }
                 }
                 return string.Empty;
             }
             catch (Exception ex)
             {
                 Helper.LogError(string.Format("Request failed, e={0}", ex));
+                (ex as WebException)?.Response?.Close();
                 return string.Empty;
             }
         }
@@ -105,18 +119,21 @@ namespace TORNERO.MarketPlace
                 string password = m_strPassword;
                 HttpWebRequest request = Helper.GetHttpWebRequestForMP(url, email, password, acceptHeader, false, method);
                 request.Timeout = 1800000; // 30 minutes
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
-                Stream receiveStream = response.GetResponseStream();
-                if (receiveStream != null)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    StreamReader reader = new StreamReader(receiveStream);
-                    return reader.ReadToEnd();
+                    Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
+                    Stream receiveStream = response.GetResponseStream();
+                    if (receiveStream != null)
+                    {
+                        StreamReader reader = new StreamReader(receiveStream);
+                        return reader.ReadToEnd();
+                    }
                 }
             }
             catch (Exception whatHappened)
             {
                 Helper.LogError(whatHappened);
+                (whatHappened as WebException)?.Response?.Close();
                 throw;
             }
             return string.Empty;
@@ -130,18 +147,21 @@ namespace TORNERO.MarketPlace
                 string password = m_strPassword;
                 HttpWebRequest request = Helper.GetHttpWebRequestPostForLds(url, requestBody, email, password, acceptHeader, contentType, false, method);
                 request.Timeout = 1800000; // 30 minutes
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
-                Stream receiveStream = response.GetResponseStream();
-                if (receiveStream != null)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    StreamReader reader = new StreamReader(receiveStream);
-                    return reader.ReadToEnd();
+                    Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :" + response.Headers["X-API-RequestId"]);
+                    Stream receiveStream = response.GetResponseStream();
+                    if (receiveStream != null)
+                    {
+                        StreamReader reader = new StreamReader(receiveStream);
+                        return reader.ReadToEnd();
+                    }
                 }
             }
             catch (Exception whatHappened)
             {
                 Helper.LogError(whatHappened);
+                (whatHappened as WebException)?.Response?.Close();
                 throw;
             }
             return string.Empty;

@@ -497,10 +497,11 @@ namespace SelraVik.Upload.ViewModels
         }
 
         /// <summary>
-        /// Queues the upload of a table (header row first) to a feed; the job joins the upload
-        /// status list. Returns the text for the caller to show.
+        /// Queues the upload of a table (header row first) to a feed, or posts it at once when
+        /// postNow is set; the job joins the upload status list. Returns the text for the caller
+        /// to show.
         /// </summary>
-        public static string Upload(string dataSource, string feed, object[,] values, bool goldenCopy, bool partialUpload, string email, string password)
+        public static string Upload(string dataSource, string feed, object[,] values, bool goldenCopy, bool partialUpload, string email, string password, bool postNow = false)
         {
             string error = "";
             string zipFile = "";
@@ -523,7 +524,14 @@ namespace SelraVik.Upload.ViewModels
 
             var upload = new UploadFeedData(feed, GetUploadUri(dataSource, feed, goldenCopy, partialUpload), zipFile,
                 Path.GetFileName(zipFile), email, password, error);
-            QueryQueue.getInstance().AddSearch(QueryQueue.MP_UPLOAD, upload);
+            if (postNow)
+            {
+                upload.QuerySynchronously();
+            }
+            else
+            {
+                QueryQueue.getInstance().AddSearch(QueryQueue.MP_UPLOAD, upload);
+            }
             return string.IsNullOrEmpty(error) ? string.Format("Upload to {0} submitted", feed) : error;
         }
 
@@ -548,7 +556,10 @@ namespace SelraVik.Upload.ViewModels
                 return error;
             }
 
-            string result = Upload(provider, feed, DatesByHeader(cellsRange), goldenCopy, partialUpload, email, password);
+            // Cells calculated together each post their upload (the queue would run only the last
+            // one), and the jobs are followed even with no status window open.
+            string result = Upload(provider, feed, DatesByHeader(cellsRange), goldenCopy, partialUpload, email, password, true);
+            CheckUploadStatusTask.GetInstance(email, password).StartTask();
             if (showUploadStatus)
             {
                 var statusWindow = new BatchUploadStatus(email, password);
