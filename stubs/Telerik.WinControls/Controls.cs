@@ -19,6 +19,12 @@ namespace Telerik.WinControls.UI
     public class RadLabel : Label, ISupportInitialize
     {
         public RadLabel() { AutoSize = true; }
+        // sized to its content: the text, and the image beside it
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            var size = base.GetPreferredSize(proposedSize);
+            return Image == null ? size : new Size(Math.Max(size.Width, Image.Width + Padding.Horizontal), Math.Max(size.Height, Image.Height + Padding.Vertical));
+        }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
