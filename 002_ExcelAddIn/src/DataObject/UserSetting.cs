@@ -445,6 +445,7 @@ namespace ExcelAddIn.DataObject
         private static void InitMemeberList()
         {
             string response = ServerAction.GetMemberList();
+            memberList.Clear();
             ParseMemberList(response);
         }
 
