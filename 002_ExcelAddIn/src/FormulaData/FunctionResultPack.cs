@@ -45,14 +45,17 @@ namespace ExcelAddIn.FormulaData
             bool isCacheable = false;
             try
             {
-                if (functionResults.ContainsKey(key))
+                lock (resultlocker)
                 {
-                    functionResult = functionResults[key];
-                }
-                else if (functionResults.ContainsKey(guid))
-                {
-                    functionResult = functionResults[guid];
-                    OldFormat = true;
+                    if (functionResults.ContainsKey(key))
+                    {
+                        functionResult = functionResults[key];
+                    }
+                    else if (functionResults.ContainsKey(guid))
+                    {
+                        functionResult = functionResults[guid];
+                        OldFormat = true;
+                    }
                 }
             }
             catch (Exception e)
@@ -504,7 +507,12 @@ namespace ExcelAddIn.FormulaData
             foreach (Formula f in backupFormulas)
             {
                 string key = FunctionResult.getParameterKey(f.guid);
-                if (!functionResults.ContainsKey(key) && !functionResults.ContainsKey(f.guid))
+                bool hasResult;
+                lock (resultlocker)
+                {
+                    hasResult = functionResults.ContainsKey(key) || functionResults.ContainsKey(f.guid);
+                }
+                if (!hasResult)
                 {
                     FunctionResult defaultResult = new FunctionResult(DataObject.UserSetting.GetNoValueDisplay(), false);
                     if(hasError)
