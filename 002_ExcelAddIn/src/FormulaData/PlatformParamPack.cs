@@ -40,6 +40,9 @@ namespace ExcelAddIn.FormulaData
                 // clears all three, so isPackFull falls back to the general limits.
                 if (formula.isRangeReferenceFormula())
                 {
+                    isMSDPRangeReference = false;
+                    isIXTEVIKRangeReference = false;
+                    isMSHoldingRangeReference = false;
                     if (formula.FormulaType == DataTypeInfo.Data_Point)
                     {
                         isMSDPRangeReference = true;
