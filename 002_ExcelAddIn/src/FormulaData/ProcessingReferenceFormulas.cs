@@ -29,7 +29,10 @@ namespace ExcelAddIn.FormulaData
         /// </summary>
         public static List<string> getPositionList()
         {
-            return new List<string>(processingReferenceFormulas);
+            lock (locker)
+            {
+                return new List<string>(processingReferenceFormulas);
+            }
         }
 
         public static int count()
