@@ -125,6 +125,7 @@ namespace ExcelAddIn.RequestManagement
                     {
                         return;
                     }
+                    NeedRefresh = true;
                     udfs = FunctionResultPositions.pickFunction();
                 }
 
@@ -211,15 +212,15 @@ namespace ExcelAddIn.RequestManagement
                 return;
             }
 
-            // Taken before screen updating is turned off, so if that fails these results are
-            // dropped and not shown.
-            var results = PickAllResults();
             try
             {
                 if(!AutomationController.GetInstance().SetScreenUpdate(false))
                 {
                     return;
                 }
+                // Taken after screen updating is turned off, so if that fails these results
+                // stay queued for a later tick.
+                var results = PickAllResults();
                 AutomationController.GetInstance().ResetDateFormat();
                 foreach (var item in results)
                 {
