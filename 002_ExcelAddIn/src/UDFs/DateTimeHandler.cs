@@ -422,14 +422,14 @@ namespace ExcelAddIn.UDFs
                     end = end.Substring("sd".Length);
                     end = start + end;
                 }
-                if (!parseSingleDateString(end, ref dtEnd, false, formula))
+                if (!parseSingleDateString(end, ref dtEnd, false, formula, true))
                 {
                     return false;
                 }
             }
             else if (sdEdResult == CheckSEEDResult.ED)
             {
-                if (!parseSingleDateString(end, ref dtEnd, false, formula))
+                if (!parseSingleDateString(end, ref dtEnd, false, formula, true))
                 {
                     return false;
                 }
@@ -451,7 +451,7 @@ namespace ExcelAddIn.UDFs
                 {
                     return false;
                 }
-                if (!parseSingleDateString(end, ref dtEnd, false, formula))
+                if (!parseSingleDateString(end, ref dtEnd, false, formula, true))
                 {
                     return false;
                 }
@@ -474,7 +474,7 @@ namespace ExcelAddIn.UDFs
             else return false;
         }
 
-        public static bool parseSingleDateString(string date, ref DateTime dt, bool isStartDate, string formula)
+        public static bool parseSingleDateString(string date, ref DateTime dt, bool isStartDate, string formula, bool isEndDate = false)
         {
             if (INCEPTION_DATE == date)
             {
@@ -516,7 +516,7 @@ namespace ExcelAddIn.UDFs
                 {
                     if (parseAbbreviateDateString(ref dtStart, ref dtEnd, date))
                     {
-                        dt = dtStart;
+                        dt = isEndDate ? dtEnd : dtStart;
                     }
                     else
                     {
