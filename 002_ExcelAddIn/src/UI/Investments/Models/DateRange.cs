@@ -299,12 +299,17 @@ namespace ExcelAddIn.UI.Investments.Models
         public void ResetStartDateInput(string option)
         {
             // MinValue stands for a missing end date. SetDateFromFreq later replaces it with the
-            // last period end.
-            if (!EndDate.HasValue)
+            // last period end. If nothing replaces it, the end date is left empty again.
+            bool noEndDate = !EndDate.HasValue;
+            if (noEndDate)
             {
                 EndDate = DateTime.MinValue;
             }
             ResetStartDateInput(option, EndDate.Value);      
+            if (noEndDate && EndDate == DateTime.MinValue)
+            {
+                EndDate = null;
+            }
         }
 
         private void ResetStartDateInput(string option, DateTime endDate)
