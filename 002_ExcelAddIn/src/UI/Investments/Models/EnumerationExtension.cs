@@ -29,14 +29,14 @@ namespace ExcelAddIn.UI.Investments.Models
                 if (_enumType == value)
                     return;
 
-                // Nullable enums are accepted. The nullable type is stored, and Enum.GetValues
-                // then throws for it, since it takes only enum types.
+                // Nullable enums are accepted. Their underlying enum type is stored, since
+                // Enum.GetValues takes only enum types.
                 var enumType = Nullable.GetUnderlyingType(value) ?? value;
 
                 if (enumType.IsEnum == false)
                     throw new ArgumentException("Type must be an Enum.");
 
-                _enumType = value;
+                _enumType = enumType;
             }
         }
 
