@@ -321,13 +321,14 @@ namespace ExcelAddIn.UI.Investments.Models
 
         /// <summary>
         /// The Confidence Level must be a whole number from 90 to 99 inclusive. An empty value is
-        /// invalid. Int32.Parse throws on text that is not numeric.
+        /// invalid. Text that is not a whole number is invalid.
         /// </summary>
         public void ValidConfideceLevel(string text, bool isConfidenceLevel)
         {
             if (StringUtil.IsNotNullOrEmpty(text))
             {
-                if (Int32.Parse(text) < 90 || Int32.Parse(text) > 99)
+                int level;
+                if (!Int32.TryParse(text, out level) || level < 90 || level > 99)
                 {
                     IsConfidenceLevelValid = false;
                     MessageBox.Show("Users only can enter any value from 90-99% for Confidence Level", "Pelvefen Add-In");
@@ -738,14 +739,15 @@ namespace ExcelAddIn.UI.Investments.Models
         #endregion
 
         /// <summary>
-        /// The Time Horizon must be present and not equal to zero. Int32.Parse throws on text that
-        /// is not numeric.
+        /// The Time Horizon must be present and not equal to zero. Text that is not a whole number
+        /// is invalid.
         /// </summary>
         public void ValidTimeHorzion(string text, bool isScaling)
         {
             if (StringUtil.IsNotNullOrEmpty(text))
             {
-                if (Int32.Parse(text) == 0)
+                int horizon;
+                if (!Int32.TryParse(text, out horizon) || horizon == 0)
                 {
                     IsTimeHorzionValid = false;
                     MessageBox.Show("Please enter a valid number for Time Horizen", "Pelvefen Add-In");
@@ -1996,14 +1998,14 @@ namespace ExcelAddIn.UI.Investments.Models
         /// <summary>
         /// Picks the candidate whose split key is a unique match for the formula's key. If none
         /// matches, the first candidate is used. CandidateSecrities must not be empty when this is
-        /// called. Because SelectedSec is set inside the loop, any earlier selection stays in place
-        /// when nothing matches.
+        /// called. Any earlier selection is replaced by the first candidate when nothing matches.
         /// </summary>
         protected ExcelAddIn.UI.Investments.Utils.Security SelectedCorrectSecurityByKey(FormulaInput input)
         {
             string additionalKey = "";
             string securityKey = input.SecurityId;
             string oldIndentifyType = "";
+            bool found = false;
 
             foreach (ExcelAddIn.UI.Investments.Utils.Security sec in CandidateSecrities)
             {
@@ -2011,11 +2013,12 @@ namespace ExcelAddIn.UI.Investments.Models
                 if (Security.isUniqueMatch(Security.SplitKey(sec.getKey(), ref additionalKey, ref oldIndentifyType), securityKey))
                 {
                     SelectedSec = sec;
+                    found = true;
                     break;
                 }
             }
 
-            if (SelectedSec == null)
+            if (!found)
             {
                 SelectedSec = CandidateSecrities[0];
             }
