@@ -42,7 +42,7 @@ namespace ExcelAddIn.UI.Investments.Models
                 return;
             }
 
-            UpdateSourceFrequencies(names, frequencies);
+            UpdateSourceFrequencies(shortNames, frequencies);
             initOptionBase(shortNames, names, 0);
 
             // HP010 is preselected after each reload when it is present.
