@@ -180,11 +180,12 @@ namespace ExcelAddIn.UI.Investments.Utils
                             // earlier candidate, so later non-matching rows build a fresh list
                             // after it.
                             sList.Clear();
-                            // SplitKey overwrites exchange and universe through ref, so the
-                            // filters used for later rows come from the last key split here, not
-                            // the caller's originals.
-                            string key1 =SplitKey(orginKey, ref exchange, ref universe);
-                            string key2 = SplitKey(secInfo.Key, ref exchange, ref universe);
+                            // SplitKey overwrites its ref arguments, so copies are split here and
+                            // the filters used for later rows stay the caller's originals.
+                            string keyExchange = exchange;
+                            string keyUniverse = universe;
+                            string key1 =SplitKey(orginKey, ref keyExchange, ref keyUniverse);
+                            string key2 = SplitKey(secInfo.Key, ref keyExchange, ref keyUniverse);
                             if (isUniqueMatch(key1, key2))
                             {
                                 //full match situation, still clear other candidates.
