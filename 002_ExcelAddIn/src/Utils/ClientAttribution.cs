@@ -198,6 +198,7 @@ namespace ExcelAddIn.Utils
 									MIMICShared.Helper.LogError($"skip zip entry outside setting folder, {entry.FullName}");
 									continue;
 								}
+								System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(destinationFileName));
 								System.IO.Compression.ZipFileExtensions.ExtractToFile(entry, destinationFileName, overwrite: true);
 							}
 						}
