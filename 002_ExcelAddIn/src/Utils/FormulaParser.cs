@@ -415,17 +415,18 @@ namespace ExcelAddIn.Utils
 
             int cellBeginIndex = formula.IndexOf(cell);
             char[] leftSideSplitter = { '(', ',', '"' };
-            char[] rightSideSplitter = { 'B', 'P' };
+            char[] rightSideSplitter = { 'B', 'P', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
             while (cellBeginIndex != -1)
             {
                 // Only occurrences after "(" or "," are replaced; text after a quote mark is left
                 // alone.
                 int leftSideSplitterIndex = formula.LastIndexOfAny(leftSideSplitter, cellBeginIndex);
-                if (-1 != leftSideSplitterIndex && formula[leftSideSplitterIndex] != '"')
+                if (-1 != leftSideSplitterIndex && formula[leftSideSplitterIndex] != '"'
+                    && String.IsNullOrWhiteSpace(formula.Substring(leftSideSplitterIndex + 1, Math.Max(0, cellBeginIndex - leftSideSplitterIndex - 1))))
                 {
                     string formulaBeforeCell = formula.Substring(0, cellBeginIndex);
                     string formulaAfterCell = formula.Substring(cellBeginIndex + cell.Length);
-                    // A following B or P means the match belongs to a longer token, so it is
+                    // A following B, P or digit means the match belongs to a longer token, so it is
                     // skipped.
                     if (formula.Substring(cellBeginIndex + cell.Length, 1).IndexOfAny(rightSideSplitter) != -1)
                     {
