@@ -175,17 +175,17 @@ namespace ExcelAddIn.Utils
                 case MsFrequency.AnnuallyIncludingYearToDate:
                     return date2.Year - date1.Year;
                 case MsFrequency.Quarterly:
-                    // Calendar fields only, not elapsed time, e.g. Nov 2020 to Feb 2021 gives 4 +
-                    // (-9)/3 = 1.
-                    return (date2.Year - date1.Year) * 4 + (date2.Month - date1.Month) / 3;
+                    // Calendar quarters only, not elapsed time, e.g. Nov 2020 to Feb 2021 gives 4 +
+                    // (0 - 3) = 1.
+                    return (date2.Year - date1.Year) * 4 + ((date2.Month - 1) / 3 - (date1.Month - 1) / 3);
                 case MsFrequency.Monthly:
                     return (date2.Year - date1.Year) * 12 + (date2.Month - date1.Month);
                 case MsFrequency.Weekly:
                     // Whole weeks, truncated toward zero; 13 days gives 1.
                     return (int)(date2 - date1).TotalDays / 7;
                 case MsFrequency.SemiAnnually:
-                    // Uses only the year, so two dates within the same year always give 0.
-                    return 2 * (date2.Year - date1.Year);
+                    // Counts calendar half-years, so January and July of the same year give 1.
+                    return 2 * (date2.Year - date1.Year) + ((date2.Month - 1) / 6 - (date1.Month - 1) / 6);
                 default:
                     // Daily and any other frequency count whole days, truncated toward zero.
                     return (int)(date2 - date1).TotalDays; ;
@@ -326,9 +326,7 @@ namespace ExcelAddIn.Utils
 
         public static DateTime GetWeekEndDate(DateTime date)
         {
-            // Gives the most recent Saturday strictly before date, so a Saturday maps to the
-            // Saturday a week earlier.
-            date = date.AddDays(-7);
+            // Gives the Saturday on or after date, so a Saturday maps to itself.
             date = date.AddDays(6 - (int)date.DayOfWeek);
             return date;
         }
@@ -493,12 +491,9 @@ namespace ExcelAddIn.Utils
         public static int PeriodCount(DateTime startDate, DateTime endDate, MsFrequency freq)
         {
             int diff = GetDateDifference(startDate, endDate, freq);
-            // Special case for Quarterly, where the start month is smaller than the end month
-            // eg. between 01-01-2020 to 01-10-2020
-            if (freq != MsFrequency.Quarterly || (freq == MsFrequency.Quarterly && startDate.Month < endDate.Month))
-            {
-                diff++;
-            }
+            // Inclusive of both the start and end periods for every frequency, including Quarterly
+            // eg. between 01-11-2020 to 01-02-2021
+            diff++;
             return diff;
         }
 
