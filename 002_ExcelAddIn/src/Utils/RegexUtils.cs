@@ -26,10 +26,10 @@ namespace ExcelAddIn.Utils {
         public static bool isNumberic(String message, out int result) {
             var regex = new Regex("^\\d+$");
             result = -1;
-            if (regex.IsMatch(message)) {
-                result = int.Parse(message);
+            if (regex.IsMatch(message) && int.TryParse(message, out result)) {
                 return true;
             }
+            result = -1;
             return false;
         }
 
