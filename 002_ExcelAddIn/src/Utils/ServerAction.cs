@@ -159,7 +159,8 @@ namespace ExcelAddIn.Utils {
                         ClientAttribution.GetToken());
                 // An empty or failed reply falls back to the default inception date and is not
                 // cached, so the next call asks the server again.
-                if (string.IsNullOrEmpty(response))
+                AutoLogin(response);
+                if (string.IsNullOrEmpty(response) || XMLSetting.containMultiVariable(response, "LOGIN_NEED"))
                     return DateRange.INCEPTION_DATE;
                 FunctionResultCache.AddToCache(key, response);
             }
@@ -476,10 +477,9 @@ namespace ExcelAddIn.Utils {
                             HttpResponseMessage response = responseTask.Result;
                             if (response.IsSuccessStatusCode) {
                                 using (Stream ms = response.Content.ReadAsStreamAsync().Result) {
-                                    // ".zip" is appended to the target path; OpenWrite does not
-                                    // truncate, so a shorter download over an existing file leaves
-                                    // old bytes at the end.
-                                    using (var outputStream = File.OpenWrite(targetPath + ".zip")) {
+                                    // ".zip" is appended to the target path; an existing file is
+                                    // truncated before the download is written.
+                                    using (var outputStream = File.Create(targetPath + ".zip")) {
                                         ms.CopyTo(outputStream);
                                     }
                                 }
