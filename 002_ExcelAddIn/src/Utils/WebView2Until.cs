@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Web.WebView2.Core;
 using MIMICShared.Model;
@@ -88,9 +89,9 @@ namespace ExcelAddIn.Utils
                 return false;
             }
             var expires = cookie.Expires;
-            // Expires is compared against UtcNow as it stands, so a session cookie's expiry value
-            // decides the result here too.
-            if (cookie.Expires < DateTime.UtcNow)
+            // Expires is compared against UtcNow only for non-session cookies, since a session
+            // cookie carries no real expiry value.
+            if (!cookie.IsSession && cookie.Expires < DateTime.UtcNow)
             {
                 return false;
             }
@@ -116,9 +117,9 @@ namespace ExcelAddIn.Utils
         public static async Task<string> GetHtmlContentAsync(Microsoft.Web.WebView2.WinForms.WebView2 webView2)
         {
             string content = await webView2.CoreWebView2.ExecuteScriptAsync("document.documentElement.outerHTML");
-            // ExecuteScriptAsync returns a JSON string, so only the outer quotes are stripped;
-            // escapes inside such as \" or \n stay in the text.
-            return content?.Trim('"') ?? "";
+            // ExecuteScriptAsync returns a JSON string, so the outer quotes are stripped and
+            // escapes inside such as \" or \n are turned back into their characters.
+            return content == null ? "" : Regex.Unescape(content.Trim('"'));
         }
 
         public static async Task<string> GetDocumentTitleAsync(Microsoft.Web.WebView2.WinForms.WebView2 webView2)
