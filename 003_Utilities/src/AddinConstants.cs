@@ -321,7 +321,7 @@ namespace Utilities
         /// <summary>
         /// Carries no function name, so it is meant to follow a name that is supplied separately.
         /// </summary>
-        public static readonly string BELDALORFunctionRegEx =  @"\(([^()]*|([^()](?i*Today())[^()]*)*)\)";
+        public static readonly string BELDALORFunctionRegEx =  @"\(([^()]*|([^()]*(?i:Today\(\))[^()]*)*)\)";
         public static readonly string MORNGETQUOTERegEx = MORNGETQUOTE + @"\(([^()]*|)\)";
 
         /// <summary>
