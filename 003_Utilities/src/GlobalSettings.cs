@@ -231,11 +231,10 @@ namespace Utilities
                                     int requests;
                                     // Parsed counts below 1 are raised to 1. For example, "0" or
                                     // "-5" both become 1.
-                                    if (Int32.TryParse(value, out requests) && (requests < 1))
+                                    if (Int32.TryParse(value, out requests))
                                     {
-                                        requests = 1;
+                                        GlobalSettings.NumOfParallelRequests = Math.Max(requests, 1);
                                     }
-                                    GlobalSettings.NumOfParallelRequests = requests;
                                     break;
                                 default:
                                     break;
