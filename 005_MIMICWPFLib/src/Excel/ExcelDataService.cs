@@ -194,6 +194,7 @@ namespace MIMICWPFLib.Excel
                 // name becomes Open, High, Low or Close.
                 if (basketItems[i].RelParams.ColumnName.Contains("Bar"))
                 {
+                    var originalColumnName = basketItems[i].RelParams.ColumnName;
                     String[] strvec1 = { "Open", "High", "Low", "Close" };
                     for (int j = 0; j < strvec1.Length; j++)
                     {
@@ -201,6 +202,7 @@ namespace MIMICWPFLib.Excel
                         basketItems[i].RelParams.ColumnName = strvec1[j];
                         newBasketItemList.Add(new RelInfoComplete(basketItems[i]));
                     }
+                    basketItems[i].RelParams.ColumnName = originalColumnName;
                 }
                 else
                 {
@@ -778,9 +780,9 @@ namespace MIMICWPFLib.Excel
 
             BuildFormulaStringFromBasketSettings(relSb, basketSettings);
 
-            // With no selection this passes null, and the call then throws before the cleanup
-            // below runs.
-            SetFormulaToCell_AjustButtonsEnabled(selectedRange, relSb);
+            // With no selection there is no cell for the formula, so only the cleanup below runs.
+            if (selectedRange != null)
+                SetFormulaToCell_AjustButtonsEnabled(selectedRange, relSb);
 
             rng.Dispose ();
             if (selectedRange != null)
