@@ -202,6 +202,8 @@ namespace MIMICWPFLib.Model
             {
                 Thread.Sleep(250);
             }
+            if (!ar.IsCompleted)
+                return;
             try
             {
                 relInfoPack relInfoPack = asyncCaller.EndInvoke(ar);
