@@ -26,7 +26,7 @@ namespace MIMICWPFLib.Services
                 string.Format(
                               "{0}/rs/api/search/indices/search?search={1}&max_results={2}&rel_p=true&desc_p=true&parent_p=true&type=NOT_CATEGORY",
                               this.serviceSettings.ConnectionString,
-                              searchString,
+                              Uri.EscapeDataString(searchString),
                               maxSearchResults);
 
             // Passes an empty content type.
@@ -48,16 +48,25 @@ namespace MIMICWPFLib.Services
             }
 
             var results = new XmlDocument();
-            results.LoadXml(e.Result);
+            try
+            {
+                results.LoadXml(e.Result);
+            }
+            catch (XmlException)
+            {
+                return new List<RelationItem>();
+            }
 
             // Expects a searchList root with relation elements, kept in document order. A missing
-            // name or description element throws, while a missing parent becomes an empty string.
+            // name, description or parent element becomes an empty string.
             XmlNodeList relationList = results.SelectNodes("/searchList/relation");
             var relationItems = new List<RelationItem>();
             foreach (XmlNode node in relationList)
             {
-                string name = node.SelectSingleNode("name").InnerText;
-                string description = node.SelectSingleNode("description").InnerText;
+                XmlNode nameNode = node.SelectSingleNode("name");
+                string name = nameNode != null ? nameNode.InnerText : string.Empty;
+                XmlNode descriptionNode = node.SelectSingleNode("description");
+                string description = descriptionNode != null ? descriptionNode.InnerText : string.Empty;
                 XmlNode parentNode = node.SelectSingleNode("parent");
                 string parent = string.Empty;
                 if (parentNode != null)
