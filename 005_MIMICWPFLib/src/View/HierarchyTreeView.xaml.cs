@@ -71,7 +71,7 @@ namespace MIMICWPFLib.View
             ViewModel.ShowProgress = true;
             var d = new AsyncExpandTreeByPath(ExpandTreeByPath);
             // Start at index 1 so the first path segment is skipped; ExpandTreeByPath returns null
-            // when the path has fewer than two segments, which leaves the progress indicator on.
+            // when the path has fewer than two segments, and the view update then clears the progress indicator.
             d.BeginInvoke(ViewModel, paths, 1, AsyncCallback, null);
         }
 
@@ -80,7 +80,15 @@ namespace MIMICWPFLib.View
             // This cast only holds because the callback is always registered through a delegate's
             // BeginInvoke; EndInvoke here rethrows any exception from the worker thread.
             AsyncResult result = (AsyncResult)ar;
-            TreeModelBase treeModel = ((AsyncExpandTreeByPath)result.AsyncDelegate).EndInvoke(result);
+            TreeModelBase treeModel = null;
+            try
+            {
+                treeModel = ((AsyncExpandTreeByPath)result.AsyncDelegate).EndInvoke(result);
+            }
+            catch (Exception ex)
+            {
+                Helper.LogError(ex);
+            }
             var updateTreeViewdelegate = new UpdateTreeViewdelegate(UpdateTreeView);
             // The worker thread must not touch visuals, so the tree view lookup is queued onto the
             // dispatcher.
@@ -95,7 +103,8 @@ namespace MIMICWPFLib.View
             }
             // Start at index 1 to match the index the model walk began with, so both walks step
             // through the same path segments.
-            GetTreeViewItem(TreeRoot, treeModel, 1);
+            if (GetTreeViewItem(TreeRoot, treeModel, 1) == null)
+                this.Founded(null);
         }
 
         public void Founded(TreeViewItem treeitem)
@@ -250,7 +259,7 @@ namespace MIMICWPFLib.View
                             container.ItemContainerGenerator.StatusChanged -= sattusChange;
                             if (GetTreeViewItem(container, item, idx) == null)
                             {
-                                ViewModel.ShowProgress = false;
+                                this.Founded(null);
                             }
                         }
                     }; 
@@ -396,8 +405,8 @@ namespace MIMICWPFLib.View
             refreshfolder.IsEnabled = false;
             ViewModel.ShowProgress = true;
             var d = new AsyncExpandCurrentNode(ExpandCurrentNode);
-            // The refresh links are disabled until Founded enables them again after the lookup
-            // succeeds.
+            // The refresh links are disabled until Founded enables them again once the lookup
+            // ends.
             d.BeginInvoke(currentNode,AsyncCallback2, null);
         }
 
@@ -415,7 +424,15 @@ namespace MIMICWPFLib.View
         private void AsyncCallback2(IAsyncResult ar)
         {
             AsyncResult result = (AsyncResult)ar;
-            TreeModelBase treeModel = ((AsyncExpandCurrentNode)result.AsyncDelegate).EndInvoke(result);
+            TreeModelBase treeModel = null;
+            try
+            {
+                treeModel = ((AsyncExpandCurrentNode)result.AsyncDelegate).EndInvoke(result);
+            }
+            catch (Exception ex)
+            {
+                Helper.LogError(ex);
+            }
             var updateTreeViewdelegate = new UpdateTreeViewdelegate(UpdateTreeView);
             WPFHelper.MainWinViewModel.Dispatcher.BeginInvoke(updateTreeViewdelegate, treeModel);
         }
