@@ -485,6 +485,10 @@ namespace MIMICWPFLib.View.Shortcuts {
                     if (target == data.Parent) {
                         return;
                     }
+                    // An item cannot be moved into its own subtree.
+                    for (var ancestor = target; ancestor != null; ancestor = ancestor.Parent as ShortcutRelationItem) {
+                        if (ancestor == data) { return; }
+                    }
 
                     string treeModelBaseFullName = (data.TreeModel == null) ? data.ShortcutName : data.TreeModel.FullName;
 
