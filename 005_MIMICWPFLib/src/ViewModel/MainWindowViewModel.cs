@@ -111,6 +111,12 @@ namespace MIMICWPFLib.ViewModel
                     // A failed cell parse leaves the dialog in plain create mode with no edit
                     // request.
                     this.editQueryRequest = null;
+
+                    if (Tabs == null)
+                    {
+                        Tabs = new TabViewModel(unityContainer, TreeModel, ShortcutManagerViewModel);
+                        Tabs.AddTab(SearchResults);
+                    }
                 }
 
                 // Subscribed after the try block so search events still arrive when reading the
