@@ -108,16 +108,18 @@ namespace MIMICWPFLib.ViewModel
             if (!ShowApplyAllSetting)
                 return;
             HashSet<String> retList = new HashSet<String>();
+            bool seeded = false;
 
             foreach (RelInfoComplete relInfo in RelInfos)
             {
                 // A series without the heavy relation data, met while the set is still empty, is
                 // skipped and does not clear the set. Once the set has entries, such a series
                 // makes the intersection empty.
-                if (retList.Count == 0)
+                if (!seeded)
                 {
                     if (relInfo.HasRelationHeavy)
                     {
+                        seeded = true;
                         foreach (relCol col in relInfo.RelInfo.Columns)
                         {
                             retList.Add(col.cName);
@@ -246,11 +248,12 @@ namespace MIMICWPFLib.ViewModel
                 return;
             HashSet<String> retListU = new HashSet<String>();
             HashSet<String> retListC = new HashSet<String>();
+            bool seededLists = false;
             foreach (RelInfoComplete relInfo in RelInfos)
             {
-                // An empty set is reseeded from the next series. So if an intersection becomes
-                // empty, later series refill it rather than it staying empty.
-                if (retListU.Count == 0)
+                // The first series seeds both sets. So if an intersection becomes
+                // empty, it stays empty for later series.
+                if (!seededLists)
                 {
                     foreach (String s in relInfo.BaseUnitList)
                     {
@@ -267,7 +270,7 @@ namespace MIMICWPFLib.ViewModel
                     retListU.IntersectWith(newCt);
                 }
 
-                if (retListC.Count == 0)
+                if (!seededLists)
                 {
                     foreach (String s in relInfo.Currencylist)
                     {
@@ -284,6 +287,7 @@ namespace MIMICWPFLib.ViewModel
                     retListC.IntersectWith(newCt);
                 }
 
+                seededLists = true;
             }
             List<String> t = retListU.ToList();
             t.Sort();
