@@ -166,6 +166,7 @@ namespace MIMICWPFLib.ViewModel
                 this.selectedItem = value;
                 OnPropertyChanged("ListSelection");
                 this.AddToBasketCommand.RaiseCanExecuteChanged();
+                this.AddMultipleToBasketCommand.RaiseCanExecuteChanged();
 
                 _columnDataViewModel.SetRelationInfo(value);
             }
