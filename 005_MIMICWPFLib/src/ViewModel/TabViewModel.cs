@@ -134,7 +134,7 @@ namespace MIMICWPFLib.ViewModel
                 }
                 else
                 {
-                    var index = TabItems.IndexOf(tab);
+                    var index = TabItems.IndexOf(TabItems.First(t => t.Header.Equals(tab.Header, StringComparison.InvariantCultureIgnoreCase)));
                     TabItems.RemoveAt(index);
                     TabItems.Insert(index, tab);
                     SetActiveTab(tab);
