@@ -612,9 +612,9 @@ namespace MIMICXLUIFunc.Models
 
                     // Rows longer than C.PlotDataLimit are written in slices of that many cells.
                     // For example, with a limit of 100 and 250 columns, shiftCells is 2: the
-                    // slices are 100, 100 and 50 wide. A count that is an exact multiple above the
-                    // limit ends with a zero-width slice.
-                    int shiftCells = reportBlock.numRows == C.PlotDataLimit ? 0 : (reportBlock.numRows / C.PlotDataLimit);
+                    // slices are 100, 100 and 50 wide. A count that is an exact multiple of the
+                    // limit ends with a full slice.
+                    int shiftCells = (reportBlock.numRows - 1) / C.PlotDataLimit;
                     for (int k = 0; k < rowCount; k++)
                     {
                         if (shiftCells == 0)
@@ -663,7 +663,7 @@ namespace MIMICXLUIFunc.Models
                                 int cols = C.PlotDataLimit;
                                 if (l == shiftCells)
                                 {
-                                    cols = colCount % C.PlotDataLimit;
+                                    cols = colCount - C.PlotDataLimit * l;
                                 }
                                 Range modifColRange = request.CurrentSheet.GetCell(insertingCell.GetRow() + k, insertingCell.GetColumn() + C.PlotDataLimit * l + headerRowCount);
 
@@ -890,7 +890,7 @@ namespace MIMICXLUIFunc.Models
                             }
                         }
 
-                        int shiftCells = block.numRows == C.PlotDataLimit ? 0 : (block.numRows / C.PlotDataLimit);
+                        int shiftCells = (block.numRows - 1) / C.PlotDataLimit;
                         for (int k = 0; k < colCount; k++)
                         {
                             if (shiftCells == 0)
@@ -937,7 +937,7 @@ namespace MIMICXLUIFunc.Models
                                     int rows = C.PlotDataLimit;
                                     if (l == shiftCells)
                                     {
-                                        rows = rowCount % C.PlotDataLimit;
+                                        rows = rowCount - C.PlotDataLimit * l;
                                     }
                                     Range modifRowRange = request.CurrentSheet.GetCell(headerRange.GetRow() - 1 - timeColumnCount + k, headerRange.GetColumn() + C.PlotDataLimit * l + headerRowCount - 1);
 
@@ -973,11 +973,11 @@ namespace MIMICXLUIFunc.Models
                                     }
                                 }
                             }
-                            // This runs on every pass of k and moves the next block's start right
-                            // by headerRowCount + rowCount each time.
-                            insertingCell = request.CurrentSheet.GetCell(insertingCell.GetRow(), insertingCell.GetColumn() + headerRowCount + rowCount);
                             if (k == colCount - 1)//summary
                             {
+                                // This runs once per block and moves the next block's start right
+                                // by headerRowCount + rowCount.
+                                insertingCell = request.CurrentSheet.GetCell(insertingCell.GetRow(), insertingCell.GetColumn() + headerRowCount + rowCount);
                                 // A block with a single row keeps its summary even under
                                 // SkipAnyNaN.
                                 if (!request.SkipAnyNaN || block.numRows == 1)
@@ -1417,16 +1417,16 @@ namespace MIMICXLUIFunc.Models
                     Range autoFitRange = request.CurrentSheet.GetCell(insertingCell.GetRow(), insertingCell.GetColumn());
                     autoFitRange = autoFitRange.ResizeRange(reportBlock.numAttributes + 1, plotStartRow);
                     // The description texts are blanked so they do not widen the autofit, then
-                    // restored afterwards. GetCell here is called with row index i starting at 0,
-                    // relative to the range.
+                    // restored afterwards. GetCell here is one-based and relative to the range,
+                    // so the descriptions start at row 2.
                     for (int i = 0; i < headerColumnForEachSymbol; i++)
                     {
-                        autoFitRange.GetCell(i, 3).SetValue2(string.Empty);
+                        autoFitRange.GetCell(i + 2, 3).SetValue2(string.Empty);
                     }
                     autoFitRange.ColumnsAutofit();
                     for (int i = 0; i < headerColumnForEachSymbol; i++)
                     {
-                        autoFitRange.GetCell(i, 3).SetValue2(request.RelationList[i].Desc);
+                        autoFitRange.GetCell(i + 2, 3).SetValue2(request.RelationList[i].Desc);
                     }
                 }
 
@@ -1481,16 +1481,18 @@ namespace MIMICXLUIFunc.Models
                                     int nDelayDates = 1;
                                     if (request.SortOrder == XlSortOrder.xlAscending)
                                     {
-                                        do
+                                        if (j > 0)
                                         {
-                                            // The walk moves back one step at a time until it
-                                            // finds a value that is not NaN. It is bounded by j +
-                                            // nDelayDates < numAttributes, which is not a bound on
-                                            // j - nDelayDates. Every value visited along the way
-                                            // is written into the current cell.
-                                            temp = reportBlock.values[i * dataColCount + j - nDelayDates];
-                                            reportBlock.values[i * dataColCount + j] = temp;
-                                        } while (double.IsNaN(temp) && j + ++nDelayDates < reportBlock.numAttributes);
+                                            do
+                                            {
+                                                // The walk moves back one step at a time until it
+                                                // finds a value that is not NaN, and stops at the
+                                                // first column of the row. Every value visited
+                                                // along the way is written into the current cell.
+                                                temp = reportBlock.values[i * dataColCount + j - nDelayDates];
+                                                reportBlock.values[i * dataColCount + j] = temp;
+                                            } while (double.IsNaN(temp) && j - ++nDelayDates >= 0);
+                                        }
                                     }
                                     else
                                     {
@@ -1512,13 +1514,13 @@ namespace MIMICXLUIFunc.Models
                                             reportBlock.values[i * dataColCount + j] = temp;
                                         } while (double.IsNaN(temp) && j + ++nDelayDates < reportBlock.numAttributes);
                                     }
-                                    else
+                                    else if (j > 0)
                                     {
                                         do
                                         {
                                             temp = reportBlock.values[i * dataColCount + j - nDelayDates];
                                             reportBlock.values[i * dataColCount + j] = temp;
-                                        } while (j + ++nDelayDates < reportBlock.numAttributes && double.IsNaN(temp));
+                                        } while (double.IsNaN(temp) && j - ++nDelayDates >= 0);
                                     }
                                 }
                             }
@@ -1547,7 +1549,7 @@ namespace MIMICXLUIFunc.Models
 
                     // Slices are as wide as C.PlotDataLimit, the same rule as in the other plots.
                     // Row 0 holds the month dates and gets the contract month format.
-                    int shiftCells = contractMonthsCount == C.PlotDataLimit ? 0 : (contractMonthsCount / C.PlotDataLimit);
+                    int shiftCells = (contractMonthsCount - 1) / C.PlotDataLimit;
                     for (int k = 0; k < rowCount; k++)
                     {
                         if (shiftCells == 0)
@@ -1585,7 +1587,7 @@ namespace MIMICXLUIFunc.Models
                                 int cols = C.PlotDataLimit;
                                 if (ib == shiftCells)
                                 {
-                                    cols = contractMonthsCount % C.PlotDataLimit;
+                                    cols = contractMonthsCount - C.PlotDataLimit * ib;
                                 }
                                 Range modifColRange = null;
                                 if (request.CompactPlot)
@@ -2307,7 +2309,7 @@ namespace MIMICXLUIFunc.Models
                 }
 
                 // Slices are as wide as C.PlotDataLimit, the same rule as in PlotFX_NonSeasonal.
-                int shiftCells = reportBlock.numRows == C.PlotDataLimit ? 0 : (reportBlock.numRows / C.PlotDataLimit);
+                int shiftCells = (reportBlock.numRows - 1) / C.PlotDataLimit;
                 for (int i = 0; i < rowCount; i++)
                 {
                     // An error on one row is logged and the loop moves on to the next row, so rows
@@ -2356,7 +2358,7 @@ namespace MIMICXLUIFunc.Models
                                 int cols = C.PlotDataLimit;
                                 if (j == shiftCells)
                                 {
-                                    cols = colCount % C.PlotDataLimit;
+                                    cols = colCount - C.PlotDataLimit * j;
                                 }
                                 outputCells = request.CurrentSheet.GetCell(attributeRange.GetRow() - 1 + i, attributeRange.GetColumn() + C.PlotDataLimit * j + headerColumnCount);
 
@@ -2398,10 +2400,9 @@ namespace MIMICXLUIFunc.Models
                         if (i == 0)
                         {
                             hourlyTableData.ShiftingCells = "";
-                            // ShiftingCells starts as "first-cell:" taken from the first row
-                            // written. The end address is appended from the last row. With
-                            // slicing, this records only the last slice of each row.
-                            hourlyTableData.ShiftingCells = refCells.Address.Split(':')[0] + ":";
+                            // ShiftingCells starts as "first-cell:" taken from the data start of
+                            // the first row written. The end address is appended from the last row.
+                            hourlyTableData.ShiftingCells = request.CurrentSheet.GetCell(attributeRange.GetRow() - 1, attributeRange.GetColumn() + headerColumnCount).Address + ":";
                         }
                         else if (i == rowCount - 1)
                         {
@@ -2479,8 +2480,12 @@ namespace MIMICXLUIFunc.Models
                                 hourlyTableData.ShiftingCells = address[0] + ":" + address2[1];
                             }
 
-                            // This appends to SumOfPositive and the related lists without clearing
-                            // them first. Repeated full plots keep adding entries.
+                            // SumOfPositive and the related lists are cleared before they are
+                            // refilled, one entry for each value column.
+                            hourlyTableData.SumOfPositive.Clear();
+                            hourlyTableData.SumOfNegative.Clear();
+                            hourlyTableData.NumOfPositive.Clear();
+                            hourlyTableData.NumOfNegative.Clear();
                             CalculateStatistics(reportBlock);
                         }
                     }
@@ -2567,12 +2572,12 @@ namespace MIMICXLUIFunc.Models
                     }
 
                     int ii = 0;
-                    // In descending order the columns are walked right to left, and ii counts only
-                    // values that are not NaN. A NaN therefore moves later values into a lower
-                    // slot.
+                    // In descending order the columns are walked right to left, and ii is set to
+                    // the column j, so each value updates its own column's statistics.
                     for (int j = colsCount - 1; j >= 0; j--)//right to left vs left to right
                     {
                         int index = originalIndex * colsCount + j;
+                        ii = j;
 
                         double value = reportBlock.values[index];
                         if (!double.IsNaN(value))
@@ -3131,10 +3136,9 @@ namespace MIMICXLUIFunc.Models
                                     {
                                         if (request.SeperateDateTime)
                                         {
-                                            // The time row here is resized down one column (1, 2
-                                            // then dtListForPlotCount by 1). This is not the same
-                                            // as the FX seasonal plot, which takes row 2 across.
-                                            timeStampRange = dateRange.GetCell(1, 2).ResizeRange(dtListForPlotCount, 1);
+                                            // The time row is row 2, taken across, the same as
+                                            // the FX seasonal plot.
+                                            timeStampRange = dateRange.GetCell(2, 1).ResizeRange(1, dtListForPlotCount);
                                             timeStampRange.SetNumberFormat(GetTimeFormatString());
                                         }
                                         else
