@@ -386,7 +386,7 @@ namespace MIMICXLUIFunc.Models
         {
             if (response == null || string.IsNullOrEmpty(response.statusMsg))
             {
-                return string.Empty;
+                return response == null ? string.Empty : "Request failed with status " + response.status;
             }
 
             // The phrase check is ordinal and needs a match after position 0. A message that
