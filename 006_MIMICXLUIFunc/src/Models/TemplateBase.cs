@@ -474,8 +474,7 @@ namespace MIMICXLUIFunc.Models
         }
 
         /// <summary>
-        /// Each block replaces the set instead of adding to it, so only the row dates of the last
-        /// block are returned.
+        /// The row dates of every block are combined, with duplicates removed.
         /// </summary>
         protected List<DateTime> GetUniqueContractMonthsList4CS()
         {
@@ -484,7 +483,7 @@ namespace MIMICXLUIFunc.Models
             {
                 foreach (ReportBlock blcok in report.reportBlocks)
                 {
-                    uniqueContractMonths = new HashSet<DateTime>(blcok.rowDates);
+                    uniqueContractMonths = uniqueContractMonths.Union(blcok.rowDates);
                 }
             }
             return new List<DateTime>(uniqueContractMonths);
@@ -612,7 +611,7 @@ namespace MIMICXLUIFunc.Models
                     dtp.RowDate = rptBlock.rowDates[i];
 
                     //Validate rowTimes
-                    if (rptBlock.rowTimes.Count > 0)
+                    if (rptBlock.rowTimes != null && rptBlock.rowTimes.Count > 0)
                     {
                         dtp.RowTime = rptBlock.rowTimes[i];
                     }
