@@ -201,7 +201,7 @@ namespace MIMICXLUIFunc.Models
                         // This is the number of extra chunks after the first. For example, with a
                         // limit of 100 and 250 rows, offset is 2 and the chunks hold 100, 100 and
                         // 50 rows. A row count exactly equal to the limit is treated as one chunk.
-                        var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : reportBlock.numRows / AddinConstants.PlotDataLimit;
+                        var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
                         var rowCount = reportBlock.numRows;
                         // One date column, then the optional time columns, then one column per
                         // symbol.
@@ -279,7 +279,7 @@ namespace MIMICXLUIFunc.Models
                             {
                                 // Only the last chunk is shorter. When there is a single chunk it
                                 // holds every row.
-                                rowCounter = (i == 0) ? rowCount : rowCount % AddinConstants.PlotDataLimit;
+                                rowCounter = (i == 0) ? rowCount : rowCount - (AddinConstants.PlotDataLimit * i);
                             }
 
                             var values1 = new object[rowCounter, colDataCount];
@@ -731,7 +731,7 @@ namespace MIMICXLUIFunc.Models
             {
                 try
                 {
-                    var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : reportBlock.numRows / AddinConstants.PlotDataLimit;
+                    var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
                     var rowCount = reportBlock.numRows;
                     var colDataCount = (reportBlock.numCols + 1 + timeColumnCount);
                     var data = new object[rowCount, colDataCount];
@@ -825,7 +825,7 @@ namespace MIMICXLUIFunc.Models
 
                         if (i == offset)
                         {
-                            rowCounter = (i == 0) ? rowCount : rowCount % AddinConstants.PlotDataLimit;
+                            rowCounter = (i == 0) ? rowCount : rowCount - (AddinConstants.PlotDataLimit * i);
                         }
 
                         var values1 = new object[rowCounter, colDataCount];
@@ -2296,7 +2296,7 @@ namespace MIMICXLUIFunc.Models
 
             try
             {
-                var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : reportBlock.numRows / AddinConstants.PlotDataLimit;
+                var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
                 var rowCount = reportBlock.numRows;
 
                 var helper = Helper.DictHourlyTableFormula[request.EffectiveFormulaString];
@@ -2374,7 +2374,7 @@ namespace MIMICXLUIFunc.Models
 
                         if (i == offset)
                         {
-                            rowCounter = (i == 0) ? rowCount : rowCount % AddinConstants.PlotDataLimit;
+                            rowCounter = (i == 0) ? rowCount : rowCount - (AddinConstants.PlotDataLimit * i);
                         }
 
                         var values1 = new object[rowCounter, colDataCount];
@@ -2752,6 +2752,10 @@ namespace MIMICXLUIFunc.Models
             var helper = Helper.DictHourlyTableFormula[request.EffectiveFormulaString];
             var rowCount = reportBlock.numRows;
             var colCount = reportBlock.numCols;
+            helper.SumOfPositive.Clear();
+            helper.SumOfNegative.Clear();
+            helper.NumOfPositive.Clear();
+            helper.NumOfNegative.Clear();
             for (var columnCounter = 0; columnCounter < colCount; columnCounter++)
             {
                 var numOfPositive = 0;
@@ -2808,11 +2812,12 @@ namespace MIMICXLUIFunc.Models
                         nDataColIndex -= request.StartTime.Hour;
                     }
 
-                    // This index only advances on non-NaN values, so it does not follow the column
-                    // index the way the ascending branch does.
+                    // This index follows the column index, the same way the ascending branch
+                    // does.
                     int helperIndex = 0;
                     for (var colcounter = colCount - 1; colcounter >= 0; colcounter--)
                     {
+                        helperIndex = colcounter;
                         var index = (startRow * colCount) + colcounter;
                         var data = reportBlock.values[index];
                         if (!double.IsNaN(data))
@@ -2923,21 +2928,21 @@ namespace MIMICXLUIFunc.Models
                 for (var counter = (1 + timeColumnCount); counter < helper.SymbolsCount; counter++)
                 {
                     var ntmp = 1;
+                    var columnIndex = counter - 1 - timeColumnCount;
 
-                    // The address index is counter-1, so it assumes a single date column and no
-                    // time column.
-                    values[ntmp++, counter] = string.Format("=SUM({0})", helper.ValuesAddressCells[counter - 1]);
-                    values[ntmp++, counter] = string.Format("=AVERAGE({0})", helper.ValuesAddressCells[counter - 1]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.AveragePositive[counter - 1]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.AverageNegative[counter - 1]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.PctPositiveData[counter - 1]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.PctNegativeData[counter - 1]);
-                    values[ntmp++, counter] = string.Format("=MAX({0})", helper.ValuesAddressCells[counter - 1]);
-                    values[ntmp++, counter] = string.Format("=MIN({0})", helper.ValuesAddressCells[counter - 1]);
-                    values[ntmp++, counter] = string.Format("=STDEV({0})", helper.ValuesAddressCells[counter - 1]);
+                    // The address index skips the date column and any time column.
+                    values[ntmp++, counter] = string.Format("=SUM({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[ntmp++, counter] = string.Format("=AVERAGE({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[ntmp++, counter] = GetFilteredValue(helper.AveragePositive[columnIndex]);
+                    values[ntmp++, counter] = GetFilteredValue(helper.AverageNegative[columnIndex]);
+                    values[ntmp++, counter] = GetFilteredValue(helper.PctPositiveData[columnIndex]);
+                    values[ntmp++, counter] = GetFilteredValue(helper.PctNegativeData[columnIndex]);
+                    values[ntmp++, counter] = string.Format("=MAX({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[ntmp++, counter] = string.Format("=MIN({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[ntmp++, counter] = string.Format("=STDEV({0})", helper.ValuesAddressCells[columnIndex]);
                     // Average divided by standard deviation, computed in the sheet.
-                    values[ntmp++, counter] = string.Format("=AVERAGE({0})/STDEV({0})", helper.ValuesAddressCells[counter - 1]);
-                    values[ntmp++, counter] = string.Format("=Var({0})", helper.ValuesAddressCells[counter - 1]);
+                    values[ntmp++, counter] = string.Format("=AVERAGE({0})/STDEV({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[ntmp++, counter] = string.Format("=Var({0})", helper.ValuesAddressCells[columnIndex]);
                 }
 
                 summaryValueRange = summaryLableRange.ResizeRange((MEMBER_COUNT + 1), helper.SymbolsCount);
@@ -3167,7 +3172,7 @@ namespace MIMICXLUIFunc.Models
 
                     for (var jIndex = 0; jIndex < colEssRangeCount; jIndex++)
                     {
-                        var rangeA = range4Ats.GetCell(3, jIndex);
+                        var rangeA = range4Ats.GetCell(3, jIndex + 1);
                         if (rangeA != null)
                         {
                             rangeA.SetValue2(string.Empty);
@@ -3177,7 +3182,7 @@ namespace MIMICXLUIFunc.Models
                     range4Ats.ColumnsAutofit();
                     for (var jIndex = 0; jIndex < colEssRangeCount; jIndex++)
                     {
-                        var rangeA = range4Ats.GetCell(3, jIndex);
+                        var rangeA = range4Ats.GetCell(3, jIndex + 1);
                         if (rangeA != null)
                         {
                             // recover the formula cleared when ClearContentsFromRange()
@@ -3198,7 +3203,7 @@ namespace MIMICXLUIFunc.Models
                         listContractMonth.Reverse();
                     }
 
-                    var Offset = (rowCount1 == AddinConstants.PlotDataLimit) ? 0 : rowCount1 / AddinConstants.PlotDataLimit;
+                    var Offset = (rowCount1 == AddinConstants.PlotDataLimit) ? 0 : (rowCount1 - 1) / AddinConstants.PlotDataLimit;
                     var rowCount = reportBlock1.numRows;
                     var colCount1 = (reportBlock1.numCols + 1 + timeColumnCount);
                     var data = new object[rowCount1, colCount1];
@@ -3223,28 +3228,28 @@ namespace MIMICXLUIFunc.Models
                             // no need to check futher...to reduce processing power
                             if (request.SortOrder == XlSortOrder.xlAscending)
                             {
-                                // If the boundary value needed as a source is itself NaN, filling
-                                // stops for all remaining rows.
-                                if (request.CSUseNextDate && double.IsNaN(reportBlock1.values[(columnCount - 1)]))
+                                // If the boundary value of this row needed as a source is itself
+                                // NaN, this row is not filled.
+                                if (request.CSUseNextDate && double.IsNaN(reportBlock1.values[(rowcounter * columnCount2) + columnCount2 - 1]))
                                 {
-                                    break;
+                                    continue;
                                 }
 
-                                if (request.CSUseLastDate && double.IsNaN(reportBlock1.values[0]))
+                                if (request.CSUseLastDate && double.IsNaN(reportBlock1.values[(rowcounter * columnCount2)]))
                                 {
-                                    break;
+                                    continue;
                                 }
                             }
                             else
                             {
-                                if (request.CSUseLastDate && double.IsNaN(reportBlock1.values[(columnCount - 1)]))
+                                if (request.CSUseLastDate && double.IsNaN(reportBlock1.values[(rowcounter * columnCount2) + columnCount2 - 1]))
                                 {
-                                    break;
+                                    continue;
                                 }
 
-                                if (request.CSUseNextDate && double.IsNaN(reportBlock1.values[0]))
+                                if (request.CSUseNextDate && double.IsNaN(reportBlock1.values[(rowcounter * columnCount2)]))
                                 {
-                                    break;
+                                    continue;
                                 }
                             }
 
@@ -3366,7 +3371,7 @@ namespace MIMICXLUIFunc.Models
 
                         if (i == Offset)
                         {
-                            rowCounter = (i == 0) ? rowCount1 : rowCount1 % AddinConstants.PlotDataLimit;
+                            rowCounter = (i == 0) ? rowCount1 : rowCount1 - (AddinConstants.PlotDataLimit * i);
                         }
 
                         var values1 = new object[rowCounter, colCount1];
