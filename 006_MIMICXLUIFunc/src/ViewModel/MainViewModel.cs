@@ -236,6 +236,7 @@ namespace MIMICXLUIFunc.ViewModel
         RefreshByFunction(Cells, ref index, AddinConstants.BELDALORFirstDateFindPattern, ref found, true);
         RefreshByFunction(Cells, ref index, AddinConstants.BELDALORDataPointFindPattern, ref found, true);
         RefreshByFunction(Cells, ref index, AddinConstants.BELDALORConvPointFindPattern, ref found, true);
+        RefreshByFunction(Cells, ref index, AddinConstants.BELDALORContractMonthFindPattern, ref found, true);
 
         RefreshByFunction(Cells, ref index, AddinConstants.MORNLDPVALUEFindPattern, ref found, false);
         RefreshByFunction(Cells, ref index, AddinConstants.MORNLDPDATEFindPattern, ref found, false);
@@ -670,6 +671,9 @@ namespace MIMICXLUIFunc.ViewModel
       var index = 0;
       var idx = 0;
       ExcelFormulaCell excelformula = null;
+      var reached = 0;
+      var left = 1;
+      ReportBuilder current = null;
       try
       {
         if (Sheet == null)
@@ -690,6 +694,8 @@ namespace MIMICXLUIFunc.ViewModel
         OriginalNumOfLIMSR_CS_QR_FX = CurrentNumOfLIMSR_CS_QR_FX;
         foreach (var csFormula in cellsOff)
         {
+          reached++;
+          current = null;
           var row = rowOff + csFormula.Row;
           var col = colOff + csFormula.Col;
           // A zero offset means the selected cell itself, which is reused instead of being looked
@@ -721,6 +727,7 @@ namespace MIMICXLUIFunc.ViewModel
           idx = index % GlobalSettingsUtils.NumOfParallelRequests;
           ReportBuilder cs = new ReportBuilder(_unityContainer, XLApp, request, idx, false, this);
           UpdateOneItemInList(_reportObjs, idx, cs);
+          current = cs;
 
           // Parses reports
           _reportObjs[idx].ParseParameters();
@@ -764,8 +771,14 @@ namespace MIMICXLUIFunc.ViewModel
         STH.LogError(ex);
         // Any exception ends the whole loop, so formulas after the failing one are not refreshed
         // in this pass.
-        _reportObjs[idx].ErrorMessage = ex.Message;
-        Interlocked.Decrement(ref CurrentNumOfLIMSR_CS_QR_FX);
+        if (current != null)
+        {
+          current.ErrorMessage = ex.Message;
+        }
+        if (reached > 0)
+        {
+          left = Interlocked.Add(ref CurrentNumOfLIMSR_CS_QR_FX, reached - cellsOff.Count - 1);
+        }
         // this is front loaded error (error before what start making actual http request)
         if (excelformula != null)
         {
@@ -776,7 +789,7 @@ namespace MIMICXLUIFunc.ViewModel
 
       finally
       {
-         if (_reportObjs.Count == 0 || (_noOfErrors != 0 && _noOfErrors == _noOfFormulas))
+         if (_reportObjs.Count == 0 || (_noOfErrors != 0 && _noOfErrors == _noOfFormulas) || left < 1)
          {
           HandleClose(!HasAnyError);
          }
@@ -825,6 +838,7 @@ namespace MIMICXLUIFunc.ViewModel
         // wait for 30 min
         flagForFind.WaitOne(1800000);
 
+        var chartPending = false;
         try
         {
           ExcelFormulaCell excelformula = new ExcelFormulaCell(currentOccurence);
@@ -883,6 +897,7 @@ namespace MIMICXLUIFunc.ViewModel
 
             if (excelformula.IsMORNGETTIMESERIESFunction) // handle PelvefenTimeSeries functions
             {
+              chartPending = true;
               MpTimeSeries ts = ExcelService.Refresh(currentOccurence, Workbook, Worksheets);
               if(ts != null)
               {
@@ -909,6 +924,7 @@ namespace MIMICXLUIFunc.ViewModel
               // Time-series and curve formulas were included in the starting count, so each one
               // decrements it here and may close the window itself when it is the last.
               System.Threading.Interlocked.Decrement(ref CurrentNumOfLIMSR_CS_QR_FX);
+              chartPending = false;
               if (CurrentNumOfLIMSR_CS_QR_FX <= 0)
               {
                 HandleClose(!HasAnyError);
@@ -917,6 +933,7 @@ namespace MIMICXLUIFunc.ViewModel
             }
             else if (excelformula.IsMORNGETCURVEFunction) // handle SPCurve or CrossCurv etc.
             {
+              chartPending = true;
               MpCurve curve = ExcelServiceCurve.RefreshCurve(currentOccurence, Workbook, Worksheets);
               if (curve != null)
               {
@@ -936,6 +953,7 @@ namespace MIMICXLUIFunc.ViewModel
               }
 
               System.Threading.Interlocked.Decrement(ref CurrentNumOfLIMSR_CS_QR_FX);
+              chartPending = false;
               if (CurrentNumOfLIMSR_CS_QR_FX <= 0)
               {
                 HandleClose(!HasAnyError);
@@ -946,6 +964,15 @@ namespace MIMICXLUIFunc.ViewModel
         catch (Exception ex)
         {
           STH.LogError(ex);
+          if (chartPending)
+          {
+            ErrorMessage = ex.Message;
+            Errors.Add(ErrorMessage);
+            if (Interlocked.Decrement(ref CurrentNumOfLIMSR_CS_QR_FX) <= 0)
+            {
+              HandleClose(!HasAnyError);
+            }
+          }
         }
       }
     }
@@ -1098,6 +1125,7 @@ namespace MIMICXLUIFunc.ViewModel
           // Computed before the try so the catch block can still reach the slot when building the
           // request fails.
           var idx = index % GlobalSettingsUtils.NumOfParallelRequests;
+          ReportBuilder slotReport = null;
 
           try
           {
@@ -1125,6 +1153,7 @@ namespace MIMICXLUIFunc.ViewModel
               idx = index % GlobalSettingsUtils.NumOfParallelRequests;
               ReportBuilder cs = new ReportBuilder(_unityContainer, XLApp, request, idx, false, this);
               UpdateOneItemInList(_reportObjs, idx, cs);
+              slotReport = cs;
               Tasks[idx] = new AutoResetEvent(false);
 
               // hCube With parsed parameters
@@ -1163,10 +1192,17 @@ namespace MIMICXLUIFunc.ViewModel
             Interlocked.Decrement(ref CurrentNumOfLIMSR_CS_QR_FX);
             ErrorMessage = ex.Message;
             Errors.Add(ErrorMessage);
-            // On a failure before the first report is added for this pass, the slot may not exist
-            // yet in the list and this line can throw out of the catch.
-            _reportObjs[idx].ErrorMessage = ex.Message;
-            AddCommentToCell(_reportObjs[idx]);
+            // On a failure before this formula's report is placed, the comment goes straight to
+            // its cell.
+            if (slotReport != null)
+            {
+              slotReport.ErrorMessage = ex.Message;
+              AddCommentToCell(slotReport);
+            }
+            else if (currentOccurence != null)
+            {
+              currentOccurence.AddCommentToRange(ErrorMessage, true, true);
+            }
             // The error is recorded and then removed at once because it is now shown as a cell
             // comment; the same add-then-remove pattern is used elsewhere so commented cell errors
             // do not appear in the closing error window.
