@@ -114,7 +114,8 @@ namespace MelnoRa.Data
         public void InitData()
         {
             SelectedRange = null;
-            JobStatus = string.Empty;
+            _jobStatus = string.Empty;
+            NotifyPropertyChanged("JobStatus");
         }
         /// <summary>
         /// Only checks that a range is selected. The cells themselves are not examined.
