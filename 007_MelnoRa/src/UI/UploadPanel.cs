@@ -118,14 +118,18 @@ namespace MelnoRa.UI
                             "Find", "*", null
                             , null, null, XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious, null, null, null) as Range;
                     // Searching backwards by rows from the default start wraps round to the last
-                    // nonblank cell, whose row and column close the range. On an empty sheet both
+                    // nonblank row, which closes the range; searching backwards by columns gives the
+                    // last nonblank column. On an empty sheet both
                     // ends stay at row 1, column 1, so only A1 is selected.
                     long rows = 1;
                     int cols = 1;
                     if (UsedCells != null)
                     {
                         rows = UsedCells.GetRow();
-                        cols = UsedCells.GetColumn();
+                        Range LastColCell = aSheet.GetCells().InvokeMethodOnUsCulture(
+                            "Find", "*", null
+                            , null, null, XlSearchOrder.xlByColumns, XlSearchDirection.xlPrevious, null, null, null) as Range;
+                        cols = (LastColCell != null) ? LastColCell.GetColumn() : UsedCells.GetColumn();
                     }
                     Range first = aSheet.GetCell(sRow, sCol);
                     Range last = aSheet.GetCell(rows, cols);
