@@ -10,10 +10,22 @@ namespace SelraVik
     public class ButtonCellElement : DetailListViewDataCellElement
     {
         RadButtonElement button;
+        ListViewDetailColumn buttonColumn;
 
         public ButtonCellElement(DetailListViewVisualItem owner, ListViewDetailColumn column)
             : base(owner, column)
         {
+            this.buttonColumn = column;
+        }
+
+        public override bool IsCompatible(ListViewDetailColumn data, object context)
+        {
+            if (data != this.buttonColumn)
+            {
+                return false;
+            }
+
+            return base.IsCompatible(data, context);
         }
 
         protected override void CreateChildElements()

@@ -250,6 +250,7 @@ namespace Telerik.WinControls.UI
         public DetailListViewVisualItem RowElement { get; }
         public ListViewDetailColumn Data { get; }
         public ListViewDataItem Row => RowElement?.Data;
+        public virtual bool IsCompatible(ListViewDetailColumn data, object context) => data != null;
         public virtual void Synchronize() => Text = Convert.ToString(Row?[Row.Owner?.Columns.IndexOf(Data) ?? 0]);
     }
 }
