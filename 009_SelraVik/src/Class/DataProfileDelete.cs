@@ -39,7 +39,7 @@ namespace SelraVik.Class
             {
                 SecurityRequest securityRequest = new SecurityRequest(Email, Password);
                 // The name is URL-encoded because it forms the last path segment.
-                String resultsUrl = RTDHelper.URL_BASE + "addin/data-profiles/" + System.Web.HttpUtility.UrlEncode(profileName);
+                String resultsUrl = RTDHelper.URL_BASE + "addin/data-profiles/" + Uri.EscapeDataString(profileName);
                 var requestMethod = "DELETE";
                 securityRequest.GetData(resultsUrl, string.Empty, requestMethod);
 
