@@ -64,7 +64,7 @@ namespace SelraVik.Class
                     var mpsr = new TORNERO.MarketPlace.SecurityRequest(Email, Password);
                     // Only the profile name goes into the URL; the owner is used only in the cache
                     // key.
-                    curUrl = EvdaNex.RTD.RTDHelper.URL_BASE + "addin/data-profiles/" + HttpUtility.UrlEncode(profileName);
+                    curUrl = EvdaNex.RTD.RTDHelper.URL_BASE + "addin/data-profiles/" + Uri.EscapeDataString(profileName);
                     resText = mpsr.GetData(curUrl, string.Empty, "GET");
                     needSave = true;
                 }
@@ -183,7 +183,7 @@ namespace SelraVik.Class
                 return "";
             }
 
-            return EvdaNex.RTD.RTDHelper.URL_BASE + "formulas/" + HttpUtility.UrlEncode(profile.formulaName) + "/run";
+            return EvdaNex.RTD.RTDHelper.URL_BASE + "formulas/" + Uri.EscapeDataString(profile.formulaName) + "/run";
         }
 
         #endregion
