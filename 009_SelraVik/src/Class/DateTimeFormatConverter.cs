@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using SelraVik.Models;
 using SelraVik.Services;
 using Utilities;
@@ -77,7 +78,13 @@ namespace SelraVik.Class
             if(!success && IsDecimal(cellValue))
             {
                 double val = Convert.ToDouble(cellValue);
-                testDateTime = System.DateTime.FromOADate(val);
+                try
+                {
+                    testDateTime = System.DateTime.FromOADate(val);
+                }
+                catch (ArgumentException)
+                {
+                }
             }
 
             return success;
@@ -105,8 +112,8 @@ namespace SelraVik.Class
             // Replacing T with a space lets a form like 2024-01-05T10:30:00 fall to the provider
             // parse below when the sortable pattern fails.
             cellValue = cellValue.Trim();
-            cellValue = cellValue.Replace('T', ' ');
-            cellValue = cellValue.Replace('t', ' ');
+            cellValue = Regex.Replace(cellValue, @"(?<=\d)T(?=\d)", " ");
+            cellValue = Regex.Replace(cellValue, @"(?<=\d)t(?=\d)", " ");
 
             //Parse string with the sortable ISO 8601 format
             if (DateTimeOffset.TryParseExact(cellValue, "s", System.Globalization.CultureInfo.InvariantCulture,
@@ -139,8 +146,8 @@ namespace SelraVik.Class
             }
 
             cellValue = cellValue.Trim();
-            cellValue = cellValue.Replace('T', ' ');
-            cellValue = cellValue.Replace('t', ' ');
+            cellValue = Regex.Replace(cellValue, @"(?<=\d)T(?=\d)", " ");
+            cellValue = Regex.Replace(cellValue, @"(?<=\d)t(?=\d)", " ");
 
             //Parse string with the sortable ISO 8601 format
             if (DateTimeOffset.TryParseExact(cellValue, "s", System.Globalization.CultureInfo.InvariantCulture,
