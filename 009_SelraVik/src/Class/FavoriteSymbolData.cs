@@ -102,9 +102,9 @@ namespace SelraVik.Class
                     {
                         FavoriteRootDataObj rootData = JsonConvert.DeserializeObject<FavoriteRootDataObj>(data[0]);
                         symbols = new FavoriteSymbolDataObj("9.5.3", new Dictionary<string, List<FavoriteSymbol>>());
-                        if (rootData.roots != null)
+                        if (rootData.roots != null || StringUtil.IsNullorEmpty(rootData.version))
                         {
-                            if (StringUtil.IsNullorEmpty(symbols.version))
+                            if (StringUtil.IsNullorEmpty(rootData.version))
                             {
                                 var oldRoots =
                                     JsonConvert.DeserializeObject<Dictionary<string, List<RootObj>>>(data[0]);
