@@ -529,7 +529,7 @@ namespace SelraVik.Class
 
                     if (string.IsNullOrEmpty(oneChunk))
                     {
-                        FillOnePart(results, currentPos);
+                        FillOnePart(results, numOfNewColumns);
                         currentPos += numOfNewColumns;
                         continue;
                     }
@@ -598,14 +598,14 @@ namespace SelraVik.Class
 
                     for (int i = 0; i < data.Length; i++)
                     {
-                        if (data[i].Contains("\"") && i + 1 < data.Length && data[i + 1] != null)
+                        if (data[i].Count(ch => ch == '"') % 2 == 1 && i + 1 < data.Length && data[i + 1] != null)
                         {
                             display.Add(data[i].Replace("\"", "") + data[i + 1].Replace("\"", ""));
                             i++;
                         }
                         else
                         {
-                            display.Add(data[i]);
+                            display.Add(data[i].Replace("\"", ""));
                         }
                     }
 
