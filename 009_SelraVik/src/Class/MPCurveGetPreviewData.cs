@@ -248,13 +248,14 @@ namespace SelraVik.Class
 
         private static void SetDateSpan(CurveDateOptions dateOpt, string endDateStr, int days)
         {
-            // When the end date is blank, today is used. If parsing fails, TryParse sets endDate
-            // to DateTime.MinValue, and AddDays with a negative count would then throw
-            // ArgumentOutOfRangeException.
+            // When the end date is blank or cannot be parsed, today is used.
             DateTime endDate = DateTime.Today;
             if (!string.IsNullOrWhiteSpace(endDateStr))
             {
-                DateTime.TryParse(endDateStr, out endDate);
+                if (!DateTime.TryParse(endDateStr, out endDate))
+                {
+                    endDate = DateTime.Today;
+                }
             }
             
             var startDate = endDate.AddDays(days);
