@@ -80,7 +80,7 @@ namespace SelraVik.Class
                         // valid label once it is placed inside the quoted header string that
                         // GenerateResultHeader builds.
                         var funcName = key + "(\"+dateOfCurve" + funcKey + ".format(\"yyyy-MM-dd\")+\")";
-                        this.GetDateScript(curveDate, funcKey, i, lastDate);
+                        sb.AppendLine(this.GetDateScript(curveDate, funcKey, i, lastDate));
 
                         var funcContent = Utilities.UnityUtils.UnityContainer.Resolve<IFormulaRequestGenerator>()
                             .GenerateFormulaEquation(funcKey, func, i);
@@ -227,7 +227,7 @@ namespace SelraVik.Class
             {
                 if (this.dateOpt.IncludeWeekend)
                 {
-                    ret = "var dateOfCurve" + totalIdx + " = IDate.create(Parameters.getString('fromDateTime', today().addDays(" + (days * -1).ToString() + ").format(\"yyyy-MM-dd\")))";
+                    ret = "var dateOfCurve" + totalIdx + " = IDate.create(Parameters.getString('fromDateTime', today().format(\"yyyy-MM-dd\"))).addDays(" + (days * -1).ToString() + ")";
                 }
                 else
                 {
