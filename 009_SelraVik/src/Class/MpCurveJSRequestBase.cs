@@ -364,19 +364,22 @@ namespace SelraVik.Class
 
         protected static string[] SplitCommaStringWithQuotes(string input)
         {
-            LineValueList.Clear();
-            _currentValue = null;
-            foreach (Match m in LineSplit.Matches(input))
+            lock (LineValueList)
             {
-                _currentValue = m.Value;
-                // An empty match adds an extra blank before the regular one.
-                if (_currentValue.Length == 0)
+                LineValueList.Clear();
+                _currentValue = null;
+                foreach (Match m in LineSplit.Matches(input))
                 {
-                    LineValueList.Add("");
+                    _currentValue = m.Value;
+                    // An empty match adds an extra blank before the regular one.
+                    if (_currentValue.Length == 0)
+                    {
+                        LineValueList.Add("");
+                    }
+                    LineValueList.Add(_currentValue.TrimStart(','));
                 }
-                LineValueList.Add(_currentValue.TrimStart(','));
+                return LineValueList.ToArray();
             }
-            return LineValueList.ToArray();
         }
 
         /// <summary>
@@ -481,7 +484,7 @@ namespace SelraVik.Class
             foreach (string line in lines)
             {
                 // Empty lines are skipped; there must be no more non-empty lines than numLines.
-                if (string.IsNullOrEmpty(line))
+                if (string.IsNullOrEmpty(line) || currentLine >= numLines)
                 {
                     continue;
                 }
