@@ -592,13 +592,14 @@ namespace SelraVik.Class
             // As-of is left out whenever ShowCorrections is on.
             if (AsOfDateTimeChecked && !string.IsNullOrEmpty(AsOfDateTime) && !ShowCorrections)
             {
+                var asOfDateTime = AsOfDateTime;
                 if (AsOfTimeChecked && StringUtil.IsNotNullOrEmpty(AsOfTime))
                 {
                     var idx = AsOfTime.IndexOf("T", System.StringComparison.CurrentCultureIgnoreCase);
                     if (idx != -1)
-                        AsOfDateTime = AsOfDateTime + AsOfTime.Substring(idx);
+                        asOfDateTime = AsOfDateTime + AsOfTime.Substring(idx);
                 }
-                AddVariableToKvpString(kvpList, "asOfDateTime", "=", AsOfDateTime);
+                AddVariableToKvpString(kvpList, "asOfDateTime", "=", asOfDateTime);
             }
 
             if (!string.IsNullOrEmpty(SelectedTimeZone))
