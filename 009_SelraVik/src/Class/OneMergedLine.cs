@@ -66,8 +66,8 @@ namespace SelraVik.Class
 
         public override string ToString()
         {
-            // Date-only lines print an empty date field, e.g. ", 12.5".
-            return string.Format("{0}, {1}", HasTime ? Date : "", Data);
+            // Lines print their date field as stored, with or without a time of day.
+            return string.Format("{0}, {1}", Date, Data);
         }
     }
 }
