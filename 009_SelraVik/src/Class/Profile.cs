@@ -92,8 +92,8 @@ namespace SelraVik.Class
                             string key = kvpStr[0];
                             if (!string.IsNullOrWhiteSpace(key))
                             {
-                                // A repeated key makes Dictionary.Add throw.
-                                paramList.Add(key.Trim(), "");
+                                // A repeated key keeps the value given last.
+                                paramList[key.Trim()] = "";
                             }
                         }
                         else if (kvpStr.Length == 2)
@@ -102,7 +102,7 @@ namespace SelraVik.Class
                             string value = kvpStr[1];
                             if (!string.IsNullOrWhiteSpace(key) && !string.IsNullOrWhiteSpace(value))
                             {
-                                paramList.Add(key.Trim(), value.Trim());
+                                paramList[key.Trim()] = value.Trim();
                             }
                         }
                     }
