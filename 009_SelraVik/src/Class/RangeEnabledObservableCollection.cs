@@ -15,18 +15,18 @@ namespace SelraVik.Class
             // The start index for the notification is the count before adding. For example, with 3
             // items, adding 2 reports them at index 3.
             int index = Count;
-            foreach (T item in enumerable)
+            List<T> added = new List<T>(enumerable);
+            foreach (T item in added)
             {
                 // Items are added to the inner list directly, so no event is raised per item, only
                 // the single Add event below.
                 Items.Add(item);
             }
-            // The enumerable is enumerated a second time here, so it must give the same items on
-            // each pass. A one-shot sequence would report items that differ from those added.
+            // The enumerable is enumerated only once, so the event reports exactly the items added.
             OnCollectionChanged(
               new NotifyCollectionChangedEventArgs(
             NotifyCollectionChangedAction.Add,
-            new List<T>(enumerable),
+            added,
             index));
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
