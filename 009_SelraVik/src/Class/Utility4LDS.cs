@@ -22,8 +22,8 @@ namespace SelraVik.Class {
         public static void BuildJavaTZ() {
             // The constructor takes either two arguments (two whole-hour values) or four (hours
             // and minutes for each of two values). Where a zone has daylight time, the two values
-            // differ, as with ACT here at 10 and 11.
-            JavaTZNotFoundinTZDB javaTZ = new JavaTZNotFoundinTZDB("ACT", 10, 11);
+            // differ, as with AET here at 10 and 11.
+            JavaTZNotFoundinTZDB javaTZ = new JavaTZNotFoundinTZDB("AET", 10, 11);
             JavaTZ.Add(javaTZ);
             javaTZ = new JavaTZNotFoundinTZDB("ART", 2, 2);
             JavaTZ.Add(javaTZ);
@@ -48,9 +48,9 @@ namespace SelraVik.Class {
             // followed by a daylight offset.
             javaTZ = new JavaTZNotFoundinTZDB("ECT", 1, 2);
             JavaTZ.Add(javaTZ);
-            javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT+8", 8, 8);
+            javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT+8", -8, -8);
             JavaTZ.Add(javaTZ);
-            javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT+9", 9, 9);
+            javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT+9", -9, -9);
             JavaTZ.Add(javaTZ);
             javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT-0", 0, 0);
             JavaTZ.Add(javaTZ);
@@ -80,12 +80,12 @@ namespace SelraVik.Class {
             javaTZ = new JavaTZNotFoundinTZDB("VST", 7, 7);
             JavaTZ.Add(javaTZ);
 
-            // This block is a second list. Several of its names already occur above. FindJavaTZ
+            // This block is a second list. FindJavaTZ
             // returns the first match, so a name repeated here never takes effect.
-            javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT-14", -14, -14);
+            javaTZ = new JavaTZNotFoundinTZDB("Etc/GMT-14", 14, 14);
             JavaTZ.Add(javaTZ);
-            // A second "ACT" entry. The one at the top of the method (10, 11) always wins in
-            // FindJavaTZ, so this 9 h 30 min entry is never returned by name lookup.
+            // The "ACT" entry. No earlier entry shares its name, so FindJavaTZ returns this
+            // 9 h 30 min entry by name lookup.
             javaTZ = new JavaTZNotFoundinTZDB("ACT", 9, 30, 9, 30);
             JavaTZ.Add(javaTZ);
             javaTZ = new JavaTZNotFoundinTZDB("Africa/Asmara", 3, 3);
@@ -144,7 +144,7 @@ namespace SelraVik.Class {
             JavaTZ.Add(javaTZ);
             javaTZ = new JavaTZNotFoundinTZDB("America/Virgin", -4, -4);
             JavaTZ.Add(javaTZ);
-            javaTZ = new JavaTZNotFoundinTZDB("Asia/Ashkhabad", -3, -3);
+            javaTZ = new JavaTZNotFoundinTZDB("Asia/Ashkhabad", 5, 5);
             JavaTZ.Add(javaTZ);
             javaTZ = new JavaTZNotFoundinTZDB("Asia/Chungking", 8, 8);
             JavaTZ.Add(javaTZ);
@@ -652,9 +652,9 @@ namespace SelraVik.Class {
             TZDatabase2WindowsTZMap[@"Europe/Jersey"] = "GMT Standard Time";
             TZDatabase2WindowsTZMap[@"Europe/Lisbon"] = "GMT Standard Time";
             TZDatabase2WindowsTZMap[@"Europe/Madeira"] = "GMT Standard Time";
-            TZDatabase2WindowsTZMap[@"Europe/Bucharest"] = "GMT Standard Time";
-            TZDatabase2WindowsTZMap[@"Europe/Athens"] = "GMT Standard Time";
-            TZDatabase2WindowsTZMap[@"Europe/Chisinau"] = "GMT Standard Time";
+            TZDatabase2WindowsTZMap[@"Europe/Bucharest"] = "E. Europe Standard Time";
+            TZDatabase2WindowsTZMap[@"Europe/Athens"] = "E. Europe Standard Time";
+            TZDatabase2WindowsTZMap[@"Europe/Chisinau"] = "E. Europe Standard Time";
             TZDatabase2WindowsTZMap[@"Asia/Tbilisi"] = "Georgian Standard Time";
             TZDatabase2WindowsTZMap[@"America/Godthab"] = "Greenland Standard Time";
             TZDatabase2WindowsTZMap[@"Atlantic/Reykjavik"] = "Greenwich Standard Time";
