@@ -50,6 +50,8 @@ namespace SelraVik.Controls
         {
             // The action expands every node in the tree, unlike the profile list, which expands
             // only its first root.
+            if (ViewModel == null)
+                return;
             ViewModel.ExpandNodes = () =>
             {
                 this.treeListView.ExpandAllNodes();
@@ -71,9 +73,9 @@ namespace SelraVik.Controls
                 return;
             }
 
-            // The symbol data is deleted only when the selected item is a group, while the tree
+            // The symbol data is deleted only when the clicked row is a group, while the tree
             // node is removed in every case.
-            FavoriteSymbolGroup row = info.DataControl.SelectedItem as FavoriteSymbolGroup;
+            FavoriteSymbolGroup row = info.Row.Row as FavoriteSymbolGroup;
 
             if (row != null)
             {
@@ -95,6 +97,11 @@ namespace SelraVik.Controls
         /// <param name="e">The event arg.</param>
         private void createCellDataItem_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
+            if (ViewModel.FavoriteSymbolGroupSelected == null)
+            {
+                return;
+            }
+
             FavoriteSymbolGroupSetting groupSetting = new FavoriteSymbolGroupSetting();
             // Cancelling or closing the dialog leaves the tree unchanged.
             if (groupSetting.ShowDialog() != true)
@@ -120,7 +127,7 @@ namespace SelraVik.Controls
             bool isFolder = false;
 
             // The new entry becomes a folder only when the selected node is the placeholder for a
-            // new sub-group; selecting nothing throws here.
+            // new sub-group.
             if (ViewModel.FavoriteSymbolGroupSelected.ContentByFolderLayer.Equals(FavoriteSymbolData.NEW_SUB_GROUP))
             {
                 isFolder = true;
