@@ -22,7 +22,11 @@ namespace SelraVik.Controls
 
         private void ProfileTreeListControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Throws if the new DataContext is null or not the expected view model type.
+            // Nothing is attached if the new DataContext is null or not the expected view model type.
+            if (this.ViewModel == null)
+            {
+                return;
+            }
             this.ViewModel.ExpandNodes = () =>
             {
                 this.treeListView.ExpandAllNodes();
@@ -30,15 +34,14 @@ namespace SelraVik.Controls
         }
 
         /// <summary>
-        /// Deletes the profile under the context menu. It acts on the grid's selected item, not on
-        /// the row that was right-clicked.
+        /// Deletes the profile under the context menu. It acts on the row that was right-clicked.
         /// </summary>
         private void deleteRowItem_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
             var cellInfo = this.treeListView.DataControlMenu.MenuInfo as DevExpress.Xpf.Grid.GridCellMenuInfo;
             if (cellInfo != null && cellInfo.Row != null)
             {
-                var profile = cellInfo.DataControl.SelectedItem as ProfileNameDisplay;
+                var profile = cellInfo.Row.Row as ProfileNameDisplay;
                 if (profile != null)
                 {
                     ViewModel.DeleteProfile(profile.GroupName, profile.Owner);
@@ -56,7 +59,7 @@ namespace SelraVik.Controls
             var cellInfo = this.treeListView.DataControlMenu.MenuInfo as DevExpress.Xpf.Grid.GridCellMenuInfo;
             if (cellInfo != null && cellInfo.Row != null)
             {
-                var profile = cellInfo.DataControl.SelectedItem as ProfileNameDisplay;
+                var profile = cellInfo.Row.Row as ProfileNameDisplay;
                 if (profile != null && !string.IsNullOrWhiteSpace(profile.Owner))
                 {
                     var profileDownloader = new DataProfileDetailDownloader(this.ViewModel.ParentViewModel.Model.Email, this.ViewModel.ParentViewModel.Model.Password,
