@@ -46,7 +46,12 @@ namespace SelraVik.Controls
         private void ProfileTreeListControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // This runs on every DataContext change, including a change back to null or to another
-            // type, where ViewModel is null.
+            // type, where ViewModel is null and there is nothing to attach.
+            if (ViewModel == null)
+            {
+                return;
+            }
+
             ViewModel.ExpandNodes = () =>
             {
                 // Only the first top-level node is expanded, together with all of its descendants;
@@ -75,9 +80,8 @@ namespace SelraVik.Controls
                 return;
             }
 
-            // The profile comes from the control's selected item, not from the clicked row itself,
-            // so it is whatever row the selection holds at this point.
-            ProfileNameDisplay row = info.DataControl.SelectedItem as ProfileNameDisplay;
+            // The profile comes from the clicked row itself, whatever the selection holds.
+            ProfileNameDisplay row = info.Row.Row as ProfileNameDisplay;
 
             if (row == null)
             {
@@ -96,7 +100,7 @@ namespace SelraVik.Controls
                 return;
             }
 
-            ProfileNameDisplay row = info.DataControl.SelectedItem as ProfileNameDisplay;
+            ProfileNameDisplay row = info.Row.Row as ProfileNameDisplay;
 
             // Without an owner the profile's details cannot be requested, so the copy is skipped
             // without any message.
