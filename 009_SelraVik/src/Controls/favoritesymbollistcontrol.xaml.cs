@@ -73,7 +73,8 @@ namespace SelraVik.Controls
             TableView view = sender as TableView;
             if (view == null)
                 return;
-            var row = GetFocusedRow(view.Grid);
+            int rowHandle = view.GetRowHandleByMouseEventArgs(e);
+            var row = view.Grid.GetRow(rowHandle) as FavoriteSymbol;
             if (row == null)
                 return;
             // The delete icon column removes the favorite; any other column only previews it.
