@@ -39,12 +39,13 @@ namespace SelraVik.Controls
         }
 
         /// <summary>
-        /// Each new view model gets a delegate it can call to expand the whole tree; ViewModel is
-        /// dereferenced directly, so setting DataContext to null or another type throws here.
+        /// Each new view model gets a delegate it can call to expand the whole tree; nothing is
+        /// assigned when DataContext is null or another type.
         /// </summary>
         private void FavoriteTreeListControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ViewModel.ExpandNodes = () => treeListView.ExpandAllNodes();
+            if (ViewModel != null)
+                ViewModel.ExpandNodes = () => treeListView.ExpandAllNodes();
         }
 
         private void deleteRowItem_ItemClick(object sender, ItemClickEventArgs e)
@@ -56,10 +57,10 @@ namespace SelraVik.Controls
             {
                 if (gridCellMenuInfo.Row != null)
                 {
-                    // Only a selected FavoriteSymbolGroup is removed from the store, but the tree
+                    // Only a right-clicked FavoriteSymbolGroup is removed from the store, but the tree
                     // node is deleted regardless, and the symbol list's groups are reloaded to
                     // drop it.
-                    var symNode = gridCellMenuInfo.DataControl.SelectedItem as FavoriteSymbolGroup;
+                    var symNode = gridCellMenuInfo.Row.Row as FavoriteSymbolGroup;
                     if (symNode != null)
                     {
                         FavoriteSymbolData.GetInstance().DeleteSymbol(symNode);
@@ -72,6 +73,8 @@ namespace SelraVik.Controls
 
         private void createCellDataItem_ItemClick(object sender, ItemClickEventArgs e)
         {
+            if (ViewModel.FavoriteSymbolGroupSelected == null)
+                return;
             FavoriteSymbolGroupSetting dialog = new FavoriteSymbolGroupSetting();
             // Cancelling or closing the dialog aborts group creation.
             if (!dialog.ShowDialog().GetValueOrDefault())
@@ -91,7 +94,7 @@ namespace SelraVik.Controls
             var isSubFolder = false;
 
             // A selected node whose ContentByFolderLayer equals NEW_SUB_GROUP creates a subgroup
-            // under it instead of a sibling; this assumes a group is selected.
+            // under it instead of a sibling.
             if (ViewModel.FavoriteSymbolGroupSelected.ContentByFolderLayer.Equals(FavoriteSymbolData.NEW_SUB_GROUP))
             {
                 isSubFolder = true;
