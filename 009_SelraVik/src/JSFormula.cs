@@ -75,7 +75,7 @@ namespace SelraVik
             }
 
             // Only multiple timeseries parameter could defined highlightidx
-            if (arrays || highlightParaIdx == idx)
+            if (arrays ? highlightParaIdx >= idx : highlightParaIdx == idx)
             {
                 if (para.Item2 == JSFormulaParameterType.timeseries)
                 {
