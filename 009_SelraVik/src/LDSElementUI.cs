@@ -824,6 +824,7 @@ namespace SelraVik
                 radLabelKeyValues.Text = string.Empty;
                 if (item.CheckState != ToggleState.On)
                 {
+                    _keyValuesDict?.Clear();
                     return;
                 }
                 StringBuilder sb = new StringBuilder();
