@@ -95,7 +95,7 @@ namespace SelraVik.MPCurve.ViewModels
                 Feeds.Clear();
             }
 
-            Feeds = feeds;
+            Feeds = feeds ?? new List<string>();
 
             // A null or empty list leaves the previous index in the model, even though it may no
             // longer be valid.
