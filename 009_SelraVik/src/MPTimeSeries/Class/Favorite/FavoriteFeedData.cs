@@ -43,7 +43,7 @@ namespace SelraVik.MPTimeSeries.Class.Favorite
         }
 
         /// <summary>
-        /// Without merge, series favourites and groups are replaced and curve favourites emptied;
+        /// Without merge, the chosen set of favourites and the groups are replaced;
         /// with merge, entries from the file whose names are already present are skipped. Either
         /// way everything read lands under the one FAVORITE_FEEDS key of the chosen set.
         /// </summary>
@@ -85,8 +85,10 @@ namespace SelraVik.MPTimeSeries.Class.Favorite
             {
                 if (!merge)
                 {
-                    feeds = new FavoriteFeedDataObj("9.5.3", new Dictionary<string, List<Feed>>());
-                    curveFeeds.feeds.Clear();
+                    if (isSeriesFeed)
+                        feeds = new FavoriteFeedDataObj("9.5.3", new Dictionary<string, List<Feed>>());
+                    else
+                        curveFeeds.feeds.Clear();
                     feedGroups.Clear();
                 }
                 foreach (KeyValuePair<string, List<Feed>> entry in f.feeds)
