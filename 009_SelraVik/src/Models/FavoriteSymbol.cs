@@ -52,9 +52,12 @@ namespace SelraVik.Models
 			SymbolListRowDescription = row.Description;
 
 			// symbol key-value pairs
-			foreach (var kv in row.BasketRowSymbols)
+			if (row.BasketRowSymbols != null)
 			{
-				SymbolListKeyValues.Add(kv.Key, kv.Value);
+				foreach (var kv in row.BasketRowSymbols)
+				{
+					SymbolListKeyValues.Add(kv.Key, kv.Value);
+				}
 			}
 		}
 		
