@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Threading;
+using System.Threading.Tasks;
 using SelraVik.ViewModels;
 
 namespace SelraVik
@@ -35,9 +36,9 @@ namespace SelraVik
             }
         }
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Thread.Sleep(5000);
+            await Task.Delay(5000);
         }
     }
 }
