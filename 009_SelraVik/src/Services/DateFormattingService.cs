@@ -82,7 +82,7 @@ namespace SelraVik.Services
                     // The text is a serial date (OADate). It is turned into a DateTime and then
                     // reformatted as current-culture text, so the parse below can read it like any
                     // other date string.
-                    _testDouble = Convert.ToDouble(_cellValue);
+                    _testDouble = double.Parse(_cellValue, NumberStyles.Any, AddinConstants.MIMIC_FORMATPROVIDER);
                     _testDateTime = DateTime.FromOADate(_testDouble);
 
                     _cellValue = _testDateTime.ToString(CultureInfo.CurrentCulture);
@@ -128,7 +128,7 @@ namespace SelraVik.Services
 
             if (_isDecimal)
             {
-                _testDouble = Convert.ToDouble(_cellValue);
+                _testDouble = double.Parse(_cellValue, NumberStyles.Any, AddinConstants.MIMIC_FORMATPROVIDER);
                 _testDateTime = DateTime.FromOADate(_testDouble);
 
                 _cellValue = _testDateTime.ToString(CultureInfo.CurrentCulture);
