@@ -225,6 +225,8 @@ namespace SelraVik.Services
             for (int i = 0; i < keyValuePairs.Count; ++i)
             {
                 string key = keys[i];
+                if (key == null)
+                    continue;
                 start += key.Length;
                 string value = keyValuePairs[i];
                 for (; start < grossString.Length && grossString[start] != '='; ++start) { }
