@@ -269,7 +269,7 @@ namespace SelraVik.Services
                     Match match = funcRegex.Match(expression);
                     // Two groups means the whole match plus one capture. The capture is the raw
                     // argument list inside the call.
-                    isMornGetCurveRequest = match.Groups.Count == 2;
+                    isMornGetCurveRequest = match.Success && match.Groups.Count == 2;
                     if (isMornGetCurveRequest)
                     {
                         matched = match.Groups[1].Value;
@@ -349,7 +349,7 @@ namespace SelraVik.Services
                 DateTime to;
                 mpcurve.dateOpt.ToDateTime = DateTime.TryParse(todate, out to) ? to : DateTime.Today;
 
-                ShowMessageForDateTimeVerify(mpcurve, from, to);
+                ShowMessageForDateTimeVerify(mpcurve, mpcurve.dateOpt.FromDateTime, mpcurve.dateOpt.ToDateTime);
 
                 string[] grossColumns = Helper.GetArrayFromExcel(paraArray[4], range, wrk, sheets);
                 mpcurve.OriginalColsRef = paraArray[4];
