@@ -185,9 +185,9 @@ namespace SelraVik.Services
             // compare results of different date time index, in case of extra DST
             List<Tuple<int, int, List<List<MpTimeSeriesResult>>, List<int>>> dstLines = new List<Tuple<int, int, List<List<MpTimeSeriesResult>>, List<int>>>();
 
-            // Starts at 2 so rows 0 and 1 are never compared; those two rows are later padded as
+            // Starts at 3 so rows 0 and 1 are never compared; those two rows are later padded as
             // the reference rows.
-            for (var i = 2; i < splittedResults.Count; ++i) {
+            for (var i = 3; i < splittedResults.Count; ++i) {
                 KeyValuePair<MpTimeSeriesResult, List<List<MpTimeSeriesResult>>> pair1 = splittedResults[i - 1];
                 KeyValuePair<MpTimeSeriesResult, List<List<MpTimeSeriesResult>>> pair2 = splittedResults[i];
 
