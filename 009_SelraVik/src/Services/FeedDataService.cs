@@ -203,7 +203,7 @@ namespace SelraVik.Services
                             string feedFieldType;
                             try
                             {
-                                feedFieldType = (string)item["type"];
+                                feedFieldType = (string)item["type"] ?? string.Empty;
                             }
                             catch (Exception ex)
                             {
@@ -242,7 +242,8 @@ namespace SelraVik.Services
                     }
                     // Names in mcdMetadata are added as meta columns after the "d" fields, with
                     // the name used as the value.
-                    fields = (JArray)feedDataResponse["mcdMetadata"];
+                    var mcdElement = feedDataResponse["mcdMetadata"];
+                    fields = mcdElement as JArray ?? (mcdElement == null ? null : new JArray(mcdElement));
                     if (fields != null)
                     {
                         foreach (var item in fields)
