@@ -16,16 +16,22 @@ namespace SelraVik.Services.Formula
             return symbolizedTokenRange;
         }
         /// <summary>
-        /// Splits an inclusive range at commas; commas are dropped and trailing or adjacent commas
+        /// Splits an inclusive range at commas outside nested parentheses; those commas are dropped and trailing or adjacent commas
         /// give empty groups, e.g. "a,,b" gives [a], [], [b].
         /// </summary>
         public IList<IList<IFormulaTokenSymbolized>> GetMultipleSymbolizedTokenRange(IList<IFormulaTokenSymbolized> symbolizedFormulaTokens, int startIndex, int endIndex)
         {
             IList<IList<IFormulaTokenSymbolized>> symbolizedTokenRangeList = new List<IList<IFormulaTokenSymbolized>>();
             var symbolizedTokenRange = new List<IFormulaTokenSymbolized>();
+            var parenDepth = 0;
             for (int symbolizedTokenIdx = startIndex; symbolizedTokenIdx <= endIndex; symbolizedTokenIdx++)
             {
-                if (symbolizedFormulaTokens[symbolizedTokenIdx].FormulaToken.TokenType == FormulaTokenType.Comma) //aggregation comma seperator
+                var tokenType = symbolizedFormulaTokens[symbolizedTokenIdx].FormulaToken.TokenType;
+                if (tokenType == FormulaTokenType.LeftParen)
+                    parenDepth++;
+                else if (tokenType == FormulaTokenType.RightParen)
+                    parenDepth--;
+                if (tokenType == FormulaTokenType.Comma && parenDepth == 0) //aggregation comma seperator
                 {
                     symbolizedTokenRangeList.Add(symbolizedTokenRange);
                     symbolizedTokenRange = new List<IFormulaTokenSymbolized>();
