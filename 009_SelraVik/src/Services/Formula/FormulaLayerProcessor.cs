@@ -68,6 +68,10 @@ namespace SelraVik.Services.Formula
                         // The open paren itself is never copied. Only tokens strictly between the
                         // pair recurse, and the loop resumes after the close paren.
                         int closeParenIdx = LayerHelper.FindRelatedCloseParen(symbolizedFormulaTokens, i);
+                        if (closeParenIdx == -1)
+                        {
+                            throw new Exception("formula is not complete");
+                        }
 
                         IList<IFormulaTokenSymbolized> range = LayerHelper.GetSymbolizedTokenRange(symbolizedFormulaTokens, i + 1, closeParenIdx - 1);
                         IFormulaLayer nestedFormulaLayer = CalculateFormulaParentheticalComponents(range, recursionCounter);
