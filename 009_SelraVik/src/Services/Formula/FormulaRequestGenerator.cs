@@ -109,14 +109,14 @@ namespace SelraVik.Services.Formula
         /// <returns></returns>
         public string GetFrequencyForIntradayOrWeeklyFeed(string timeUnit, int unitNum)
         {
-            // Weeks map to a per-day interval times unitNum, not a per-week one. For example
+            // Weeks map to a per-day interval times seven times unitNum. For example
             // ("Hours", 2) gives "MILLIS_PER_HOUR*2".
             switch (timeUnit)
             {
                 case "Hours":
                     return "MILLIS_PER_HOUR" + "*" + unitNum;
                 case "Weeks":
-                    return "MILLIS_PER_DAY" + "*" + unitNum;
+                    return "MILLIS_PER_DAY" + "*7*" + unitNum;
                 case "Minutes":
                     return "MILLIS_PER_MINUTE" + "*" + unitNum;
                 default:
