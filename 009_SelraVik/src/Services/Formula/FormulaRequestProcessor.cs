@@ -55,7 +55,8 @@ namespace SelraVik.Services.Formula
 
 		private string ProcessOperand(IFormulaTreeComponent formulaTreeComponent, int dateIdx, int recursionCounter)
 		{
-			if (formulaTreeComponent.OperandType == FormulaTreeOperandType.ParentheticalPhrase)
+			if (formulaTreeComponent.OperandType == FormulaTreeOperandType.ParentheticalPhrase
+				|| formulaTreeComponent.OperandType == FormulaTreeOperandType.JSFormula)
 			{
 				// Parenthetical operands recurse and share the depth counter, which is capped at
 				// 10000.
