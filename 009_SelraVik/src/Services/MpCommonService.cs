@@ -246,6 +246,7 @@ namespace SelraVik.Services
                 {
                     var mstrSecurity = new SecurityRequest(Email, Password);
                     feedList = (List<Feed>)JsonConvert.DeserializeObject(mstrSecurity.GetData(LDSConstants.URL_FEED_LIST + Email + "/feeds/", String.Empty, "GET"), typeof(List<Feed>));
+                    if (feedList == null) feedList = new List<Feed>();
                     // The placeholder entry is added after the list is cached, and the list is
                     // stored by reference, so the cached list also holds the placeholder and
                     // GetFeeds returns it too.
