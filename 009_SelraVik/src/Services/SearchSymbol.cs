@@ -130,8 +130,8 @@ namespace SelraVik.Services
 
         /// <summary>
         /// Posts one usage record per filter kind that has a selection, so one search with feed and
-        /// region filters posts two records. Market and region lists are read without a null check
-        /// here.
+        /// region filters posts two records. Market and region lists may be null and are checked
+        /// first.
         /// </summary>
         private void PostMPSearchUsageWithSearchCondition(MarketplaceCommonViewModel _caller)
         {
@@ -143,11 +143,11 @@ namespace SelraVik.Services
             {
                 UsageTrackingUtils.PostMPSearchUsageByFilterCondition(Utilities.AddinConstants.SEARCHFILTERFEED, SearchKey, _caller);
             }
-            if (_caller.SearchBoxViewModel.TimeSeriesSelectedMarket.Count > 0)
+            if (_caller.SearchBoxViewModel.TimeSeriesSelectedMarket != null && _caller.SearchBoxViewModel.TimeSeriesSelectedMarket.Count > 0)
             {
                 UsageTrackingUtils.PostMPSearchUsageByFilterCondition(Utilities.AddinConstants.SEARCHFILTERMARKET, SearchKey, _caller);
             }
-            if (_caller.SearchBoxViewModel.TimeSeriesSelectedRegion.Count > 0)
+            if (_caller.SearchBoxViewModel.TimeSeriesSelectedRegion != null && _caller.SearchBoxViewModel.TimeSeriesSelectedRegion.Count > 0)
             {
                 UsageTrackingUtils.PostMPSearchUsageByFilterCondition(Utilities.AddinConstants.SEARCHFILTERREGION, SearchKey, _caller);
             }
@@ -204,13 +204,17 @@ namespace SelraVik.Services
 
             try
             {
-                var responseResult = (HttpWebResponse)Request.GetResponse();
-                Helper.LogInfo("response URI is :" + responseResult.ResponseUri + "\r\n responseid is :" + responseResult.Headers["X-API-RequestId"]);
-                var stream = responseResult.GetResponseStream();
-                if (stream != null)
+                using (var responseResult = (HttpWebResponse)Request.GetResponse())
                 {
-                    var reader = new StreamReader(stream);
-                    return reader.ReadToEnd();
+                    Helper.LogInfo("response URI is :" + responseResult.ResponseUri + "\r\n responseid is :" + responseResult.Headers["X-API-RequestId"]);
+                    var stream = responseResult.GetResponseStream();
+                    if (stream != null)
+                    {
+                        using (var reader = new StreamReader(stream))
+                        {
+                            return reader.ReadToEnd();
+                        }
+                    }
                 }
             }
             catch (Exception eDataQuery)
