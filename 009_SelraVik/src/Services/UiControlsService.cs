@@ -209,9 +209,9 @@ namespace SelraVik.Services
             foreach (var keyValueOneSet in keyValues)
             {
                 var kvInnerObj = keyValueOneSet.KeyValueOneSet;
-                var newCols = kvInnerObj.Length;
+                var newCols = keyNames.Count;
                 // Values go to their field's column position, and the description goes at index
-                // pair-count. Example: 3 fields and 3 pairs put values in 0 to 2 and the
+                // field-count. Example: 3 fields and 3 pairs put values in 0 to 2 and the
                 // description in 3, the Description column. Keys not among the feed fields are
                 // dropped.
                 var newRow = new object[newCols + 1]; //Extra col for MIMIC_DESC
