@@ -57,11 +57,16 @@ namespace SelraVik.Upload.Class
             {
                 return;
             }
-            // Value2 of a single cell is not an array, so a one-cell range leaves the value cache
-            // empty.
-            var tmpArr = rng.Cells.Value2 as System.Array;
+            // Value2 of a single cell is not an array, so a one-cell range is stored as a 1x1
+            // value cache.
+            object value2 = rng.Cells.Value2;
+            var tmpArr = value2 as System.Array;
             if (tmpArr == null)
             {
+                rowCount = 1;
+                colCount = 1;
+                rangeValue2 = new object[1, 1];
+                rangeValue2[0, 0] = value2;
                 return;
             }
             // Excel returns a 1-based array; values are copied to a 0-based one and the getters
