@@ -30,9 +30,11 @@ namespace SelraVik
             {
                 try
                 {
-                    var response = Helper.GetHttpWebRequestForMP(url, RTDHelper.RTDUserName, RTDHelper.RTDPassword, string.Empty, true).GetResponse();
-                    Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :"+ response.Headers["X-API-RequestId"]);
-                    token = response.Headers.Get("Token");
+                    using (var response = Helper.GetHttpWebRequestForMP(url, RTDHelper.RTDUserName, RTDHelper.RTDPassword, string.Empty, true).GetResponse())
+                    {
+                        Helper.LogInfo("response URI is :" + response.ResponseUri.ToString() + "\r\n responseid is :"+ response.Headers["X-API-RequestId"]);
+                        token = response.Headers.Get("Token");
+                    }
                 }
                 catch (System.Exception e)
                 {
