@@ -378,7 +378,7 @@ namespace SelraVik.Utils
                 // name.
                 if (this.IsJSFormula(str))
                 {
-                    formulaText = formulaText.Substring(0, leftParen);
+                    formulaText = formulaText.Substring(0, leftParen).ToUpper();
                 }
                 else
                 {
