@@ -156,9 +156,16 @@ namespace SelraVik.ViewModels
                     if (extension.Equals(ZIP_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
                     {
                         var feedGroupFolder = RTDHelper.GetFavoriteExportFolderForMarketPlace();
-                        // ExtractToDirectory throws if a file in the zip already exists in the
-                        // folder, which the catch reports as an import failure.
-                        ZipFile.ExtractToDirectory(inputFile, feedGroupFolder);
+                        // Each entry is extracted over any file of the same name already in the
+                        // folder.
+                        using (var archive = ZipFile.OpenRead(inputFile))
+                        {
+                            foreach (var entry in archive.Entries)
+                            {
+                                if (entry.Name.Length > 0)
+                                    entry.ExtractToFile(Path.Combine(feedGroupFolder, entry.Name), true);
+                            }
+                        }
 
                         string fileNameSymbolGroup = Path.GetFileName(symbolGroupPath);
                         File.Copy(Path.Combine(feedGroupFolder, fileNameSymbolGroup), symbolGroupPath, true);
