@@ -516,12 +516,15 @@ namespace SelraVik.ViewModels
         }
 
         /// <summary>
-        /// Ignored while loading or after a short page. Page++ may clamp to the last page, which
-        /// then reloads that page again.
+        /// Ignored while loading, after a short page, or when browsing is already on the last page.
         /// </summary>
         public void GetNextPageData()
         {
             if (IsLoadingSymbols || !haveMoreData)
+            {
+                return;
+            }
+            if (!IsSearcyByKw && Page >= RTD.TotalNumOfPagesOfCurrentFeed)
             {
                 return;
             }
