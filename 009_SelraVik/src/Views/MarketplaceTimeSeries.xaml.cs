@@ -143,7 +143,7 @@ namespace SelraVik.Views
             }
             // The multi-select EditValue arrives as a List of objects and is turned into strings;
             // non-string items become null entries in the list.
-            this.ViewModel.SearchBoxViewModel.SelectedDatasource = (from object o in (e.NewValue as List<object>) select o as string).ToList();
+            this.ViewModel.SearchBoxViewModel.SelectedDatasource = (from object o in (e.NewValue as List<object> ?? new List<object>()) select o as string).ToList();
             ViewModel.ProcessDataSourceSelection(ViewModel.SearchBoxViewModel.SelectedDatasource);
 
             // Selecting every feed after a data source change makes SearchbyKeywords see all feeds
