@@ -898,6 +898,9 @@ namespace CommodityAddIn
                     // date, skipping months without a listed contract.
                     GetNumOfContractsAHead(symbol, ref useThisDate, offset);
 
+                    if (useThisDate.Equals(DateTime.MinValue))
+                        return FailToGetContractMonth;
+
                     // Month letters run January to December, so the month number minus one indexes
                     // them. Example: root CL, useThisDate Mar 2021 gives "CL_2021H".
                     string monthCode = symbol + @"_" + useThisDate.Year + "FGHJKMNQUVXZ"[useThisDate.Month - 1];
@@ -910,8 +913,8 @@ namespace CommodityAddIn
 
         /// <summary>
         /// Advances useThisDate one month at a time until offset months with an expiry have been
-        /// passed. There is no limit on the steps, so a root with no later contracts keeps this
-        /// loop running.
+        /// passed. If eleven months in a row have no expiry, useThisDate is set to
+        /// DateTime.MinValue and the walk stops.
         /// </summary>
         private static void GetNumOfContractsAHead(string symbol, ref DateTime useThisDate, int offset)
         {
@@ -919,10 +922,13 @@ namespace CommodityAddIn
             {
                 useThisDate = MoveToNextMonth(useThisDate);
 
-                object expDate = BELDALORExpDate(symbol, useThisDate);
+                if (GetFirstValidExpDate(symbol, ref useThisDate, true).Equals(DateTime.MinValue))
+                {
+                    useThisDate = DateTime.MinValue;
+                    return;
+                }
 
-                if (expDate is DateTime)
-                    offset--;
+                offset--;
             }
         }
 
