@@ -171,10 +171,6 @@ namespace CommodityAddIn
                 // * unwraps the real (inner) exception from System.Reflection.TargetInvocationException
                 throw ex.InnerException;
             }
-            finally
-            {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
-            }
         }
 
         /// <summary>
