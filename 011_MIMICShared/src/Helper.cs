@@ -1636,10 +1636,14 @@ namespace MIMICShared
                 summary.pctPositive = 100d * numPositive / count;
 
                 var prevValues = new List<double>();
-                // This loop uses count, the number of non-NaN past values, as its row bound. It
-                // reads rows from the top of the block, not the rows kept above.
-                for (var i = 0; i < count; i++)
+                // This loop keeps the same rows as above: past rows with non-NaN values.
+                for (var i = 0; i < numRows; i++)
                 {
+                    if (IsCurrentDate(reportBlock.rowDates[i].Date))
+                    {
+                        continue;
+                    }
+
                     var value = reportBlock.values[i * numCols + col];
                     if (!double.IsNaN(value))
                     {
@@ -1722,12 +1726,12 @@ namespace MIMICShared
                 {
                     sumOfSquares += (prevValue - summary.avg) * (prevValue - summary.avg);
                 }
-                // This pass adds the squared deviation of every non-NaN row, today's and past
-                // ones, on top of the stored past values.
+                // This pass adds the squared deviation of today's non-NaN rows on top of the
+                // stored past values.
                 for (var row = 0; row < numRows; row++)
                 {
                     var value = reportBlock.values[row * numCols + col];
-                    if (!double.IsNaN(value))
+                    if (IsCurrentDate(reportBlock.rowDates[row].Date) && !double.IsNaN(value))
                     {
                         sumOfSquares += (value - summary.avg) * (value - summary.avg);
                     }
