@@ -354,7 +354,7 @@ namespace MIMICShared
         public const char COMMA_CHAR = ',';
         public const char NEWLINE_CHAR = '\n';
         public const string DOUBLEQUOTES = @"""";
-        public const string DOUBLEDOUBLEQUOTES = @"""";
+        public const string DOUBLEDOUBLEQUOTES = @"""""";
         public const string SLASH = @"/";
         public const char SLASH_CHAR = '/';
         public const string TRUE = @"true";
