@@ -1336,9 +1336,6 @@ namespace MIMICShared.Model
 
         public void RelPackCompleteCallback(relInfoPack relPack)
         {
-            // The decrement is interlocked because the asynchronous GetRelPack callbacks can
-            // arrive on different threads.
-            Interlocked.Decrement(ref this.NumOfMetaRequest);
             if (Helper.RefreshCancelled)
             {
                 this.FormulaCell.Dispose();
@@ -1353,12 +1350,15 @@ namespace MIMICShared.Model
             }
             if (relPack != null)
             {
-                foreach (relInfo info in relPack.RelInfo)
+                lock (relInfoDictionary)
                 {
-                    relInfoDictionary[info.name] = info;
-                    if (!string.IsNullOrEmpty(info.ErrorMsg))
+                    foreach (relInfo info in relPack.RelInfo)
                     {
-                        relinfoErrMsg.AppendLine(info.ErrorMsg);
+                        relInfoDictionary[info.name] = info;
+                        if (!string.IsNullOrEmpty(info.ErrorMsg))
+                        {
+                            relinfoErrMsg.AppendLine(info.ErrorMsg);
+                        }
                     }
                 }
             }
@@ -1366,11 +1366,14 @@ namespace MIMICShared.Model
             // error. Any error message replaces errorMessage instead.
             if (relinfoErrMsg.Length == 0)
             {
-                foreach (RelInfoComplete component in this.relList)
+                lock (relInfoDictionary)
                 {
-                    if (relInfoDictionary.ContainsKey(component.Name))
+                    foreach (RelInfoComplete component in this.relList)
                     {
-                        component.RelInfo = relInfoDictionary[component.Name];
+                        if (relInfoDictionary.ContainsKey(component.Name))
+                        {
+                            component.RelInfo = relInfoDictionary[component.Name];
+                        }
                     }
                 }
             }
@@ -1379,9 +1382,10 @@ namespace MIMICShared.Model
                this.errorMessage = relinfoErrMsg.ToString();
             }
 
-            // Only the callback that brings the outstanding count to zero or below completes the
-            // request.
-            if (this.NumOfMetaRequest <= 0)
+            // The decrement is interlocked because the asynchronous GetRelPack callbacks can
+            // arrive on different threads. Only the callback that brings the outstanding count to
+            // zero or below completes the request, after its own batch is stored.
+            if (Interlocked.Decrement(ref this.NumOfMetaRequest) <= 0)
             {
                 if (this.MetacompleteCallBack != null)
                 {
