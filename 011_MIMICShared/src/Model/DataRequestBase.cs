@@ -193,7 +193,7 @@ namespace MIMICShared.Model
             else if (paramStr.ToUpper().StartsWith("IF("))
             {
 
-                curIndex = paramStr.IndexOf(")");
+                curIndex = FindClosingParen(paramStr, paramStr.IndexOf("("));
                 if (curIndex != -1)
                 {
                     //IF(D22="ICAPA_DATE",CONCATENATE("ICAPA_DATE#(event_dt,",YearsStart,")"),CONCATENATE("ICAPA_ICAP#(sett_dt,", USEquity_Region,",", D23, ")")
@@ -226,6 +226,21 @@ namespace MIMICShared.Model
             }
             endIndex = endIndex + curIndex;
             return xColStr;
+        }
+
+        private static int FindClosingParen(string str, int openIndex)
+        {
+            int depth = 0;
+            bool inQuotes = false;
+            for (int i = openIndex; i < str.Length; i++)
+            {
+                char c = str[i];
+                if (c == '"') inQuotes = !inQuotes;
+                else if (inQuotes) continue;
+                else if (c == '(') depth++;
+                else if (c == ')' && --depth == 0) return i;
+            }
+            return -1;
         }
 
         /// <summary>
