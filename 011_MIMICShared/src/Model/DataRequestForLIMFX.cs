@@ -141,7 +141,7 @@ namespace MIMICShared.Model
                         }
                         else
                         {
-                            subFormula.Append(symSplit[strIndex]);
+                            subFormula.Append(' ').Append(symSplit[strIndex]);
                         }
                     }
 
