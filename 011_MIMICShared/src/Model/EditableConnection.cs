@@ -59,15 +59,15 @@ namespace MIMICShared.Model
       }
 
       /// <summary>
-      /// Only the private data and backupData references are swapped here. The inherited fields the
-      /// grid edits (host, desc and the others) are not snapshotted, so CancelEdit does not restore
-      /// them.
+      /// The inherited fields the grid edits (host, desc and the others) are snapshotted into
+      /// backupData here, so CancelEdit restores them.
       /// </summary>
       void IEditableObject.BeginEdit()
       {
          if (!inTxn)
          {
-            this.backupData = this.data;
+            this.backupData = new EditableConnection(this);
+            this.backupData.SaveAuth = this.SaveAuth;
             inTxn = true;
          }
       }
@@ -77,6 +77,15 @@ namespace MIMICShared.Model
          if (inTxn)
          {
             this.data = this.backupData;
+            this.host = this.backupData.host;
+            this.pool = this.backupData.pool;
+            this.poolSpecified = this.backupData.poolSpecified;
+            this.@default = this.backupData.@default;
+            this.defaultSpecified = this.backupData.defaultSpecified;
+            this.desc = this.backupData.desc;
+            this.username = this.backupData.username;
+            this.Password = this.backupData.Password;
+            this.SaveAuth = this.backupData.SaveAuth;
             inTxn = false;
          }
       }
