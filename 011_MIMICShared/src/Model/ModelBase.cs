@@ -16,7 +16,15 @@ namespace MIMICShared.Model
         /// </summary>
         protected ModelBase()
         {
-            EventUtils.OnApplicationShutdown += Shutdown;
+            var weakSelf = new System.WeakReference(this);
+            EventUtils.OnApplicationShutdown += (sender, eventArgs) =>
+            {
+                var self = weakSelf.Target as ModelBase;
+                if (self != null)
+                {
+                    self.Shutdown(sender, eventArgs);
+                }
+            };
         }
         
         public event PropertyChangedEventHandler PropertyChanged;
