@@ -44,7 +44,10 @@ namespace MIMICShared.Model
             RelParams = new RelParams(relInfoComplete.RelParams);
             RelInfo = relInfoComplete.RelInfo;
             RelInfoLite = relInfoComplete.RelInfoLite;
-            SelectedRelCol = relInfoComplete.SelectedRelCol;
+            if (relInfoComplete.SelectedRelCol != null)
+            {
+                SelectedRelCol = relInfoComplete.SelectedRelCol;
+            }
         }
 
         public RelInfoComplete(IUnityContainer unityContainer)
@@ -486,7 +489,15 @@ namespace MIMICShared.Model
             get { return m_RelParams ?? new RelParams(); }
             set
             {
+                if (m_RelParams != null)
+                {
+                    m_RelParams.PropertyChanged -= RelParamsPropertyChanged;
+                }
                 m_RelParams = value;
+                if (m_RelParams != null)
+                {
+                    m_RelParams.PropertyChanged += RelParamsPropertyChanged;
+                }
                 OnPropertyChanged("RelParams");
 
                 OnColumnChange(false);
