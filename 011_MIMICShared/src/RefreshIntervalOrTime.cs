@@ -47,7 +47,15 @@ namespace MIMICShared
             }
             
             CalculateIntervalSpan();
+            if (Interval <= TimeSpan.Zero && Helper.CompareTimesIgnoreSeconds(StartTime.DateTime, DateTime.Now) < 0)
+            {
+                return 0;
+            }
             AdjustStartTime(DateTime.Now);
+            if (Helper.CompareTimesIgnoreSeconds(AdjustedStartTime, EndTime.DateTime) > 0)
+            {
+                return 0;
+            }
             TimeSpan difference = EndTime.DateTime - AdjustedStartTime;
             
             // Example: 30-minute interval, start 9:00, end 12:00, now 10:05. The adjusted start is
