@@ -14,6 +14,7 @@ using System.ComponentModel;
 using EvdaNex.RTD;
 using System.Diagnostics;
 using System.Threading;
+using System.Windows.Threading;
 
 namespace MIMICShared.View
 {
@@ -561,8 +562,9 @@ namespace MIMICShared.View
             Helper.GetIsCreateFeedAuthenticated(username, password, rtdSaveAuth);
         }
         /// <summary>
-        /// Waits on the calling thread, checking every 250 ms for up to 1,800,000 ms, which is 30
-        /// minutes. After that, an unfinished request counts as a failure.
+        /// Waits on the calling thread, keeping its window responsive, checking every 250 ms for up
+        /// to 1,800,000 ms, which is 30 minutes. After that, an unfinished request is aborted and
+        /// counts as a failure.
         /// </summary>
         private void VerifyCredentials4MP(string username, string password)
         {
@@ -574,7 +576,15 @@ namespace MIMICShared.View
                 s.Start();
                 while (!async.IsCompleted && s.ElapsedMilliseconds < 1800000)
                 {
-                    Thread.Sleep(250);
+                    DispatcherFrame frame = new DispatcherFrame();
+                    DispatcherTimer timer = new DispatcherTimer(TimeSpan.FromMilliseconds(250), DispatcherPriority.Background, (o, a) => frame.Continue = false, Dispatcher);
+                    timer.Start();
+                    Dispatcher.PushFrame(frame);
+                    timer.Stop();
+                }
+                if (!async.IsCompleted)
+                {
+                    request.Abort();
                 }
                 
                 if (async.IsCompleted)
