@@ -341,6 +341,11 @@ namespace CommodityAddIn.Tests
             Assert.Equal("2020-12-31", series.Enddate);
             Assert.Equal("FREQ=M", series.Parameters);
             Assert.Equal("", series.getformulaJson());
+
+            sheet.Range("A10").Value2 = "OS01W";
+            var nearby = new FormulaParser("=MSDP(A1,A10)");
+            nearby.parseFormula(FormulaParserPurpose.FORM_JSON);
+            Assert.Equal("=MSDP(\"F0000AAAAA\",\"OS01W\")", nearby.getFormula());
         }
 
         [Fact]
@@ -360,6 +365,15 @@ namespace CommodityAddIn.Tests
             Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_END_AFTER_START"), reversed.ErrorMessage);
             Assert.False(future.parseDate(false));
             Assert.Equal(XMLSetting.getTextInfo("LPT_TIME_FUTURE_START_END"), future.ErrorMessage);
+
+            var quarters = new DateTimeHandler("2020q1", "2020q2", "");
+            var week = new DateTimeHandler("2020w3", "", "");
+            Assert.True(quarters.parseDate(false));
+            Assert.Equal("2020-06-30", quarters.getEndDate());
+            Assert.True(week.parseDate(false));
+            Assert.Equal("2020-01-12", week.getStartDate());
+            Assert.Equal("2020-01-18", week.getEndDate());
+            Assert.Equal(2, McDateUtil.PeriodCount(new DateTime(2020, 3, 31), new DateTime(2020, 4, 1), MsFrequency.Quarterly));
         }
 
         [Fact]
