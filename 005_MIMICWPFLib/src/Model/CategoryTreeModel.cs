@@ -137,11 +137,11 @@ namespace MIMICWPFLib.Model
             {
                 Thread.Sleep(250);
             }
+            if (!result.IsCompleted)
+                return;
             try
             {
-                // EndInvoke blocks until the call really finishes, so the wait above only bounds
-                // the polling, not the total time; failures are logged and leave the tree
-                // unchanged.
+                // Failures are logged and leave the tree unchanged.
                 relInfoPack pack = caller.EndInvoke(result);
                 if ( pack !=null && pack.RelInfo!=null && pack.RelInfo.Count > 0)
                 {

@@ -63,12 +63,13 @@ namespace MIMICWPFLib.Model
 
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            // Polls every 250 ms. EndInvoke below still blocks until the call finishes, so the
-            // timeout only shortens the polling and the call is never abandoned.
+            // Polls every 250 ms; after the timeout the call is abandoned.
             while (!ar.IsCompleted && stopwatch.ElapsedMilliseconds < TimeoutMilliSecToGetChildren)
             {
                 Thread.Sleep(250);
             }
+            if (!ar.IsCompleted)
+                return;
             try
             {
                 relInfoPack relInfoPack = asyncCaller.EndInvoke(ar);
@@ -139,6 +140,8 @@ namespace MIMICWPFLib.Model
                 {
                     Thread.Sleep(250);
                 }
+                if (!ar.IsCompleted)
+                    return;
                 try
                 {
                     relInfoPack relInfoPack = asyncCaller.EndInvoke(ar);
