@@ -132,6 +132,23 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
+        public void CurveBasketBarItemIsWrittenAsFourColumnsAndKeepsItsColumn()
+        {
+            var container = Container();
+            var bar = Item(container, "CL_2021H");
+            bar.RelParams.ColumnName = "DailyBar";
+            var sheet = Export((service, user) =>
+            {
+                var settings = new CurveSurfaceSettings();
+                settings.SheetOptions.ShowContractMonthVertical = true;
+                service.ExportToTable(settings, new ObservableCollection<RelInfoComplete> { bar }, user);
+            }, new AddInUi(), out _);
+
+            Assert.Equal(new object[] { "Open", "High", "Low", "Close" }, new[] { "C3", "D3", "E3", "F3" }.Select(a => Value(sheet, a)));
+            Assert.Equal("DailyBar", bar.RelParams.ColumnName);
+        }
+
+        [Fact]
         public void SeriesBasketSentToTheSheetFillsTheBasketAgainWhenItsFormulaIsEdited()
         {
             var container = Container().CreateChildContainer();
@@ -246,6 +263,17 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(new[] { "Crude oil", "Crude oil March 2021" }, found.Select(r => r.Description));
                 Assert.Equal(new[] { "NYMEX", "" }, found.Select(r => r.Path));
                 Assert.Equal("/rs/api/search/indices/search?search=CL&max_results=25&rel_p=true&desc_p=true&parent_p=true&type=NOT_CATEGORY", Assert.Single(server.Requests));
+            }
+        }
+
+        [Fact]
+        public void SearchTextIsSentAsOneQueryValue()
+        {
+            using (var server = TestSupport.StartServer(url => "<searchList/>"))
+            {
+                Assert.Empty(Search(new SearchService(Settings(server.Host)), "S&P 500"));
+
+                Assert.StartsWith("/rs/api/search/indices/search?search=S%26P%20500&max_results=25&", Assert.Single(server.Requests));
             }
         }
 

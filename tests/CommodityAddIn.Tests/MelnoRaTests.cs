@@ -106,6 +106,24 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
+        public void UploadRangeReachesTheLastFilledColumnWhenTheBottomRowIsShorter()
+        {
+            UploadHost();
+            var app = SheetWithData();
+            ((Worksheet)app.ActiveSheet).Range("D3").Value2 = "NG";
+            Uploader.Instance.ShowForm(app);
+            DataUploadForm form = Uploader.Instance.MainForm;
+            try
+            {
+                Assert.Equal("B3:D5", form.GetUploadPanel().SelectionText);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void SubmitPostsTheSelectedCellsAsExcelDataXmlAndShowsTheNewJob()
         {
             UploadHost();
