@@ -68,7 +68,8 @@ namespace SelraVik.Controls
             if (view == null)
                 return;
 
-            SymbolListControlRow row = GetFocusedRow(view.Grid);
+            int rowHandle = view.GetRowHandleByMouseEventArgs(e);
+            SymbolListControlRow row = view.Grid.GetRow(rowHandle) as SymbolListControlRow;
             if (row == null)
                 return;
 
