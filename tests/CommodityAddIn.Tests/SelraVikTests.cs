@@ -279,6 +279,37 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
+        public void GrossSymbolWithAnEntryWithoutKeyKeepsTheOtherPairs()
+        {
+            var keyValues = ExcelDataServiceBase.GetKeyValuesForGrossSymbols("Root=CL,,Month=F");
+
+            Assert.Equal("Root=CL|Month=F", string.Join("|", keyValues.Select(kv => kv.Key + "=" + kv.Value)));
+        }
+
+        [Fact]
+        public void SerialDateTextIsReadAlikeInEveryCulture()
+        {
+            // The add-in's culture settings are taken first, as at start; then a culture writing
+            // numbers with a decimal comma and a dot between thousands.
+            Assert.NotNull(AddinConstants.CURRENT_CULTURE_FORMATPROVIDER);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            var commaCulture = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.GetCultureInfo("en-US").Clone();
+            commaCulture.NumberFormat.NumberDecimalSeparator = ",";
+            commaCulture.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = commaCulture;
+            using (new TestSupport.Undo(() => System.Globalization.CultureInfo.CurrentCulture = culture))
+            {
+                var ts = new MpTimeSeries(true) { SelectedTimeZone = "UTC", SeparateDateTime = true };
+                object[,] data = { { "Date" }, { "45000.5" } };
+                object[,] formats = new object[2, 1];
+
+                DateFormattingService.AdjustDateFormat(ts, ref data, ref formats);
+
+                Assert.Equal(new DateTime(2023, 3, 15), data[1, 0]);
+            }
+        }
+
+        [Fact]
         public void FormulaBecomesServerSideJavaScript()
         {
             var rows = Basket("A", "B");
