@@ -82,6 +82,7 @@ namespace SelraVik.Services
             SecurityRequest CredenceRequester = new SecurityRequest(Email, Password);
 
             feedList = (List<Feed>)JsonConvert.DeserializeObject(CredenceRequester.GetData(LDSConstants.URL_FEED_LIST + Email + "/feeds/", string.Empty, "GET"), typeof(List<Feed>));
+            if (feedList == null) feedList = new List<Feed>();
             LDSConstants.FeedListCache["FEED_LIST"] = feedList;
 
             // Placeholder entry offered as the "nothing selected" choice in feed and source

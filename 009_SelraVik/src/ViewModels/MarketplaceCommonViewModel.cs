@@ -170,9 +170,8 @@ namespace SelraVik.ViewModels
                             new TORNERO.MarketPlace.SecurityRequest(Model.Email, Model.Password);
                         String url = LDSConstants.URL_FEED_LIST + Model.Email + "/feeds/";
                         string s = securityRequest.GetData(url, string.Empty, "GET");
-                        // If the response deserializes to null, the Add below throws and the error
-                        // is shown in the message box.
-                        feedEntries = (List<Feed>) JsonConvert.DeserializeObject(s, typeof (List<Feed>));
+                        // A response that deserializes to null gives an empty list.
+                        feedEntries = (List<Feed>) JsonConvert.DeserializeObject(s, typeof (List<Feed>)) ?? new List<Feed>();
 
                         // The list is stored in the cache before the placeholder entry is added,
                         // so the cached list also holds the placeholder, and later calls reuse it
