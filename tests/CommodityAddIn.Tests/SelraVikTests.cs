@@ -321,5 +321,31 @@ namespace CommodityAddIn.Tests
             Assert.Contains("cell_product(cell_sum(A,B),2)", js.Replace(" ", ""));
             Assert.StartsWith("fxC", js.Trim());
         }
+
+        [Fact]
+        public void ScriptCallInsideAScriptCallArgumentStaysOneArgument()
+        {
+            var tokens = Formulas.ProcessFormula("AVG(MAX(A,B),B)", Basket("A", "B"));
+            // Typed as the tokenizer types the configured script names.
+            foreach (var token in tokens.Where(t => t.FormulaToken.FormulaTokenString.Length > 1))
+                token.FormulaToken.TokenType = FormulaTokenType.JSFormula;
+
+            var layer = UnityUtils.UnityContainer.Resolve<IFormulaLayerCalculator>().CalculateFormulaLayers(tokens);
+
+            // AVG with its two arguments; the first argument holds the whole MAX call with its own two.
+            var avg = layer.FormulaEquationComponents.Single().ParentheticalComponents.FormulaEquationComponents;
+            Assert.Equal(3, avg.Count);
+            var max = avg[1].ParentheticalComponents.FormulaEquationComponents.Single().ParentheticalComponents.FormulaEquationComponents;
+            Assert.Equal("MAX A B", string.Join(" ", max.Select(c => (c.SymbolizedToken ?? c.ParentheticalComponents.FormulaEquationComponents.Single().SymbolizedToken).FormulaToken.FormulaTokenString)));
+            Assert.Equal("B", avg[2].ParentheticalComponents.FormulaEquationComponents.Single().SymbolizedToken.FormulaToken.FormulaTokenString);
+        }
+
+        [Fact]
+        public void WeeklyFillStepIsSevenDaysPerUnit()
+        {
+            var generator = UnityUtils.UnityContainer.Resolve<IFormulaRequestGenerator>();
+
+            Assert.Equal("MILLIS_PER_DAY*7*2", generator.GetFrequencyForIntradayOrWeeklyFeed("Weeks", 2));
+        }
     }
 }
