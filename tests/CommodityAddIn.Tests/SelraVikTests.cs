@@ -347,5 +347,63 @@ namespace CommodityAddIn.Tests
 
             Assert.Equal("MILLIS_PER_DAY*7*2", generator.GetFrequencyForIntradayOrWeeklyFeed("Weeks", 2));
         }
+
+        [Fact]
+        public void TimeSeriesTableKeepsEverySymbolInItsOwnColumn()
+        {
+            var app = new Application();
+            var ts = ParseTimeSeries(app, "=MORNGETTIMESERIES(\"FEED1,FEED2,FEED3,FEED4\",\"Root=CL,Root=NG,Root=HO,Root=RB\",\"2024-01-01\",\"2024-01-03\",\"Close,Close,Close,Close\")");
+            // The first symbol sends a quoted value, the third none at all.
+            ts.ResponsesDataOfChunks = new List<string> { "Date,Close\n2024-01-02,\"x\"\n", "Date,Close\n2024-01-02,11\n", "", "Date,Close\n2024-01-02,12\n" };
+
+            var table = Feed.ParseFeed(ts);
+
+            int first = 1 + ts.TimeColumnCount;
+            Assert.Equal(new object[] { "x", "11", "", "12" }, Enumerable.Range(first, 4).Select(c => table[1, c]));
+        }
+
+        [Fact]
+        public void TimeSeriesAsOfTimeIsSentOnceOnEveryRequest()
+        {
+            var app = new Application();
+            var ts = ParseTimeSeries(app, "=MORNGETTIMESERIES(\"FEED1\",\"Root=CL\",\"2024-01-01\",\"2024-01-31\",\"Close\",\"asOfDateTime=2024-01-05T10:00:00\")");
+
+            string first = ts.GetKvpList();
+
+            Assert.Contains("asOfDateTime=2024-01-05T10:00:00", first);
+            Assert.DoesNotContain("T10:00:00T", first);
+            Assert.Equal(first, ts.GetKvpList());
+        }
+
+        [Fact]
+        public void FallbackTimeZonesShiftByTheirOwnUtcOffset()
+        {
+            var utc = new DateTime(2024, 1, 5, 12, 0, 0, DateTimeKind.Utc);
+
+            Assert.Equal(utc.AddHours(-8), Utility4LDS.ConvertTime2TZ(utc, Utility4LDS.FindProperTZ("Etc/GMT+8")));
+            Assert.Equal(utc.AddHours(14), Utility4LDS.ConvertTime2TZ(utc, Utility4LDS.FindProperTZ("Etc/GMT-14")));
+            Assert.Equal(utc.AddHours(5), Utility4LDS.ConvertTime2TZ(utc, Utility4LDS.FindProperTZ("Asia/Ashkhabad")));
+            Assert.Equal(utc.AddHours(9.5), Utility4LDS.ConvertTime2TZ(utc, Utility4LDS.FindProperTZ("ACT")));
+            Assert.Equal(utc.AddHours(10), Utility4LDS.ConvertTime2TZ(utc, Utility4LDS.FindProperTZ("AET")));
+        }
+
+        [Fact]
+        public void FavouriteRootsOfAnOldFileAreReadAsSymbols()
+        {
+            string home = TestSupport.NewTempFolder("SelraVikTests");
+            using (TestSupport.SetEnvironment("LEA_HOME", home))
+            {
+                var favourites = FavoriteSymbolData.GetInstance();
+                // Written before the file had a version: a bare map of feed to starred roots.
+                string old = "{\"FEED1\":[{\"Feed\":\"FEED1\",\"Root\":\"Root=NG\",\"Description\":\"Natural gas\"}]}"
+                    + AddinConstants.FileConnector + "[]";
+                File.WriteAllBytes(favourites.GetPath(), SelraVik.Utils.SecurityUtils.Encrypt(old));
+
+                favourites.LoadSymbols();
+
+                var symbol = favourites.SearchKey("natural").Single();
+                Assert.Equal("FEED1|Root=NG", symbol.SymbolListRowFeed + "|" + symbol.SymbolListRowValue);
+            }
+        }
     }
 }
