@@ -119,6 +119,9 @@ namespace CommodityAddIn.Tests
             {
                 if (!url.StartsWith("/rs/api/schema/relations?")) return "";   // the usage posts
                 lock (asked) asked.Add(url);
+                // Only the Feb (G) and Mar (H) 2021 contracts of ZZCL are listed.
+                if (url.EndsWith("rels=ZZCL_2021G")) return "<RelInfos><RelInfo name=\"ZZCL_2021G\"><ExpirationDate>2021-01-20</ExpirationDate></RelInfo></RelInfos>";
+                if (url.EndsWith("rels=ZZCL_2021H")) return "<RelInfos><RelInfo name=\"ZZCL_2021H\"><ExpirationDate>2021-02-19</ExpirationDate></RelInfo></RelInfos>";
                 return url.EndsWith("rels=ZZCL")
                     ? "<RelInfos><RelInfo name=\"ZZCL\" path=\"NYMEX:Energy\" /></RelInfos>"
                     : "<RelInfos><RelInfo name=\"ZZXX\"><ErrorMsg>Relation does not exist: ZZXX</ErrorMsg></RelInfo></RelInfos>";
@@ -145,12 +148,18 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(2, asked.Count);
                 Assert.Contains("path=true", asked[0]);
                 Assert.EndsWith("rels=ZZCL", asked[0]);
+
+                Assert.Equal("ZZCL_2021H", LEAFunctions.BELDALORContractMonth("ZZCL_1", new DateTime(2021, 2, 1)));
+                // There is no contract after H: the walk gives up instead of running on.
+                var ahead = System.Threading.Tasks.Task.Run(() => LEAFunctions.BELDALORContractMonth("ZZCL_2", new DateTime(2021, 2, 1)));
+                Assert.True(ahead.Wait(60000), "BELDALORContractMonth does not return");
+                Assert.Equal("Fail to get contract month", ahead.Result);
             }
             finally
             {
                 Helper.IsAdvancedEntitled = false;
-                SymbolHelper.ListOfActiveElements.Remove("ZZCL_path");
-                SymbolHelper.ListOfActiveElements.Remove("ZZXX_path");
+                foreach (var key in SymbolHelper.ListOfActiveElements.Keys.Where(k => k.StartsWith("ZZ")).ToList())
+                    SymbolHelper.ListOfActiveElements.Remove(key);
                 settings.SettingList.Remove(settings.SelectedItem);
                 settings.SelectedItem = previous;
                 server.Dispose();

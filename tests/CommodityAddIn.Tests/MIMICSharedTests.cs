@@ -359,5 +359,65 @@ namespace CommodityAddIn.Tests
                 Assert.Equal("Book1.xlsx", published.WorkbookNameToRefresh);
             }
         }
+
+        [Fact]
+        public void ScheduledRunCountIsZeroWhenNoRunIsLeftOrTheIntervalIsZero()
+        {
+            var now = DateTime.Now;
+            var refresh = new RefreshIntervalOrTime("Book1.xlsx") { StartTime = now.AddMinutes(-50), EndTime = now.AddMinutes(5), IntervalInt = 60, IntervalUnit = "Minutes" };
+
+            // The next run, 10 minutes from now, falls after the end.
+            Assert.Equal(0, refresh.GetCount());
+            refresh.EndTime = now.AddMinutes(15);
+            Assert.Equal(1, refresh.GetCount());
+
+            refresh.IntervalInt = 0;
+            var count = System.Threading.Tasks.Task.Run(() => refresh.GetCount());
+            Assert.True(count.Wait(5000), "GetCount does not return");
+            Assert.Equal(0, count.Result);
+        }
+
+        [Fact]
+        public void TodayOnlyRefreshAddsTodaysRowsToThePastStatistics()
+        {
+            var block = new ReportBlock { numRows = 3, numCols = 1 };
+            block.rowDates.AddRange(new[] { DateTime.Today, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(-2) });
+            block.values.AddRange(new[] { 6d, 2d, 4d });
+            block.summaryReport.Add(new ReportSummaryBlock());
+            Helper.DictHourlyTableFormula["stats-test"] = new ForHourlyTableRefresh();
+            try
+            {
+                Helper.CalculateStatisticsForAll(block, "stats-test");
+                var table = Helper.DictHourlyTableFormula["stats-test"];
+                Assert.Equal(new[] { 2d, 4d }, table.ListOfPrevVariance[0]);
+
+                Helper.ReCalculateStatisticsForTodayOnly(block, "stats-test");
+                Assert.Equal(4d, table.SummaryReport[0].avg);
+                // ((2-4)² + (4-4)² + (6-4)²) / (3-1)
+                Assert.Equal(4d, table.SummaryReport[0].variance);
+            }
+            finally
+            {
+                Helper.DictHourlyTableFormula.Remove("stats-test");
+            }
+        }
+
+        [Fact]
+        public void CopiedRelationFollowsAColumnChange()
+        {
+            var source = new RelInfoComplete(new UnityContainer(), new RelParams { ColumnName = "Settle" }, "CL");
+            var copy = new RelInfoComplete(source);
+            Assert.Equal("Settle", copy.RelParams.ColumnName);
+
+            var relation = new relInfo { name = "CL" };
+            relation.Columns.Add(new relCol { cName = "Settle" });
+            relation.Columns.Add(new relCol { cName = "Close", baseCurrency = "USD" });
+            copy.RelInfo = relation;
+            Assert.Equal("Settle", copy.SelectedRelCol.cName);
+
+            copy.RelParams.ColumnName = "Close";
+            Assert.Equal("Close", copy.SelectedRelCol.cName);
+            Assert.Equal("USD", copy.RelParams.Currency);
+        }
     }
 }

@@ -75,6 +75,14 @@ namespace CommodityAddIn.Tests
             Assert.False(GlobalSettingsUtils.UseDefaultCr);
             Assert.False(GlobalSettingsUtils.ForwardMimDataPoint);
             Assert.Equal(4, GlobalSettingsUtils.NumOfParallelRequests);
+
+            // A count that does not parse keeps the default of 10; one below 1 is raised to 1.
+            File.WriteAllText(GlobalSettingsUtils.GetFileNameOfGlobalSettings, "NumOfRequests:\n");
+            GlobalSettingsUtils.ReadGlobalSettings();
+            Assert.Equal(10, GlobalSettingsUtils.NumOfParallelRequests);
+            File.WriteAllText(GlobalSettingsUtils.GetFileNameOfGlobalSettings, "NumOfRequests:0\n");
+            GlobalSettingsUtils.ReadGlobalSettings();
+            Assert.Equal(1, GlobalSettingsUtils.NumOfParallelRequests);
         }
 
         [Fact]
