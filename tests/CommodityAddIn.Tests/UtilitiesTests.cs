@@ -17,7 +17,7 @@ using Xunit;
 namespace CommodityAddIn.Tests
 {
     /// <summary>
-    /// Jobs of 003 Utilities and 004 CalledInInstaller, and the shared helpers of issue 3 that
+    /// Jobs of 003 Utilities and 004 CalledInInstaller, and the shared helpers that
     /// live beside them.
     /// </summary>
     public class UtilitiesTests
@@ -142,7 +142,7 @@ namespace CommodityAddIn.Tests
             }
         }
 
-        // ---- Shared helpers of issue 3 ----
+        // ---- Shared helpers ----
 
         [Fact]
         public void NeedUpgradeComparesVersionsPartByPart()

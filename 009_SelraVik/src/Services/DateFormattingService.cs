@@ -101,7 +101,7 @@ namespace SelraVik.Services
         private static DateTime removeTimesIfNeeded(DateTime dt, bool separateDateTime,  bool isHourlyTable)
         {
 
-            // issue #OPSYS-208 date times are returned in dates only columns and times only columns, remove any times in a date column, 
+            // date times are returned in dates only columns and times only columns, remove any times in a date column, 
             // we do this by comparing the current object to a new DateTime created from only Year, Month, Day
 
             // we want to leave the time portion if its hourly because that is possible that the object  (dt) is a 24 hour hourlytable.
