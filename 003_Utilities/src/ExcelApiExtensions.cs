@@ -228,7 +228,7 @@ namespace Utilities
                     // 0x800A03EC is checked before anything else and always yields null, even for
                     // delegates whose errors would otherwise be retried. Callers of the getters
                     // must therefore be ready for a null result.
-                    if (comException.GetBaseException().HResult == unchecked((int)0x800A03EC))
+                    if (comException.GetBaseException().HResult == unchecked((int)NoCellsFoundComException))
                     {
                         return null;
                     }
@@ -242,8 +242,8 @@ namespace Utilities
                     // treated as transient. Both the wrapper HResult and the base exception's
                     // HResult are checked, because the code cannot assume which of the two carries
                     // the code.
-                    if (comException.HResult == unchecked((int) 0x8001010A) || comException.GetBaseException().HResult == unchecked((int) 0x8001010A) ||
-                        comException.HResult == unchecked((int) 0x80004005) || comException.GetBaseException().HResult == unchecked((int) 0x80004005))
+                    if (comException.HResult == unchecked((int) RPC_E_SERVERCALL_RETRYLATER) || comException.GetBaseException().HResult == unchecked((int) RPC_E_SERVERCALL_RETRYLATER) ||
+                        comException.HResult == unchecked((int) E_FAIL) || comException.GetBaseException().HResult == unchecked((int) E_FAIL))
                     {
                         LogAndSleep(comException, "PerformExcelApiFunctionCalled");
                         continue;
@@ -323,7 +323,7 @@ namespace Utilities
                 {
                     // In this method a busy-server error is logged and rethrown. Every other COM
                     // error is logged at debug level, followed by a pause and another pass.
-                    if (comException.HResult == unchecked((int) 0x8001010A) || comException.GetBaseException().HResult == unchecked((int) 0x8001010A)) 
+                    if (comException.HResult == unchecked((int) RPC_E_SERVERCALL_RETRYLATER) || comException.GetBaseException().HResult == unchecked((int) RPC_E_SERVERCALL_RETRYLATER)) 
                     {
                         LogUtils.LogError(comException);
                         throw; 
@@ -453,12 +453,12 @@ namespace Utilities
                 }
                 catch (COMException comException)
                 {
-                    if (comException.GetBaseException().HResult == unchecked((int)0x800A03EC))
+                    if (comException.GetBaseException().HResult == unchecked((int)NoCellsFoundComException))
                     {
                         return null;
                     }
 
-                    if (comException.HResult == unchecked((int) 0x8001010A) || comException.GetBaseException().HResult == unchecked((int) 0x8001010A))
+                    if (comException.HResult == unchecked((int) RPC_E_SERVERCALL_RETRYLATER) || comException.GetBaseException().HResult == unchecked((int) RPC_E_SERVERCALL_RETRYLATER))
                     {
                         LogAndSleep(comException, "GetSpecialCells");
                         continue;
@@ -466,7 +466,7 @@ namespace Utilities
 
                     // E_FAIL is checked after the busy-server test, so here it ends the call with
                     // null instead of being retried as it is in PerformExcelApiFunctionCalled.
-                    if (comException.HResult == unchecked((int)0x80004005) || comException.GetBaseException().HResult == unchecked((int)0x80004005))
+                    if (comException.HResult == unchecked((int)E_FAIL) || comException.GetBaseException().HResult == unchecked((int)E_FAIL))
                     {
                         return null;
                     }
@@ -1327,7 +1327,7 @@ namespace Utilities
         {
             if (parameters.Length != 0)
             {
-                _interior = (Interior)((Range)range).Interior;
+                _interior = ((Range)range).Interior;
                 _interior.Color = parameters[0];
                 // The Interior wrapper is disposed right after use so its COM reference is
                 // released. It is held in a static field only for the length of this call.
@@ -1340,7 +1340,7 @@ namespace Utilities
         {
             if (parameters.Length != 0)
             {
-                _font = (Font)((Range)range).Font;
+                _font = ((Range)range).Font;
                 _font.Color = parameters[0];
                 _font.Dispose();
             }
@@ -1351,10 +1351,10 @@ namespace Utilities
         {
             // ColorIndex 0 is assigned to the fill, and the font gets ColorIndex 1 with a regular
             // style.
-            _interior = (Interior) ((Range) range).Interior;
+            _interior = ((Range) range).Interior;
             _interior.ColorIndex = 0;
             _interior.Dispose();
-            _font = (Font)((Range)range).Font;
+            _font = ((Range)range).Font;
             _font.ColorIndex = 1;
             _font.FontStyle = global::System.Drawing.FontStyle.Regular;
             _font.Dispose();
@@ -1668,8 +1668,8 @@ namespace Utilities
                     // DISP_E_BADINDEX raised while enumerating is turned into "not found" (null).
                     // Any other COM error goes on to the retry logic in
                     // PerformExcelApiFunctionCalled.
-                    if (comException.HResult == unchecked((int) 0x8002000B) ||
-                        comException.GetBaseException().HResult == unchecked((int) 0x8002000B))
+                    if (comException.HResult == unchecked((int) DISP_E_BADINDEX) ||
+                        comException.GetBaseException().HResult == unchecked((int) DISP_E_BADINDEX))
                     {
                         return null;
                     }
