@@ -27,22 +27,22 @@ namespace CalledInInstaller
 
         public static void FinalizeLogging()
         {
-            var logLength = _log.ToString();
+            var logText = _log.ToString();
             var i = 0;
-            var lenAll = logLength.Length;
+            var lenAll = logText.Length;
             // Entries are written in pieces of at most EventLogLength characters. A
             // 45000-character log becomes entries of 20000, 20000 and 5000. An empty log writes no
             // entry.
-            var lenChunk = Math.Min(logLength.Length, EventLogLength);
+            var lenChunk = Math.Min(logText.Length, EventLogLength);
             try
             {
                 while (i < lenAll)
                 {
-                    EventLog.WriteEntry(EventSourceName, logLength.Substring(i, lenChunk), _eventLogEntryType);
+                    EventLog.WriteEntry(EventSourceName, logText.Substring(i, lenChunk), _eventLogEntryType);
                     i += lenChunk;
                     // Each chunk is sized from what is left, so the last chunk is never longer
                     // than the remainder.
-                    lenChunk = Math.Min(logLength.Substring(i).Length, EventLogLength);
+                    lenChunk = Math.Min(logText.Substring(i).Length, EventLogLength);
                 }
                 // The buffer is cleared only when every chunk has been written. After a failure
                 // the text stays in the buffer.
