@@ -222,7 +222,7 @@ namespace EvdaNex.RTD
                
                 // Starts as the handshaking status, so a connection that is not yet fully up shows
                 // "Handshaking ..." instead of a number.
-                decimal value = (decimal)k_ERROR_HANDSHAKING;
+                decimal value = k_ERROR_HANDSHAKING;
 
                 if (topic.String01.Trim().Length > 0)
                 {
@@ -231,17 +231,17 @@ namespace EvdaNex.RTD
                     if (m_Connector.IsConnected && m_Connector.IsClientConnected && !m_Connector.IsRegistered)
                     {
                         m_Connector.Register(m_Credentials);
-                        value = (decimal)k_ERROR_REGISTERING;
+                        value = k_ERROR_REGISTERING;
                     }
 
                     // Subscribes only once per symbol and field, and only after connect, client
                     // connect and register have all succeeded.
                     if (m_Connector.IsConnected && m_Connector.IsClientConnected && m_Connector.IsRegistered && !m_Subscriber.IsSubscribeStarted(ref m_SymbolDictionary, topic.String01, topic.String02))
                     {                       
-                        string k = topic.String01;
-                        if (symbolCountDictionary.ContainsKey(k))
+                        string symbol = topic.String01;
+                        if (symbolCountDictionary.ContainsKey(symbol))
                         {
-                            symbolCountDictionary[k]++;
+                            symbolCountDictionary[symbol]++;
 
                         }
                         else
@@ -250,15 +250,15 @@ namespace EvdaNex.RTD
                             // symbols already counted keep incrementing, so the cap limits
                             // distinct symbols, not cells.
                             if(symbolCountDictionary.Count < 1000)
-                                symbolCountDictionary[k] = 1;
+                                symbolCountDictionary[symbol] = 1;
                         }
 
                         // This second check tells apart a symbol that was counted from one refused
                         // by the cap; only a refused one gets the limit message and no
                         // subscription.
-                        if (symbolCountDictionary.ContainsKey(k))
+                        if (symbolCountDictionary.ContainsKey(symbol))
                         {
-                            m_Subscriber.SubscribeAsyn(m_Credentials, k, topic.String02, ref m_SymbolDictionary);
+                            m_Subscriber.SubscribeAsyn(m_Credentials, symbol, topic.String02, ref m_SymbolDictionary);
                             
                         }
                         else
@@ -270,20 +270,20 @@ namespace EvdaNex.RTD
 
                     if (m_Connector.IsConnected && m_Connector.IsClientConnected && m_Connector.IsRegistered)
                     {
-                        decimal valuex = m_Connector.GetQuote(topic.String01, topic.String02);
+                        decimal quote = m_Connector.GetQuote(topic.String01, topic.String02);
                         // A quote above the threshold is a live price and is shown as is; anything
                         // at or below it falls back to the last value kept for the "symbol_field"
                         // key, or to the waiting-for-subscription status when none is kept yet.
-                        if (valuex > k_STATUS_THRESHOLD)
+                        if (quote > k_STATUS_THRESHOLD)
                         {
-                            value = valuex;
+                            value = quote;
                         }
                         else
                         {
                             string sym = string.Format(@"{0}_{1}", topic.String01, topic.String02);
                             if (!m_SymbolDictionary.TryGetValue(sym, out value))
                             {
-                                value = (decimal)k_ERROR_WAITING_SUBSCRIPTION;
+                                value = k_ERROR_WAITING_SUBSCRIPTION;
                             }
                         }
                     }
