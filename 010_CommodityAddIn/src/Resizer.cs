@@ -87,17 +87,17 @@ namespace CommodityAddIn
                 // Screen updating is off while the formula is rewritten; the finally block turns
                 // it back on even when a call throws.
                 XlCall.Excel(XlCall.xlcEcho, false);
-                var f = (string)XlCall.Excel(XlCall.xlfGetCell, 41, target);
+                var formula = (string)XlCall.Excel(XlCall.xlfGetCell, 41, target);
                 var refToFirstCell = new ExcelReference(target.RowFirst, target.RowFirst, target.ColumnFirst, target.ColumnFirst, target.SheetId);
                 // When the workspace already uses R1C1 references, the formula text needs no
                 // conversion.
                 var R1C1 = (bool)XlCall.Excel(XlCall.xlfGetWorkspace, 4);
-                var newFormula = f;
+                var newFormula = formula;
                 if (!R1C1)
                 {
                     // Converts A1 to R1C1 with relative references resolved against the top-left
                     // cell, because the C API formula commands take R1C1 text.
-                    newFormula = (string)XlCall.Excel(XlCall.xlfFormulaConvert, f, true, false, ExcelMissing.Value, refToFirstCell);
+                    newFormula = (string)XlCall.Excel(XlCall.xlfFormulaConvert, formula, true, false, ExcelMissing.Value, refToFirstCell);
                 }
                 // Enters one array formula over the whole target range; TryExcel reports failure
                 // by return code instead of throwing.
@@ -107,7 +107,7 @@ namespace CommodityAddIn
                 if (ret != XlCall.XlReturn.XlReturnSuccess)
                 {
                     // if it is still failed, then just populate the content as string.
-                    refToFirstCell.SetValue("'" + f);
+                    refToFirstCell.SetValue("'" + formula);
                 }
             }
             finally
