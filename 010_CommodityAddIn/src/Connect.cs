@@ -362,8 +362,8 @@ namespace CommodityAddIn
 				Helper.ExcelApp = ExcelApp;
 			    Helper.GetExcelVersion();
 				RTDHelper.XLVersion = Helper.ExcelVersion;
-				Helper.LogInfo("Xll Version:9.5.3");
-				Helper.LogInfo("Xll Major Version:9.5");
+				Helper.LogInfo("Xll Version:" + AddinConstants.VERSION);
+				Helper.LogInfo("Xll Major Version:" + AddinConstants.VERSION_MAJOR);
                 SelraVik.Services.ExcelServiceBase.ExcelApp = ExcelApp;
 
 				if (System.Windows.Forms.OSFeature.Feature.IsPresent(System.Windows.Forms.OSFeature.Themes))
@@ -883,7 +883,7 @@ namespace CommodityAddIn
 			if (wb == null) return;
 			Helper.CurrentWbName = wb.GetName();
 			Helper.LogInfo("workbook name:" + wb.GetName());
-			bool bApplyEntitlementDisabler = false;
+			bool skipRefreshDirect = false;
 			var worksheets = wb.GetWorksheets();
 
 			try
@@ -891,7 +891,7 @@ namespace CommodityAddIn
 			    SaveRangeInfo.loadRangeInfoOnOpenWorkbook(Helper.CurrentWbName);
 				var worksheetEnum = worksheets.GetEnumerator();
 				var sheet = worksheetEnum.GetNextWorksheet();
-				ReadRefreshOptionFromSheet(sheet, ref bApplyEntitlementDisabler, worksheetEnum);
+				ReadRefreshOptionFromSheet(sheet, ref skipRefreshDirect, worksheetEnum);
 			}
 			catch (Exception err)
 			{
@@ -904,7 +904,7 @@ namespace CommodityAddIn
 				// The direct refresh on open is skipped when the options sheet already refreshed
 				// the workbook, or when calculation is not automatic. It runs in finally, so it
 				// happens even if reading the options failed.
-				if (!bApplyEntitlementDisabler && ExcelApp.Calculation == XlCalculation.xlCalculationAutomatic)
+				if (!skipRefreshDirect && ExcelApp.Calculation == XlCalculation.xlCalculationAutomatic)
 					RefreshDirectOnOpen();
 			}
 		}
@@ -929,16 +929,16 @@ namespace CommodityAddIn
 						var rangeSetTimeOption = sheet.GetCell(2, 1);
 						var rangeSetTime = sheet.GetCell(2, 2);
 						var rangeSetIntervalOption = sheet.GetCell(3, 1);
-						var rangeSetIntervalTimes = sheet.GetCell(3, 2);
-						var rangeSetIntervalTime = sheet.GetCell(3, 3);
+						var rangeSetIntervalStart = sheet.GetCell(3, 2);
+						var rangeSetIntervalEnd = sheet.GetCell(3, 3);
 						var rangeSetIntervalPeriod = sheet.GetCell(3, 4);
 						var rangeSetIntervalUnit = sheet.GetCell(3, 5);
 						var readOpen = rangeOpen.GetText();
 						var readSetTimeOption = rangeSetTimeOption.GetText();
 						var readSetTime = rangeSetTime.GetValue2() as string;
 						var readSetIntervalOption = rangeSetIntervalOption.GetText();
-						var readSetIntervalTimes = rangeSetIntervalTimes.GetValue2() as string;
-						var readSetIntervalTime = rangeSetIntervalTime.GetValue2() as string;
+						var readSetIntervalStart = rangeSetIntervalStart.GetValue2() as string;
+						var readSetIntervalEnd = rangeSetIntervalEnd.GetValue2() as string;
 						var readSetIntervalPeriod = rangeSetIntervalPeriod.GetText();
 						var readSetIntervalUnit = rangeSetIntervalUnit.GetText();
 
@@ -976,13 +976,13 @@ namespace CommodityAddIn
 						}
 
 						DateTime startTime;
-						if (tryParseStringToDateTime(readSetIntervalTimes, out startTime))
+						if (tryParseStringToDateTime(readSetIntervalStart, out startTime))
 						{
 							refreshOptions.StartTime = startTime;
 						}
 
 						DateTime endTime;
-						if (tryParseStringToDateTime(readSetIntervalTime, out endTime))
+						if (tryParseStringToDateTime(readSetIntervalEnd, out endTime))
 						{
 							refreshOptions.EndTime = endTime;
 						}
@@ -1043,12 +1043,12 @@ namespace CommodityAddIn
 		private static void MarketPlaceWPFDialogWarmUp()
 		{
 			if (IsWarmuped) return;
-			var Class = new MpTimeSeries(true);
-			var Form = new MarketplaceTimeSeries(Class);
-		    var VM = new MarketplaceTimeSeriesViewModel();
-			var Class1 = new MpCurve();
-            var Form1 = new MarketplaceCurve(Class1);
-			var VM1 = new MarketplaceCurveViewModel(Class1);
+			var timeSeries = new MpTimeSeries(true);
+			var timeSeriesDialog = new MarketplaceTimeSeries(timeSeries);
+		    var timeSeriesViewModel = new MarketplaceTimeSeriesViewModel();
+			var curve = new MpCurve();
+            var curveDialog = new MarketplaceCurve(curve);
+			var curveViewModel = new MarketplaceCurveViewModel(curve);
 			IsWarmuped = true;
         }
         private void AdvancedRefreshOneWorkbook(string wbName)
@@ -1088,7 +1088,7 @@ namespace CommodityAddIn
 					// The first line is treated as a header and skipped. The first field is the
 					// symbol. The text after the first comma, with quotes stripped, is the second
 					// value. The text after the last comma is the flag, where "1" or "true" sets
-					// isC.
+					// fromHistory.
 					if (content.Length == 0) return;
 					var contentLength = content.Length;
 					for (int i = 1; i < contentLength; i++)
@@ -1109,20 +1109,20 @@ namespace CommodityAddIn
 						}
 						
 						var lastCommaIndex = oneLine.LastIndexOf(",", StringComparison.Ordinal);
-						var isC = false;
+						var fromHistory = false;
 						if (lastCommaIndex >= 0)
 						{
-							var isCString = oneLine.Substring(lastCommaIndex + 1).Trim();
-							if (isCString.Equals("1") || isCString.Equals("true"))
+							var fromHistoryText = oneLine.Substring(lastCommaIndex + 1).Trim();
+							if (fromHistoryText.Equals("1") || fromHistoryText.Equals("true"))
 							{
-								isC = true;
+								fromHistory = true;
 							}
 						}
 
 						// Only rows without the flag are counted in NumOfSymbolsFromMappingTable.
-						if (!isC) Helper.NumOfSymbolsFromMappingTable++;
+						if (!fromHistory) Helper.NumOfSymbolsFromMappingTable++;
 
-						var item = new RelationItem4AutoSearch(first, second, isC);
+						var item = new RelationItem4AutoSearch(first, second, fromHistory);
 						Helper.List4AutoSearch.Add(item);
 					}
 				}
@@ -2731,8 +2731,7 @@ namespace CommodityAddIn
 				if(formula == null)
 					return;
 
-                var tmp = (Position)sourcePos.Clone();
-                AutomationController.GetInstance().SetFormula(tmp, formula);
+                AutomationController.GetInstance().SetFormula((Position)sourcePos.Clone(), formula);
 			}
 			catch (Exception e)
 			{
@@ -3443,8 +3442,7 @@ namespace CommodityAddIn
 
 		private CommandBar GetActiveMenuBar()
 		{
-			var cbars = ExcelApp.GetCommandBars();
-			return cbars.GetActiveMenuBar();
+			return ExcelApp.GetCommandBars().GetActiveMenuBar();
 		}
 
 		private void AddToMimicMenu()
