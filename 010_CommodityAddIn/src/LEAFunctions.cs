@@ -903,9 +903,7 @@ namespace CommodityAddIn
 
                     // Month letters run January to December, so the month number minus one indexes
                     // them. Example: root CL, useThisDate Mar 2021 gives "CL_2021H".
-                    string monthCode = symbol + @"_" + useThisDate.Year + "FGHJKMNQUVXZ"[useThisDate.Month - 1];
-
-                    return monthCode;
+                    return symbol + @"_" + useThisDate.Year + "FGHJKMNQUVXZ"[useThisDate.Month - 1];
                 }
             }
             return FailToGetContractMonth;
@@ -1861,9 +1859,7 @@ namespace CommodityAddIn
                         return convpoint;
                     });
 
-                    var observable1 = new ExcelTaskObservable(info);
-
-                    return observable1;
+                    return new ExcelTaskObservable(info);
                 });
 
             return observable;
