@@ -9,12 +9,12 @@ namespace ExcelAddIn.Utils
     /// </summary>
     public static class KeyExtensions
     {
-        public static bool IsNumberKey(this Key key)
+        public static bool IsNotNumberKey(this Key key)
         {
             return !(IsDigit(key) || IsEditKey(key));
         }
 
-        public static bool IsNumberKeyAndDot(this Key key)
+        public static bool IsNotNumberKeyOrDot(this Key key)
         {
             return !(IsDigit(key) || IsEditKey(key) || key == Key.OemPeriod || key == Key.Decimal);
         }

@@ -506,13 +506,13 @@ namespace ExcelAddIn.UI.Investments
 
         private void TextScaling_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key.IsNumberKey())
+            if (e.Key.IsNotNumberKey())
                 e.Handled = true;
         }
 
         private void TextConfidenceLevel_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key.IsNumberKey())
+            if (e.Key.IsNotNumberKey())
                 e.Handled = true;
         }
 
@@ -560,7 +560,7 @@ namespace ExcelAddIn.UI.Investments
 
         private void TextTimeHorizon_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key.IsNumberKey())
+            if (e.Key.IsNotNumberKey())
                 e.Handled = true;
         }
 
@@ -586,7 +586,7 @@ namespace ExcelAddIn.UI.Investments
 
         private void txeAnnualizedDays_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key.IsNumberKeyAndDot())
+            if (e.Key.IsNotNumberKeyOrDot())
                 e.Handled = true;
         }
 
