@@ -716,21 +716,21 @@ namespace ExcelAddIn.FormulaData
             updateFormulaId();
             createResutTable();
             prepareAllRangeFormulas(out formulas2Send);
-            bool allinf = false;
+            bool allCalculated = false;
             //If we need to read from cache
             if (RequestCacheController.needToGetFromCache(pos) && getResultFromCache(formulas2Send))
             {
-                allinf = true;
+                allCalculated = true;
             }
             else if (getResultFromResultQueue(formulas2Send))
             {
                 //Otherwise merge results from calculation queue
-                allinf = true;
+                allCalculated = true;
             }
 
             // Merging and display happen only when every formula has a result. Otherwise the
             // caller sends the remaining formulas2Send to the server.
-            if (allinf)
+            if (allCalculated)
             {
                 // merge results in results
                 if(FormulaType == DataTypeInfo.Time_Period)
@@ -743,7 +743,7 @@ namespace ExcelAddIn.FormulaData
                 Helper.LogDebug("showRangedResult called, formulas2Send count = " + formulas2Send.Count.ToString());
                 showRangedResult();
             }
-            return allinf;
+            return allCalculated;
 
         }
         /// <summary>

@@ -73,13 +73,13 @@ namespace ExcelAddIn.Utils
             return false;
         }
 
-        public static void skipWeekend(ref DateTime dt, bool fro)
+        public static void skipWeekend(ref DateTime dt, bool backward)
         {
-            // When fro is true, a Saturday moves back to Friday; otherwise it moves forward to
+            // When backward is true, a Saturday moves back to Friday; otherwise it moves forward to
             // Monday.
             while (isWeekend(dt))
             {
-                if (fro)
+                if (backward)
                     dt = dt.AddDays(-1);
                 else
                     dt = dt.AddDays(1);
@@ -133,7 +133,7 @@ namespace ExcelAddIn.Utils
         public static void MoveDashcodeDate(ref DateTime from, string dashcodeFreq, int sign, int count, bool skipWeekend = true)
         {
             // A zero sign counts as moving backward for the weekend skip.
-            bool fro = (sign <= 0);
+            bool backward = (sign <= 0);
 
             MsFrequency dashCodeFreq = getDashCodeFrequency(dashcodeFreq);
 
@@ -145,7 +145,7 @@ namespace ExcelAddIn.Utils
                 {
                     from = FrequencyUtil.DateMove(from, dashCodeFreq, sign);
                     if (skipWeekend)
-                        EPIDateUtil.skipWeekend(ref from, fro);
+                        EPIDateUtil.skipWeekend(ref from, backward);
                 }
             }
             else if (dashcodeFreq.CompareTo("w") == 0)
