@@ -255,19 +255,16 @@ namespace ExcelAddIn.FormulaData
 
                     if (curResult.BResultFirst == 1)
                     {
-                        vecResult.Types.ResultTrans.Types.CppResultXloper tmp = curResult.ResultFirst;
-                        functionResult.TopLeftResult = RangeResult.followNOValueSetting(insertResults(tmp, curResult.StrFomula));
+                        functionResult.TopLeftResult = RangeResult.followNOValueSetting(insertResults(curResult.ResultFirst, curResult.StrFomula));
                     }
                     if (curResult.BResultFirstRow == 1)
                     {
-                        vecResult.Types.ResultTrans.Types.CppResultXloper tmp = curResult.ResultFirstRow;
-                        functionResult.TopRightResult = insertResults(tmp, curResult.StrFomula);
+                        functionResult.TopRightResult = insertResults(curResult.ResultFirstRow, curResult.StrFomula);
 
                     }
                     if (curResult.BResult == 1)
                     {
-                        vecResult.Types.ResultTrans.Types.CppResultXloper tmp = curResult.Result;
-                        functionResult.MainResult = insertResults(tmp, curResult.StrFomula);
+                        functionResult.MainResult = insertResults(curResult.Result, curResult.StrFomula);
                     }
 
                     functionResults.Add(functionResult);

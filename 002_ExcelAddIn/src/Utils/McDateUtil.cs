@@ -219,8 +219,7 @@ namespace ExcelAddIn.Utils
         public static int GetMonthDifference(DateTime endDate, DateTime startDate)
         {
             // Counts calendar months only, ignoring days; Jan 31 to Feb 1 gives 1.
-            var monthDifference = (endDate.Year - startDate.Year) * 12 + endDate.Month - startDate.Month;
-            return monthDifference;
+            return (endDate.Year - startDate.Year) * 12 + endDate.Month - startDate.Month;
         }
 
         /// <summary>
