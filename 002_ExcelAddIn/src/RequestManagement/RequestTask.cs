@@ -167,7 +167,7 @@ namespace ExcelAddIn.RequestManagement
 
         private static Dictionary<string, string> getMessageIds()
         {
-            string res = HttpUtils.GetWithCookieSync(XMLSetting.getHomeData(), ClientAttribution.GetCookieMap(), ClientAttribution.GetToken(), 120000);
+            string res = HttpUtils.GetWithCookieSync(XMLSetting.getHomeData(), ClientAttribution.GetCookieMap(), ClientAttribution.GetToken(), HttpUtils.ShortTimeout_120s);
             // Set before parsing, so notices are fetched at most once even if the call or parse
             // fails.
             ClientAttribution.popupedMessage = true;

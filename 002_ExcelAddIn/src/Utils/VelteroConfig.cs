@@ -103,7 +103,7 @@ namespace ExcelAddIn.Utils
 
         public string GetLatestVersionsInfo()
         {
-            return HttpUtils.GetSync(this.LatestVerionsUrl, 600000);
+            return HttpUtils.GetSync(this.LatestVerionsUrl, HttpUtils.Timeout_600s);
         }
     }
 }
