@@ -200,7 +200,7 @@ namespace ExcelAddIn.Automation
                 string workbookName = workbook.GetName().ToUpper();
                 int selectRow = currentSheetRange.GetRow();
                 int selectCol = currentSheetRange.GetColumn();
-                //DEV-27149, changed from currentSheetRange.GetFormulaArray(), but not assigned to string[] in the form of [0][0]
+                //changed from currentSheetRange.GetFormulaArray(), but not assigned to string[] in the form of [0][0]
                 if (currentSheetRange.GetFormula() is Array)
                 {
                     // if only one column, handle array formulas of region like "A1:A40"
@@ -535,7 +535,7 @@ namespace ExcelAddIn.Automation
         /// </summary>
         private Worksheet GetWorkSheetByName(string name, Workbook wb)
         {
-            // #62227 we may have multiple sheets with the same name.
+            // we may have multiple sheets with the same name.
             IEnumerator<Object> worksheets = wb.GetWorksheets().GetEnumerator();
             Worksheet sheetCur = worksheets.GetNextWorksheet();
             while (sheetCur != null)
@@ -1592,7 +1592,7 @@ namespace ExcelAddIn.Automation
             }
         }
 
-        // DEV-14218, using A1 to set values.
+        // using A1 to set values.
         private bool SetValueA1(Worksheet workSheet, List<string> values)
         {
             if (workSheet == null || values == null || values.Count <= 0)
@@ -1803,7 +1803,7 @@ namespace ExcelAddIn.Automation
             return false;
         }
 
-        // #50620 Pre-processing target, remove "$" and split by "!".
+        // Pre-processing target, remove "$" and split by "!".
         // As well as case "Sheet1!D1:D10d", we should ignore from "d".
         public bool Convert(string input, ref int row, ref int column)
         {

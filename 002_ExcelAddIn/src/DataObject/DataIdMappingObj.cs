@@ -35,7 +35,7 @@ namespace ExcelAddIn.DataObject
         public CalculationObj Calculation { get; set; }
         public string DefaultIdx { get; set; }
 		/// <summary>
-		/// IXTEVIK-1072 Data Source information added to the data point mapping file.
+		/// Data Source information added to the data point mapping file.
 		/// </summary>
 		public string DataSource { get; set; }
         // switch the api to v2

@@ -83,7 +83,7 @@ namespace ExcelAddIn.FormulaData
                 {
                     owershipRequestCount++;
                 }
-                //HCRGROUP-833: Limit riskfactor requests to one per request.
+                //Limit riskfactor requests to one per request.
                 else if (riskFactorDataPoints.Contains(formula.DataPoint.ToUpper()))
                 {
                     riskFactorRequestCount++;
@@ -167,7 +167,7 @@ namespace ExcelAddIn.FormulaData
                 {
                     ret = true;
                 }
-                //HCRGROUP-833: Limit riskfactor requests to one per request.
+                //Limit riskfactor requests to one per request.
                 else if (riskFactorRequestCount >= 1)
                 {
                     ret = true;

@@ -535,7 +535,7 @@ namespace ExcelAddIn.Utils {
                         requestMessage.Content = new ByteArrayContent(post);
                         requestMessage.Content.Headers.ContentType =
                             new System.Net.Http.Headers.MediaTypeHeaderValue(contentType);
-                        // 开启 TCP 链接复用 #4252124
+                        // 开启 TCP 链接复用
                         requestMessage.Content.Headers.Add("Keep-Alive", "true");
                         try {
                             var response = client.SendAsync(requestMessage).Result;
