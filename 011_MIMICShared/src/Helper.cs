@@ -254,9 +254,9 @@ namespace MIMICShared
                     lastCol = lastFound.GetColumn();
                 }
 
-                Range cellA1 = sheet.GetCell(firstRow, firstCol);
+                Range firstCell = sheet.GetCell(firstRow, firstCol);
                 Range lastCell = sheet.GetCell(lastRow, lastCol);
-                sheet.GetRange(cellA1, lastCell).Select();
+                sheet.GetRange(firstCell, lastCell).Select();
             }
             catch (Exception ex)
             {
@@ -714,14 +714,14 @@ namespace MIMICShared
 
             if (input.Contains("]"))
             {
-                var openBracketIndex = input.LastIndexOf("]", StringComparison.Ordinal);
-                var bookStr = input.Substring(0, openBracketIndex + 1);
+                var closeBracketIndex = input.LastIndexOf("]", StringComparison.Ordinal);
+                var bookStr = input.Substring(0, closeBracketIndex + 1);
                 if (string.IsNullOrEmpty(bookStr)) return null;
 
-                var closeBracketIndex = bookStr.LastIndexOf("[", StringComparison.Ordinal);
-                if (closeBracketIndex < 0) return null;
+                var openBracketIndex = bookStr.LastIndexOf("[", StringComparison.Ordinal);
+                if (openBracketIndex < 0) return null;
 
-                var bookName = bookStr.Substring(closeBracketIndex + 1, openBracketIndex - closeBracketIndex - 1);
+                var bookName = bookStr.Substring(openBracketIndex + 1, closeBracketIndex - openBracketIndex - 1);
                 wbs = ExcelApp.GetWorkbooks();
                 wrk = GetWorkBookByName(bookName, wbs);
                 if (wrk == null) return null;
@@ -729,7 +729,7 @@ namespace MIMICShared
                 // A book reference without a sheet part gives null, even when the workbook is
                 // open.
                 if (input.LastIndexOf("!", StringComparison.Ordinal) < 0) return null;
-                var colrowstr = input.Substring(openBracketIndex + 1).Replace("'!", "!");
+                var colrowstr = input.Substring(closeBracketIndex + 1).Replace("'!", "!");
                 var wrksheets = wrk.GetWorksheets();
 
                 return GetRangeFromOtherSheet(colrowstr, wrksheets);
@@ -1037,7 +1037,7 @@ namespace MIMICShared
                                 // Excel arrays here are 1-based, so the upper bound equals the
                                 // element count. Example: A1:C1 gives bounds 1 and 3, which makes
                                 // 3 strings.
-                                retstrs = new string[(int)iMaxY];
+                                retstrs = new string[iMaxY];
                                 for (var j = 0; j < iMaxY; j++)
                                 {
                                     retstrs[j] = PickupStringContent(values[1, j + 1]);
@@ -1045,7 +1045,7 @@ namespace MIMICShared
                             }
                             else if (iMaxY == 1)
                             {
-                                retstrs = new string[(int)iMaxX];
+                                retstrs = new string[iMaxX];
                                 for (var i = 0; i < iMaxX; i++)
                                 {
                                     retstrs[i] = values[i + 1, 1] as string;
