@@ -341,10 +341,10 @@ namespace MIMICShared.View
             // not count as a change, and neither does a change of case only.
             bool isUserNameChanged = !string.IsNullOrEmpty(_userNameRTDOnEnter) && !string.IsNullOrEmpty(_changedUserNameRTD) && !_changedUserNameRTD.Equals(_userNameRTDOnEnter, StringComparison.CurrentCultureIgnoreCase);
             bool isPasswordChanged = !string.IsNullOrEmpty(_passwordRTDOnEnter) && !string.IsNullOrEmpty(_changedPasswordRTD) && !_changedPasswordRTD.Equals(_passwordRTDOnEnter, StringComparison.CurrentCultureIgnoreCase);
-            bool isHosted = !string.IsNullOrEmpty(_LDSURLOnEnter) && !_LDSURLOnEnter.Equals(ServerModel.LDSServerURL, StringComparison.CurrentCultureIgnoreCase);
+            bool isHostChanged = !string.IsNullOrEmpty(_LDSURLOnEnter) && !_LDSURLOnEnter.Equals(ServerModel.LDSServerURL, StringComparison.CurrentCultureIgnoreCase);
             // Reset first, so the flag reflects only this session.
             ServerModel.NeedRefetchRTDEntitlement = false;
-            if (isUserNameChanged || isPasswordChanged || isHosted || RTDVerifyClick)
+            if (isUserNameChanged || isPasswordChanged || isHostChanged || RTDVerifyClick)
             {
                 ServerModel.NeedRefetchRTDEntitlement = true;
                 // A changed user, password or host, or any real-time Verify, makes the cached
@@ -574,7 +574,7 @@ namespace MIMICShared.View
                 IAsyncResult async = request.BeginGetResponse(null, null);
                 Stopwatch s = new Stopwatch();
                 s.Start();
-                while (!async.IsCompleted && s.ElapsedMilliseconds < 1800000)
+                while (!async.IsCompleted && s.ElapsedMilliseconds < Helper.WaitSignalTime)
                 {
                     DispatcherFrame frame = new DispatcherFrame();
                     DispatcherTimer timer = new DispatcherTimer(TimeSpan.FromMilliseconds(250), DispatcherPriority.Background, (o, a) => frame.Continue = false, Dispatcher);
