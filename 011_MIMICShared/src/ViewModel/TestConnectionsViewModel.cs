@@ -206,12 +206,12 @@ namespace MIMICShared.ViewModel
             var url = _connectionTester.GetDirectTestUrl();
 
             var result = string.Empty;
-            var success = true;
+            var skipped = true;
             if (String.IsNullOrWhiteSpace(url))
                 messages.Add("No server settings specified for Direct - skipping");
             else
             {
-                success = false;
+                skipped = false;
                 messages.Add("Testing URL " + url);
                 // The tester returns an empty string on success and error text otherwise. The same
                 // string is logged below, so the log records the reason for a failure.
@@ -224,7 +224,7 @@ namespace MIMICShared.ViewModel
 
             WriteLogFile(messages, TestDirectFileName);
 
-            if (!success && String.IsNullOrWhiteSpace(result))
+            if (!skipped && String.IsNullOrWhiteSpace(result))
             {
                 TestDirectLabel = StatusSucceeded;
                 TestDirectLabelColor = Brushes.Green;
