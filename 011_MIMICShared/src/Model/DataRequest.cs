@@ -566,10 +566,10 @@ namespace MIMICShared.Model
 
         private void CreateForwardCurveFunctions(ref int idx, ref StringBuilder queryBuilder, ref StringBuilder showQuery, ref StringBuilder whenQuery)
         {
-            bool arrangeIndividually = true;
-            var functionList = this.GetDatesForCS(false);
+            bool isFirstCondition = true;
+            var curveDates = this.GetDatesForCS(false);
 
-            foreach (var day in functionList)
+            foreach (var day in curveDates)
             {
 
                 foreach (RelInfoComplete info in this.relList)
@@ -590,9 +590,9 @@ namespace MIMICShared.Model
                     showQuery.AppendFormat(@"{0}:{1}", singleStartDate.ToString(AddinConstants.MIM_DATE_FORMAT, AddinConstants.MIMIC_FORMATPROVIDER), functionName);
                     showQuery.AppendLine();
 
-                    if (arrangeIndividually)
+                    if (isFirstCondition)
                     {
-                        arrangeIndividually = false;
+                        isFirstCondition = false;
                     }
                     else
                     {
@@ -1263,8 +1263,7 @@ namespace MIMICShared.Model
                 if(contrInRelationlist == (int)relCountInMetaRequest[idx])
                 {
                     var tempRelList = new HashSet<string>(relInfoReq);
-                   var result =  UnityContainer.Resolve<IRelInfoService>().GetRelPackSync2(tempRelList, relInfoRequestData);
-                    this.RelPackCompleteCallback(result);
+                    this.RelPackCompleteCallback(UnityContainer.Resolve<IRelInfoService>().GetRelPackSync2(tempRelList, relInfoRequestData));
                     relInfoReq.Clear();
                     idx = idx + 1;
                 }
@@ -1654,15 +1653,13 @@ namespace MIMICShared.Model
                 {
                     case @"starttime":
                         {
-                            var startTimeStr = keyValueArr[1];
-                            this.StartTime = this.ParseTimeFromStr(startTimeStr);
+                            this.StartTime = this.ParseTimeFromStr(keyValueArr[1]);
                             this.AllDaySpecified = false;
                         }
                         break;
                     case @"endtime":
                         {
-                            var endTimeStr = keyValueArr[1];
-                            this.EndTime = this.ParseTimeFromStr(endTimeStr);
+                            this.EndTime = this.ParseTimeFromStr(keyValueArr[1]);
                             this.AllDaySpecified = false;
                         }
                         break;
@@ -1752,14 +1749,14 @@ namespace MIMICShared.Model
                         break;
                     case @"trading_pattern":
                         {
-                            int tempVal;
-                            if (int.TryParse(keyValueArr[1], out tempVal))
+                            int daysPerWeek;
+                            if (int.TryParse(keyValueArr[1], out daysPerWeek))
                             {
                                 // Only 5- or 7-day trading patterns are accepted.
-                                if (tempVal == 5 || tempVal == 7)
+                                if (daysPerWeek == 5 || daysPerWeek == 7)
                                 {
                                     this.ForceTP = true;
-                                    this.NumOfDaysPerWeek = tempVal;
+                                    this.NumOfDaysPerWeek = daysPerWeek;
                                 }
                                 else
                                 {
