@@ -777,7 +777,7 @@ namespace MIMICShared.Model
 
 
 
-            var curveMixin = new StringBuilder();
+            var queryText = new StringBuilder();
 
             string timeUnitString = GetTimeUnitString(execUnit, m_RelParams.TimeUnit);
             String lowCol = "Low";
@@ -792,42 +792,42 @@ namespace MIMICShared.Model
                 {
                     if (m_RelParams.TimeUnit == "Avg Hourly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Hour Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Hour Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Daily")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Day Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Day Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Weekly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Week Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Week Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Monthly" || m_RelParams.TimeUnit == "Avg Monthly EOM")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Month Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Month Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Quarterly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Quarter Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Quarter Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Yearly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Year Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Year Average " + startTimeEndTimeStr + " of ", sb, lowCol, highCol, true));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Day Monthly")
                     {
-                        curveMixin.Append("( (");
-                        curveMixin.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average {3} of The 1 Minute {1} of front {2})) )",sb, highCol, Name, startTimeEndTimeStr);
-                        curveMixin.Append("+");
-                        curveMixin.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average {3} of The 1 Minute {1} of front {2})) )",sb, lowCol, Name, startTimeEndTimeStr);
-                        curveMixin.Append(")/2 )");
+                        queryText.Append("( (");
+                        queryText.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average {3} of The 1 Minute {1} of front {2})) )",sb, highCol, Name, startTimeEndTimeStr);
+                        queryText.Append("+");
+                        queryText.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average {3} of The 1 Minute {1} of front {2})) )",sb, lowCol, Name, startTimeEndTimeStr);
+                        queryText.Append(")/2 )");
                     }
                     else
                     {
                         // Computes the mean of high and low at the chosen granularity: ((f * (T
                         // High of front N)) + (f * (T Low of front N)))/2. Here f is the factor
                         // prefix and T may be empty.
-                        curveMixin.AppendFormat("( ( ({0} * ({1} {2} of front {4}) ) +  ({0} * ({1} {3} of front {4}) ) )/2)", sb, timeUnitString,
+                        queryText.AppendFormat("( ( ({0} * ({1} {2} of front {4}) ) +  ({0} * ({1} {3} of front {4}) ) )/2)", sb, timeUnitString,
                                                                                                                               highCol,
                                                                                                                               lowCol,
                                                                                                                               Name);
@@ -837,23 +837,23 @@ namespace MIMICShared.Model
                 {
                     if (m_RelParams.TimeUnit == "Avg Weekly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Week Average of", sb, lowCol, highCol, false));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Week Average of", sb, lowCol, highCol, false));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Monthly" || m_RelParams.TimeUnit == "Avg Monthly EOM")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Month Average of", sb, lowCol, highCol, false));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Month Average of", sb, lowCol, highCol, false));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Quarterly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Quarter Average of", sb, lowCol, highCol, false));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Quarter Average of", sb, lowCol, highCol, false));
                     }
                     else if (m_RelParams.TimeUnit == "Avg Yearly")
                     {
-                        curveMixin.Append(GetSubQueryStringForMidStar("1 Calendar Year Average of", sb, lowCol, highCol, false));
+                        queryText.Append(GetSubQueryStringForMidStar("1 Calendar Year Average of", sb, lowCol, highCol, false));
                     }
                     else
                     {
-                        curveMixin.AppendFormat("( ( ({0} * ({1} {2} of front {4}) ) +  ({0} * ({1} {3} of front {4}) ) )/2)", sb, timeUnitString,
+                        queryText.AppendFormat("( ( ({0} * ({1} {2} of front {4}) ) +  ({0} * ({1} {3} of front {4}) ) )/2)", sb, timeUnitString,
                                                                                                                               highCol,
                                                                                                                               lowCol,
                                                                                                                               Name);
@@ -866,72 +866,72 @@ namespace MIMICShared.Model
                 {
                     if (m_RelParams.TimeUnit == "Avg Hourly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Hour Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);                        
+                        queryText.AppendFormat("(1 Calendar Hour Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);                        
                     }
                     else if (m_RelParams.TimeUnit == "Avg Daily")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Day Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
+                        queryText.AppendFormat("(1 Calendar Day Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Weekly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Week Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
+                        queryText.AppendFormat("(1 Calendar Week Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Monthly" || m_RelParams.TimeUnit == "Avg Monthly EOM")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Month Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
+                        queryText.AppendFormat("(1 Calendar Month Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Quarterly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Quarter Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
+                        queryText.AppendFormat("(1 Calendar Quarter Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Yearly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Year Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
+                        queryText.AppendFormat("(1 Calendar Year Average {3} of(( {0} * The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Day Monthly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average {3} of The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
+                        queryText.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average {3} of The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name, startTimeEndTimeStr);
                     }
                     else
                     {
                         // T is the result of GetTimeUnitString and is empty when the exec unit
                         // already matches the granularity. The expression then reads "( f * ( Col
                         // of front N) )".
-                        curveMixin.AppendFormat("( {0} * ({1} {2} of front {3}) )", sb, timeUnitString, SelectedColName, Name);
+                        queryText.AppendFormat("( {0} * ({1} {2} of front {3}) )", sb, timeUnitString, SelectedColName, Name);
                     }
                 }
                 else
                 {
                     if (m_RelParams.TimeUnit == "Avg Weekly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Week Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
+                        queryText.AppendFormat("(1 Calendar Week Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Monthly" || m_RelParams.TimeUnit == "Avg Monthly EOM")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Month Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
+                        queryText.AppendFormat("(1 Calendar Month Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Quarterly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Quarter Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
+                        queryText.AppendFormat("(1 Calendar Quarter Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Yearly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Year Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
+                        queryText.AppendFormat("(1 Calendar Year Average of(( {0} * The Daily {1} of front {2})) )", sb, SelectedColName, Name);
                     }
                     else if (m_RelParams.TimeUnit == "Avg Day Monthly")
                     {
-                        curveMixin.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average of The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name);
+                        queryText.AppendFormat("(1 Calendar Month Average of(( {0} * 1 Day Average of The 1 Minute {1} of front {2})) )", sb, SelectedColName, Name);
                     }
                     else
                     {
-                        curveMixin.AppendFormat("( {0} * ({1} {2} of front {3}) )", sb, timeUnitString, SelectedColName, Name);
+                        queryText.AppendFormat("( {0} * ({1} {2} of front {3}) )", sb, timeUnitString, SelectedColName, Name);
                     }
                 }
             }
             // The expression contains characters such as "*", "(" and quoted names, and the result
             // is embedded in XML. Escaping turns characters like '<', '>', '&' and quotes into
             // entities.
-            return SecurityElement.Escape(curveMixin.ToString());
+            return SecurityElement.Escape(queryText.ToString());
         }
 
         /// <summary>
