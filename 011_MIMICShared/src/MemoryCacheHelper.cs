@@ -446,8 +446,7 @@ namespace MIMICShared
             //Profile List Key
             var profileListKey = GenerateProfileListKey();
             // The as-cast yields null for a missing entry or one that is not a string.
-            var profileList = ProfileCache[profileListKey] as string;
-            return profileList;
+            return ProfileCache[profileListKey] as string;
         }
 
         public static void RemoveProfileListFromCache()
@@ -499,8 +498,7 @@ namespace MIMICShared
             {
                 return string.Empty;
             }
-            var profileDetails = ProfileCache[profileDetailsKey] as string;
-            return profileDetails;
+            return ProfileCache[profileDetailsKey] as string;
         }
 
         public static void RemoveProfileDetailsFromCache(string profileName, string profileOwner)
