@@ -322,16 +322,16 @@ namespace SelraVik
 
             try
             {
-                var m3 = range.GetFormula() as string;
-                if (String.IsNullOrEmpty(m3))
+                var formula = range.GetFormula() as string;
+                if (String.IsNullOrEmpty(formula))
                 {
                     return mpCommon;
                 }
                 // Drops the leading '='.
-                var m2 = m3.Trim().Substring(1); // remove "="
-                m2 = m2.Trim();
+                var formulaBody = formula.Trim().Substring(1); // remove "="
+                formulaBody = formulaBody.Trim();
                 Regex regex = new Regex(funcRegEx, RegexOptions.IgnoreCase);
-                Match match = regex.Match(m2);
+                Match match = regex.Match(formulaBody);
                 // funcRegEx must have exactly one capture group holding the argument list; Groups
                 // also counts the whole match.
                 if (match.Groups.Count != 2)
@@ -342,7 +342,7 @@ namespace SelraVik
                 // Only 3 or 5 arguments are accepted; the exception is caught below.
                 if (ary.Length != 3  && ary.Length != 5)
                 {
-                    string msg = String.Format("The function misses parameters: {0}", m3);
+                    string msg = String.Format("The function misses parameters: {0}", formula);
                     Helper.LogError(msg);
                     throw new ArgumentException(msg);
                 }
@@ -533,7 +533,7 @@ namespace SelraVik
             // Detaches handlers from the old controls before they are removed.
             ClearControlsRemoveEventHandlers();
 
-            int three = 10;
+            int rowTop = 10;
             foreach (var s in timeSeries.KeyNames)
             {
                 Label lb = new Label
@@ -541,9 +541,9 @@ namespace SelraVik
                     Text = s + @"  |"
                 };
                 lb.Name = "label_" + s;
-                lb.Height = 20;
+                lb.Height = UiControlsService.ControlHeight;
                 lb.Parent = radScrollablePanel1.PanelContainer;
-                lb.Location = new Point(10, three);
+                lb.Location = new Point(10, rowTop);
                 lb.AutoSize = true;
 
                 LinkLabel ll = new LinkLabel();
@@ -551,19 +551,19 @@ namespace SelraVik
                 ll.Name = "linklabel_" + s;
                 ll.Parent = radScrollablePanel1.PanelContainer;
                 // The link starts 10 px past the label's right edge plus its left margin.
-                int lbw = lb.Left + lb.Width + lb.Margin.Left + 10;
+                int linkLeft = lb.Left + lb.Width + lb.Margin.Left + UiControlsService.MarginInBetween;
 
-                ll.Location = new Point(lbw, three);
-                ll.Height = 20;
+                ll.Location = new Point(linkLeft, rowTop);
+                ll.Height = UiControlsService.ControlHeight;
                 ll.AutoSize = true;
 
                 TextBox tbox = new TextBox();
                 tbox.Name = "textbox_" + s;
-                tbox.Size = new Size(150, 20);
+                tbox.Size = new Size(UiControlsService.TextBoxWidth, UiControlsService.ControlHeight);
                 tbox.Parent = radScrollablePanel1.PanelContainer;
 
-                tbox.Location = new Point(10, three + 20);
-                three += 50;
+                tbox.Location = new Point(10, rowTop + UiControlsService.ControlHeight);
+                rowTop += 50;
 
                 ll.Click += LinklableClick;
                 tbox.TextChanged += TextboxTextChanged;
