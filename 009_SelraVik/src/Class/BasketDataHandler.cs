@@ -95,13 +95,13 @@ namespace SelraVik.Class
             {
                 return !row.SelectedColumnText.StartsWith("@");
             });
-            int lastFunction1 = newBasketItems.FindIndex(row =>
+            int firstFunctionRowIndex = newBasketItems.FindIndex(row =>
             {
                 return row.SelectedColumnText.StartsWith("@");
             });
-            if (firstBreakRowIndex != -1 && lastFunction1 != -1)   // if there are functions and break,2 scenario: break function function break
+            if (firstBreakRowIndex != -1 && firstFunctionRowIndex != -1)   // if there are functions and break,2 scenario: break function function break
             {
-                if (lastFunction1 < firstBreakRowIndex)
+                if (firstFunctionRowIndex < firstBreakRowIndex)
                 {
                     insertIndex = newBasketItems.FindIndex(firstBreakRowIndex,
                         row =>
@@ -111,7 +111,7 @@ namespace SelraVik.Class
                 }
                 else
                 {
-                    insertIndex = lastFunction1;
+                    insertIndex = firstFunctionRowIndex;
                 }
             }
 
@@ -232,7 +232,7 @@ namespace SelraVik.Class
             } 
 
             //all these items are adjacent same
-            var g2 = new List<PreviewItem>();
+            var sameSymbolItems = new List<PreviewItem>();
 
             int befIndex = indexInBasket - 1;
             for (; befIndex >= 0; befIndex--)
@@ -240,14 +240,14 @@ namespace SelraVik.Class
                 PreviewItem beforeItem = basketItems[befIndex];
                 if (beforeItem.ShareSameSymbol(basketSelectedItem))
                 {
-                    g2.Insert(0, beforeItem);
+                    sameSymbolItems.Insert(0, beforeItem);
                 }
                 else
                 {
                     break;
                 }
             }
-            g2.Add(basketItems[indexInBasket]);  //add the selected one 
+            sameSymbolItems.Add(basketItems[indexInBasket]);  //add the selected one 
 
             int afterIndex = indexInBasket + 1;
             for (; afterIndex < basketItems.Count; afterIndex++)
@@ -255,7 +255,7 @@ namespace SelraVik.Class
                 PreviewItem afterItem = basketItems[afterIndex];
                 if (afterItem.ShareSameSymbol(basketSelectedItem))
                 {
-                    g2.Add(afterItem);
+                    sameSymbolItems.Add(afterItem);
                 }
                 else
                 {
@@ -263,19 +263,19 @@ namespace SelraVik.Class
                 }
             }
 
-            var g1 = new List<PreviewItem>();
+            var itemsBefore = new List<PreviewItem>();
             for (int i = 0; i <= befIndex; i++)
             {
-                g1.Add(basketItems[i]);
+                itemsBefore.Add(basketItems[i]);
             }
-            var g3 = new List<PreviewItem>();
+            var itemsAfter = new List<PreviewItem>();
             for (int i = afterIndex; i < basketItems.Count; i++)
             {
-                g3.Add(basketItems[i]);
+                itemsAfter.Add(basketItems[i]);
             }
-            lresult.Add(g1);
-            lresult.Add(g2);
-            lresult.Add(g3);
+            lresult.Add(itemsBefore);
+            lresult.Add(sameSymbolItems);
+            lresult.Add(itemsAfter);
 
             return lresult;
         }
@@ -295,32 +295,32 @@ namespace SelraVik.Class
 
             var newRow = basketSelectedItem;
 
-            int iSelColIndex3 = -1;   //selected col index on the feed
+            int iSelColIndex = -1;   //selected col index on the feed
             {
                 for (int i = 0; i < basketSelectedItem.Columns.Count; i++)
                 {
                     int iColIndex = FindColumnIndex(basketItems, basketSelectedItem.Columns[i]);
                     if (iColIndex == -1)
                     {
-                        iSelColIndex3 = i;
+                        iSelColIndex = i;
                         break;
                     }
                 }
             }
 
             //set this column as the next column by index
-            if (iSelColIndex3 != -1)
+            if (iSelColIndex != -1)
             {
-                newRow.AddselectedRow(iSelColIndex3);   //set this column as the next column
+                newRow.AddselectedRow(iSelColIndex);   //set this column as the next column
             }
 
-            if (iSelColIndex3 == 0)   //if current column is the first one on the feed 
+            if (iSelColIndex == 0)   //if current column is the first one on the feed 
             {
                 basketItems.Insert(0, newRow);
             }
-            else if (iSelColIndex3 > 0)  //if current column is not the first one on the feed, check previous col on the feed, and add after it
+            else if (iSelColIndex > 0)  //if current column is not the first one on the feed, check previous col on the feed, and add after it
             {
-                int iBasIndex = FindColumnIndex(basketItems, basketSelectedItem.Columns[iSelColIndex3 - 1]);  //find previous col index
+                int iBasIndex = FindColumnIndex(basketItems, basketSelectedItem.Columns[iSelColIndex - 1]);  //find previous col index
                 if (iBasIndex != -1)  //add selected row after previous one
                 {
                     basketItems.Insert(iBasIndex + 1, newRow);
