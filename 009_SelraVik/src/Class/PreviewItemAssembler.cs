@@ -63,13 +63,13 @@ namespace SelraVik.Class
                 return groups;
             }
 
-            var g1 = new List<List<RootPreviewItem>>();
-            groups.Add(g1);
+            var feedGroup = new List<List<RootPreviewItem>>();
+            groups.Add(feedGroup);
 
-            var g2 = new List<RootPreviewItem>();
-            g1.Add(g2);
+            var symbolGroup = new List<RootPreviewItem>();
+            feedGroup.Add(symbolGroup);
 
-            g2.Add(items[0]);    //add first root+feed
+            symbolGroup.Add(items[0]);    //add first root+feed
 
             for (int i = 1; i < items.Count; i++)
             {
@@ -80,24 +80,24 @@ namespace SelraVik.Class
                 // feed opens its own outer group.
                 if (item.ShareSameFeed(preItem)){   //group by feedname as key                   
                     if (item.ShareSameSymbol(preItem)){  //if same symbol/KeyValueStr, group together
-                        g2.Add(item);                        
+                        symbolGroup.Add(item);                        
                     } else   //if different symbols, open a new group
                     {
-                        g2 = new List<RootPreviewItem>();
-                        g2.Add(item);
-                        g1.Add(g2);
+                        symbolGroup = new List<RootPreviewItem>();
+                        symbolGroup.Add(item);
+                        feedGroup.Add(symbolGroup);
                     }
                 }
                 else
                 {                                      
                    // if different feed, create a new group
-                    g1 = new List<List<RootPreviewItem>>();
-                    groups.Add(g1);
+                    feedGroup = new List<List<RootPreviewItem>>();
+                    groups.Add(feedGroup);
 
-                    g2 = new List<RootPreviewItem>();
-                    g1.Add(g2);
+                    symbolGroup = new List<RootPreviewItem>();
+                    feedGroup.Add(symbolGroup);
 
-                    g2.Add(item);
+                    symbolGroup.Add(item);
                 }                
             }
 
@@ -193,7 +193,7 @@ namespace SelraVik.Class
         private List<RootPreviewItem> MergeAdjacentSameCol(List<RootPreviewItem> newGroup, int DateNum)
         {
             //去掉ajacent重复
-            var newGroup1 = new List<RootPreviewItem>();
+            var keptItems = new List<RootPreviewItem>();
 
             int iCount = 0;    //count the number of seperate selected dates for one column: 1 or 10 
             int i1 = 0;
@@ -221,11 +221,11 @@ namespace SelraVik.Class
                     }
                 }
 
-                newGroup1.Add(item1);
+                keptItems.Add(item1);
                 i1++;
             }
 
-            newGroup = newGroup1;
+            newGroup = keptItems;
             return newGroup;
         }
 
