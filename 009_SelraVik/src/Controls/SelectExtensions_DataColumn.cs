@@ -33,12 +33,12 @@ namespace SelraVik.Controls
                 isLocked = true;
                 // The select-all item takes priority: checking it selects all data columns and
                 // unchecking it clears them, before the automatic rule is checked.
-                if (ContainsCustomItem1(e.AddedItems))
+                if (ContainsSelectDataColsItem(e.AddedItems))
                 {
                     // 2. IF checked Select data columns, THEN check all datacolumn
                     SelectItems(editor);
                 }
-                else if (ContainsCustomItem1(e.RemovedItems))
+                else if (ContainsSelectDataColsItem(e.RemovedItems))
                 {
                     // 1. IF unchecked Select data columns THEN uncheck all data column
                     UnselectItems(editor);
@@ -59,13 +59,13 @@ namespace SelraVik.Controls
 
             // Meta columns are not counted, so select-all is checked when every non-meta column is
             // selected, whatever the meta column state.
-            int dataColSelectionCount = (editor.ItemsSource as IList<FeedFields>)
+            int dataColumnCount = (editor.ItemsSource as IList<FeedFields>)
                 .OfType<FeedFields>().Where(StyleSelectAllDatacols.IsDataColumn).Count();
             int selectedColumnsCount = listBox.SelectedItems
                 .OfType<FeedFields>().Where(StyleSelectAllDatacols.IsDataColumn).Count();
             var selectDataCol = listBox.ItemsSource.OfType<DevExpress.Xpf.Editors.CustomItem>()
                                 .First(item => item.DisplayText == StyleSelectAllDatacols.SelectDataCols);
-            if (selectedColumnsCount == dataColSelectionCount)
+            if (selectedColumnsCount == dataColumnCount)
             {
                 listBox.SelectedItems.Add(selectDataCol);
             }
@@ -103,7 +103,7 @@ namespace SelraVik.Controls
                 .First();
         }
 
-        private static bool ContainsCustomItem1(IList list) => list.Cast<object>().OfType<DevExpress.Xpf.Editors.CustomItem>().Any(x => x.DisplayText == StyleSelectAllDatacols.SelectDataCols);
+        private static bool ContainsSelectDataColsItem(IList list) => list.Cast<object>().OfType<DevExpress.Xpf.Editors.CustomItem>().Any(x => x.DisplayText == StyleSelectAllDatacols.SelectDataCols);
     }
 
     public class StyleSelectAllDatacols : CheckedComboBoxStyleSettings
