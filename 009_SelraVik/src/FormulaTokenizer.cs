@@ -29,19 +29,19 @@ namespace SelraVik
         /// <summary>
         /// Split a MI formula expression into tokens.
         /// </summary>
-        /// <param name="formulaText1">Equation formula text.</param>
+        /// <param name="formulaText">Equation formula text.</param>
         /// <returns>List of tokens the equation formula has been broken down into.</returns>
-        public IList<IFormulaToken> TokenizeFormula(string formulaText1)
+        public IList<IFormulaToken> TokenizeFormula(string formulaText)
         {
             List<IFormulaToken> tokens = new List<IFormulaToken>();
             // Null, empty or whitespace-only text gives an empty list rather than throwing.
-            if (String.IsNullOrWhiteSpace(formulaText1))
+            if (String.IsNullOrWhiteSpace(formulaText))
             {
                 return tokens;
             }
 
             // Handle js formula letter with number or number with letter situation,such as EGSNGD1D, FOEXD1W
-            var splitStrings = this.FindOutJSFormulas(formulaText1);
+            var splitStrings = this.FindOutJSFormulas(formulaText);
             for(var i = 0; i < splitStrings.Count; ++i)
             {
                 var text = splitStrings[i];
