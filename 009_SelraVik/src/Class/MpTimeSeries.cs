@@ -144,13 +144,13 @@ namespace SelraVik.Class
         // Do not show if this has not been specified
         public string ClearCellRange { get; set; }
 
-        #region Jira22172-Fill and Skip Context
+        #region Fill and Skip Context
 
         public string SelectedFillOption { get; set; }
         public int SelectedFillOptionNumUnits { get; set; }
         public string SelectedFillOptionTimeUnits { get; set; }
         
-        #endregion Jira22172-Fill and Skip Context
+        #endregion Fill and Skip Context
 
         public bool ForceTradingPatternDays { get; set; }
         public Nullable<int> TradingPatternDays { get; set; }
@@ -658,8 +658,7 @@ namespace SelraVik.Class
             AddVariableToKvpString(kvpList, "DecimalPrecision", "=",
                                    DecimalPrecision.ToString());
 
-            var phrase = kvpList.ToString();
-            return phrase;
+            return kvpList.ToString();
         }
 
 
@@ -807,7 +806,7 @@ namespace SelraVik.Class
             var acceptType = RequiresFormulaApi ? "text/plain": "application/x-www-form-urlencoded";
             try
             {
-                //Do it synchronously,to fix JIRA29796
+                //Do it synchronously
                 foreach (var requestObj in requests)
                 {
                     var request = Helper.GetHttpWebRequestPostForLds(requestObj.Url, requestObj.RequestBody, email, password, "text/csv", acceptType, false, "POST");
