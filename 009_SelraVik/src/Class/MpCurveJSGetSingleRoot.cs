@@ -279,7 +279,7 @@ namespace SelraVik.Class
                 // Every row gets the same date column from column 0 of the table.
                 data.colDates = GetDateColumn(resultLines, 0);
 
-                //30995, if display continuous contracts, need to remove dat gaps
+                //if display continuous contracts, need to remove dat gaps
                 if (result.reportOpt.DisplayContinuousContracts)
                 {
                     data.SerializeToContinuousDates();

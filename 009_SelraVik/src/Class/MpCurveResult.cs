@@ -70,7 +70,7 @@ namespace SelraVik.Class
             if (this.lastCurveDate.ContainsKey(uniqueKey))
             {
                 var dateObj = this.lastCurveDate[uniqueKey];
-                //20363, formatISO represents to format yyyy-MM-dd, used for js only
+                //formatISO represents to format yyyy-MM-dd, used for js only
                 if (formatISO)
                 {
                     return DateTimeFormatConverter.FormatDateTime(dateObj, AddinConstants.ISO_8601_DATE_FORMAT).ToString();
@@ -334,7 +334,7 @@ namespace SelraVik.Class
             isUpdated = true;
         }
 
-        //30995, if display continuous contracts, need to remove dat gaps
+        //if display continuous contracts, need to remove dat gaps
         public void SerializeToContinuousDates()
         {
             if (colDates == null || colDatas == null)

@@ -214,7 +214,7 @@ namespace SelraVik.MPCurve.Class
                 }
 
                 
-                // fix WPF-2296(the last page kept firing the requests to the quick search endpoint)
+                // the last page kept firing the requests to the quick search endpoint
                 if (caller.CurveQuickSearchRows.Count == searchResults.Count && page > 1)
                 {
                     caller.StopTimer();
