@@ -422,8 +422,7 @@ namespace SelraVik.Class
                     if (date_obj.HasValue)
                     {
                         var date = date_obj.Value;
-                        var new_date = date.ToString(format);
-                        data[i, 0] = new_date;
+                        data[i, 0] = date.ToString(format);
                     }
                 }
             }

@@ -167,8 +167,7 @@ namespace SelraVik.Class
                 {
                     if (!selectColum.IsMetaColumn)
                     {
-                        String strV = selectColum.fieldDisplayName.Trim().ToLower();
-                        if (priorityCols.Contains(strV))
+                        if (priorityCols.Contains(selectColum.fieldDisplayName.Trim().ToLower()))
                         {
                             SelectedColumns = new List<FeedFields> { selectColum };
                             SelectedColumnText = selectColum.fieldDisplayName;
@@ -568,8 +567,7 @@ namespace SelraVik.Class
             // mass unit shows only mass units.
             if (this.BasketRowSelectedUnitOfMeasure != null)
             {
-                string tmpType = this.BasketRowSelectedUnitOfMeasure.Type;
-                BasketRowSelectedUnitOfMeasureFilter = string.Format("[Type] == '{0}'", tmpType);
+                BasketRowSelectedUnitOfMeasureFilter = string.Format("[Type] == '{0}'", this.BasketRowSelectedUnitOfMeasure.Type);
             }
             else
             {

@@ -72,8 +72,7 @@ namespace SelraVik.Models
         /// </summary>
         public string GetCombinedKey()
         {
-            string root = Root;
-            return $"{Feed}##{root}##{Description}".Trim().ToLower();
+            return $"{Feed}##{Root}##{Description}".Trim().ToLower();
         }
 
         public bool ContainsKey(string key)

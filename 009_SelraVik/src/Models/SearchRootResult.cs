@@ -29,8 +29,7 @@ namespace SelraVik.Models
             rootName = rootName.Trim();
             description = description.Trim();
 
-            RootObj tmp = new RootObj(feedName, rootName, description);
-            Roots.Add(tmp);
+            Roots.Add(new RootObj(feedName, rootName, description));
         }
 
         public int GetRootsCount()
