@@ -1050,7 +1050,6 @@ namespace SelraVik.Services
                 return metaValue;
             }
 
-            // For Bug#37719 - Historical: Metadata related to CUSIP cannot be retrieved in the MDT file
             // consider case-insensitive
             if (!caseInsensitiveMetaDataDict.TryGetValue(headerData.Column.fieldName, out metaValue))
             {
@@ -1108,7 +1107,7 @@ namespace SelraVik.Services
             // Update GrossDesc with meta data
             if (timeSeries.NumOfCols == 0 && !timeSeries.HasDesc)
             {
-                // BUG#36528 to get Desc from metadata, we need run all columns no combine symbol for same feed?
+                // to get Desc from metadata, we need run all columns no combine symbol for same feed?
                 timeSeries.GrossDesc = GetDescFromDict(timeSeries, dictOfList);
             }
         }
@@ -1178,9 +1177,9 @@ namespace SelraVik.Services
         static IDictionary<int, int> GenerateDataColumnRemaps(MpTimeSeries timeSeries)
         {
             // Generate a remapping data structure to convert original chunked data columns into final ordering
-            // as specified by the user and handle constraints as mentioned in bug description below.
+            // as specified by the user.
             return timeSeries.MpHeaderDataList
-                .Where(mpHeaderData => (mpHeaderData.ColumnOriginalDataIndex >= 0)) // Bug 12125 - remove checking is meta column
+                .Where(mpHeaderData => (mpHeaderData.ColumnOriginalDataIndex >= 0))
                 .ToDictionary(mpHeaderData => mpHeaderData.ColumnOriginalDataIndex,
                               mpHeaderData => mpHeaderData.ColumnFinalIndex);
         }

@@ -244,7 +244,7 @@ namespace SelraVik.Services.Formula
                     }
                     builder.AppendLine(")");
 
-                    // Support currency & Unit of Measure conversions FNDEV-7977, MCDM-13539
+                    // Support currency & Unit of Measure conversions
                     bool hasCurrency = FeedDataService.hasCurrencyParam(symbols.FeedName);
                     builder.Append(SupportCurrencyAndUOMConversion(feed.FunctionLetter,
                         symbols.NeedCurrencyConversion(), symbols.MetaCurrency, symbols.Currency,
@@ -305,7 +305,7 @@ namespace SelraVik.Services.Formula
         /// <param name="needUnitConversion">Unit option enabled</param>
         /// <param name="metaUnit"></param>
         /// <param name="unit"></param>
-        /// <param name="hasCurrency">Use for FNDEV-9162, Product.createFT only support currency conversion in service level</param>
+        /// <param name="hasCurrency">Product.createFT only support currency conversion in service level</param>
         /// <returns>e.g. convert_currency(aa, "%", "TWD")</returns>
         public static string SupportCurrencyAndUOMConversion(string functionLetter, bool needCurrencyConversion,
             string metaCurrency, string currency, bool needUnitConversion,
@@ -352,8 +352,6 @@ namespace SelraVik.Services.Formula
         /// <summary>
         /// Generate the CSV parameters in result compont.
         /// It has to be seperated with comma to avoid SyntaxError: Identifier expected 
-        /// this issue was found in test cases with filter parameter, but we found that the original code is wrong
-        /// FNDEV-8515
         /// </summary>
         /// <param name="symbols"></param>
         /// <param name="separator"></param>
