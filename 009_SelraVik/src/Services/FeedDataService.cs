@@ -394,7 +394,7 @@ namespace SelraVik.Services
                             KeyValueOneSet = new FeedFieldValues[arr.Count]
                         };
 
-                    bool bool4ToTalPageNum = false;
+                    bool isTotalRecordsEntry = false;
                     int lenthOfKeyValueOneSet = arr.Count;
 
                     for (int i = 0; i < arr.Count; i++)
@@ -411,14 +411,14 @@ namespace SelraVik.Services
                         // count and is not added as a key set; a non-numeric count becomes 0.
                         if (lenthOfKeyValueOneSet == 1 && feedFieldValues.key.Equals("totRecords", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            bool4ToTalPageNum = true;
+                            isTotalRecordsEntry = true;
                             int totalSymbolOfFeed;
                             Int32.TryParse(feedFieldValues.value, out totalSymbolOfFeed);
                             RTDHelper.TotSymsOfCurrentFeed = totalSymbolOfFeed;
                         }
                     }
 
-                    if (!bool4ToTalPageNum)
+                    if (!isTotalRecordsEntry)
                     {
                         feedKeyValuesInOneSet.Desc = (string) item["desc"];
 

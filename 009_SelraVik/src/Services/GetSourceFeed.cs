@@ -79,9 +79,9 @@ namespace SelraVik.Services
         private void QuerySourceFeed()
         {
             var feedList = (List<Feed>)LDSConstants.FeedListCache["FEED_LIST"];
-            SecurityRequest CredenceRequester = new SecurityRequest(Email, Password);
+            SecurityRequest securityRequest = new SecurityRequest(Email, Password);
 
-            feedList = (List<Feed>)JsonConvert.DeserializeObject(CredenceRequester.GetData(LDSConstants.URL_FEED_LIST + Email + "/feeds/", string.Empty, "GET"), typeof(List<Feed>));
+            feedList = (List<Feed>)JsonConvert.DeserializeObject(securityRequest.GetData(LDSConstants.URL_FEED_LIST + Email + "/feeds/", string.Empty, "GET"), typeof(List<Feed>));
             if (feedList == null) feedList = new List<Feed>();
             LDSConstants.FeedListCache["FEED_LIST"] = feedList;
 

@@ -51,24 +51,24 @@ namespace SelraVik.ViewModels
         /// </summary>
         private List<string> GetDropdownItems(string source)
         {
-            List<string> temp = new List<string>();
+            List<string> feedNames = new List<string>();
 
             try
             {
                 List<Feed> feedList = (List<Feed>)LDSConstants.FeedListCache["FEED_LIST"];
-                if (feedList == null) return temp;
+                if (feedList == null) return feedNames;
 
                 var sources = ExcelDataServiceBase.PopulateSourcesFeeds(feedList);
                 // The dictionary indexer throws for an unknown source; the catch below then logs
                 // the error, shows a message box and returns an empty list.
-                List<Feed> temp1 = sources[source];
-                if (temp1 == null) return temp;
+                List<Feed> sourceFeeds = sources[source];
+                if (sourceFeeds == null) return feedNames;
 
-                foreach (Feed f in temp1)
+                foreach (Feed f in sourceFeeds)
                 {
-                    temp.Add(f.Name);
+                    feedNames.Add(f.Name);
                 }
-                return temp;
+                return feedNames;
             }
             catch (Exception ex)
             {
@@ -77,7 +77,7 @@ namespace SelraVik.ViewModels
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Error",
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
-            return temp;
+            return feedNames;
         }
 
         /// <summary>

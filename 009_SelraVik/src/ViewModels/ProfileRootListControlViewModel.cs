@@ -285,13 +285,13 @@ namespace SelraVik.ViewModels
                 }
 
                 FeedFields grossFeedFields = ExcelDataService.GetFeedFieldsFromString(grossCol, containsFormulas);
-                Tuple<TimeAverageUnit, string, string> p_c_i = ExcelDataServiceBase.GetConversinalParasFromString(grossCol, containsFormulas);
-                TimeAverageUnit timeArea = p_c_i.Item1;
-                string currency = p_c_i.Item2;
-                string inflation = p_c_i.Item3;
+                Tuple<TimeAverageUnit, string, string> conversionalPara = ExcelDataServiceBase.GetConversinalParasFromString(grossCol, containsFormulas);
+                TimeAverageUnit timeAverageUnit = conversionalPara.Item1;
+                string currency = conversionalPara.Item2;
+                string unit = conversionalPara.Item3;
                 string colName = grossFeedFields.fieldName;
 
-                ProfileSymbolDisplay profileSymbolDisplay = new ProfileSymbolDisplay(grossFeedFields.FunctionLetter, feed, symbol, colName, timeArea, currency, inflation, isHead, isHidden);
+                ProfileSymbolDisplay profileSymbolDisplay = new ProfileSymbolDisplay(grossFeedFields.FunctionLetter, feed, symbol, colName, timeAverageUnit, currency, unit, isHead, isHidden);
                 ProfileSymbolList.Add(profileSymbolDisplay);
                 idx++;
             }
@@ -363,18 +363,18 @@ namespace SelraVik.ViewModels
             string email = ParentViewModel.Model.Email;
             string password = ParentViewModel.Model.Password;
             List<RootPreviewItem> rpis = new List<RootPreviewItem>();
-            foreach (ProfileSymbolDisplay ui_pc in ProfileSymbolList)
+            foreach (ProfileSymbolDisplay symbolDisplay in ProfileSymbolList)
             {
-                if (ui_pc != null)
+                if (symbolDisplay != null)
                 {
-                    RootPreviewItem rpi = new RootPreviewItem(ui_pc.SymbolName, "", ui_pc.FeedName, ui_pc.ColumnName, email, password);
+                    RootPreviewItem rpi = new RootPreviewItem(symbolDisplay.SymbolName, "", symbolDisplay.FeedName, symbolDisplay.ColumnName, email, password);
                     //Do any special things with the row first, so the rewrite knows what to do below, and where to look for a value that needs writing etc
-                    rpi.BasketRowFunctionLetter = ui_pc.FxRowName;
+                    rpi.BasketRowFunctionLetter = symbolDisplay.FxRowName;
                     //Set the Convert column values
-                    rpi.PreCurrencyText = ui_pc.Currency;
-                    rpi.PreUnitText = ui_pc.Unit;
+                    rpi.PreCurrencyText = symbolDisplay.Currency;
+                    rpi.PreUnitText = symbolDisplay.Unit;
                     // Hidden profile rows become formula references that are not shown.
-                    if (ui_pc.IsHidden)
+                    if (symbolDisplay.IsHidden)
                     {
                         rpi.BasketRowIsFormulaReference = true;
                         rpi.BasketRowIsFormulaReferenceVisible = false;

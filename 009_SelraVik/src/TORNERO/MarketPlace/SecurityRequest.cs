@@ -174,8 +174,8 @@ namespace TORNERO.MarketPlace
                 return (LDSConstants.FeedSourceListCache[selectedFeedName] as List<FeedSource>);
             }
             string skip = skipCount == 0 ? "" : skipCount.ToString();
-            string limit = string.Format("items?includeSubitems=true&reverse=true&limit={0}&skip={1}", 50, skip);
-            string url = string.Concat(LDSConstants.URL, selectedFeedName, "/", limit);
+            string itemsQuery = string.Format("items?includeSubitems=true&reverse=true&limit={0}&skip={1}", 50, skip);
+            string url = string.Concat(LDSConstants.URL, selectedFeedName, "/", itemsQuery);
             SecurityRequest request = new SecurityRequest(Email, Password);
             string data = request.GetData(url, string.Empty);
             List<FeedSource> objFeedSource = (List<FeedSource>)JsonConvert.DeserializeObject(data, typeof(List<FeedSource>));
