@@ -68,9 +68,7 @@ namespace SelraVik.ViewModels
         {
             FavoriteCurveFeed.GetInstance().LoadFeeds();
             FavoriteRootData.GetInstance().LoadSymbols();
-            List<Feed> temp = FavoriteCurveFeed.GetInstance().GetAllFavoriteFeed(false);
-
-            return (temp.Count > 0);
+            return (FavoriteCurveFeed.GetInstance().GetAllFavoriteFeed(false).Count > 0);
         }
 
         /// <summary>

@@ -211,8 +211,7 @@ namespace SelraVik.ViewModels
         /// </summary>
         public void SetSymbolResults(List<SearchResult> results, string errorMessage)
         {
-            bool v = true;
-            SymbolListControlViewModel.SymbolListControlEnabled = v;
+            SymbolListControlViewModel.SymbolListControlEnabled = true;
             SymbolListControlViewModel.IsLoadingSymbols = false;
             SymbolListControlViewModel.ResetSymbolDescription();
             SymbolListControlViewModel.SetSymbolData(results, errorMessage);

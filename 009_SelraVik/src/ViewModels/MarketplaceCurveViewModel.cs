@@ -1478,8 +1478,7 @@ namespace SelraVik.ViewModels
             SelectedPreviewItem.BasketRowIsFormulaReferenceVisible =
                 !SelectedPreviewItem.BasketRowIsFormulaReferenceVisible;
 
-            List<RootPreviewItem> basketData = BasketData;
-            ReloadBasketRows(basketData);
+            ReloadBasketRows(BasketData);
         }
 
         /// <summary>

@@ -165,10 +165,9 @@ namespace SelraVik.ViewModels
 
         public string GetColumnString(string colum, Dictionary<string, string> symbolValues)
         {
-            var ic = StringComparer.OrdinalIgnoreCase;
             // A case-insensitive copy is made so the lookup ignores case; a missing column gives
             // null.
-            Dictionary<string, string> symbolValueDictionary = new Dictionary<string, string>(symbolValues, ic);
+            Dictionary<string, string> symbolValueDictionary = new Dictionary<string, string>(symbolValues, StringComparer.OrdinalIgnoreCase);
             string outputValue;
             symbolValueDictionary.TryGetValue(colum, out outputValue);
             return outputValue;

@@ -626,8 +626,7 @@ namespace SelraVik.Views
                     string substring = exitedText.Substring(i);
                     if (selectedFormula.Contains(substring))
                     {
-                        string tmp = exitedText.Substring(0, i);
-                        FunctionText.Text = tmp + selectedFormula;
+                        FunctionText.Text = exitedText.Substring(0, i) + selectedFormula;
                         break;
                     }
                 }
@@ -971,10 +970,10 @@ namespace SelraVik.Views
                     e.ErrorContent = "Fx name should only contain letters,underscores and subsequent numbers.";
                     return;
                 }
-                var text = (sender as TextEdit).DataContext as EditGridCellData;
-                string tmp = newLetter.Trim();
+                var cellData = (sender as TextEdit).DataContext as EditGridCellData;
+                string trimmedLetter = newLetter.Trim();
                 var basketData = ViewModel.BasketData;
-                RootPreviewItem selectedItem = text.RowData.Row as RootPreviewItem;
+                RootPreviewItem selectedItem = cellData.RowData.Row as RootPreviewItem;
                 if (basketData == null || selectedItem == null)
                 {
                     return;
@@ -985,7 +984,7 @@ namespace SelraVik.Views
                 {
                     if (item == selectedItem)
                         continue;
-                    if (Utilities.StringUtil.equalsIgnoreCase(tmp, item.BasketRowFunctionLetter))
+                    if (Utilities.StringUtil.equalsIgnoreCase(trimmedLetter, item.BasketRowFunctionLetter))
                     {
                         e.IsValid = false;
                         e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Warning;
