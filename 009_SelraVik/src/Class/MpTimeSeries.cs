@@ -366,7 +366,7 @@ namespace SelraVik.Class
             get { return ColsMetaCols.Any(column => column.fieldName == "insertTimes"); }
         }
 
-        public bool ContainInvalidInsertTimeQuery()
+        public bool AllInsertTimeQueriesValid()
         {
             // Throws if ColumnsSymbols is null. With an empty list it returns true.
             foreach (var entry in ColumnsSymbols)

@@ -567,7 +567,7 @@ namespace SelraVik.ViewModels
                     "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return false;
             }
-            else if (!MpTimeSeries.ContainInvalidInsertTimeQuery() || (MpTimeSeries.ContainInsertTimeAndMetaDataOnlyQuery()))
+            else if (!MpTimeSeries.AllInsertTimeQueriesValid() || (MpTimeSeries.ContainInsertTimeAndMetaDataOnlyQuery()))
             {
                 System.Windows.Forms.MessageBox.Show("InsertTimes must be used with another data point for the same symbol.",
                     "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
