@@ -1454,7 +1454,6 @@ namespace MIMICXLUIFunc.Models
                     {
                         for (int i = 0; i < colCount; i++)//for each day's data, check attributs(prices..)
                         {
-                            //#1202
                             if (request.SortOrder == XlSortOrder.xlAscending)
                             {
                                 // Stops filling if the value at the edge the fill would pull from
@@ -1538,7 +1537,7 @@ namespace MIMICXLUIFunc.Models
                             {
                                 double temp = reportBlock.values[i * dataColCount + j];
 
-                                // #1099 Multiple contracts with the same expirations
+                                // Multiple contracts with the same expirations
                                 if (HasNoValidValue(refArr[j + 1, insertIdx]))
                                 {
                                     refArr[j + 1, insertIdx] = GetValString(temp);
@@ -1655,7 +1654,7 @@ namespace MIMICXLUIFunc.Models
         }
 
         /// <summary>
-        /// #827 handle case: Calendar only NOT for Office2003
+        /// handle case: Calendar only NOT for Office2003
         /// </summary>
         /// <param name="dtListForPlot"></param>
         /// <param name="reportBlock"></param>
@@ -2001,7 +2000,7 @@ namespace MIMICXLUIFunc.Models
                     if (i % HoursPerDay == 0)
                     {
                         // The band label combines the relation name and column name.
-                        var info = GetRelInfo((int)(i / HoursPerDay), reportBlock);
+                        var info = GetRelInfo(i / HoursPerDay, reportBlock);
                         headerRanges[i, 0] = info.Name + "/" + info.RelParams.ColumnName;
                     }
 
@@ -2869,8 +2868,8 @@ namespace MIMICXLUIFunc.Models
         /// </summary>
         private void CalculateSummary(Range insertingCell, int dateColCount, int timeColumnCount)
         {
-            Range velocity = null;
-            Range tmpA = null;
+            Range summaryStartCell = null;
+            Range clearStartCell = null;
             Range summaryCells = null;
             Range summaryRange = null;
 
@@ -2882,12 +2881,12 @@ namespace MIMICXLUIFunc.Models
                 {
                     // In ascending order the table grows to the right, so the column in front of
                     // the summary is cleared before the summary is rewritten.
-                    tmpA = request.CurrentSheet.GetCell(insertingCell.GetRow() - dateColCount, insertingCell.GetColumn() + HeaderRowCount + hourlyTableData.NumOfDates);
-                    summaryCells = tmpA.ResizeRange(hourlyTableData.SymbolsCount, 1);
+                    clearStartCell = request.CurrentSheet.GetCell(insertingCell.GetRow() - dateColCount, insertingCell.GetColumn() + HeaderRowCount + hourlyTableData.NumOfDates);
+                    summaryCells = clearStartCell.ResizeRange(hourlyTableData.SymbolsCount, 1);
                     summaryCells.ClearContentsFromRange();
                 }
 
-                velocity = request.CurrentSheet.GetCell(insertingCell.GetRow() - dateColCount, insertingCell.GetColumn() + HeaderRowCount + hourlyTableData.NumOfDates + 1);
+                summaryStartCell = request.CurrentSheet.GetCell(insertingCell.GetRow() - dateColCount, insertingCell.GetColumn() + HeaderRowCount + hourlyTableData.NumOfDates + 1);
 
                 object[,] refArr = new object[hourlyTableData.SymbolsCount, MEMBER_COUNT + 1];
                 for (int i = 0; i < Summary_Headers.Length; i++)
@@ -2914,7 +2913,7 @@ namespace MIMICXLUIFunc.Models
                     refArr[i, jj++] = string.Format("=Var({0})", hourlyTableData.ValuesAddressCells[i - 1]);
                 }
 
-                summaryRange = velocity.ResizeRange(hourlyTableData.SymbolsCount, MEMBER_COUNT + 1);
+                summaryRange = summaryStartCell.ResizeRange(hourlyTableData.SymbolsCount, MEMBER_COUNT + 1);
                 summaryRange.SetValue2(refArr);
 
                 if (request.ApplyFormat)
@@ -2931,9 +2930,9 @@ namespace MIMICXLUIFunc.Models
             finally
             {
                 ForRefEditHelper.MRCO(summaryCells);
-                ForRefEditHelper.MRCO(tmpA);
+                ForRefEditHelper.MRCO(clearStartCell);
                 ForRefEditHelper.MRCO(summaryRange);
-                ForRefEditHelper.MRCO(velocity);
+                ForRefEditHelper.MRCO(summaryStartCell);
             }
         }
 

@@ -352,24 +352,24 @@ namespace MIMICXLUIFunc.Models
                                         {
                                             ReportSummaryBlock summaryBlock = reportBlock.summaryReport[counter];
 
-                                            var ntmp = 1;
+                                            var summaryRow = 1;
                                             // Skips the date and time columns so each statistic
                                             // lines up under its value column.
                                             var columnCount = counter + 1 + timeColumnCount;
 
                                             // The order of these eleven writes must match
                                             // Summary_Headers row by row.
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.sum);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.avg);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.avgPositive);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.avgNegative);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.pctPositive);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.pctNegative);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.highest);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.lowest);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.stdDeviation);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.zStat);
-                                            values[ntmp++, columnCount] = GetFilteredValue(summaryBlock.variance);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.sum);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.avg);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.avgPositive);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.avgNegative);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.pctPositive);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.pctNegative);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.highest);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.lowest);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.stdDeviation);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.zStat);
+                                            values[summaryRow++, columnCount] = GetFilteredValue(summaryBlock.variance);
                                         }
 
                                         SummaryRange = SummaryRange.ResizeRange(MEMBER_COUNT + 1, colDataCount);
@@ -624,19 +624,19 @@ namespace MIMICXLUIFunc.Models
                         {
                             ReportSummaryBlock summaryBlock = reportBlock.summaryReport[counter];
 
-                            var ntmp = 1;
+                            var summaryRow = 1;
 
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.sum);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.avg);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgPositive);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgNegative);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctPositive);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctNegative);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.highest);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.lowest);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.zStat);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.variance);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.sum);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avg);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgPositive);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgNegative);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctPositive);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctNegative);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.highest);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.lowest);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.zStat);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.variance);
                         }
 
                         var oSummaryRange = workingrange.ResizeRange(MEMBER_COUNT, columnCount);
@@ -888,19 +888,19 @@ namespace MIMICXLUIFunc.Models
                                     {
                                         var summaryBlock = reportBlock.summaryReport[counter - 1 - timeColumnCount];
 
-                                        var ntmp = 1;
+                                        var summaryRow = 1;
 
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.sum);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.avg);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgPositive);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgNegative);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctPositive);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctNegative);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.highest);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.lowest);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.zStat);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.variance);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.sum);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avg);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgPositive);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgNegative);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctPositive);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctNegative);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.highest);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.lowest);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.zStat);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.variance);
                                     }
 
                                     if (SummaryRange != null)
@@ -1217,21 +1217,21 @@ namespace MIMICXLUIFunc.Models
                         {
                             ReportSummaryBlock summaryBlock = reportBlock.summaryReport[counter];
 
-                            var ntmp = 1;
+                            var summaryRow = 1;
 
                             // The sum is written without GetFilteredValue, unlike the other
                             // statistics.
-                            values[ntmp++, counter] = summaryBlock.sum;
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.avg);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgPositive);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgNegative);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctPositive);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctNegative);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.highest);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.lowest);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.zStat);
-                            values[ntmp++, counter] = GetFilteredValue(summaryBlock.variance);
+                            values[summaryRow++, counter] = summaryBlock.sum;
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avg);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgPositive);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgNegative);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctPositive);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctNegative);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.highest);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.lowest);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.zStat);
+                            values[summaryRow++, counter] = GetFilteredValue(summaryBlock.variance);
                         }
 
                         var oSummaryRange = request.CurrentSheet.GetCell(attributeRange.GetRow() + headerRowCount + dateTimeRangeCount, attributeRange.GetColumn());
@@ -1344,7 +1344,7 @@ namespace MIMICXLUIFunc.Models
                 // first, so stale text from an earlier layout is removed.
                 if (!request.CompactPlot && !request.OnlyNeedFetchToday)
                 {
-                    // CT-25064 Clear previous plotting to start a new block:
+                    // Clear previous plotting to start a new block:
                     Range clearRangeForSubFormula = request.CurrentSheet.GetCell(insertingCell.GetRow() + HeaderRowCount - 2, insertingCell.GetColumn() - 1 - timeColumnCount);
                     clearRangeForSubFormula = clearRangeForSubFormula.ResizeRange(2, 1 + timeColumnCount);
                     clearRangeForSubFormula.ClearContentsFromRange();
@@ -1547,7 +1547,6 @@ namespace MIMICXLUIFunc.Models
                         {
                             if (hasTime)
                             {
-                                // CT-30031:
                                 skippedRows = helper.NumOfDates - yearStartingValue;
                             }
                         }
@@ -1629,19 +1628,19 @@ namespace MIMICXLUIFunc.Models
                                     summaryBlock = helper.SummaryReport[counter];
                                 }
 
-                                var ntmp = 1;
+                                var summaryRow = 1;
 
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.sum);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.avg);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgPositive);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgNegative);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctPositive);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctNegative);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.highest);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.lowest);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.zStat);
-                                values[ntmp++, counter] = GetFilteredValue(summaryBlock.variance);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.sum);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avg);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgPositive);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgNegative);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctPositive);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctNegative);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.highest);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.lowest);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.zStat);
+                                values[summaryRow++, counter] = GetFilteredValue(summaryBlock.variance);
                             }
 
                             summaryDataRange = summaryRangeCenter.ResizeRange(MEMBER_COUNT, colCount2);
@@ -2120,7 +2119,7 @@ namespace MIMICXLUIFunc.Models
                     var reportBlock = response.report.reportBlocks[0];
                     var helper = Helper.DictHourlyTableFormula[request.EffectiveFormulaString];
 
-                    // CT-26016: anyclosevalue:true - skipped Nan rows
+                    // anyclosevalue:true - skipped Nan rows
                     var rowsSkippedDueToNaN = 0;
                     if (!request.OnlyNeedFetchToday)
                     {
@@ -2159,7 +2158,7 @@ namespace MIMICXLUIFunc.Models
                     {
                         if (!request.OnlyNeedFetchToday)
                         {
-                            // CT-25064 Clear previous plotting to start a new block:
+                            // Clear previous plotting to start a new block:
                             Range clearRangeForSubFormula = sheet.GetCell(symbolRange.GetRow() + HeaderRowCount - 2, symbolRange.GetColumn() - 1 - timeColumnCount);
                             // Clears two rows across the date, time and symbol columns before
                             // rewriting.
@@ -2462,19 +2461,19 @@ namespace MIMICXLUIFunc.Models
                                     {
                                         var summaryBlock = reportBlock.summaryReport[counter - 1 - timeColumnCount];
 
-                                        var ntmp = 1;
+                                        var summaryRow = 1;
 
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.sum);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.avg);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgPositive);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.avgNegative);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctPositive);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.pctNegative);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.highest);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.lowest);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.zStat);
-                                        values[ntmp++, counter] = GetFilteredValue(summaryBlock.variance);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.sum);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avg);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgPositive);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.avgNegative);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctPositive);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.pctNegative);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.highest);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.lowest);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.stdDeviation);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.zStat);
+                                        values[summaryRow++, counter] = GetFilteredValue(summaryBlock.variance);
 
                                         helper.PctPositiveData.Add(summaryBlock.pctPositive);
                                         helper.PctNegativeData.Add(summaryBlock.pctNegative);
@@ -2543,12 +2542,12 @@ namespace MIMICXLUIFunc.Models
             for (var i = 0; i < reportBlock.numCols; i++)
             {
                 Range workingrange = null;
-                Range ceiling = null;
+                Range valueRange = null;
                 try
                 {
                     workingrange = request.CurrentSheet.GetCell(insertingCell.GetRow() + HeaderRowCount, insertingCell.GetColumn() + i);
-                    ceiling = workingrange.ResizeRange(helper.NumOfDates, 1);
-                    helper.ValuesAddressCells.Add(ceiling.Address);
+                    valueRange = workingrange.ResizeRange(helper.NumOfDates, 1);
+                    helper.ValuesAddressCells.Add(valueRange.Address);
                 }
                 catch (Exception ex)
                 {
@@ -2557,7 +2556,7 @@ namespace MIMICXLUIFunc.Models
                 }
                 finally
                 {
-                    ForRefEditHelper.MRCO(ceiling);
+                    ForRefEditHelper.MRCO(valueRange);
                     ForRefEditHelper.MRCO(workingrange);
                 }
             }
@@ -2591,7 +2590,7 @@ namespace MIMICXLUIFunc.Models
 
                 if ((helper.NumOfDates % 24) != reportBlock.numRows)
                 {
-                    // we need to account for skipped Nan rows in !OnlyNeedFetchToday branch - CT-26016
+                    // we need to account for skipped Nan rows in !OnlyNeedFetchToday branch
                     // ... adding data on top of helper.ShiftingCells
                     var d = reportBlock.numRows - (helper.NumOfDates % 24) - helper.SkippedNanRows;
                     if (request.SortOrder == XlSortOrder.xlDescending)
@@ -2927,22 +2926,22 @@ namespace MIMICXLUIFunc.Models
 
                 for (var counter = (1 + timeColumnCount); counter < helper.SymbolsCount; counter++)
                 {
-                    var ntmp = 1;
+                    var summaryRow = 1;
                     var columnIndex = counter - 1 - timeColumnCount;
 
                     // The address index skips the date column and any time column.
-                    values[ntmp++, counter] = string.Format("=SUM({0})", helper.ValuesAddressCells[columnIndex]);
-                    values[ntmp++, counter] = string.Format("=AVERAGE({0})", helper.ValuesAddressCells[columnIndex]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.AveragePositive[columnIndex]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.AverageNegative[columnIndex]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.PctPositiveData[columnIndex]);
-                    values[ntmp++, counter] = GetFilteredValue(helper.PctNegativeData[columnIndex]);
-                    values[ntmp++, counter] = string.Format("=MAX({0})", helper.ValuesAddressCells[columnIndex]);
-                    values[ntmp++, counter] = string.Format("=MIN({0})", helper.ValuesAddressCells[columnIndex]);
-                    values[ntmp++, counter] = string.Format("=STDEV({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=SUM({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=AVERAGE({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = GetFilteredValue(helper.AveragePositive[columnIndex]);
+                    values[summaryRow++, counter] = GetFilteredValue(helper.AverageNegative[columnIndex]);
+                    values[summaryRow++, counter] = GetFilteredValue(helper.PctPositiveData[columnIndex]);
+                    values[summaryRow++, counter] = GetFilteredValue(helper.PctNegativeData[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=MAX({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=MIN({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=STDEV({0})", helper.ValuesAddressCells[columnIndex]);
                     // Average divided by standard deviation, computed in the sheet.
-                    values[ntmp++, counter] = string.Format("=AVERAGE({0})/STDEV({0})", helper.ValuesAddressCells[columnIndex]);
-                    values[ntmp++, counter] = string.Format("=Var({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=AVERAGE({0})/STDEV({0})", helper.ValuesAddressCells[columnIndex]);
+                    values[summaryRow++, counter] = string.Format("=Var({0})", helper.ValuesAddressCells[columnIndex]);
                 }
 
                 summaryValueRange = summaryLableRange.ResizeRange((MEMBER_COUNT + 1), helper.SymbolsCount);
@@ -3217,7 +3216,7 @@ namespace MIMICXLUIFunc.Models
 
                     var columnCount2 = colCount1 - 1 - timeColumnCount;
 
-                    // CT-3749: Table function with CS: option to ignore weekend data and fill from last valid data
+                    // Table function with CS: option to ignore weekend data and fill from last valid data
                     if (request.CSFillWeekend == true)
                     {
                         // NaN values are replaced with a neighbouring value in the same row.
