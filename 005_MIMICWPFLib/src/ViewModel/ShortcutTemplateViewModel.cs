@@ -488,7 +488,7 @@ namespace MIMICWPFLib.ViewModel
 
         public bool IsFolderSelected()
         {
-            return ConfigSelectedItem != null && ConfigSelectedItem.IsSelected && ConfigSelectedItem.XmimType == -5;
+            return ConfigSelectedItem != null && ConfigSelectedItem.IsSelected && ConfigSelectedItem.XmimType == (int)ShortcutItemType.SHORTCUTFOLDER;
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace MIMICWPFLib.Model.Shortcuts {
             set { }
         }
         [XmlIgnore]
-        public bool IsFolder { get { return XmimType == -5; } }
+        public bool IsFolder { get { return XmimType == (int)ShortcutItemType.SHORTCUTFOLDER; } }
 
         [XmlAttribute(AttributeName = "xmimtype")]
         public int XmimType { get; set; }
