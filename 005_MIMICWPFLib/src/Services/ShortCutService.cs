@@ -331,12 +331,12 @@ namespace MIMICWPFLib.Services
             rd.ShowDescription = true;
             rd.ShowPath = true;
             rd.ShowUOM = true;
-            relInfoPack rips = RelationService.GetRelPackSync(wsPaths, rd);
-            if (rips == null)
+            relInfoPack pack = RelationService.GetRelPackSync(wsPaths, rd);
+            if (pack == null)
             {
                 return;
             }
-            foreach (relInfo ri in rips.RelInfo)
+            foreach (relInfo ri in pack.RelInfo)
             {
                 var path = Helper.RelFullName(ri);
                 if (items.ContainsKey(path))
