@@ -263,7 +263,7 @@ namespace MelnoRa.UI
                     foreach (XmlNode job in jobNodes)
                     {
                         // A missing id or status node gives -1.
-                        int id = CommonUtils.GetIntValue(job.SelectSingleNode("id"), -1);
+                        int id = CommonUtils.GetIntValue(job.SelectSingleNode("id"), Job.NoId);
                         JobStatusCode code = (JobStatusCode)CommonUtils.GetIntValue(job.SelectSingleNode("jobstatus/code"), -1);
 
                         // Job is in the pending list and is finished, notify the user about the status
