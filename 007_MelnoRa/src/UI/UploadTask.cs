@@ -108,7 +108,7 @@ namespace MelnoRa.UI
             UploaderWebServiceResult result = null;
             if (e.Error != null)
             {
-                result = new UploaderWebServiceResult("-1", e.Error.Message);
+                result = new UploaderWebServiceResult(Job.NoId.ToString(AddinConstants.MIMIC_FORMATPROVIDER), e.Error.Message);
             }
             else
             {

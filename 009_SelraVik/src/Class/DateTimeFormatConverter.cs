@@ -112,8 +112,7 @@ namespace SelraVik.Class
             // Replacing T with a space lets a form like 2024-01-05T10:30:00 fall to the provider
             // parse below when the sortable pattern fails.
             cellValue = cellValue.Trim();
-            cellValue = Regex.Replace(cellValue, @"(?<=\d)T(?=\d)", " ");
-            cellValue = Regex.Replace(cellValue, @"(?<=\d)t(?=\d)", " ");
+            cellValue = Regex.Replace(cellValue, @"(?<=\d)[Tt](?=\d)", " ");
 
             //Parse string with the sortable ISO 8601 format
             if (DateTimeOffset.TryParseExact(cellValue, "s", System.Globalization.CultureInfo.InvariantCulture,
@@ -146,8 +145,7 @@ namespace SelraVik.Class
             }
 
             cellValue = cellValue.Trim();
-            cellValue = Regex.Replace(cellValue, @"(?<=\d)T(?=\d)", " ");
-            cellValue = Regex.Replace(cellValue, @"(?<=\d)t(?=\d)", " ");
+            cellValue = Regex.Replace(cellValue, @"(?<=\d)[Tt](?=\d)", " ");
 
             //Parse string with the sortable ISO 8601 format
             if (DateTimeOffset.TryParseExact(cellValue, "s", System.Globalization.CultureInfo.InvariantCulture,
