@@ -200,8 +200,9 @@ namespace MIMICXLUIFunc.Models
                     {
                         // This is the number of extra chunks after the first. For example, with a
                         // limit of 100 and 250 rows, offset is 2 and the chunks hold 100, 100 and
-                        // 50 rows. A row count exactly equal to the limit is treated as one chunk.
-                        var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
+                        // 50 rows. A row count that is a whole multiple of the limit ends with a full
+                        // chunk.
+                        var offset = (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
                         var rowCount = reportBlock.numRows;
                         // One date column, then the optional time columns, then one column per
                         // symbol.
@@ -731,7 +732,7 @@ namespace MIMICXLUIFunc.Models
             {
                 try
                 {
-                    var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
+                    var offset = (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
                     var rowCount = reportBlock.numRows;
                     var colDataCount = (reportBlock.numCols + 1 + timeColumnCount);
                     var data = new object[rowCount, colDataCount];
@@ -2295,7 +2296,7 @@ namespace MIMICXLUIFunc.Models
 
             try
             {
-                var offset = (reportBlock.numRows == AddinConstants.PlotDataLimit) ? 0 : (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
+                var offset = (reportBlock.numRows - 1) / AddinConstants.PlotDataLimit;
                 var rowCount = reportBlock.numRows;
 
                 var helper = Helper.DictHourlyTableFormula[request.EffectiveFormulaString];
@@ -3202,7 +3203,7 @@ namespace MIMICXLUIFunc.Models
                         listContractMonth.Reverse();
                     }
 
-                    var Offset = (rowCount1 == AddinConstants.PlotDataLimit) ? 0 : (rowCount1 - 1) / AddinConstants.PlotDataLimit;
+                    var Offset = (rowCount1 - 1) / AddinConstants.PlotDataLimit;
                     var rowCount = reportBlock1.numRows;
                     var colCount1 = (reportBlock1.numCols + 1 + timeColumnCount);
                     var data = new object[rowCount1, colCount1];
