@@ -126,7 +126,7 @@ namespace CommodityAddIn.Tests
                 if (path.EndsWith("/UserSetting"))
                     content = new StringContent("<root><NullValue>NA</NullValue><EnableLocalCache>0</EnableLocalCache><AutoCalculate>1</AutoCalculate></root>");
                 else if (path.EndsWith("/GetMember"))
-                    content = new StringContent("{\"s\":[],\"l\":[],\"bm\":[],\"ua\":[],\"md\":[]}");
+                    content = new StringContent("{\"s\":[],\"l\":[],\"bm\":[],\"ua\":[{\"id\":\"CA0001;ua\",\"n\":\"Sample Account\"}],\"md\":[]}");
                 else if (path.EndsWith("/ReloadUserSetting"))
                     content = new StringContent("T0KEN");
                 else if (path.EndsWith("/HomeData"))
@@ -410,6 +410,7 @@ namespace CommodityAddIn.Tests
 
             Assert.False(UserSetting.GetEnableLocalCache());
             Assert.Equal(XMLSetting.getTextInfo("LPT_N_A"), UserSetting.GetNoValueDisplay());
+            Assert.Equal("Sample Account", UserSetting.GetAccountName("CA0001;ua"));
             UserSetting.SetNoValueDisplay("Dash");
             UserSetting.SetEnableLocalCache(true);
             Assert.True(UserSetting.SetUserSetting());
@@ -466,6 +467,38 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(3, ExcelRangeInfoPack.getRangeInfo("g1", book).RowLength);
                 Assert.Null(ExcelRangeInfoPack.getRangeInfo("h1", book));
             });
+        }
+
+        [Fact]
+        public void DaysPerYearMustBeAPlainNumber()
+        {
+            Assert.True(RegexUtils.isNumericWithDot("365.25"));
+            Assert.True(RegexUtils.isNumericWithDot("0.5"));
+            Assert.False(RegexUtils.isNumericWithDot("365days"));
+            Assert.False(RegexUtils.isNumericWithDot("3e2"));
+        }
+
+        [Fact]
+        public void EverySeriesHeaderCellIsMergedAlongAOneRowOrOneColumnRange()
+        {
+            foreach (var byRow in new[] { true, false })
+            {
+                var header = byRow ? new RangeResult(1, 2) : new RangeResult(2, 1);
+                header.setResultElement(0, 0, new ResultContent("Close", ExcelType.TEXT_TYPE, 0));
+                header.setResultElement(byRow ? 0 : 1, byRow ? 1 : 0, new ResultContent("Volume", ExcelType.TEXT_TYPE, 0));
+                var series = new FunctionResult(false) { Guid = "g", TopLeftResult = new RangeResult(1, 1), TopRightResult = header };
+                var failed = new FunctionResult("#N/A", false);    // a neighbour with only an error
+                var range = new RangeFormulas("CL", "Close", "", "", "", DataTypeInfo.Time_Period, true);
+                range.setFormulas(new List<Formula> { new Formula() });
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                typeof(RangeFormulas).GetField("rowMax", flags).SetValue(range, byRow ? 1 : 2);
+                typeof(RangeFormulas).GetField("colMax", flags).SetValue(range, byRow ? 2 : 1);
+                typeof(RangeFormulas).GetField("results", flags).SetValue(range, byRow ? new[,] { { series, failed } } : new[,] { { series }, { failed } });
+                typeof(RangeFormulas).GetMethod("MeregeIXTEVIKResultsInRange", flags).Invoke(range, null);
+
+                var merged = TestSupport.Field<FunctionResult>(range, "mergedResult").TopRightResult.getDiaplayContent();
+                Assert.Equal(new[] { "Close", "Volume" }, merged.Cast<string>());
+            }
         }
     }
 }

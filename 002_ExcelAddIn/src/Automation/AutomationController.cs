@@ -637,10 +637,6 @@ namespace ExcelAddIn.Automation
             string minuteString = "m";
             string secondString = "s";
             string divString = "/";
-            // This set is built from the English letters before any localised replacement, and it
-            // is assigned first. That means GetDateTimeCharacters sees it as initialised even if a
-            // later step throws.
-            dateTimeCharacters = yearString + monthString + dayString + hourString + minuteString + secondString;
             divString = ReplaceWithExcelSetting(rg, (int)XlApplicationInternational.xlDateSeparator, divString);
             yearString = ReplaceWithExcelSetting(rg, (int)XlApplicationInternational.xlYearCode, yearString);
             monthString = ReplaceWithExcelSetting(rg, (int)XlApplicationInternational.xlMonthCode, monthString);
@@ -648,6 +644,10 @@ namespace ExcelAddIn.Automation
             hourString = ReplaceWithExcelSetting(rg, (int)XlApplicationInternational.xlHourCode, hourString);
             minuteString = ReplaceWithExcelSetting(rg, (int)XlApplicationInternational.xlMinuteCode, minuteString);
             secondString = ReplaceWithExcelSetting(rg, (int)XlApplicationInternational.xlSecondCode, secondString);
+            // This set is built from Excel's local date and time codes, since it is checked against
+            // local number formats. It is assigned before the pattern parsing below, so
+            // GetDateTimeCharacters sees it as initialised even if that step throws.
+            dateTimeCharacters = yearString + monthString + dayString + hourString + minuteString + secondString;
             dateformatYearMonthDay = LocaleInfo.getDateFormat().ToLower();
             int indexYear = dateformatYearMonthDay.IndexOf('y');
             int lastIndexYear = dateformatYearMonthDay.LastIndexOf('y');

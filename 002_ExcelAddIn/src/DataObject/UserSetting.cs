@@ -508,17 +508,16 @@ namespace ExcelAddIn.DataObject
                 return "";
             }
 
-            // Only ids with a ';' followed by a suffix are looked up. "CA1;t" looks up the list
-            // keyed "t"; other ids come back unchanged.
+            // Only ids with a ';' followed by a suffix are looked up. "CA1;ua" looks up the list
+            // keyed "UA"; other ids come back unchanged.
             if (!(accountId.Contains(";") && !accountId.EndsWith(";")))
             {
                 return accountId;
             }
 
             int idx = accountId.LastIndexOf(";");
-            // The suffix is used as it stands, but member list keys are upper case, so a
-            // lower-case suffix such as "t" finds no list and the id is returned.
-            var mDic = GetMemberList(accountId.Substring(idx + 1,accountId.Length - idx-1));
+            // Member list keys are upper case, so the suffix is upper-cased for the lookup.
+            var mDic = GetMemberList(accountId.Substring(idx + 1,accountId.Length - idx-1).ToUpper());
             if(mDic!= null && mDic.ContainsKey(accountId))
             {
                 return mDic[accountId];

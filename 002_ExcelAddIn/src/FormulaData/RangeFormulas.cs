@@ -914,7 +914,7 @@ namespace ExcelAddIn.FormulaData
                             }
                             if (rs.TopRightResult != null)
                             {
-                                for (int k = 0; k < rs.TopRightResult.getRows(); ++k)
+                                for (int k = 0; k < rs.TopRightResult.getColumns(); ++k)
                                 {
                                     string str = rs.TopRightResult.getDiaplayContent().GetValue(0, k) as string;
                                     ExcelType type = (ExcelType)rs.TopRightResult.getDiaplayType().GetValue(0, k);
@@ -1018,7 +1018,7 @@ namespace ExcelAddIn.FormulaData
                             }
                             if (rs.TopRightResult != null)
                             {
-                                for (int k = 0; k < rs.TopRightResult.getColumns(); ++k)
+                                for (int k = 0; k < rs.TopRightResult.getRows(); ++k)
                                 {
                                     string str = rs.TopRightResult.getDiaplayContent().GetValue(k, 0) as string;
                                     ExcelType type = (ExcelType)rs.TopRightResult.getDiaplayType().GetValue(k, 0);

@@ -56,9 +56,7 @@ namespace ExcelAddIn.Utils {
         }
 
         public static bool isNumericWithDot(string value) {
-            // Only the first alternative is unanchored at the end, so any string starting with a
-            // nonzero digit matches, whatever follows.
-            var pattern = @"^[1-9]\d*\.?\d*|^0\.\d*[1-9]$";
+            var pattern = @"^[1-9]\d*\.?\d*$|^0\.\d*[1-9]$";
             return Regex.IsMatch(value, pattern);
         }
     }
