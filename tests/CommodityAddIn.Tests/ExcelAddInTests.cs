@@ -374,6 +374,15 @@ namespace CommodityAddIn.Tests
             Assert.Equal("2020-01-12", week.getStartDate());
             Assert.Equal("2020-01-18", week.getEndDate());
             Assert.Equal(2, McDateUtil.PeriodCount(new DateTime(2020, 3, 31), new DateTime(2020, 4, 1), MsFrequency.Quarterly));
+
+            var typed = new ExcelAddIn.UI.Investments.Models.DateRange("StartDate", "EndDate", null);
+            typed.EndDate = new DateTime(2020, 5, 15);
+            typed.SelectedStartDateOption = "3 years ago";
+            var quarterEnd = new ExcelAddIn.UI.Investments.Models.DateRange("StartDate", "EndDate", null);
+            quarterEnd.OnFrequencyChange(IXTEVIKFreq.QEnd);
+            typed.OnFrequencyChange(IXTEVIKFreq.QEnd);      // the start preset stays, the end moves
+            Assert.Equal(quarterEnd.EndDate, typed.EndDate);
+            Assert.Equal(quarterEnd.StartDate, typed.StartDate);
         }
 
         [Fact]
@@ -444,6 +453,16 @@ namespace CommodityAddIn.Tests
                 Assert.True(File.Exists(Path.Combine(data, "AddInFiles", "Financial.xml")));
                 Assert.True(Directory.Exists(Path.Combine(data, "Hash", "v2")));
                 Assert.Single(Servers.Asked, q => q.EndsWith("/DownloadConfigFiles"));
+            });
+            InDataFolder(data =>
+            {
+                var inTheWay = Path.Combine(data, "AddInFiles", "Financial.xml");
+                Directory.CreateDirectory(Path.Combine(inTheWay, "Financial.xml"));
+                ServerConfigrationFiles.DownloadConfigFileFromServer();     // folders in the way: the copy fails
+                Directory.Delete(inTheWay, true);
+                ServerConfigrationFiles.DownloadConfigFileFromServer();
+
+                Assert.True(File.Exists(Path.Combine(data, "AddInFiles", "Financial.xml")));
             });
         }
 

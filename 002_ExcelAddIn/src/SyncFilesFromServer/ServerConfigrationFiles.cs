@@ -113,8 +113,7 @@ namespace ExcelAddIn.SyncFilesFromServer
                         }
                     }
 
-                    // ExtractToDirectory throws if a file being extracted already exists; the
-                    // error is only logged.
+                    // ExtractToDirectory throws if a file being extracted already exists.
                     ZipFile.ExtractToDirectory(zipPath, extractPath, Encoding.UTF8); //unzip to extractPath(temp folder)
                     CopyFiles(extractPath, targetFolder);
                     Helper.LogInfo("unzipConfigurationFiles ... end");
@@ -123,6 +122,9 @@ namespace ExcelAddIn.SyncFilesFromServer
             catch (Exception e)
             {
                 Helper.LogError(e.Message);
+                // The extracted folder names the local version; it is removed so the next sync
+                // downloads the files again instead of taking the emptied folder as up to date.
+                clearHashFolder();
             }
         }
 
@@ -133,7 +135,7 @@ namespace ExcelAddIn.SyncFilesFromServer
             {
                 var dir = new DirectoryInfo(sourceFolder);
                 // File.Copy only works on files, so a subfolder in the source makes it throw and
-                // stops the copy loop; the error is logged.
+                // stops the copy loop; the error is logged and passed on.
                 foreach (FileSystemInfo system in dir.GetFileSystemInfos())
                 {
                     File.Copy(system.FullName, Path.Combine(targetFolder, system.Name), true);
@@ -142,6 +144,7 @@ namespace ExcelAddIn.SyncFilesFromServer
             catch (Exception e)
             {
                 Helper.LogError("[CopyFiles to AddInFiles failed]:" + e.Message);
+                throw;
             }
         }
 

@@ -151,7 +151,7 @@ namespace ExcelAddIn.Utils
             navBar.View.GetNavBarItem(e);
         }
 
-        public void basketView_MouseDown(DevExpress.Xpf.Grid.TableView basketView, MouseButtonEventArgs e, ref bool IsSaveFormula, ObservableCollection<FormulaInput> Formulas, ViewType ViewType, DevExpress.Xpf.NavBar.NavBarControl navBar, ContentControl ContentCtrlOptions, ref CommonOptions InputOptions, ref int FormulaIndex, ref FormulaInput SelectedFormula, bool useExistDataContext = true)
+        public void basketView_MouseDown(DevExpress.Xpf.Grid.TableView basketView, MouseButtonEventArgs e, ref bool IsSaveFormula, ObservableCollection<FormulaInput> Formulas, ref ViewType ViewType, DevExpress.Xpf.NavBar.NavBarControl navBar, ContentControl ContentCtrlOptions, ref CommonOptions InputOptions, ref int FormulaIndex, ref FormulaInput SelectedFormula, bool useExistDataContext = true)
         {
             try
             {

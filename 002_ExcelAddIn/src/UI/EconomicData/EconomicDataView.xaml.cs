@@ -61,18 +61,18 @@ namespace ExcelAddIn.UI.EconomicData
         private void submitButton_Click(object sender, RoutedEventArgs e)
         {
            
-            // The active sheet is cleared before the save confirmation. If the user cancels that
-            // prompt, the sheet stays cleared.
+            if (!ViewUtil.ShowMessageBoxForSubmit(ViewModel.IsSaveFormula, ViewModel.IsNeedSave()))
+            {
+                return;
+            }
+
+            // The active sheet is cleared only after the save confirmation, so cancelling that
+            // prompt leaves the sheet as it was.
             if (ViewModel.InputOptions.IsClearWorkSheet)
             {
                 var sheet = MIMICShared.Helper.ExcelApp.GetActiveSheet();
                 sheet.GetCells().ClearContentsFromRange();
                 sheet.Dispose();
-            }
-
-            if (!ViewUtil.ShowMessageBoxForSubmit(ViewModel.IsSaveFormula, ViewModel.IsNeedSave()))
-            {
-                return;
             }
 
             this.DialogResult = true;
@@ -105,7 +105,7 @@ namespace ExcelAddIn.UI.EconomicData
             FormulaInput formula = ViewModel.SelectedFormula;
             CommonOptions commonOptions = ViewModel.InputOptions;
 
-            ViewUtil.basketView_MouseDown(basketView, e, ref isnochange, ViewModel.Formulas, ViewType, navBar, ContentCtrlOptions, ref commonOptions, ref selectedIndex, ref formula, true);
+            ViewUtil.basketView_MouseDown(basketView, e, ref isnochange, ViewModel.Formulas, ref ViewType, navBar, ContentCtrlOptions, ref commonOptions, ref selectedIndex, ref formula, true);
 
             ViewModel.IsSaveFormula = isnochange;
             ViewModel.FormulaIndex = selectedIndex;

@@ -149,7 +149,7 @@ namespace ExcelAddIn.UI.Investments
             // formula and the options; every ref result is copied back to the view model so it
             // stays in step with the grid.
             ViewUtil.basketView_MouseDown(basketView, e, ref isSaveFormula,
-                ViewModel.Formulas, ViewType, 
+                ViewModel.Formulas, ref ViewType, 
                 navBar, ContentCtrlOptions, ref ipOptions, ref formulaIndex, ref sFormula, true);
             {
                 ViewModel.IsSaveFormula = isSaveFormula;

@@ -523,6 +523,8 @@ namespace ExcelAddIn.UI.Investments.Models
         /// </summary>
         public void OnFrequencyChange(IXTEVIKFreq freq)
         {
+            string startOption = SelectedStartDateOption;
+            DateTime? endDate = EndDate;
             switch (freq)
             {
                 case IXTEVIKFreq.Daily:
@@ -554,6 +556,12 @@ namespace ExcelAddIn.UI.Investments.Models
                     break;
                 default:
                     break;
+            }
+            // A start preset that stays the same does not fire its setter, so after the end date
+            // moves the start is computed again here from the new end date.
+            if (SelectedStartDateOption == startOption && EndDate != endDate)
+            {
+                ResetStartDateInput(startOption);
             }
         }
 
