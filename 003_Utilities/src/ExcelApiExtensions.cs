@@ -290,12 +290,12 @@ namespace Utilities
         {
             _retryCount = 0;
             var needToRetry = false;
+            var isWorksheetAvailable = false;
             while (_retryCount < ComExceptionDefaultTime)
             {
                 try
                 {
                     _retryCount++;
-                    var isWorksheetAvailable = false;
                     if (!needToRetry)
                     {
                         isWorksheetAvailable = worksheetEnumerator.MoveNext();
@@ -1217,15 +1217,15 @@ namespace Utilities
         }
 
         /// <summary>
-        /// The target passed to the wrapper is null, and PerformExcelApiFunction returns null for a
-        /// null target before any delegate runs.
+        /// There is no target object here, so the call goes straight to
+        /// PerformExcelApiFunctionCalled, which does not return early for a null target.
         /// </summary>
         public static Application GetActiveInstance()
         {
             lock (ExcelApiExtensionLockObject)
             {
                 _delegate = GetActiveInstanceDelegate;
-                return PerformExcelApiFunction(_delegate, null, null) as Application;
+                return PerformExcelApiFunctionCalled(_delegate, null, null, 0) as Application;
             }
         }
 

@@ -217,6 +217,31 @@ namespace CommodityAddIn.Tests
             Assert.True(basket.ItemsReady);
         }
 
+        [Fact]
+        public void RecentRelationsTabIsAddedInFrontWhileAnotherTabIsSelected()
+        {
+            using (var server = TestSupport.StartServer(url => null))
+            {
+                var container = Container().CreateChildContainer();
+                container.RegisterInstance<IRelInfoService>(new RelInfoService(Settings(server.Host)));
+                container.RegisterInstance<IShortcutService>(new ShortcutService(container, Settings(server.Host)));
+                container.RegisterInstance(System.Windows.Threading.Dispatcher.CurrentDispatcher);
+                container.RegisterInstance<INotificationViewModel>(container.Resolve<NotificationViewModel>());
+                WithAddInUi(new AddInUi(), () =>
+                {
+                    var tree = new TreeViewModel(container);
+                    var shortcuts = new ShortcutManagerViewModel(container, tree, AddinConstants.Functions.LIMSR);
+                    var recent = new RecentRelationsViewModel(container);
+                    var tabs = new TabViewModel(container, tree, shortcuts) { SelectedIndex = 1 };
+
+                    tabs.AddRecentRelationsTabIfNotExist(recent);
+
+                    Assert.Equal(new ITabControl[] { recent, tree, shortcuts }, tabs.TabItems);
+                    Assert.Same(shortcuts, tabs.TabItems[tabs.SelectedIndex]);
+                });
+            }
+        }
+
         #region rs/api server
 
         private static ServiceSetting Settings(string host)

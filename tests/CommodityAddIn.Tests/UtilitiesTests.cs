@@ -123,6 +123,26 @@ namespace CommodityAddIn.Tests
             Assert.Equal("B2:C3", range.GetAddress());
             Assert.Equal("a", range.GetCell(1, 2).GetValue());
             Assert.Equal(2.0, sheet.GetCell(3, 2).GetValue());
+            Assert.Same(app, ExcelApiExtensions.GetActiveInstance());
+
+            var sheets = new FlakyEnumerator(new object[] { "chart", sheet });
+            Assert.Same(sheet, sheets.GetNextWorksheet());
+            Assert.Null(sheets.GetNextWorksheet());
+        }
+
+        /// <summary>Sheets whose Current fails with a transient COM error on every other read.</summary>
+        private class FlakyEnumerator : IEnumerator<object>
+        {
+            private readonly object[] items;
+            private int index = -1;
+            private bool failed;
+
+            public FlakyEnumerator(object[] items) { this.items = items; }
+
+            public object Current => (failed = !failed) ? throw new System.Runtime.InteropServices.COMException("busy", unchecked((int)0x80004005)) : items[index];
+            public bool MoveNext() => ++index < items.Length;
+            public void Reset() => index = -1;
+            public void Dispose() { }
         }
 
         [Fact]

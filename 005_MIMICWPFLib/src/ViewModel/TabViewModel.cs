@@ -170,9 +170,15 @@ namespace MIMICWPFLib.ViewModel
         {
             int tempSelectedIndex = SelectedIndex;
             // Setting the index to 0 and back forces a selection-change notification so the view
-            // refreshes. When already on tab 0, the tab is re-inserted at the front instead.
+            // refreshes; a missing tab is first put at the front, and the index moves with the
+            // selected tab. When already on tab 0, the tab is re-inserted at the front instead.
             if (tempSelectedIndex != 0)
             {
+                if (!TabItems.Contains(recentRelTab))
+                {
+                    TabItems.Insert(0, recentRelTab);
+                    tempSelectedIndex++;
+                }
                 SelectedIndex = 0;
                 SelectedIndex = tempSelectedIndex;
             }
