@@ -171,8 +171,9 @@ namespace SelraVik.ViewModels
                         File.Copy(Path.Combine(feedGroupFolder, fileNameSymbolGroup), symbolGroupPath, true);
                         string fileNameFeedGroup = Path.GetFileName(feedGroupPath);
                         File.Copy(Path.Combine(feedGroupFolder, fileNameFeedGroup), feedGroupPath, true);
-                        string fileNameCurveFeedGroup = Path.GetFileName(feedGroupPath);
-                        File.Copy(Path.Combine(feedGroupFolder, fileNameCurveFeedGroup), feedGroupPath, true);
+                        string curveFeedGroupPath = FavoriteCurveFeed.GetInstance().GetPath();
+                        string fileNameCurveFeedGroup = Path.GetFileName(curveFeedGroupPath);
+                        File.Copy(Path.Combine(feedGroupFolder, fileNameCurveFeedGroup), curveFeedGroupPath, true);
                     }
                     else if (extension.Equals(BIN_EXTENSION, StringComparison.CurrentCultureIgnoreCase))
                     {
