@@ -26,6 +26,28 @@ namespace CommodityAddIn.Tests
     /// </summary>
     public class SelraVikTests
     {
+        [Fact]
+        public void SavedCurveFavouriteFeedsAreReadAsCurveFeedsAndKeptWhenOneIsAdded()
+        {
+            string home = TestSupport.NewTempFolder("SelraVikTests");
+            using (TestSupport.SetEnvironment("LEA_HOME", home))
+            {
+                var curveFeeds = SelraVik.MPCurve.Class.Favorite.FavoriteCurveFeed.GetInstance();
+                // Saved in an earlier session: one starred curve feed.
+                string saved = "{\"version\":\"9.5.3\",\"feeds\":{\"Favorite Feeds\":[{\"Name\":\"CURVE1\",\"DataSource\":\"Favorite Feeds\"}]}}"
+                    + AddinConstants.FileConnector + "[]";
+                File.WriteAllBytes(curveFeeds.GetPath(), SelraVik.Utils.SecurityUtils.Encrypt(saved));
+
+                // The curve panel's data source list looks for them as it opens.
+                Assert.True(new SelraVik.ViewModels.DataSourceOption("Source").HasFavoriteFeeds());
+                Assert.True(curveFeeds.ContainsFeed("CURVE1", false));
+
+                curveFeeds.AddFeed(new Feed { DataSource = "Favorite Feeds", Name = "CURVE2", GroupIDs = new HashSet<string>() }, false);
+                curveFeeds.LoadFeeds(false, false);
+                Assert.Equal("CURVE1|CURVE2", string.Join("|", curveFeeds.GetAllFavoriteFeed(false).Select(f => f.Name)));
+            }
+        }
+
         public SelraVikTests()
         {
             UnityUtils.Initialize();

@@ -66,7 +66,7 @@ namespace SelraVik.ViewModels
         /// </summary>
         public bool HasFavoriteFeeds()
         {
-            FavoriteCurveFeed.GetInstance().LoadFeeds();
+            FavoriteCurveFeed.GetInstance().LoadFeeds(false, false);
             FavoriteRootData.GetInstance().LoadSymbols();
             return (FavoriteCurveFeed.GetInstance().GetAllFavoriteFeed(false).Count > 0);
         }

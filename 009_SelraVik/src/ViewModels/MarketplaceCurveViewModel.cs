@@ -923,7 +923,7 @@ namespace SelraVik.ViewModels
 
                 // Favourites are applied to feedList before grouping, so the favourites group can
                 // appear among the dictionary keys.
-                FavoriteCurveFeed.GetInstance().GetFavoriteFeeds(feedList);
+                FavoriteCurveFeed.GetInstance().GetFavoriteFeeds(feedList, false);
 
                 DatasourceFeedsDict = ExcelDataServiceBase.PopulateSourcesFeeds(feedList);
 
@@ -1726,7 +1726,7 @@ namespace SelraVik.ViewModels
         {
             FavoriteRootData.GetInstance().SaveSymbols();
             HistoryRootData.GetInstance().SaveRoots();
-            FavoriteCurveFeed.GetInstance().SaveFeeds();
+            FavoriteCurveFeed.GetInstance().SaveFeeds(false);
 
             // save curve smetting during window closing
             HistorySettings.SaveHistorySettings(_mpCurve);

@@ -18,7 +18,7 @@ namespace SelraVik.MPCurve.Class.Favorite
 
         protected FavoriteCurveFeed()
         {
-            LoadFeeds(false, true);
+            LoadFeeds(false, false);
         }
 
         public static FavoriteCurveFeed GetInstance()
