@@ -107,6 +107,16 @@ namespace CommodityAddIn.Tests
             Assert.Equal("The formula cannot reference itself.", Validate("A+B", "A"));
             Assert.Equal("An invalid character is specified in the formula.", Validate("A$B"));
             Assert.Equal("The formula has imbalanced parentheses.", Validate("(A+B"));
+
+            // A row letter read in lower case is still linked to and seen as the formula's own row.
+            var lower = Formulas.ProcessFormula("a-B", Basket("a", "B"));
+            Assert.Equal("a-B", Formulas.GetRowSymbolFunctionData(lower));
+            Assert.Equal("The formula cannot reference itself.", Formulas.ValidateFormula(lower, "a-B", "a", new[] { "a", "B" }));
+
+            // A trailing blank does not hide an operator at the end.
+            tokens = Formulas.ProcessFormula("A+", Basket("A"));
+            tokens.Add(new FormulaTokenSymbolized { FormulaToken = new SelraVik.FormulaToken { TokenType = FormulaTokenType.Whitespace, FormulaTokenString = " " } });
+            Assert.Equal("The formula cannot end with the specified character.", Formulas.ValidateFormula(tokens, "A+ ", "C", new[] { "A" }));
         }
 
         private static Range FormulaCell(Application app, string formula)

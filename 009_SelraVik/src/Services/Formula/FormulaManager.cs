@@ -32,9 +32,9 @@ namespace SelraVik.Services.Formula
 		}
 
 		/// <summary>
-		/// Letter tokens are linked to the basket row with the same function letter, compared
-		/// case-sensitively. The link is null when no row matches. SingleOrDefault throws if two
-		/// rows share a letter.
+		/// Letter tokens are linked to the basket row with the same function letter, ignoring case,
+		/// as the tokens are upper-cased. The link is null when no row matches. SingleOrDefault
+		/// throws if two rows share a letter.
 		/// </summary>
 		public IList<IFormulaTokenSymbolized> ProcessFormula(string formulaText, IEnumerable<PreviewItem> basketControlRows)
 		{
@@ -44,7 +44,7 @@ namespace SelraVik.Services.Formula
 				FormulaTokenSymbolized symbol = new FormulaTokenSymbolized { FormulaToken = formulaToken };
 				if (formulaToken.TokenType == FormulaTokenType.Letter)
 				{
-					PreviewItem basketControlRow = basketControlRows.SingleOrDefault(bcr => bcr.BasketRowFunctionLetter == formulaToken.FormulaTokenString);
+					PreviewItem basketControlRow = basketControlRows.SingleOrDefault(bcr => string.Equals(bcr.BasketRowFunctionLetter, formulaToken.FormulaTokenString, StringComparison.OrdinalIgnoreCase));
 					symbol.BasketControlRow = basketControlRow;
 				}
 
@@ -88,15 +88,15 @@ namespace SelraVik.Services.Formula
 					break;
 				}
 
-				// This existence check is case-insensitive, while the self-reference check below
-				// uses an ordinal, case-sensitive Equals.
+				// Letter tokens are upper-cased, so both checks below ignore the case of the row
+				// letters.
 				if (currentType == FormulaTokenType.Letter && !usedLetters.Any(s => s.Equals(tokenString, StringComparison.OrdinalIgnoreCase)))
 				{
 					result = "The formula references a letter that does not exist in the basket.";
 					break;
 				}
 
-				if (currentType == FormulaTokenType.Letter && tokenString.Equals(currentFormulaLetter))
+				if (currentType == FormulaTokenType.Letter && tokenString.Equals(currentFormulaLetter, StringComparison.OrdinalIgnoreCase))
 				{
 					result = "The formula cannot reference itself.";
 					break;
@@ -122,9 +122,7 @@ namespace SelraVik.Services.Formula
 					firstTokenFlag = false;
 				}
 
-				// Last() includes whitespace tokens, so a formula ending in a space skips this
-				// check.
-				if (symbol == symbolizedFormulaTokens.Last() && !FormulaValidationHelper.IsValidLastToken(currentType))
+				if (symbol == symbolizedFormulaTokens.Last(s => s.FormulaToken.TokenType != FormulaTokenType.Whitespace) && !FormulaValidationHelper.IsValidLastToken(currentType))
 				{
 					result = "The formula cannot end with the specified character.";
 					break;
