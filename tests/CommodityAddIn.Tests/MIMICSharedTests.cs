@@ -403,6 +403,14 @@ namespace CommodityAddIn.Tests
         }
 
         [Fact]
+        public void ShownProfilesEqualByNameAreFoundInAHashSet()
+        {
+            var shown = new HashSet<ShownProfile> { new ShownProfile { UserName = "ann", ShortcutName = "Crude", ShortcutId = "1" } };
+
+            Assert.True(shown.Contains(new ShownProfile { UserName = "ann", ShortcutName = "Crude", ShortcutId = "2" }));
+        }
+
+        [Fact]
         public void CopiedRelationFollowsAColumnChange()
         {
             var source = new RelInfoComplete(new UnityContainer(), new RelParams { ColumnName = "Settle" }, "CL");

@@ -53,15 +53,9 @@ namespace MIMICShared.Model
 
         public override int GetHashCode()
         {
-            // The 397 multiplier mixes the three fields; unchecked lets the product wrap instead
-            // of throwing.
-            unchecked
-            {
-                var hashCode = (UserName != null ? UserName.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ShortcutName != null ? ShortcutName.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ShortcutId != null ? ShortcutId.GetHashCode() : 0);
-                return hashCode;
-            }
+            // Only UserName: Equals lets either ShortcutName or ShortcutId differ, so neither may
+            // take part.
+            return UserName != null ? UserName.GetHashCode() : 0;
         }
     }
 }
