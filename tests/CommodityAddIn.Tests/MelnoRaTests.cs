@@ -70,6 +70,19 @@ namespace CommodityAddIn.Tests
             return app;
         }
 
+        /// <summary>
+        /// Opens the upload window. Mono's WinForms context posts to the thread that made the first
+        /// control, which need not be this test's, so the workers here complete on the pool and hand
+        /// on to the window with BeginInvoke.
+        /// </summary>
+        private static DataUploadForm ShowForm(Application app)
+        {
+            WinForms.WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(null);
+            Uploader.Instance.ShowForm(app);
+            return Uploader.Instance.MainForm;
+        }
+
         private static void PumpUntil(Func<bool> done)
         {
             var end = DateTime.Now.AddSeconds(15);
@@ -85,18 +98,16 @@ namespace CommodityAddIn.Tests
         public void UploadToolOpensOnTheDataBlockWithTheHostsParsersAndJobs()
         {
             string host = UploadHost();
-            Uploader.Instance.ShowForm(SheetWithData());
-            DataUploadForm form = Uploader.Instance.MainForm;
+            DataUploadForm form = ShowForm(SheetWithData());
             try
             {
-                PumpUntil(() => Uploader.Instance.JobController.Jobs.Count == 3);
+                var grid = TestSupport.Field<WinForms.DataGridView>(form.GetJobListControl(), "jobGrid");
+                PumpUntil(() => grid.Rows.Count == 3);
 
                 Assert.Equal(DataUploadForm.APP_TITLE + "  (" + host + ")", form.Text);
                 Assert.Equal(new[] { "Default", "Futures" }, Uploader.Instance.ParserList);
                 Assert.Equal("B3:C5", form.GetUploadPanel().SelectionText);
                 Assert.Equal("Futures", form.GetUploadPanel().SelectedParser);
-                var grid = TestSupport.Field<WinForms.DataGridView>(form.GetJobListControl(), "jobGrid");
-                Assert.Equal(3, grid.Rows.Count);
                 Assert.Equal("FINISHED_OK", grid.Rows[0].Cells[1].Value);
             }
             finally
@@ -111,8 +122,7 @@ namespace CommodityAddIn.Tests
             UploadHost();
             var app = SheetWithData();
             ((Worksheet)app.ActiveSheet).Range("D3").Value2 = "NG";
-            Uploader.Instance.ShowForm(app);
-            DataUploadForm form = Uploader.Instance.MainForm;
+            DataUploadForm form = ShowForm(app);
             try
             {
                 Assert.Equal("B3:D5", form.GetUploadPanel().SelectionText);
@@ -127,8 +137,7 @@ namespace CommodityAddIn.Tests
         public void SubmitPostsTheSelectedCellsAsExcelDataXmlAndShowsTheNewJob()
         {
             UploadHost();
-            Uploader.Instance.ShowForm(SheetWithData());
-            DataUploadForm form = Uploader.Instance.MainForm;
+            DataUploadForm form = ShowForm(SheetWithData());
             try
             {
                 UploadPanel panel = form.GetUploadPanel();

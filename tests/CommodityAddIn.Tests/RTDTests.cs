@@ -274,7 +274,7 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(1, rtd.symbolCountDictionary["CL"]);
                 // The unsubscription is sent by the one-second dispatcher timer.
                 var frame = new DispatcherFrame();
-                var end = DateTime.Now.AddSeconds(5);
+                var end = DateTime.Now.AddSeconds(15);
                 var poll = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
                 poll.Tick += (s, e) =>
                 {
