@@ -263,6 +263,8 @@ namespace CommodityAddIn.Tests
             sheet.Range("E2").Formula = "=MSDP(\"F0000CCCCC\",\"HP010\")";
             RequestTask.start();
             WaitForPost("F0000CCCCC");
+            // Mono starts a WinForms timer only on a thread that has its message queue already.
+            System.Windows.Forms.Application.DoEvents();
             using (new ShowResultFrm())     // its timer lets ShowResultTask write the results back
             {
                 for (var i = 0; i < 100 && sheet.Range("E5").Value2 == null; i++)

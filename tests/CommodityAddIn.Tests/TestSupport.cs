@@ -40,11 +40,15 @@ namespace CommodityAddIn.Tests
                         lock (Requests) Requests.Add(url);
                         lock (Calls) Calls.Add(context.Request.HttpMethod + " " + url + " " + sent);
                         string text = reply(url, sent);
-                        context.Response.StatusCode = text == null || text.StartsWith("<service-error") ? 500 : 200;
-                        byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
-                        context.Response.ContentType = "text/xml";
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
+                        try
+                        {
+                            context.Response.StatusCode = text == null || text.StartsWith("<service-error") ? 500 : 200;
+                            byte[] body = Encoding.UTF8.GetBytes(text ?? "failure");
+                            context.Response.ContentType = "text/xml";
+                            context.Response.OutputStream.Write(body, 0, body.Length);
+                            context.Response.Close();
+                        }
+                        catch (Exception) { }   // the caller no longer waits for this answer
                     }
                 }) { IsBackground = true }.Start();
             }
