@@ -521,5 +521,32 @@ namespace CommodityAddIn.Tests
                 Assert.Equal(new[] { "Close", "Volume" }, merged.Cast<string>());
             }
         }
+
+        [Fact]
+        public void HoldingsOfARangeWithABlankCellAreLabelledWithTheirOwnSecurities()
+        {
+            foreach (var byRow in new[] { true, false })
+            {
+                FunctionResult Holdings()
+                {
+                    var main = new RangeResult(1, 1);
+                    main.setResultElement(0, 0, new ResultContent("100", ExcelType.TEXT_TYPE, 0));
+                    return new FunctionResult(false) { Guid = "g", MainResult = main };
+                }
+                var blank = new FunctionResult("", false);
+                var range = new RangeFormulas("A", "Holdings", "", "", "", DataTypeInfo.Holding_Info, false);
+                // The securities A, a blank cell and C: the blank cell builds no formula.
+                range.setFormulas(new List<Formula> { new Formula() { Security = "A" },
+                    byRow ? new Formula() { Security = "C", ColumnOffset = 2 } : new Formula() { Security = "C", RowOffset = 2 } });
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                typeof(RangeFormulas).GetField("rowMax", flags).SetValue(range, byRow ? 1 : 3);
+                typeof(RangeFormulas).GetField("colMax", flags).SetValue(range, byRow ? 3 : 1);
+                typeof(RangeFormulas).GetField("results", flags).SetValue(range, byRow ? new[,] { { Holdings(), blank, Holdings() } } : new[,] { { Holdings() }, { blank }, { Holdings() } });
+                typeof(RangeFormulas).GetMethod("MeregeMSHoldingResultsInRange", flags).Invoke(range, null);
+
+                var merged = TestSupport.Field<FunctionResult>(range, "mergedResult").MainResult.getDiaplayContent();
+                Assert.Equal(new[] { "A", "C" }, merged.Cast<string>());
+            }
+        }
     }
 }

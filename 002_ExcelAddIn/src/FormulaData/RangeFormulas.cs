@@ -1178,11 +1178,12 @@ namespace ExcelAddIn.FormulaData
                         if (!String.IsNullOrEmpty(rs.Guid))
                         {
                             ResultContent secResult = null;
-                            // formulas[j] is taken as the security for grid column j, which relies
-                            // on formulas being listed in the same order as the columns.
-                            if(formulas.Count>j)
+                            // The security is taken from the formula placed in grid column j, since
+                            // blank cells leave no formula and shift the list against the columns.
+                            Formula secFormula = formulas.Find(f => f.ColumnOffset == j);
+                            if(secFormula != null)
                             {
-                                secResult = new ResultContent( formulas[j].Security, ExcelType.TEXT_TYPE, 0);
+                                secResult = new ResultContent( secFormula.Security, ExcelType.TEXT_TYPE, 0);
                             }
                             if (rs.MainResult != null)
                             {
@@ -1288,9 +1289,10 @@ namespace ExcelAddIn.FormulaData
                         {
                             ResultContent secResult = null;
 
-                            if (formulas.Count > i )
+                            Formula secFormula = formulas.Find(f => f.RowOffset == i);
+                            if (secFormula != null)
                             {
-                                secResult = new ResultContent(formulas[i].Security, ExcelType.TEXT_TYPE, 0);
+                                secResult = new ResultContent(secFormula.Security, ExcelType.TEXT_TYPE, 0);
                             }
                             if (rs.MainResult != null)
                             {
